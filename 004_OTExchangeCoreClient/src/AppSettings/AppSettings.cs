@@ -1,0 +1,17 @@
+using System.Configuration;
+
+namespace OTExchange.Core.Client.AppSettings
+{
+    public class AppSettings : IAppSettings
+    {
+        public AppSettings()
+        {
+            
+        }
+        public string GetValue(string key)
+        {
+            // Returns null when the key is absent.
+            return ConfigurationManager.AppSettings[key];
+        }
+    }
+}

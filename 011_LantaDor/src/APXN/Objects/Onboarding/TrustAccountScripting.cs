@@ -1,0 +1,30 @@
+using LantaDor.APXN.Interfaces;
+using LantaDor.APXN.Models.Onboarding;
+using System;
+
+namespace LantaDor.APXN.Objects.Onboarding
+{
+    /// <summary>
+    /// Page-side callback object; the trust account page calls TrustAccount and the form closes.
+    /// </summary>
+    public class TrustAccountScripting : IScriptingObject
+    {
+        public TrustAccountResponse TrustAccountObj { get; set; }
+        /// <summary>
+        /// int holds only up to 2147483647, so longer account or routing numbers cannot be passed.
+        /// </summary>
+        public void TrustAccount(String token, int routing, int account)
+        {
+            TrustAccountObj = new TrustAccountResponse() {
+                Token = token,
+                RoutingNumber = routing,
+                AccountNumber = account
+            };
+            // The result is stored before close is requested, so it can be read once the form has
+            // closed.
+            RequestClose?.Invoke();
+        }
+
+        public Action RequestClose { get; set; }
+    }
+}

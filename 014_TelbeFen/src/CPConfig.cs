@@ -1,0 +1,3 @@
+public class CPConfig {
+   public string connstring;
+}

@@ -1,0 +1,26 @@
+using LorraTia.Common;
+using LorraTia.DataAccessLayer.Commands;
+using LorraTia.DataAccessLayer.Common;
+using LorraTia.DataAccessLayer.Models;
+using LorraTia.Domain.Common;
+using LorraTia.Domain.LawCode.Service;
+using LorraTia.Domain.Repository.Model.Common;
+using LorraTia.Domain.Security.Service;
+using LorraTia.Domain.User.Model;
+
+namespace LorraTia.Domain.LawCode.Model
+{
+	/// <summary>
+	/// <para>Property Name: BillingModeCodeModel</para>
+	/// <para>Purpose: used to contain all the data definition of a final client bill mode code</para>
+    /// <para>Client Services Table and Columns Used:</para>
+    /// <para>__lawCode</para> 
+	///    <para>[valType]</para>
+    ///    <para>[valDescription]</para> 
+    /// </summary>
+	public class BillingModeCodeModel
+	{
+		public string code { get; set; }
+		public string codeDescription { get; set; }
+	}
+}

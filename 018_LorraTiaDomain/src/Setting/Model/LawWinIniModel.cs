@@ -1,0 +1,13 @@
+namespace LorraTia.Domain.Setting.Model
+{
+    /// <summary>
+    /// One entry of a section/key settings file, with an optional comment.
+    /// </summary>
+    public class LawWinIniModel
+    {
+        public string section { get; set; }
+        public string key { get; set; }
+        public string comment { get; set; }
+        public string value { get; set; }
+    }
+}

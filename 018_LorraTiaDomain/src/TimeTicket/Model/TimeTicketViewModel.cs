@@ -1,0 +1,41 @@
+using System;
+
+namespace LorraTia.Domain.TimeTicket.Model
+{
+    /// <summary>
+    /// Holds a ticket with its rate and activity-code settings.
+    /// </summary>
+    public class TimeTicketViewModel
+    {
+
+        public TimeTicketModel timeTicket;
+        public ExtraFields extraFields;
+
+        /// <summary>
+        /// The locals here hide the fields of the same name, so both fields stay null after
+        /// construction.
+        /// </summary>
+        public TimeTicketViewModel()
+        {
+            TimeTicketModel timeTicket = new TimeTicketModel();
+            ExtraFields extraFields = new ExtraFields();
+            extraFields.timeKeeperRate = 0.00m;
+        }
+    }
+
+    public class ExtraFields
+    {
+        public decimal timeKeeperRate { get; set; }
+        public Boolean?  forceActivityCodes { get; set; }
+        public string activityCodeRateType { get; set; }
+        public Double? activityCodeRate { get; set; }
+        public Double? activityCodeHours { get; set; }
+        public Boolean? taskBasedBilling { get; set; }
+
+        public ExtraFields(){
+
+        }
+
+    }
+
+}

@@ -1,0 +1,40 @@
+using APX_Service.Core.Models;
+using APX_Service.DAL.Interfaces;
+using System.Collections.Generic;
+
+namespace APX_Service.Repositories
+{
+    /// <summary>
+    /// Reads and writes recurring payment schedules; each call returns the data provider's result
+    /// unchanged.
+    /// </summary>
+    public class PaymentScheduleRepository
+    {
+        private readonly IDataProvider _dataProvider;
+        private readonly ISql _sql;
+
+        public PaymentScheduleRepository(IDataProvider dataProvider, ISql sql)
+        {
+            _dataProvider = dataProvider;
+            _sql = sql;
+        }
+
+        public List<RecurringPaymentSchedule> GetPaymentSchedules()
+        {
+            return _dataProvider.MultipleResultsQuery<RecurringPaymentSchedule>(_sql.GetPaymentSchedules());
+        }
+
+        public bool AddPaymentSchedule(RecurringPaymentSchedule schedule)
+        {
+            return _dataProvider.ExecuteNonQuery(_sql.AddPaymentSchedule(schedule));
+        }
+
+        /// <summary>
+        /// Status is passed through as an int; no range is checked here.
+        /// </summary>
+        public bool UpdatePaymentScheduleStatus(string id, int status)
+        {
+            return _dataProvider.ExecuteNonQuery(_sql.UpdatePaymentScheduleStatus(id, status));
+        }
+    }
+}

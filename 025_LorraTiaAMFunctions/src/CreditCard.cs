@@ -1,0 +1,50 @@
+namespace LorraTia.AMFunctions
+{
+    public class CreditCard
+    {
+        private int cardId;
+        private string cardType;
+        private int cardNumber;
+        private int sortOrder;
+
+        public int CardId
+        {
+            get
+            {
+                return cardId;
+            }
+        }
+
+        public CreditCard(int CCId, string CardType, int CardNumber, int SortOrder)
+        {
+            cardId = CCId;
+            cardType = CardType;
+            cardNumber = CardNumber;
+            sortOrder = SortOrder;
+        }
+
+        public string CardType
+        {
+            get
+            {
+                return cardType;
+            }
+        }
+
+        public int CardNumber
+        {
+            get
+            {
+                return cardNumber;
+            }
+        }
+
+        public int SortOrder
+        {
+            get
+            {
+                return sortOrder;
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace NavigationApp.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// These properties stay null until a CommandLineArgsInit is constructed.
+    /// </summary>
+    public static class ICommandLineArgs
+    {
+        public static string argAppExe { get; set; }
+        public static string argModule { get; set; }
+        public static string argArgumentJson { get; set; }
+        public static string argEnviro { get; set; }
+    }
+
+    public class CommandLineArgsInit
+    {
+        public CommandLineArgsInit()
+        {
+            // Index 0 is the program itself. Missing positions become "". For example, "app.exe
+            // Mod" gives argModule "Mod" and argArgumentJson "".
+            string[] arguments = Environment.GetCommandLineArgs();
+            ICommandLineArgs.argAppExe = arguments.Length > 0 ? arguments[0] : "";
+            ICommandLineArgs.argModule = arguments.Length > 1 ? arguments[1] : "";
+            ICommandLineArgs.argArgumentJson = arguments.Length > 2 ? arguments[2] : "";
+            ICommandLineArgs.argEnviro = arguments.Length > 3 ? arguments[3] : "";
+        }
+    }
+}
