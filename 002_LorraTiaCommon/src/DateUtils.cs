@@ -11,7 +11,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Xml.XPath;
 using System.Security.Cryptography;
-using Microsoft.WindowsAzure.Storage.Blob;
 using Newtonsoft.Json;
 using System.Globalization;
 

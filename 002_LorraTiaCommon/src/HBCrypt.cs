@@ -4,9 +4,6 @@ using System;
 using System.Text; 
 using System.Security.Cryptography;
 using System.Linq;
-using Microsoft.WindowsAzure.Storage.Blob;
-using Microsoft.WindowsAzure.Storage.File;
-using Microsoft.WindowsAzure.Storage.Table;
 
 #endregion
 
@@ -51,6 +48,20 @@ public class HBCrypt {
          return String.Empty;
      }
  }
+
+    public static string HB_CryptBase64(string sSource, string sKey)
+    {
+        if (String.IsNullOrEmpty(sSource) || String.IsNullOrEmpty(sKey))
+            return String.Empty;
+        return Convert.ToBase64String(HB_Crypt(Encoding.Default.GetBytes(sSource), Encoding.Default.GetBytes(sKey)));
+    }
+
+    public static string HB_DecryptBase64(string sSource, string sKey)
+    {
+        if (String.IsNullOrEmpty(sSource) || String.IsNullOrEmpty(sKey))
+            return String.Empty;
+        return Encoding.Default.GetString(HB_Decrypt(Convert.FromBase64String(sSource), Encoding.Default.GetBytes(sKey)));
+    }
 
     public static string HB_Crypt(string sSource, string sKey, int cp) {
         if (!String.IsNullOrEmpty(sSource) && !String.IsNullOrEmpty(sKey)) {

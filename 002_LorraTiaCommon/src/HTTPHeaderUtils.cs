@@ -14,7 +14,7 @@ namespace LorraTia.Common
 {
     public static class HTTPHeaderUtils
     {
-        public static string getHeaderValue(HttpRequestHeaders hdr, string headerName) {
+        public static string getHeaderValue(this HttpRequestHeaders hdr, string headerName) {
             if (hdr.Contains(headerName)) {
                 IEnumerable<string> hv;
                 hdr.TryGetValues(headerName, out hv);

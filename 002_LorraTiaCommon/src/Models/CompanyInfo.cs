@@ -2,7 +2,7 @@ using System;
 
 namespace LorraTia.Common.Models
 {
-    public class UserInfo {
+    namespace UserInfo {
 
       [Serializable]
       public class CompanyInfo : IEquatable<CompanyInfo>
