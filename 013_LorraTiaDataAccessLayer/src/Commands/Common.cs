@@ -842,24 +842,24 @@ namespace LorraTia.DataAccessLayer.Commands
                             Console.WriteLine("newPK: {0}", newPK);
                             mainTableCommand.Dispose();
 
-                            foreach (LorraTia.DataAccessLayer.Common.InsertStmt_wSisterTables i in otherTables)
+                            foreach (LorraTia.DataAccessLayer.Common.InsertStmt_wSisterTables sis in otherTables)
                             {
                                 substitutions = null;
 
                                 //special special..hack
-                                i.insertStmt.Values = i.insertStmt.Values + ", :" + i.FkName;
-                                i.insertStmt.Fields = i.insertStmt.Fields + ", " + i.FkName;
+                                sis.insertStmt.Values = sis.insertStmt.Values + ", :" + sis.FkName;
+                                sis.insertStmt.Fields = sis.insertStmt.Fields + ", " + sis.FkName;
 
                                 //hack for trailing comma
-                                i.insertStmt.Values = i.insertStmt.Values.TrimStart(',');
-                                i.insertStmt.Fields = i.insertStmt.Fields.TrimStart(',');
+                                sis.insertStmt.Values = sis.insertStmt.Values.TrimStart(',');
+                                sis.insertStmt.Fields = sis.insertStmt.Fields.TrimStart(',');
 
                                 // The parameter name ":FkName" must match the placeholder appended
                                 // to Values above.
-                                i.insertStmt.paramList.Add(new SqlParams() { paramName = ":" + i.FkName, paramValue = newPK, dbFieldName =  i.FkName});
+                                sis.insertStmt.paramList.Add(new SqlParams() { paramName = ":" + sis.FkName, paramValue = newPK, dbFieldName =  sis.FkName});
 
                                 //the sql
-                                var otherTableSql = i.insertStmt.GetSQL();
+                                var otherTableSql = sis.insertStmt.GetSQL();
 
                                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, message = "SQL SisterTable: " + otherTableSql, username = connInfo.webUserId });
 
@@ -867,7 +867,7 @@ namespace LorraTia.DataAccessLayer.Commands
                                 myOtherTableCommand.CommandTimeout = connInfo.connectionTimeOut;
 
                                 //the params are all there now, just process them
-                                ProcessParams(i.insertStmt.paramList, myOtherTableCommand, i.tableProperties, substitutions);
+                                ProcessParams(sis.insertStmt.paramList, myOtherTableCommand, sis.tableProperties, substitutions);
 
                                 var otherRows = myOtherTableCommand.ExecuteNonQuery();
                                 System.Console.WriteLine("RowsAffected: {0}", otherRows);
@@ -1170,7 +1170,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
         [HandleProcessCorruptedStateExceptions]
         [SecurityCritical]
-        public void ProcessParams(ICollection<SqlParams> sqlParams, NpgsqlCommand cmd, LorraTia.DataAccessLayer.Common.TableProperties tableProperties, Dictionary<string, string> substitutions = null)
+        public void ProcessParams(ICollection<SqlParams> sqlParams, NpgsqlCommand cmd, LorraTia.DataAccessLayer.Common.TableProperties tableProperties = null, Dictionary<string, string> substitutions = null)
         {
             // When tableProperties is null, constraints stays empty and every parameter takes the
             // generic branch.

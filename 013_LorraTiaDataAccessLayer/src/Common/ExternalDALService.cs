@@ -126,7 +126,7 @@ namespace LorraTia.DataAccessLayer.Common
         private void AddSecurity(SqlAndParams sqlAndParams)
         {
             IStringExtenx_Dashes iseDashes = new StringExtenx_Dashes();
-            var appId = "YOUR_APP_SALT";
+            var appId = StringExtenx_Dashes.RelayKey("YOUR_APP_SALT");
             var saltCombo = sqlAndParams.transferSecurity.Key + appId;
 
             // encrypt the stuff we're sending
@@ -160,7 +160,7 @@ namespace LorraTia.DataAccessLayer.Common
         private void AddSecurity(SqlAndParams_Batch sqlAndParams)
         {
             IStringExtenx_Dashes iseDashes = new StringExtenx_Dashes();
-            var appId = "YOUR_APP_SALT";
+            var appId = StringExtenx_Dashes.RelayKey("YOUR_APP_SALT");
             var saltCombo = sqlAndParams.transferSecurity.Key + appId;
 
             // encrypt the stuff we're sending

@@ -1,8 +1,5 @@
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.DataAccessLayer.Constants;
-using LorraTia.DataAccessLayer.Enums;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.DataAccessLayer.Utilities;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using System.Collections;

@@ -1,7 +1,5 @@
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.DataAccessLayer.Constants;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.DataAccessLayer.Utilities;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using System.Reflection.Emit;

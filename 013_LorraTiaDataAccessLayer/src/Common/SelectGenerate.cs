@@ -1,6 +1,4 @@
-using LorraTia.DataAccessLayer.Constants;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.DataAccessLayer.Utilities;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using LorraTia.DataAccessLayer.Commands;

@@ -7,6 +7,7 @@ namespace LorraTia.DataAccessLayer.Models
     {
         Advantage_DataDictionary,
         Advantage_DataDictionary_Enc,
-        Advantage_FreeTable
+        Advantage_FreeTable,
+        ABACUSOLEDB
     }
 }
