@@ -1,3 +1,4 @@
+using LorraTia.Common;
 using Npgsql;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,16 +14,19 @@ namespace LorraTia.DataAccessLayer.Membership2
 
     public class CommandConnx
     {
-        
+        /// <summary>Setting "dbconn_zipcodes"; the connection string written here is the default.</summary>
+        static string ZipConnectionString => AppSettingsStore.Instance.GetSetting("dbconn_zipcodes")
+            ?? "Host=127.0.0.1;Username=<username>;Password=<password>;Database=lorratiaapi;Persist Security Info=True";
+
         /// <summary>
-        /// Returns every row of membership.zipcodes. This uses its own fixed connection string
+        /// Returns every row of membership.zipcodes. This uses its own connection string
         /// rather than PostgresConnx.
         /// </summary>
         public List<Zipcode> GetZip()
         {
             List<Zipcode> zips = new List<Zipcode>();
 
-            using (NpgsqlConnection conn = new NpgsqlConnection("Host=127.0.0.1;Username=<username>;Password=<password>;Database=lorratiaapi;Persist Security Info=True"))
+            using (NpgsqlConnection conn = new NpgsqlConnection(ZipConnectionString))
             {
                 conn.Open();
                 NpgsqlCommand cmd = new NpgsqlCommand("Select ZIPCODE, CITY, STATE From membership.zipcodes", conn);
@@ -57,7 +61,7 @@ namespace LorraTia.DataAccessLayer.Membership2
         {
             List<Zipcode> zips = new List<Zipcode>();
 
-            using (NpgsqlConnection conn = new NpgsqlConnection("Host=127.0.0.1;Username=<username>;Password=<password>;Database=lorratiaapi;Persist Security Info=True"))
+            using (NpgsqlConnection conn = new NpgsqlConnection(ZipConnectionString))
             {
                 conn.Open();
                 NpgsqlCommand cmd = new NpgsqlCommand("Select ZIPCODE, CITY, STATE From membership.zipcodes where ZIPCODE = @zip", conn);
