@@ -1,5 +1,6 @@
 using LantaDor.Constants;
 using LantaDor.Helpers;
+using LantaDor.Models;
 using LantaDor.Models.PayNow;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -124,9 +125,9 @@ namespace LantaDor
         {
             try
             {
-                // Reuses the status endpoint filtered to Confirmed, passing the enum's integer
+                // Reuses the status endpoint filtered to PaidSuccessfully, passing the enum's integer
                 // value; dates go into the query string exactly as the caller formats them.
-                var requestUrl = $"{apxUrl}/api/merchantwebapi/{_apiVersion}/paynow/payment/status/?startDateTime={startDate}&endDate={endDate}&payNowStatus={(int)PayNowStatus.Confirmed}";
+                var requestUrl = $"{apxUrl}/api/merchantwebapi/{_apiVersion}/paynow/payment/status/?startDateTime={startDate}&endDate={endDate}&payNowStatus={(int)PayNowStatus.PaidSuccessfully}";
                 var webRequest = ApiHelper.CreateWebRequest(HttpMethod.Get, requestUrl, token, null);
                 var webResponse = ApiHelper.GetWebResponse(webRequest);
                 responseOut = JObject.Parse(webResponse)["Item"].ToString();

@@ -20,6 +20,6 @@ namespace BriroRex
         void MyClick();
 
         [DispId(2)]
-        void Initialize(string caption, int style, double height, double width);
+        void Initialize(string caption, int style, int height, int width);
     }
 }

@@ -1,7 +1,6 @@
 using LantaDor.Constants;
 using LantaDor.Models;
 using LantaDor.Models.Authentication;
-using LantaDor.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using LantaDor.Helpers;

@@ -12,10 +12,11 @@ using LantaDor.Common;
 using LantaDor.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Payment = LantaDor.APXN.Models.PayNow.Payment;
 
 namespace LantaDor.APXN
 {
+    using Payment = LantaDor.APXN.Models.PayNow.Payment;
+
     /// <summary>
     /// COM-visible pay-now requests. These use the same true/false and responseOut contract as
     /// Payments.

@@ -1,5 +1,4 @@
 using LantaDor.Constants;
-using LantaDor.ViewModels.Payment;
 using System;
 using System.Windows;
 using System.Windows.Controls;

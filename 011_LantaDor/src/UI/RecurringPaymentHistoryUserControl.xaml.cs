@@ -1,4 +1,3 @@
-using LantaDor.ViewModels.Payment;
 using System.Windows.Controls;
 
 namespace LantaDor.UI

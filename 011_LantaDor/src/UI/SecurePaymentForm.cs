@@ -1,5 +1,4 @@
 using LantaDor.Helpers;
-using LantaDor.Logging;
 using LantaDor.Models.Payment;
 using System.Windows.Forms;
 

@@ -21,6 +21,6 @@ namespace LantaDor.Common.UI
         void MyClick();
 
         [DispId(2)]
-        void Initialize(string caption, int style, double height, double width);
+        void Initialize(string caption, int style, int height, int width);
     }
 }
