@@ -10,7 +10,8 @@ namespace LorraTia.PM.StdComm
     /// </summary>
     public static class Log
     {
-        private static string _logFileLocation = @"C:\temp\servicelog.txt";
+        private static string _logFileLocation = Path.DirectorySeparatorChar == '\\'
+            ? @"C:\temp\servicelog.txt" : Path.Combine(Path.GetTempPath(), "servicelog.txt");
 
         public static void Write(string message)
         {

@@ -40,6 +40,9 @@ namespace LorraTia.PM.StdComm
         [DllImport("user32.dll")]
         private static extern IntPtr GetForegroundWindow();
 
+        // user32 exists only on Windows; elsewhere there is no window to bring back.
+        private static readonly bool HasUser32 = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
         /// <summary>
         /// Reading this property runs the handshake first, and it returns null while the handshake
         /// has not succeeded.
@@ -176,7 +179,7 @@ namespace LorraTia.PM.StdComm
 
             // This is captured after the request is sent. During PickMatter the parent is brought
             // back only while this same window stays in front.
-            IntPtr initialWindow = GetForegroundWindow();
+            IntPtr initialWindow = HasUser32 ? GetForegroundWindow() : IntPtr.Zero;
 
 
             var response = "";
@@ -189,7 +192,7 @@ namespace LorraTia.PM.StdComm
             {
                 while (!ct.IsCancellationRequested)
                 {
-                    if(ParentWnd != 0)
+                    if(ParentWnd != 0 && HasUser32)
                     {
                         if( name == "PickMatter" && GetForegroundWindow() == initialWindow)
                         {
@@ -201,7 +204,9 @@ namespace LorraTia.PM.StdComm
                     // after the full 100 ms.
                     ct.WaitHandle.WaitOne(100);
                 }
-            }, cts.Token);
+                // Not started with the token: a reply that comes before the watcher runs would
+                // otherwise leave the task cancelled, and Wait below would throw.
+            });
 
             // Blocks until the parent writes. Nothing is parsed from the reply; it is collected
             // raw.
