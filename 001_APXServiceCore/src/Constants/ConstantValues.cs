@@ -9,8 +9,8 @@ namespace APX_Service.Core.Constants
         /// </summary>
         public static readonly Dictionary<ApxVersion, string> Versions = new Dictionary<ApxVersion, string>()
         {
-            { ApxVersion.Apx, "1.0" },
-            { ApxVersion.Apxn, "2.0" }
+            { ApxVersion.APX, "1.0" },
+            { ApxVersion.APXN, "2.0" }
         };
 
         /// <summary>
@@ -19,8 +19,8 @@ namespace APX_Service.Core.Constants
         /// </summary>
         public static readonly Dictionary<int, ApxVersion> CCProvider_Map = new Dictionary<int, ApxVersion>()
         {
-            { 5, ApxVersion.Apx },
-            { 6, ApxVersion.Apxn },
+            { 5, ApxVersion.APX },
+            { 6, ApxVersion.APXN },
         };
     }
 }
