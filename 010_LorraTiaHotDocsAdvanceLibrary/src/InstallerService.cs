@@ -209,8 +209,8 @@ namespace LorraTia.HotDocsAdvance.Library
                 string authToken = await AuthorizationService.GetTokenIfNotFound(settings, log);
                 RepositoryCRUD repositoryCRUD = new RepositoryCRUD();
 
-                // A trailing backslash is added so the repository call receives a folder path.
-                downLoadLocation = await repositoryCRUD.GetContentFilesAsync(Guid.NewGuid(), DownloadUri, settings, ConfigFilePath + "\\", authToken, log);
+                // A trailing directory separator is added so the repository call receives a folder path.
+                downLoadLocation = await repositoryCRUD.GetContentFilesAsync(Guid.NewGuid(), DownloadUri, settings, ConfigFilePath + Path.DirectorySeparatorChar, authToken, log);
             }
 
             if (log != null)

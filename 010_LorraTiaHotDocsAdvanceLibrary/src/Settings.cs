@@ -37,6 +37,8 @@ namespace LorraTia.HotDocsAdvance.Library
 
         public string InstallHD_VariableDictionary { get; set; }
 
+        public string InstallHD_DownloadUrl { get; set; } = "https://downloads.example/Author/";
+
         #region Hardcoded
 
         public List<AzureCode> AzureCodes { get; set; }

@@ -187,13 +187,13 @@ namespace LorraTia.HotDocsAdvance.Library.Util
                 targetUrlFileName = "setup64.exe";
                 ConfigFilePath = Path.Combine(directoryPath, targetUrlFileName);
 
-                DownloadPath = "https://downloads.example/Author/" + targetUrlFileName;
+                DownloadPath = settings.InstallHD_DownloadUrl + targetUrlFileName;
             }
             else
             {
                 targetUrlFileName = "setup.exe";
                 ConfigFilePath = Path.Combine(directoryPath, targetUrlFileName);
-                DownloadPath = "https://downloads.example/Author/" + targetUrlFileName;
+                DownloadPath = settings.InstallHD_DownloadUrl + targetUrlFileName;
             }
 
             Directory.CreateDirectory(directoryPath);

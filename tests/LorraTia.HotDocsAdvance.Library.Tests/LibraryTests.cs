@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using LorraTia.HotDocsAdvance.Library.Util;
+using Xunit;
+
+namespace LorraTia.HotDocsAdvance.Library.Tests
+{
+    public class LibraryTests : IClassFixture<TestServer>
+    {
+        readonly TestServer srv;
+        public LibraryTests(TestServer srv) { this.srv = srv; }
+
+        async Task<TemplatePackage> Upload(Settings s, string title, params string[] vars)
+        {
+            var id = Guid.NewGuid();
+            await TemplatePackageService.AddAsync(id, TestServer.MakePackage(s.Dir_Base, title, vars), title, new TemplatePackageRepo(), s);
+            return await TemplatePackageService.GetAsync(id, new TemplatePackageRepo(), s);
+        }
+
+        [Fact]
+        public async Task SignIn_StoresBareToken()
+        {
+            var s = srv.NewSettings();
+            var token = await AuthorizationService.GetTokenIfNotFound(s);
+            Assert.False(string.IsNullOrWhiteSpace(token));
+            Assert.Equal(token, s.Token);
+            Assert.DoesNotContain("\"", token);
+        }
+
+        [Fact]
+        public async Task SignIn_WrongPassword_Refused()
+        {
+            var ex = await Assert.ThrowsAsync<HotDocsServiceException>(() => AuthorizationService.GetTokenIfNotFound(srv.NewSettings("wrong")));
+            Assert.Equal("A01", ex.ErrorNumberReferenceProperty);
+        }
+
+        [Fact]
+        public async Task ExpiredToken_IsRenewedOnce()
+        {
+            var s = srv.NewSettings();
+            s.Token = "expired";
+            var list = await WorkgroupService.GetAllAsync(new WorkgroupRepo(), s, new PagingFilter { filter = "All Templates" });
+            Assert.Equal("All Templates", list.Single().Name);
+            Assert.NotEqual("expired", s.Token);
+        }
+
+        [Fact]
+        public async Task UploadAndList_ResolvesLiveVersion()
+        {
+            var s = srv.NewSettings();
+            var title = "Engagement " + Guid.NewGuid().ToString("N");
+            var pkg = await Upload(s, title, "Client Name");
+            var all = await TemplatePackageService.GetAllAsync(new TemplatePackageRepo(), new TemplatePackageVersionRepo(), s, new PagingFilter { Size = 1000 });
+            var listed = all.Single(p => p.Id == pkg.Id);
+            Assert.Equal(title, listed.name);
+            Assert.Equal(1, listed.liveVersionNumber);
+            Assert.NotEqual(Guid.Empty, listed.liveTemplatePackageVersionId);
+            Assert.Equal(pkg.liveTemplatePackageVersionId, listed.liveTemplatePackageVersionId);
+        }
+
+        [Fact]
+        public async Task VersionContentAndVariables()
+        {
+            var s = srv.NewSettings();
+            var pkg = await Upload(s, "Fax", "Client Name", "Fax Number");
+            var dir = await TemplatePackageVersionService.GetContentFilesAsync(pkg.liveTemplatePackageVersionId, new TemplatePackageVersionRepo(), s);
+            Assert.True(File.Exists(Path.Combine(dir, "Letter.docx")));
+            Assert.Equal("Letter.docx", TemplatePackageVersionService.GetMainFileFromManifest(dir, Settings.manifestFileName));
+            var fromManifest = TemplatePackageVersionService.GetTemplateVariables(dir, s).Select(v => v.Name);
+            Assert.Equal(new[] { "Client Name", "Fax Number" }, fromManifest);
+            var fromApi = await TemplatePackageVersionService.GetTemplateVariablesAsync(pkg.liveTemplatePackageVersionId, new TemplatePackageVersionRepo(), s);
+            Assert.All(fromApi, v => Assert.Equal("textVarType", v.Type));
+            Assert.Equal(2, fromApi.Count);
+        }
+
+        [Fact]
+        public async Task WorkItem_AssembleAndDownload()
+        {
+            var s = srv.NewSettings();
+            var pkg = await Upload(s, "Letter", "Client Name", "Matter");
+            var vars = (await TemplatePackageVersionService.GetTemplateVariablesAsync(pkg.liveTemplatePackageVersionId, new TemplatePackageVersionRepo(), s)).ToList();
+            var answers = new WorkItemVariableAnswerSet();
+            answers.AnswerSet.Add(new VariableAndAnswer { Name = "Client Name", Value = "Ada Lovelace" });
+            answers.AnswerSet.Add(new VariableAndAnswer { Name = "Matter", Value = "Smith v. Jones" });
+            var xml = TemplatePackageVersionService.CreateAnswerFileFromAPI(answers, vars);
+
+            var wg = (await WorkgroupService.GetAllAsync(new WorkgroupRepo(), s, new PagingFilter { filter = "All Templates" })).Single();
+            var workItemId = Guid.NewGuid();
+            await WorkItemService.AddAsync(workItemId, new WorkItemCreate { Name = "wi", TemplatePackageId = pkg.Id, WorkGroupId = wg.Id, AnswerXml = xml }, new WorkItemRepo(), s);
+            var session = await WorkItemService.BeginWorkItemAssembly(Guid.NewGuid(), workItemId, new AssemblyServiceRepo(), s);
+            Assert.False(string.IsNullOrEmpty(session.InterviewJsUrl));
+            Assert.True(await WorkItemService.CompleteActiveWorkItemAssembly(workItemId, new AssemblyServiceRepo(), s));
+
+            var files = await WorkItemService.GetDocument(Guid.Empty, workItemId, "", Path.Combine(s.Dir_Base, "out"), new AssemblyServiceRepo(), s);
+            var text = TestServer.DocumentText(files.Single());
+            Assert.Contains("Dear Ada Lovelace. Dear Smith v. Jones.", text);
+        }
+
+        [Fact]
+        public void AnswerFile_EmptyAndBadValuesBecomeNil()
+        {
+            var answers = new WorkItemVariableAnswerSet();
+            answers.AnswerSet.Add(new VariableAndAnswer { Name = "Name", Value = "" });
+            answers.AnswerSet.Add(new VariableAndAnswer { Name = "When", Value = "not a date" });
+            answers.AnswerSet.Add(new VariableAndAnswer { Name = "Count", Value = "7" });
+            var xml = TemplatePackageVersionService.CreateAnswerFileFromAPI(answers, new List<WorkItemVariable>
+            {
+                new WorkItemVariable { Name = "Name", Type = "textVarType" },
+                new WorkItemVariable { Name = "When", Type = "dateVarType" },
+                new WorkItemVariable { Name = "Count", Type = "numberVarType" },
+                new WorkItemVariable { Name = "Unanswered", Type = "textVarType" },
+            });
+            Assert.Equal(2, xml.Split(new[] { "<value xsi:nil=\"true\"/>" }, StringSplitOptions.None).Length - 1);
+            Assert.DoesNotContain("name=\"Nil\"", xml);
+            Assert.Contains(">7</value>", xml);
+            Assert.DoesNotContain("Unanswered", xml);
+        }
+
+        [Fact]
+        public async Task InstallAuthor_WithoutLicenceKey_Refused()
+        {
+            var s = srv.NewSettings();
+            var result = await InstallerService.InstallHotDocsAuthor(s, new EncAES(), new Log());
+            Assert.False(result.success);
+            Assert.Contains("License Key Required ", result.message);
+        }
+
+        [Fact]
+        public void LicenceStore_WritesEncryptedAndReadsBack()
+        {
+            var s = srv.NewSettings();
+            Assert.True(InstallerUtil.WriteLicencekey(s, new EncAES(), "HDLicenseKey", "KEY-123", new Log(), out _));
+            Assert.True(InstallerUtil.WriteLicencekey(s, new EncAES(), "HDDefaultTemplateLoaded", "1", new Log(), out _));
+            Assert.DoesNotContain("KEY-123", File.ReadAllText(Path.Combine(s.Dir_Base, "Config", "Keys.txt")));
+            string key = null, flag = null;
+            Assert.True(InstallerUtil.CheckLicensekey(s, new EncAES(), "HDLicenseKey", ref key, new Log()));
+            Assert.True(InstallerUtil.CheckLicensekey(s, new EncAES(), "HDDefaultTemplateLoaded", ref flag, new Log()));
+            Assert.Equal("KEY-123", key);
+            Assert.Equal("1", flag);
+        }
+
+        [Fact]
+        public async Task AuthorConfig_DownloadedIntoTemplatesFolder()
+        {
+            var s = srv.NewSettings();
+            var path = await InstallerService.DownloadHDAdvanceConfigFile(s);
+            Assert.Equal(s.Dir_AnswerTemplates, Path.GetDirectoryName(path));
+            Assert.Equal(5, File.ReadAllLines(path).Length);
+        }
+    }
+}
