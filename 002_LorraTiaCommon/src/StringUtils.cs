@@ -44,7 +44,7 @@ namespace LorraTia.Common
             string salt = cce.GetSetting("salt");
             string decryptMethod = cce.GetSetting("pepper");
 
-            var objType = Type.GetTypeFromProgID(AbacusComDLL);
+            var objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             var args = new object[] { word, salt };
             var ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -78,7 +78,7 @@ namespace LorraTia.Common
             string salt = cce.GetSetting("salt");
             string encryptMethod = cce.GetSetting("seasalt");
 
-            var objType = Type.GetTypeFromProgID(AbacusComDLL);
+            var objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             var args = new object[] { word, salt };
             var ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -99,7 +99,7 @@ namespace LorraTia.Common
             string salt = "SALT_PLACEHOLDER";
             string decryptMethod = cce.GetSetting("pepper");
 
-            Type objType = Type.GetTypeFromProgID(AbacusComDLL);
+            Type objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
             string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -120,7 +120,7 @@ namespace LorraTia.Common
             string salt = ""; // New Unencrypt Call
             string decryptMethod = cce.GetSetting("pepper");
 
-            Type objType = Type.GetTypeFromProgID(AbacusComDLL);
+            Type objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
             string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -154,7 +154,7 @@ namespace LorraTia.Common
 
             string encryptMethod = cce.GetSetting("seasalt");
 
-            Type objType = Type.GetTypeFromProgID(AbacusComDLL);
+            Type objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
             string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -176,7 +176,7 @@ namespace LorraTia.Common
 
             string encryptMethod = cce.GetSetting("seasalt");
 
-            Type objType = Type.GetTypeFromProgID(AbacusComDLL);
+            Type objType = GetAbacusComType();
             object ss = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
             string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
@@ -229,6 +229,16 @@ namespace LorraTia.Common
         }
 
         const string AbacusComDLL = "AbacusCOM.AbacusCOM.1";
+
+        // COM does not exist here: when the ProgID is not registered, the managed stand-in
+        // (stubs/AbacusCOM) takes the COM object's place.
+        private static Type GetAbacusComType()
+        {
+            Type comType = null;
+            try { comType = Type.GetTypeFromProgID(AbacusComDLL); }
+            catch (NotImplementedException) { } // Mono: no COM activation at all
+            return comType ?? Type.GetType("AbacusCOM.AbacusCOM, AbacusCOM", true);
+        }
 
 
     }
