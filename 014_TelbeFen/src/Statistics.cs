@@ -2,6 +2,7 @@ using TelbeFen.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -15,12 +16,15 @@ namespace TelbeFen
     [ClassInterface(ClassInterfaceType.None)]
     public class Statistics : IStatistics
     {
+        // The statistics host is a setting (appSettings "StatisticsHost"); the fixed host is its default.
+        private static string StatisticsHost => ConfigurationManager.AppSettings["StatisticsHost"] ?? "https://statistics.example";
+
         public void RDPSession(string companyID, string userID, int numberOfUsers, bool isRDPSession)
         {
             try
             {
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var request = (HttpWebRequest)WebRequest.Create("https://statistics.example/api/RDPSession");
+                var request = (HttpWebRequest)WebRequest.Create(StatisticsHost + "/api/RDPSession");
                 request.Method = HttpMethod.Post.ToString().ToUpper();
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Headers["x-functions-key"] = "<rdp-session-function-key>";
@@ -55,7 +59,7 @@ namespace TelbeFen
             try
             {
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var request = (HttpWebRequest)WebRequest.Create("https://statistics.example/api/SaveUsageStats");
+                var request = (HttpWebRequest)WebRequest.Create(StatisticsHost + "/api/SaveUsageStats");
                 request.Method = HttpMethod.Post.ToString().ToUpper();
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Headers["x-functions-key"] = "<usage-stats-function-key>";
