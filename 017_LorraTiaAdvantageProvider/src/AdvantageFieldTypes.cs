@@ -50,7 +50,32 @@ namespace LorraTia.AdvantageProvider
             /// <summary>
             /// The highest defined code is 28; larger values still cast to this enum without error.
             /// </summary>
-            ADS_NMEMO = 28
+            ADS_NMEMO = 28,
+
+            // The names the migration type map (012) uses for the same codes.
+            bitType = ADS_LOGICAL,
+            numericType = ADS_NUMERIC,
+            dateType = ADS_DATE,
+            stringType = ADS_STRING,
+            memoType = ADS_MEMO,
+            binaryType = ADS_BINARY,
+            varCharType = ADS_VARCHAR,
+            doubleType = ADS_DOUBLE,
+            integerType = ADS_INTEGER,
+            Integer = ADS_INTEGER,
+            shortType = ADS_SHORTINT,
+            time = ADS_TIME,
+            timestampType = ADS_TIMESTAMP,
+            autoIncType = ADS_AUTOINC,
+            AutoInc = ADS_AUTOINC,
+            autoinc = ADS_AUTOINC,
+            curDoubleType = ADS_CURDOUBLE,
+            moneyType = ADS_MONEY,
+            bigIntType = ADS_LONGLONG,
+            ciStringType = ADS_CISTRING,
+            unicodeStringType = ADS_NCHAR,
+            unicodeVarCharType = ADS_NVARCHAR,
+            unicodeMemoType = ADS_NMEMO
         }
         #endregion
     }

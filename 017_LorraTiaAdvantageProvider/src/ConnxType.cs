@@ -8,6 +8,8 @@ namespace LorraTia.AdvantageProvider
     {
         Advantage_DataDictionary = 0,
         Advantage_DataDictionary_Enc = 1,
-        Advantage_FreeTable = 2
+        Advantage_FreeTable = 2,
+        // The name the migration settings (012) use for the free-table connection.
+        AdvantageTablesFreeTable = Advantage_FreeTable
     }
 }
