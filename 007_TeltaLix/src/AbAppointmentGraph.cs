@@ -1,6 +1,6 @@
-using Advantage.Data.Provider;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.CalendarView.Delta;
 using Microsoft.Graph.Users.Item.Calendars.Item.CalendarView;
 using Microsoft.Graph.Users.Item.Contacts.Delta;
@@ -91,8 +91,8 @@ namespace TeltaLix
     /// </summary>
     internal override AbSensitivity Sensitivity
     {
-      get => appointment.Sensitivity ?? 0;
-      set => appointment.Sensitivity = value;
+      get => (AbSensitivity)(appointment.Sensitivity ?? 0);
+      set => appointment.Sensitivity = (Microsoft.Graph.Models.Sensitivity)value;
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ namespace TeltaLix
     /// </summary>
     internal override AbMeetingResponseType MyResponseType
     {
-      get => appointment.ResponseStatus?.Response ?? 0;
+      get => (AbMeetingResponseType)(appointment.ResponseStatus?.Response ?? 0);
     }
 
     internal override string Id => appointment.Id;
@@ -255,8 +255,8 @@ namespace TeltaLix
 
     internal override AbImportance Importance
     {
-      get => appointment.Importance ?? 0;
-      set => appointment.Importance = value;
+      get => (AbImportance)(appointment.Importance ?? 0);
+      set => appointment.Importance = (Microsoft.Graph.Models.Importance)value;
     }
 
     internal override int ReminderMinutesBeforeStart
@@ -273,8 +273,10 @@ namespace TeltaLix
 
     internal override AbLegacyFreeBusyStatus LegacyFreeBusyStatus
     {
-      get => appointment.ShowAs ?? 0;
-      set => appointment.ShowAs = value;
+      // Graph's FreeBusyStatus starts with Unknown, so the two enums are matched by name.
+      get => appointment.ShowAs == null ? 0
+        : System.Enum.TryParse(appointment.ShowAs.ToString(), true, out AbLegacyFreeBusyStatus ab) ? ab : AbLegacyFreeBusyStatus.NoData;
+      set => appointment.ShowAs = System.Enum.TryParse(value.ToString(), true, out Microsoft.Graph.Models.FreeBusyStatus g) ? g : Microsoft.Graph.Models.FreeBusyStatus.Unknown;
     }
 
     /// <summary>

@@ -23,8 +23,8 @@ namespace TeltaLix
 
     internal override AbSensitivity Sensitivity
     {
-      get => contact.Sensitivity;
-      set => contact.Sensitivity = value;
+      get => (AbSensitivity)contact.Sensitivity;
+      set => contact.Sensitivity = (Sensitivity)value;
     }
 
     internal override string Id => contact.Id.UniqueId;
@@ -100,7 +100,7 @@ namespace TeltaLix
 
     internal override bool EmailAddressesContains(AbEmailAddressKey key)
     {
-      return contact.EmailAddresses.Contains(key);
+      return contact.EmailAddresses.Contains((EmailAddressKey)key);
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ namespace TeltaLix
     internal override string EmailAddressesGetProperty(AbEmailAddressKey key, string property)
     {
       EmailAddress ea;
-      if (contact.EmailAddresses.TryGetValue(key, out ea))
+      if (contact.EmailAddresses.TryGetValue((EmailAddressKey)key, out ea))
       {
         switch (property)
         {
@@ -126,7 +126,7 @@ namespace TeltaLix
 
     internal override void EmailAddressesSet(AbEmailAddressKey key, string emailAddr)
     {
-      contact.EmailAddresses[key] = emailAddr;
+      contact.EmailAddresses[(EmailAddressKey)key] = emailAddr;
     }
 
     internal override int CategoriesCount => contact.Categories.Count;
@@ -190,11 +190,11 @@ namespace TeltaLix
     /// </summary>
     internal override string PhysicalAddressesGetProperty(AbPhysicalAddressKey key, string property)
     {
-      if (!contact.PhysicalAddresses.Contains(key))
+      if (!contact.PhysicalAddresses.Contains((PhysicalAddressKey)key))
       {
-        contact.PhysicalAddresses[key] = new PhysicalAddressEntry();
+        contact.PhysicalAddresses[(PhysicalAddressKey)key] = new PhysicalAddressEntry();
       }
-      PhysicalAddressEntry pae = contact.PhysicalAddresses[key];
+      PhysicalAddressEntry pae = contact.PhysicalAddresses[(PhysicalAddressKey)key];
       switch (property)
       {
         case "Street":
@@ -213,11 +213,11 @@ namespace TeltaLix
 
     internal override void PhysicalAddressesSetProperty(AbPhysicalAddressKey key, string property, string newval)
     {
-      if (!contact.PhysicalAddresses.Contains(key))
+      if (!contact.PhysicalAddresses.Contains((PhysicalAddressKey)key))
       {
-        contact.PhysicalAddresses[key] = new PhysicalAddressEntry();
+        contact.PhysicalAddresses[(PhysicalAddressKey)key] = new PhysicalAddressEntry();
       }
-      PhysicalAddressEntry pae = contact.PhysicalAddresses[key];
+      PhysicalAddressEntry pae = contact.PhysicalAddresses[(PhysicalAddressKey)key];
       switch (property)
       {
         case "Street":
@@ -239,17 +239,17 @@ namespace TeltaLix
 
     internal override bool PhoneNumbersContains(AbPhoneNumberKey key)
     {
-      return contact.PhoneNumbers.Contains(key);
+      return contact.PhoneNumbers.Contains((PhoneNumberKey)key);
     }
 
     internal override string PhoneNumbersGetProperty(AbPhoneNumberKey key)
     {
-      return contact.PhoneNumbers[key];
+      return contact.PhoneNumbers[(PhoneNumberKey)key];
     }
 
     internal override void PhoneNumbersSet(AbPhoneNumberKey key, string newval)
     {
-      contact.PhoneNumbers[key] = newval;
+      contact.PhoneNumbers[(PhoneNumberKey)key] = newval;
     }
   }
 }

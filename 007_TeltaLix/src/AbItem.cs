@@ -31,8 +31,8 @@ namespace TeltaLix
         internal Microsoft.Exchange.WebServices.Data.Task task;
 
         public override AbSensitivity Sensitivity {
-            get { return task.Sensitivity; }
-            set { task.Sensitivity = value; }
+            get { return (AbSensitivity)task.Sensitivity; }
+            set { task.Sensitivity = (Sensitivity)value; }
         }
         public override string Id {
             get { return task.Id.UniqueId; }
@@ -62,8 +62,8 @@ namespace TeltaLix
             set { task.Body = String.IsNullOrWhiteSpace(value) ? null! : new MessageBody(Microsoft.Exchange.WebServices.Data.BodyType.Text, value); }
         }
         public override AbImportance Importance {
-            get { return task.Importance; }
-            set { task.Importance = value; }
+            get { return (AbImportance)task.Importance; }
+            set { task.Importance = (Importance)value; }
         }
         public override DateTime LastModifiedTime
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.MailFolders.Item.Messages.Item.Attachments;
-using static Npgsql.Replication.PgOutput.Messages.RelationMessage;
 
 namespace TeltaLix
 {

@@ -1,4 +1,3 @@
-using Harbour.DataClass;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -83,7 +83,7 @@ namespace TeltaLix
       this.ic = ic;
     }
 
-    public override AbChangeType ChangeType => ic.ChangeType;
+    public override AbChangeType ChangeType => (AbChangeType)ic.ChangeType;
 
     /// <summary>
     /// Only contacts, tasks and appointments are wrapped; any other item type, or a change with no

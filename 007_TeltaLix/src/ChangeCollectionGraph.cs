@@ -1,5 +1,4 @@
 using TeltaLix;
-using Advantage.Data.Provider;
 using Microsoft.Graph;
 using Microsoft.Graph.Users.Item.CalendarView.Delta;
 using Microsoft.Graph.Users.Item.Calendars.Item.CalendarView;

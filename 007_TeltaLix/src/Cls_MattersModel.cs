@@ -1,4 +1,3 @@
-using Advantage.Data.Provider;
 using Npgsql;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 
 
-using log4net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;

@@ -34,7 +34,7 @@ namespace TeltaLix
 
         protected int ServerType;
         public bool bOAuth2;
-        protected object OAuth2;
+        protected dynamic OAuth2;
         protected OAuth2TokenInfo oOAuth2;
 
         public TimeZoneInfo timeZoneInfo = null;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
+using static TeltaLix.ExchangeClient;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
@@ -1061,6 +1062,42 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         }
 
 
+        internal override AbTask FindTasksByExID(string id)
+        {
+            if (string.IsNullOrEmpty(id))
+                return null;
+            ExchangeService svc = GetExchService();
+            Task task = null;
+            for (int i = MaxRetries; i > 0; --i)
+            {
+                try
+                {
+                    RenewIfTokenExpired();
+
+                    task = Task.Bind(svc, new ItemId(id), GetTaskPropertySet());
+                }
+                catch (Exception x)
+                {
+                    if (IsTokenExpiredException(x, false))
+                        continue;
+                    if (IsDoNotRetryException(x))
+                    {
+                        break;
+                    }
+                    HandleServerBusyException(x);
+                    System.Threading.Thread.Sleep(1000);
+                    if (nThrottleCount >= nThrottleThreshold)
+                    {
+                        LogLine($"Exceeded throttle threshold - Service will restart.");
+                        break;
+                    }
+                    continue;
+                }
+                break;
+            }
+            return task == null ? null : new AbTaskEWS(task);
+        }
+
         private Item ItemSaveOrUpdate(Item item
                 , ConflictResolutionMode mode, bool IsNew, bool ReloadProperties, out bool PropertyError)
         {
@@ -1163,7 +1200,7 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         internal override AbTask TaskSaveOrUpdate(AbTask t
             , AbConflictResolutionMode mode, bool IsNew, bool ReloadProperties, out bool PropertyError)
         {
-            return new AbTaskEWS((Task) ItemSaveOrUpdate(((AbTaskEWS) t).task, mode, IsNew, ReloadProperties,
+            return new AbTaskEWS((Task) ItemSaveOrUpdate(((AbTaskEWS) t).task, (ConflictResolutionMode)mode, IsNew, ReloadProperties,
                 out PropertyError));
         }
         internal override AbContact ContactSaveOrUpdate(AbContact c
@@ -1184,14 +1221,14 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
                     }
                 }
             }
-            return new AbContactEWS((Contact) ItemSaveOrUpdate(((AbContactEWS) c).contact, mode, IsNew,
+            return new AbContactEWS((Contact) ItemSaveOrUpdate(((AbContactEWS) c).contact, (ConflictResolutionMode)mode, IsNew,
                 ReloadProperties, out PropertyError));
         }
         internal override AbAppointment AppointmentSaveOrUpdate(AbAppointment a
             , AbConflictResolutionMode mode, bool IsNew, bool ReloadProperties, 
             out bool PropertyError)
         {
-            return new AbAppointmentEWS((Appointment) ItemSaveOrUpdate(((AbAppointmentEWS) a).appointment, mode, IsNew,
+            return new AbAppointmentEWS((Appointment) ItemSaveOrUpdate(((AbAppointmentEWS) a).appointment, (ConflictResolutionMode)mode, IsNew,
                 ReloadProperties,out PropertyError));
         }
         private Item ItemLoadExtendedProperties(Item item)

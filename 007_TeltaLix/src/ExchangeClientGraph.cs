@@ -1,5 +1,6 @@
 using Microsoft.Graph;
 using Newtonsoft.Json;
+using static TeltaLix.ExchangeClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -499,7 +500,7 @@ namespace TeltaLix
                   (from c in changes.Value
                   let extendedChangeType = c.AdditionalData.TryGetValue("@removed", out var v) ? "deleted" : ""
                   let found = FindContactsById(c.Id)
-                  select new AbItemChangeGraph(string.IsNullOrEmpty(extendedChangeType) ? AbChangeType.Changed : AbChangeType.Deleted, found)).ToList());
+                  select new AbItemChangeGraph(string.IsNullOrEmpty(extendedChangeType) ? AbChangeType.Update : AbChangeType.Delete, found)).ToList());
 
             return abc;
         }
@@ -563,7 +564,7 @@ namespace TeltaLix
                     let extendedChangeType = c.AdditionalData.TryGetValue("@removed", out var v) ? "deleted" : ""
                     let found = FindAppointmentsById(c.Id)
                     let changeType = (found != null && found.Id == c.Id && extendedChangeType == "deleted") ? "" : extendedChangeType
-                    select new AbItemChangeGraph(string.IsNullOrEmpty(changeType) ? AbChangeType.Changed : AbChangeType.Deleted, found)).ToList());
+                    select new AbItemChangeGraph(string.IsNullOrEmpty(changeType) ? AbChangeType.Update : AbChangeType.Delete, found)).ToList());
             return abc;
         }
 
@@ -636,7 +637,7 @@ namespace TeltaLix
                     (from c in changes.Value
                     let extendedChangeType = c.AdditionalData.TryGetValue("@removed", out var v) ? "deleted" : ""
                     let found = FindTasksByExID(c.Id)
-                    select new AbItemChangeGraph(string.IsNullOrEmpty(extendedChangeType) ? AbChangeType.Changed : AbChangeType.Deleted, found)).ToList());
+                    select new AbItemChangeGraph(string.IsNullOrEmpty(extendedChangeType) ? AbChangeType.Update : AbChangeType.Delete, found)).ToList());
             return abc;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using AbacusADS;
 using Npgsql;
 using Postgres.Data.Provider;
 using System.Runtime.InteropServices;

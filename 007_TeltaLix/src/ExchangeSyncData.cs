@@ -78,6 +78,8 @@ namespace TeltaLix
 
 		public int nServerType;
 
+		public int nPrivateEmailLimit;
+
 		public string cFaxPhone;
 
 		public string cHomePhone;

@@ -1,13 +1,3 @@
-using Abacus.Entities;
-using Abacus.File;
-using Abacus.License;
-using Abacus.SQL;
-using Abacus.SQL.Common;
-using Advantage.Data.Provider;
-using AppModules;
-using AppModules.Exchange;
-using AppModules.Log;
-using log4net;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
@@ -21,28 +11,16 @@ using System.Linq;
 using System.Net.Mime;
 using System.Text;
 using System.Text.RegularExpressions;
-using static AppModules.AbacusExchangeSync;
-using static AppModules.AbUser;
-using ExchangeDelegate = Microsoft.Exchange.WebServices.Data.Delegate;
-using AppModules.EXEmail;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using static Harbour.RTL.HBCrypt;
+using static LorraTia.Common.HBCrypt;
 using Newtonsoft.Json;
 using System.Collections;
-using EWS.EWSAbacusProperty;
 
 namespace TeltaLix
 {
-    public class ExchangeSyncUser
+    public partial class ExchangeSyncUser
     {
-        public PostgresDML postgresDML;
-        public Action<string> log;
-        private CustomLogger logger;
-        public string LogName;
-        private EthicalWallConfig ews;
-        private LawEws lawews;
-        private AbacusPM pm;
 
         /// <summary>
         /// Returns who, what, name, matter, note and the bill flag as strings in slots 0 to 5, and

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 
-using Advantage.Data.Provider;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using NpgsqlTypes;

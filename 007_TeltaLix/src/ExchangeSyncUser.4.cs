@@ -1,11 +1,9 @@
-using AbSyncCommon;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
 using static TeltaLix.TeltaLixAds;
-using static TeltaLix.TeltaLixEventHandling;
 
 namespace TeltaLix
 {

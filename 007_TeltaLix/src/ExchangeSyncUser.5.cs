@@ -1,6 +1,4 @@
 using TeltaLix;
-using Abacus.PostgreSQL;
-using Elmo;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -11,7 +9,6 @@ using System.Reflection.Emit;
 using System.Security.Principal;
 using System.Xml.Serialization;
 using Topshelf.Logging;
-using static TeltaLix.SyviVikEntry;
 using static TeltaLix.ExchangeSyncUser;
 using static System.Net.Mime.MediaTypeNames;
 
@@ -24,11 +21,6 @@ namespace TeltaLix
         /// address lines. A value of -1 means no field was chosen. ContactChanged turns each
         /// position back into a column name.
         /// </summary>
-        private struct LineFields
-        {
-            public int COMPANY_POS, ADDRLINE1_POS, ADDRLINE2_POS, ADDRLINE3_POS;
-        }
-
         /// <summary>
         /// Returns true as soon as one field differs from the mail server's copy, so the checks
         /// stop at the first change found. Each test assigns Changed inside its condition and
@@ -160,7 +152,7 @@ namespace TeltaLix
                 }
                 // Underscores are removed from the attribute and key names before lookup. For
                 // example, "Email_Work" is looked up as "EmailWork".
-                return (((int)SVFields[AttribStr.Replace("_", "")] > -1) && ContactItem.EmailAddresses[EMailKey].AddressString.Trim() != (names_rdr==null?lawname.GetType().GetProperty(AttribStr, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase).GetValue(lawname).ToString().Trim():names_rdr.FieldGet<string>(AttribStr).Trim()) && (ix == 0 || ((!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE"))));
+                return (((int)SVFields[AttribStr.Replace("_", "")] > -1) && ContactItem.EmailAddresses[EMailKey].Address.Trim() != (names_rdr==null?lawname.GetType().GetProperty(AttribStr, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase).GetValue(lawname).ToString().Trim():names_rdr.FieldGet<string>(AttribStr).Trim()) && (ix == 0 || ((!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE"))));
             }
         }
 

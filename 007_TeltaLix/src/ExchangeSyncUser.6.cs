@@ -1,4 +1,3 @@
-using ADS;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using Microsoft.Kiota.Abstractions;

@@ -1,7 +1,3 @@
-using SyviVik;
-using AbUtils;
-using Advantage.Data.Provider;
-using log4net;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using Microsoft.Graph.Drives.Item.Items.Item.Workbook.Functions.Round;
@@ -16,7 +12,6 @@ using System.Net.NetworkInformation;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Task = System.Threading.Tasks.Task;
-using TDS = System.Threading.Tasks.Task<Microsoft.Graph.Models.DeltaGetResponse>;
 using TT = System.Threading.Tasks.Task;
 
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
-using Utilities;
 using Newtonsoft.Json;
 
 
@@ -205,7 +204,7 @@ namespace TeltaLix
                     var cToken = "";
                     try
                     {
-                        cToken = Harbour.RTL.HBCrypt.HB_DecryptBase64(cfg.cExchPasswc, "Exchange");   //passcode
+                        cToken = LorraTia.Common.HBCrypt.HB_DecryptBase64(cfg.cExchPasswc, "Exchange");   //passcode
                     }
                     catch (Exception) { }
 
@@ -215,7 +214,7 @@ namespace TeltaLix
                     try {
                         if (!String.IsNullOrWhiteSpace(cfg.cExchTokens))
                         {
-                            oToken = Harbour.RTL.HBCrypt.HB_DecryptBase64(cfg.cExchTokens, "Exchange");   //passcode
+                            oToken = LorraTia.Common.HBCrypt.HB_DecryptBase64(cfg.cExchTokens, "Exchange");   //passcode
                             oauth = JsonConvert.DeserializeObject(oToken);
                             oauth2 = JsonConvert.DeserializeObject<OAuth2TokenInfo>(oToken);
                         }
@@ -245,7 +244,7 @@ namespace TeltaLix
                         string newToken = JsonConvert.SerializeObject(newOAuth2);
                         // An empty serialization is only logged; it is still encrypted and saved.
                         if (String.IsNullOrWhiteSpace(newToken)) LogLine("Token renewal for " + pm.mOperator + " failed.");
-                        newToken = Harbour.RTL.HBCrypt.HB_CryptBase64(newToken, "Exchange");
+                        newToken = LorraTia.Common.HBCrypt.HB_CryptBase64(newToken, "Exchange");
                         UpdatePersistJson("cExchTokens", newToken, lawpersist_SYNCEXCH365.Json, lawpersist_SYNCEXCH365.Pk, postgresDML);
                     };
                     exEW.logLine = l => LogLine(l);

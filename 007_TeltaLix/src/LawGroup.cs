@@ -1,4 +1,3 @@
-using Advantage.Data.Provider;
 using Npgsql;
 using System;
 using Microsoft.SqlServer.Server;

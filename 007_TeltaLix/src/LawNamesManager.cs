@@ -1,4 +1,3 @@
-using Advantage.Data.Provider;
 using Npgsql;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 
 using System.Security.Cryptography;
-using log4net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Reflection;

@@ -8,7 +8,6 @@ using Microsoft.Kiota.Authentication.Azure;
 using Microsoft.Kiota.Http.HttpClientLibrary;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
-using AbacusADS;
 using Npgsql;
 using Microsoft.Graph.Models.ODataErrors;
 using Microsoft.Graph.Models;

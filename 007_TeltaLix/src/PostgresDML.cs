@@ -159,7 +159,7 @@ namespace TeltaLix
             connectionInfo = _connectionInfo;
         }
 
-        public List<T> Query<T>(string sqlString, Parameters parameters) where T : new()
+        public List<T> Query<T>(string sqlString, Parameters parameters = null) where T : new()
         {
             string s = "";
             List<T> data = new List<T>();

@@ -338,6 +338,11 @@ namespace TeltaLix
 
             return lRetValue;
         }
+        /// <summary>True when the field holds something other than blanks.</summary>
+        public bool FieldIsNBlank(string fieldName)
+        {
+            return !string.IsNullOrWhiteSpace(FieldGet<string>(fieldName));
+        }
         public T FieldGet<T>(int fieldpos)
         {
             T lRetValue;

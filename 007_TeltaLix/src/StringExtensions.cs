@@ -22,7 +22,7 @@ namespace TeltaLix
 
             int cp = 1252; //Used in HB_Decrypt
             string st1 = salt.RemoveBlankSpaces();
-            string st2 = Harbour.RTL.HBCrypt.HB_Decrypt(prefix, st1, cp);
+            string st2 = LorraTia.Common.HBCrypt.HB_Decrypt(prefix, st1, cp);
             string pwdrc = st2.Trim() + cut.Trim().ToUpper();
             string st3 = pwdrc.Scrambler();
 

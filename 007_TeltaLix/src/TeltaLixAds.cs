@@ -10,7 +10,6 @@ using Npgsql;
 using Postgres.Data.Provider;
 
 using Newtonsoft.Json;
-using MSGraph;
 using Newtonsoft.Json.Linq;
 
 namespace TeltaLix

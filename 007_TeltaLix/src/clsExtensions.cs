@@ -1,4 +1,3 @@
-using Advantage.Data.Provider;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Microsoft.Exchange.WebServices.Data;
 using System.Data.Odbc;
 using Topshelf;
-using log4net;
 using TeltaLix;
 
 namespace TeltaLix
@@ -77,7 +75,7 @@ namespace TeltaLix
         /// Assigns the EWS enum directly, which relies on AbMeetingResponseType being compatible
         /// with it; the same applies to the other Ab enums below.
         /// </summary>
-        internal override AbMeetingResponseType MyResponseType { get => appointment.MyResponseType;  }
+        internal override AbMeetingResponseType MyResponseType { get => (AbMeetingResponseType)appointment.MyResponseType;  }
         /// <summary>
         /// The EWS UniqueId can be long and does not stay fixed if the item is moved.
         /// </summary>
@@ -96,11 +94,11 @@ namespace TeltaLix
         /// body, and any other value is stored as plain text.
         /// </summary>
         internal override string Body { get => appointment.Body.Text ?? string.Empty; set => appointment.Body = string.IsNullOrWhiteSpace(value) ? null : new MessageBody(BodyType.Text, value); }
-        internal override AbImportance Importance { get => appointment.Importance; set => appointment.Importance = value; }
+        internal override AbImportance Importance { get => (AbImportance)appointment.Importance; set => appointment.Importance = (Importance)value; }
 
         internal override int ReminderMinutesBeforeStart { get => appointment.ReminderMinutesBeforeStart; set => appointment.ReminderMinutesBeforeStart = value; }
         internal override bool IsReminderSet { get => appointment.IsReminderSet; set => appointment.IsReminderSet = value; }
-        internal override AbLegacyFreeBusyStatus LegacyFreeBusyStatus { get => appointment.LegacyFreeBusyStatus; set => appointment.LegacyFreeBusyStatus = value; }
+        internal override AbLegacyFreeBusyStatus LegacyFreeBusyStatus { get => (AbLegacyFreeBusyStatus)appointment.LegacyFreeBusyStatus; set => appointment.LegacyFreeBusyStatus = (LegacyFreeBusyStatus)value; }
         internal override TimeSpan Duration { get => appointment.Duration; }
         internal override string ICalUid { get => appointment.ICalUid; }
         internal override DateTime LastModifiedTime { get => appointment.LastModifiedTime; }

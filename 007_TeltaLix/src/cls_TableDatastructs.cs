@@ -1,4 +1,3 @@
-using Advantage.Data.Provider;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +5,6 @@ using System.Net.NetworkInformation;
 using Newtonsoft.Json.Linq;
 using System.Data.Odbc;
 using Topshelf;
-using log4net;
 using System.Data;
 using Npgsql;
 using TeltaLix;
@@ -119,14 +117,14 @@ public static class LawSysIniManager
     /// used when it is null. For a non-string T the text goes through Convert.ToInt32, so "15"
     /// returns 15 and non-numeric text throws. The result is boxed as object.
     /// </summary>
-    public static object GetSysIniValue<T>(List<LawSysIni> lawsysinilist, string section, string key, T defaultValue = default)
+    public static T GetSysIniValue<T>(List<LawSysIni> lawsysinilist, string section, string key, T defaultValue = default)
     {
         var retVal = (lawsysinilist.Where(x => x.Section.ToUpper().Trim() == section.ToUpper().Trim() && x.Key.ToUpper().Trim() == key.ToUpper().Trim()).Select(x => x.Value ?? x.Data).FirstOrDefault());
         if (retVal == null)
             return defaultValue;
         else if (typeof(T) != typeof(string))
-            return Convert.ToInt32(retVal);
+            return (T)(object)Convert.ToInt32(retVal);
         else
-            return retVal;
+            return (T)(object)retVal;
     }
 }

@@ -1,0 +1,35 @@
+// Stand-in for the Exchange Web Services managed API: enumerations the sync service uses.
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013, Exchange2013_SP1 }
+    public enum WellKnownFolderName { Calendar, Contacts, Tasks }
+    public enum BasePropertySet { IdOnly, FirstClassProperties }
+    public enum BodyType { HTML, Text }
+    public enum MapiPropertyType { Binary, String, SystemTime, Integer }
+    public enum DefaultExtendedPropertySet { Meeting, Appointment, Common, PublicStrings, Address, InternetHeaders, CalendarAssistant, UnifiedMessaging, Task }
+    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
+    public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
+    public enum SendInvitationsMode { SendToNone, SendOnlyToAll, SendToAllAndSaveCopy }
+    public enum SendInvitationsOrCancellationsMode { SendToNone, SendOnlyToAll, SendOnlyToChanged, SendToAllAndSaveCopy, SendToChangedAndSaveCopy }
+    public enum SyncFolderItemsScope { NormalItems, NormalAndAssociatedItems }
+    public enum ChangeType { Create, Update, Delete, ReadFlagChange }
+    public enum ContainmentMode { FullString, Prefixed, Substring, PrefixOnWords, ExactPhrase }
+    public enum ComparisonMode { Exact, IgnoreCase, IgnoreNonSpacingCharacters, IgnoreCaseAndNonSpacingCharacters }
+    public enum LogicalOperator { And, Or }
+    public enum EmailAddressKey { EmailAddress1, EmailAddress2, EmailAddress3 }
+    public enum PhysicalAddressKey { Business, Home, Other }
+    public enum Importance { Low, Normal, High }
+    public enum Sensitivity { Normal, Personal, Private, Confidential }
+    public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF, WorkingElsewhere, NoData }
+    public enum MeetingResponseType { Unknown, Organizer, Tentative, Accept, Decline, NoResponseReceived }
+    public enum PhoneNumberKey
+    {
+        AssistantPhone, BusinessFax, BusinessPhone, BusinessPhone2, Callback, CarPhone, CompanyMainPhone, HomeFax, HomePhone,
+        HomePhone2, Isdn, MobilePhone, OtherFax, OtherTelephone, Pager, PrimaryPhone, RadioPhone, Telex, TtyTddPhone
+    }
+    public enum ServiceError
+    {
+        NoError, ErrorAccessDenied, ErrorAccountDisabled, ErrorInvalidPropertyRequest, ErrorInvalidSyncStateData,
+        ErrorItemNotFound, ErrorNonExistentMailbox, ErrorPropertyValidationFailure, ErrorServerBusy, ErrorInvalidIdMalformed
+    }
+}
