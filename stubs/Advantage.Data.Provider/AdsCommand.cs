@@ -28,7 +28,7 @@ namespace Advantage.Data.Provider
 
         public AdsDataReader ExecuteReader()
         {
-            return new AdsDataReader(Prepare().ExecuteReader());
+            return new AdsDataReader(Prepare().ExecuteReader(), Connection.Sqlite);
         }
 
         public int ExecuteNonQuery()

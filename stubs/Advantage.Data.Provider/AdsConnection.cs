@@ -30,7 +30,7 @@ namespace Advantage.Data.Provider
                 throw new InvalidOperationException("The connection is already open.");
 
             DatabaseFile = GetDatabaseFile(ConnectionString);
-            Sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DatabaseFile }.ToString());
+            Sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DatabaseFile, Pooling = false }.ToString());
             Sqlite.Open();
             Sqlite.CreateFunction("now", () => DateTime.Now);
             Sqlite.CreateFunction("right", (string s, int n) => s == null ? null : s.Length <= n ? s : s.Substring(s.Length - n));

@@ -14,12 +14,27 @@ namespace Advantage.Data.Provider
         private readonly SqliteDataReader reader;
         private readonly AdsType[] types;
 
-        internal AdsDataReader(SqliteDataReader reader)
+        internal AdsDataReader(SqliteDataReader reader, SqliteConnection connection)
         {
             this.reader = reader;
             types = new AdsType[reader.FieldCount];
+            DataTable schema = types.Length > 0 ? reader.GetSchemaTable() : null;
             for (int i = 0; i < types.Length; i++)
-                types[i] = AdsType.FromDeclared(reader.GetDataTypeName(i), false);
+            {
+                // The reader drops the "(length)" of a declared type: take it from the table's own columns.
+                string declared = reader.GetDataTypeName(i);
+                DataRow column = schema.Rows[i];
+                if (column["BaseTableName"] is string table && column["BaseColumnName"] is string name)
+                    using (SqliteCommand cmd = connection.CreateCommand())
+                    {
+                        cmd.CommandText = "SELECT type FROM pragma_table_info($t, $s) WHERE name = $c";
+                        cmd.Parameters.AddWithValue("$t", table);
+                        cmd.Parameters.AddWithValue("$s", column["BaseCatalogName"] as string ?? "main");
+                        cmd.Parameters.AddWithValue("$c", name);
+                        declared = cmd.ExecuteScalar() as string ?? declared;
+                    }
+                types[i] = AdsType.FromDeclared(declared, false);
+            }
         }
 
         public override object GetValue(int ordinal)
@@ -109,8 +124,10 @@ namespace Advantage.Data.Provider
             schema.Columns.Add(SchemaTableColumn.ColumnSize, typeof(int));
             schema.Columns.Add(SchemaTableColumn.DataType, typeof(Type));
             schema.Columns.Add(SchemaTableColumn.AllowDBNull, typeof(bool));
+            schema.Columns.Add(SchemaTableColumn.IsKey, typeof(bool));
+            schema.Columns.Add(SchemaTableColumn.IsUnique, typeof(bool));
             for (int i = 0; i < FieldCount; i++)
-                schema.Rows.Add(GetName(i), i, types[i].Length, GetFieldType(i), true);
+                schema.Rows.Add(GetName(i), i, types[i].Length, GetFieldType(i), true, false, false);
             return schema;
         }
 

@@ -12,7 +12,7 @@ namespace TelbeFen.Common
 
         public string StrToHex(string str)
         {
-            return BitConverter.ToString(Encoding.Default.GetBytes(str)).Replace("-", "");
+            return BitConverter.ToString(Encoding.GetEncoding("Windows-1252").GetBytes(str)).Replace("-", "");
         }
 
         public string HexToStr(string hexStr)
