@@ -128,12 +128,12 @@ namespace LorveLia
                 Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler d = new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnAttach_Click);
                 if ((this._btnAttach != null))
                 {
-                    new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Tools.Ribbon.RibbonButton), "Click").RemoveEventHandler(this._btnAttach, d);
+                    this._btnAttach.Click -= d; // the button is a managed object: its event directly (Mono has no ComAwareEventInfo)
                 }
                 this._btnAttach = value;
                 if ((this._btnAttach != null))
                 {
-                    new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Tools.Ribbon.RibbonButton), "Click").AddEventHandler(this._btnAttach, d);
+                    this._btnAttach.Click += d; // the button is a managed object: its event directly (Mono has no ComAwareEventInfo)
                 }
             }
         }
@@ -150,12 +150,12 @@ namespace LorveLia
                 Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler d = new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnLink_Click);
                 if ((this._btnLink != null))
                 {
-                    new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Tools.Ribbon.RibbonButton), "Click").RemoveEventHandler(this._btnLink, d);
+                    this._btnLink.Click -= d; // the button is a managed object: its event directly (Mono has no ComAwareEventInfo)
                 }
                 this._btnLink = value;
                 if ((this._btnLink != null))
                 {
-                    new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Tools.Ribbon.RibbonButton), "Click").AddEventHandler(this._btnLink, d);
+                    this._btnLink.Click += d; // the button is a managed object: its event directly (Mono has no ComAwareEventInfo)
                 }
             }
         }

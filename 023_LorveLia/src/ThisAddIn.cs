@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
@@ -365,12 +366,13 @@ namespace LorveLia
             string cLawSysInstallFolder;
             // CodeBase is a file URI, so it goes through Uri.LocalPath to get a plain folder path
             // for AbacusMO.exe.
-            cPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
             cUtilPath = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            var oSystemURI = new Uri(cPath);
-            cPath = oSystemURI.LocalPath;
+            // The URI is read whole before its folder is taken: the folder part of "file:///x/y"
+            // alone is no URI off Windows.
+            var oSystemURI = new Uri(cUtilPath);
+            cPath = System.IO.Path.GetDirectoryName(oSystemURI.LocalPath);
             AbacusMO.StartInfo.UseShellExecute = false;
-            AbacusMO.StartInfo.FileName = cPath + @"\AbacusMO.exe";
+            AbacusMO.StartInfo.FileName = System.IO.Path.Combine(cPath, "AbacusMO.exe");
             OLInspectors = Application.Inspectors;
             OlInspector = Application.ActiveInspector();
             var oSession = Application.Session;
@@ -380,7 +382,8 @@ namespace LorveLia
             global::System.Diagnostics.Trace.WriteLine(AbacusMO.StartInfo.FileName);
 
             // Get the version from our version file
-            string cVersionInfoPath = "C:\\ProgramData\\Abacus\\Abacus Outlook Addin\\VersionInfo.txt";
+            // The common application-data folder: C:\ProgramData on Windows.
+            string cVersionInfoPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Abacus", "Abacus Outlook Addin", "VersionInfo.txt");
             // StreamReader throws if the version file is missing. An empty file gives null from
             // ReadLine and is shown as "Unknown".
             var srVersionInfo = new StreamReader(cVersionInfoPath);
@@ -517,9 +520,9 @@ namespace LorveLia
             // primary SMTP address. Other types use SenderEmailAddress as it is.
             if (Operators.CompareString(Strings.UCase(item.SenderEmailType), "EX", false) == 0 | item.SenderEmailType == null)
             {
-                oOLItem = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("AbacusRedemption.AbSafeMailItem", ""));
-                NewLateBinding.LateSet(oOLItem, null, "item", new object[] { item }, null, null);
-                olkRecipient = olkNameSpace.CreateRecipient(Conversions.ToString(NewLateBinding.LateGet(oOLItem, null, "SenderEmailAddress", new object[] { }, null, null, null)));
+                // The safe-mail COM wrapper that read the sender's address does not exist here: the
+                // item's own address is read.
+                olkRecipient = olkNameSpace.CreateRecipient(item.SenderEmailAddress);
                 oExUser = olkRecipient.AddressEntry.GetExchangeUser();
                 cSmtpAddress = oExUser.PrimarySmtpAddress;
             }
@@ -667,7 +670,7 @@ namespace LorveLia
         /// given, and blocks until a result is known. When Item is null only the action word is
         /// passed.
         /// </summary>
-        public void CallAbacusMO(string cAction, Microsoft.Office.Interop.Outlook.MailItem Item = null, [Optional, DefaultParameterValue(false)] ref bool Cancel)
+        public void CallAbacusMO(string cAction, [Optional, DefaultParameterValue(null)] Microsoft.Office.Interop.Outlook.MailItem Item, [Optional, DefaultParameterValue(false)] ref bool Cancel)
         {
             string cEntryID, cSendingUser;
             string sRetCode = "";
@@ -891,23 +894,12 @@ namespace LorveLia
         }
 
         /// <summary>
-        /// FolderExists is called late-bound through a Scripting.FileSystemObject COM object.
+        /// FolderExists asked the Scripting.FileSystemObject COM object, which does not exist
+        /// here; Directory.Exists answers the same question.
         /// </summary>
         private bool FolderExists(string sFullPath)
         {
-            bool FolderExists;
-            object FSO;
-            object oResult;
-            FSO = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Scripting.FileSystemObject", ""));
-            var arguments = new object[] { sFullPath };
-            var argumentNames = Conversions.ToStringArray(null);
-            var argumentTypes = Conversions.ToTypeArray(null);
-            var argumentCopyBack = new bool[] { true };
-            oResult = NewLateBinding.LateGet(FSO, null, "FolderExists", arguments, argumentNames, argumentTypes, argumentCopyBack);
-            if (argumentCopyBack[0])
-                sFullPath = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(arguments[0]), typeof(string));
-            FolderExists = Conversions.ToBoolean(oResult);
-            return FolderExists;
+            return Directory.Exists(sFullPath);
         }
 
         public void FormatZalsaLixMessages()
