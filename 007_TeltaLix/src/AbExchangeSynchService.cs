@@ -63,10 +63,10 @@ namespace TeltaLix
             try
             {
 #if DEBUG
-                BaseLogPath = @"c:\abacuslog\ExchangeSynch\logs";
+                BaseLogPath = Properties.Settings.Default.BaseLogPath;
                 LogName = "ExchangeSynch";
 #else
-                BaseLogPath = @"c:\abacuslog\ExchangeSynch\logs";
+                BaseLogPath = Properties.Settings.Default.BaseLogPath;
                 LogName = "ExchangeSynch";
 #endif
                 logger = new CustomLogger(LogName, BaseLogPath);
@@ -74,6 +74,10 @@ namespace TeltaLix
 
                 while(!token.IsCancellationRequested)
                 {
+                  // One failed pass (a missing registry key, an unreachable database) is logged and
+                  // the next minute tries again; only a stop ends the loop.
+                  try
+                  {
                     Task.Delay(60000, token).Wait();
                     LogLine(DateTime.Now.ToString("s") + " Running...");
 
@@ -91,6 +95,11 @@ namespace TeltaLix
                     exSyncScheduler.ReadConfig();
                     exSyncScheduler.Run(token);
                     LogLine(DateTime.Now.ToString("s") + " Run finished.");
+                  }
+                  catch (Exception ex) when (!token.IsCancellationRequested)
+                  {
+                    LogLine(DateTime.Now.ToString("s") + " Run failed: " + ex.Message);
+                  }
                 }
             }
             catch (TaskCanceledException)

@@ -37,7 +37,7 @@ namespace TeltaLix
             this.pass = "";
             this.ServerType = serverType;
             this.OAuth2 = OAuth2;
-            this.url = (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
+            this.url = !string.IsNullOrEmpty(Properties.Settings.Default.EwsUrl) ? Properties.Settings.Default.EwsUrl : (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
         }
         public ExchangeClientEWS(string user, OAuth2TokenInfo oOAuth2, int serverType = (int)ExchangeServerType.Exchange365)
         {
@@ -46,7 +46,7 @@ namespace TeltaLix
             this.ServerType = serverType;
             this.oOAuth2 = oOAuth2;
             this.OAuth2 = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(oOAuth2));
-            this.url = (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
+            this.url = !string.IsNullOrEmpty(Properties.Settings.Default.EwsUrl) ? Properties.Settings.Default.EwsUrl : (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
         }
 
         public ExchangeClientEWS(string user, string pwd, int serverType = (int)ExchangeServerType.ExchangeOnline, string exchServer = "")
@@ -55,7 +55,7 @@ namespace TeltaLix
             this.pass = pwd;
             this.ServerType = serverType;
             this.ExchServer = exchServer;
-            this.url = (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
+            this.url = !string.IsNullOrEmpty(Properties.Settings.Default.EwsUrl) ? Properties.Settings.Default.EwsUrl : (isGCC ? "https://outlook.office365.us/EWS/Exchange.asmx" : "https://outlook.office365.com/EWS/Exchange.asmx");
         }
         private ExchangeService GetExchService()
         {
@@ -245,7 +245,7 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         }
         private async Task<bool> IsOAuth2TokenExpiredAsync()
         {
-            string url = isGCC ? "https://graph.microsoft.com/v1.0/me" : "https://graph.microsoft.com/v1.0/me";
+            string url = isGCC ? "https://graph.microsoft.com/v1.0/me" : Properties.Settings.Default.GraphBaseUrl + "/me";
             bool isExpired = false;
             if (ServerType == (int)ExchangeServerType.Exchange365)
             {
@@ -268,7 +268,7 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         }
         private async Task<bool> RenewOAuth2TokenAsync()
         {
-            string url = isGCC ? "https://login.microsoftonline.com/common/oauth2/v2.0/token" : "https://login.microsoftonline.com/common/oauth2/v2.0/token";
+            string url = isGCC ? "https://login.microsoftonline.com/common/oauth2/v2.0/token" : Properties.Settings.Default.LoginUrl;
 
             bool isRenewed = false;
             var dict = new Dictionary<string, string>

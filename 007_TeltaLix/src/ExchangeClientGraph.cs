@@ -56,10 +56,12 @@ namespace TeltaLix
                     // Configuration done - create a GraphServiceClient using an HttpClient made with the token
                     string accessToken = OAuth2 != null ? OAuth2["access_token"]?.Value : null;
               
-                    var httpClient = Microsoft.Graph.GraphClientFactory.Create();
+                    // The final handler is named because the default one on .NET Framework loads winhttp.dll,
+                    // which is not there under Mono.
+                    var httpClient = Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler());
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-                    Microsoft.Graph.GraphServiceClient gsc = new Microsoft.Graph.GraphServiceClient(httpClient);
+                    Microsoft.Graph.GraphServiceClient gsc = new Microsoft.Graph.GraphServiceClient(httpClient, null, Properties.Settings.Default.GraphBaseUrl);
                     graphServiceClient = gsc;
 
                     try
@@ -88,7 +90,7 @@ namespace TeltaLix
                         
                         var annonymousTokenProvider = new AbTokenProvider() { token = accessToken };
                         var authenticationProvider = new Microsoft.Kiota.Abstractions.Authentication.BaseBearerTokenAuthenticationProvider(annonymousTokenProvider);
-                        graphServiceClient = new Microsoft.Graph.GraphServiceClient(authenticationProvider);
+                        graphServiceClient = new Microsoft.Graph.GraphServiceClient(Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler()), authenticationProvider, Properties.Settings.Default.GraphBaseUrl);
                     }
                 }
                 else
@@ -202,7 +204,7 @@ namespace TeltaLix
 
         private async Task<bool> IsOAuth2TokenExpiredAsync()
         {
-            string url = "https://graph.microsoft.com/v1.0/me";
+            string url = Properties.Settings.Default.GraphBaseUrl + "/me";
 
             bool isExpired = false;
 
@@ -241,7 +243,7 @@ namespace TeltaLix
 
         private async Task<bool> RenewOAuth2TokenAsync()
         {
-            string url = "https://login.microsoftonline.com/common/oauth2/v2.0/token";
+            string url = Properties.Settings.Default.LoginUrl;
 
             bool isRenewed = false;
             var dict = new Dictionary<string, string>();
@@ -452,7 +454,7 @@ namespace TeltaLix
                     RenewIfTokenExpired();
                     client = GetExchService();
                     var CONTACTS_SET = epContactsExtendedPropertySet();
-                    string deltaUrl = "https://graph.microsoft.com/v1.0/me/contacts/delta";
+                    string deltaUrl = Properties.Settings.Default.GraphBaseUrl + "/me/contacts/delta";
 
                     // A stored sync state is a Graph next or delta link behind a three-character
                     // prefix, "NT:" or "DT:". Either one replaces the default URL so the delta
@@ -523,7 +525,7 @@ namespace TeltaLix
                     DateTime timeTo = DateTime.Now.AddDays(90);
                     string start_datetime = Microsoft.Graph.Models.DateTimeTimeZoneExtensions.ToDateTimeTimeZone(timeFrom).DateTime;
                     string end_datetime = Microsoft.Graph.Models.DateTimeTimeZoneExtensions.ToDateTimeTimeZone(timeTo).DateTime;
-                    string deltaUrl = "https://graph.microsoft.com/v1.0/me/calendarView/delta?startdatetime=" + start_datetime + "&enddatetime=" + end_datetime;
+                    string deltaUrl = Properties.Settings.Default.GraphBaseUrl + "/me/calendarView/delta?startdatetime=" + start_datetime + "&enddatetime=" + end_datetime;
 
                     if (cSyncState != null)
                     {

@@ -45,11 +45,10 @@ namespace TeltaLix
             NpgsqlDataReader ADSRec = null;
             AbacusPM pm = new AbacusPM((string l) => LogLine(l));
             string dataDir = pm.PathFromConnStr(connFTStr);
-            // The failure file sits in pmDataDir when one is set, otherwise in the data directory
-            // taken from the connection string. The directory is joined to the file name with no
-            // separator, so it must already end in one.
-            string ESlogfile = (string.IsNullOrWhiteSpace(this.pmDataDir) ?
-                dataDir : this.pmDataDir) + "ExchangeSyncFailed.txt";
+            // The failure file sits in pmDataDir when one is set, otherwise in this customer's log
+            // folder (a PostgreSQL connection string names a host, not a data directory).
+            string ESlogfile = Path.Combine(string.IsNullOrWhiteSpace(this.pmDataDir) ?
+                BaseLogPath.Replace('\\', Path.DirectorySeparatorChar) : this.pmDataDir, "ExchangeSyncFailed.txt");
 
             int totThrottleCount = 0;
             int totalThrottleTime = 0;

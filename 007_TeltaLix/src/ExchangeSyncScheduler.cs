@@ -65,7 +65,7 @@ namespace TeltaLix
                             config.DeserializeConnxData(rawvalue);
                             // The password is rebuilt from the prefix and user name rather than
                             // stored.
-                            config.Password = StringExtensions.pwdConv(config.Prefix, config.Username, "<PASSWORD_KEY>");
+                            config.Password = StringExtensions.pwdConv(config.Prefix, config.Username, Properties.Settings.Default.PasswordKey);
                             string connStr = config.GetConnxStr();
                             string connFTStr = config.GetConnxStr(); // connection string for connfile on customer server
                             // A value that is not a number throws here, and only this customer is

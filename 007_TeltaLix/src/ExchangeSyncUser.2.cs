@@ -364,7 +364,7 @@ namespace TeltaLix
 
             string cConfig = null;
             if (!string.IsNullOrWhiteSpace(lawews.Config))
-                cConfig = HB_DecryptHex(lawews.Config, "<config-decryption-key>");
+                cConfig = HB_DecryptHex(lawews.Config, Properties.Settings.Default.ConfigDecryptionKey);
 
             cOperator = pm.mOperator.PadRight(8);
             cEWExpression = "";

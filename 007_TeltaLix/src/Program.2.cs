@@ -16,7 +16,9 @@ namespace TeltaLix
 
         public static int Main(string[] args)
         {
-            SetNativeDllDirectory();
+            // The native DLL folder is a Windows loader setting; kernel32 is not there elsewhere.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SetNativeDllDirectory();
             var exitCode = HostFactory.Run(x =>
             {
                 x.SetStartTimeout(TimeSpan.FromMinutes(3));

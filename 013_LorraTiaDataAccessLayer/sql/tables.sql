@@ -154,3 +154,174 @@ CREATE TABLE IF NOT EXISTS lawcodes (
     color      integer NOT NULL DEFAULT 0,
     time_stamp character varying(30) NOT NULL DEFAULT ''
 );
+
+-- ---------------------------------------------------------------------------------------------
+-- Mail/calendar sync service (007): the columns and tables it reads and writes.
+-- 007 maps rows onto its models by reflection without conversion, so the counters and numbers it
+-- models as decimal are numeric here (013 reads these as text and parses them, so both fit).
+ALTER TABLE lawsys
+    ALTER COLUMN u_id1 TYPE numeric, ALTER COLUMN u_id2 TYPE numeric, ALTER COLUMN u_id3 TYPE numeric,
+    ALTER COLUMN u_id4 TYPE numeric, ALTER COLUMN u_id7 TYPE numeric, ALTER COLUMN u_id9 TYPE numeric,
+    ADD COLUMN IF NOT EXISTS u_id6      numeric NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS u_id8      numeric NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS recordno   numeric NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS version    character varying(20) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS dateformat character varying(20) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS timezone   character varying(100) NOT NULL DEFAULT '';
+
+ALTER TABLE law1
+    ALTER COLUMN ratelevel TYPE numeric, ALTER COLUMN sendremind TYPE numeric,
+    ADD COLUMN IF NOT EXISTS ph_control  character varying(10) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS emailwork   character varying(100) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS company     character varying(60) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS otherphone1 character varying(25) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS otherphone2 character varying(25) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS worklabel1  character varying(60) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS worklabel2  character varying(60) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS worklabel3  character varying(60) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS worklabel4  character varying(60) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS workcity    character varying(40) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS workzip     character varying(10) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS workstate   character varying(20) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS driverslic  character varying(30) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS agespouse   character varying(30) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS prenup      boolean NOT NULL DEFAULT false,
+    ADD COLUMN IF NOT EXISTS akey0       character varying(30) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS akey1       character varying(30) NOT NULL DEFAULT '',
+    ADD COLUMN IF NOT EXISTS akey2       character varying(30) NOT NULL DEFAULT '';
+
+ALTER TABLE law2
+    ALTER COLUMN remind1 TYPE numeric, ALTER COLUMN remind2 TYPE numeric, ALTER COLUMN parent TYPE numeric,
+    ALTER COLUMN eventno TYPE numeric, ALTER COLUMN rno TYPE numeric, ALTER COLUMN alarmmins TYPE numeric,
+    ALTER COLUMN sndnamerem TYPE numeric, ALTER COLUMN banner TYPE numeric,
+    ADD COLUMN IF NOT EXISTS archivrule character varying(10) NOT NULL DEFAULT '';
+
+ALTER TABLE lawcodes ALTER COLUMN color TYPE numeric;
+
+-- Settings by section and key (SyncExch365/Enabled, SyncExch365/ServerIDs, OLSync/..., ExSync/LogLevel).
+CREATE TABLE IF NOT EXISTS lawsysini (
+    pk      serial PRIMARY KEY,
+    section character varying(40) NOT NULL DEFAULT '',
+    key     character varying(40) NOT NULL DEFAULT '',
+    comment character varying(254) NOT NULL DEFAULT '',
+    value   character varying(254),
+    data    text
+);
+
+-- Users; syncmode 2 = synchronised with a mailbox.
+CREATE TABLE IF NOT EXISTS lawusers (
+    pk        bigserial PRIMARY KEY,
+    operator  character varying(10) NOT NULL DEFAULT '',
+    emailaddr character varying(100) NOT NULL DEFAULT '',
+    syncmode  integer NOT NULL DEFAULT 0
+);
+
+-- Ethical wall settings (config: hex-encrypted JSON).
+CREATE TABLE IF NOT EXISTS lawews (
+    pk      bigserial PRIMARY KEY,
+    mode    smallint,
+    config  text NOT NULL DEFAULT '',
+    enabled boolean
+);
+
+-- Per-user JSON settings and checkpoints (name SyncExch365 / SyncExch365Status).
+CREATE TABLE IF NOT EXISTS lawpersist (
+    pk       bigserial PRIMARY KEY,
+    name     character varying(40) NOT NULL DEFAULT '',
+    operator character varying(10) NOT NULL DEFAULT '',
+    json     text NOT NULL DEFAULT '',
+    note     text NOT NULL DEFAULT ''
+);
+
+-- Field dictionary (phone pictures).
+CREATE TABLE IF NOT EXISTS lawdict (
+    pk         bigserial PRIMARY KEY,
+    dbf_alias  character varying(10) NOT NULL DEFAULT '',
+    field_name character varying(20) NOT NULL DEFAULT '',
+    field_type character varying(1) NOT NULL DEFAULT '',
+    field_len  numeric NOT NULL DEFAULT 0,
+    field_dec  numeric NOT NULL DEFAULT 0,
+    display    character varying(60) NOT NULL DEFAULT '',
+    descript   character varying(254) NOT NULL DEFAULT '',
+    picture    character varying(60) NOT NULL DEFAULT '',
+    valid      character varying(254) NOT NULL DEFAULT '',
+    listbox    character varying(254) NOT NULL DEFAULT '',
+    reader     character varying(60) NOT NULL DEFAULT '',
+    field_num  numeric NOT NULL DEFAULT 0,
+    axs        character varying(254) NOT NULL DEFAULT ''
+);
+
+-- Groups of "who" codes.
+CREATE TABLE IF NOT EXISTS lawgroup (
+    pk       bigserial PRIMARY KEY,
+    u_id     character varying(10) NOT NULL DEFAULT '',
+    who      character varying(10) NOT NULL DEFAULT '',
+    abgroup  character varying(10) NOT NULL DEFAULT '',
+    operator character varying(10) NOT NULL DEFAULT '',
+    entry    timestamp
+);
+
+-- Cross references to outside items (app ES, dbf_alias E: meeting ICalUid tails).
+CREATE TABLE IF NOT EXISTS lawlinks (
+    pk        bigserial PRIMARY KEY,
+    app       character varying(10) NOT NULL DEFAULT '',
+    dbf_alias character varying(10) NOT NULL DEFAULT '',
+    rno       character varying(40) NOT NULL DEFAULT '',
+    id        character varying(40) NOT NULL DEFAULT ''
+);
+
+-- Notes.
+CREATE TABLE IF NOT EXISTS lawnotes (
+    pk         bigserial PRIMARY KEY,
+    u_id       character varying(10) NOT NULL DEFAULT '',
+    abwhen     timestamp,
+    time       character varying(10) NOT NULL DEFAULT '',
+    minutes    numeric NOT NULL DEFAULT 0,
+    id         character varying(20) NOT NULL DEFAULT '',
+    casenum    character varying(20) NOT NULL DEFAULT '',
+    operator   character varying(10) NOT NULL DEFAULT '',
+    type       character varying(10) NOT NULL DEFAULT '',
+    note       text NOT NULL DEFAULT '',
+    billstatus character varying(10) NOT NULL DEFAULT '',
+    axs        character varying(254) NOT NULL DEFAULT '',
+    phone      character varying(25) NOT NULL DEFAULT '',
+    result     character varying(60) NOT NULL DEFAULT '',
+    u_id1      character varying(10) NOT NULL DEFAULT '',
+    u_id3      character varying(10) NOT NULL DEFAULT '',
+    prvtaxs    boolean,
+    time_stamp character varying(30) NOT NULL DEFAULT '',
+    duration   numeric,
+    ewaxs      character varying(254) NOT NULL DEFAULT '',
+    cpshare    boolean
+);
+
+-- Saved queries (filters pasted into WHERE clauses).
+CREATE TABLE IF NOT EXISTS lawquery (
+    pk        bigserial PRIMARY KEY,
+    dbf_alias character varying(10) NOT NULL DEFAULT '',
+    id        character varying(20) NOT NULL DEFAULT '',
+    sqlstring text NOT NULL DEFAULT ''
+);
+
+-- Record <-> mailbox item id map per operator and mailbox.
+CREATE TABLE IF NOT EXISTS lawgraph (
+    pk         bigserial PRIMARY KEY,
+    "table"    character varying(10) NOT NULL DEFAULT '',
+    u_id       character varying(10) NOT NULL DEFAULT '',
+    operator   character varying(10) NOT NULL DEFAULT '',
+    emailaddr  character varying(100) NOT NULL DEFAULT '',
+    exid       text NOT NULL DEFAULT '',
+    time_stamp character varying(30) NOT NULL DEFAULT '',
+    lastmod    timestamp,
+    type       character varying(1) NOT NULL DEFAULT ''
+);
+
+-- Audit trail of changes (action 'D' = deleted; data holds the record).
+CREATE TABLE IF NOT EXISTS lawaudittrail (
+    pk           bigserial PRIMARY KEY,
+    u_id         character varying(10) NOT NULL DEFAULT '',
+    data         text NOT NULL DEFAULT '',
+    tablename    character varying(20) NOT NULL DEFAULT '',
+    action       character varying(1) NOT NULL DEFAULT '',
+    modifieddate timestamp NOT NULL DEFAULT now()
+);
