@@ -60,7 +60,7 @@ namespace LorraTia.DataAccessLayer.Tests
             string uid = new Commands.Common(ci).InsertAbacusDBAndSetUid_Sis(list, "U_ID3");
 
             Assert.Equal("AB00001", uid);
-            Assert.Equal(1L, CompanyDb.Scalar("SELECT u_id3 FROM lawsys"));
+            Assert.Equal(1L, Convert.ToInt64(CompanyDb.Scalar("SELECT u_id3 FROM lawsys")));
             Assert.Equal("D-77", CompanyDb.Scalar("SELECT s.docket FROM law3 m JOIN law3_ab1 s ON s.fk_ab1 = m.pk WHERE m.u_id = 'AB00001' AND m.casenum = 'M-1'"));
         }
 
@@ -78,7 +78,7 @@ namespace LorraTia.DataAccessLayer.Tests
 
             Assert.Equal("AB00001", uid);
             Assert.Equal("1", rno["vttnum"]);
-            Assert.Equal(1L, CompanyDb.Scalar("SELECT rno FROM law2 WHERE u_id = 'AB00001' AND what = 'Hearing'"));
+            Assert.Equal(1L, Convert.ToInt64(CompanyDb.Scalar("SELECT rno FROM law2 WHERE u_id = 'AB00001' AND what = 'Hearing'")));
         }
 
         [Fact]
