@@ -1,7 +1,6 @@
 using System;
 using OTExchange.Common.ServiceModel.Authentication;
 using OTExchange.Common.ServiceModel.Http.Requests;
-using OTExchange.Common.ServiceModel.ServiceInterface;
 
 namespace ixtevex.service.model
 {

@@ -7,8 +7,6 @@ using Nancy;
 using Nancy.Hosting.Wcf;
 using OTExchange.Common.ServiceModel.Authentication;
 using OTExchange.Common.ServiceModel.Azure;
-using OTExchange.Common.ServiceModel.Http.Constants;
-using OTExchange.Common.ServiceModel.Http.Messages.Response;
 using OTExchange.Common.ServiceModel.Http.Requests;
 using OTExchange.Common.ServiceModel.Transport.ToClient;
 using OTExchange.Core.Client.Authentication.Exceptions;

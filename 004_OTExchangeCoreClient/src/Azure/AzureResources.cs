@@ -12,7 +12,6 @@ using OTExchange.Core.Client.Queue;
 using OTExchange.Core.Client.Relay;
 using OTExchange.Core.Client.Transport;
 using Ninject;
-using Ninject.Parameters;
 
 namespace OTExchange.Core.Client.Azure
 {
@@ -22,7 +21,7 @@ namespace OTExchange.Core.Client.Azure
     public class AzureResources : IAzureResources
     {
         private readonly object sync = new object();
-        private readonly IMappingEngine mapper;
+        private readonly IMapper mapper;
         private IAuthClient authClient;
         private string relayNamespace;
         private string serviceBusNamespace;
@@ -137,7 +136,7 @@ namespace OTExchange.Core.Client.Azure
             }
         }
 
-        public AzureResources(IMappingEngine mapper)
+        public AzureResources(IMapper mapper)
         {
             this.mapper = mapper;
         }

@@ -13,7 +13,6 @@ namespace OTExchange.Core.Client.Http
     using System.Threading.Tasks;
     using LorraTia.Common;
     using LorraTia.Common.Models;
-    using LinqToQuerystring;
     using Newtonsoft.Json;
     using OTExchange.Common.ServiceModel.Http;
     using OTExchange.Common.ServiceModel.Http.Requests;

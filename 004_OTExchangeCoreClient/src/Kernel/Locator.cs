@@ -1,5 +1,4 @@
 using AutoMapper;
-using AutoMapper.Mappers;
 using Nancy.Hosting.Wcf;
 using Ninject;
 using OTExchange.Core.Bootstrapper;
@@ -39,7 +38,7 @@ namespace OTExchange.Core.Client.Kernel {
 
         private void ConfigureMapper()
         {
-            var config = new ConfigurationStore(new TypeMapFactory(), MapperRegistry.Mappers);
+            var profiles = new System.Collections.Generic.List<Profile>();
             var profileType = typeof(Profile);
 
             // Every type in this assembly that can be assigned to Profile is resolved through the
@@ -52,12 +51,13 @@ namespace OTExchange.Core.Client.Kernel {
                 if(p is Profile)
                 {
                     var profile = p as Profile;
-                    config.AddProfile(profile);
+                    profiles.Add(profile);
                 }
             }
     
-            kernel.Bind<IMappingEngine>()
-                  .ToMethod(ctx => new MappingEngine(config))
+            var config = new MapperConfiguration(c => profiles.ForEach(c.AddProfile));
+            kernel.Bind<IMapper>()
+                  .ToMethod(ctx => config.CreateMapper())
                   .InSingletonScope();
         }
 

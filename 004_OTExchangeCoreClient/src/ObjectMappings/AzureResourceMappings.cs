@@ -8,7 +8,7 @@ namespace OTExchange.Core.Client.ObjectMappings {
     /// Maps resource descriptions both ways between the response type and the client model.
     /// </summary>
     public class AzureResourceMappings : AutoMapper.Profile {
-        protected override void Configure()
+        public AzureResourceMappings()
         {
             // The three resource lists are mapped explicitly so that both directions carry all of
             // them.
@@ -25,11 +25,6 @@ namespace OTExchange.Core.Client.ObjectMappings {
                 .ForMember(x => x.HybridConnectionResources, y => y.MapFrom(z => z.HybridConnectionResources))
 
                 .ForMember(x => x.ServiceBusResources, y => y.MapFrom(z => z.ServiceBusResources));
-        }
-
-        public AzureResourceMappings()
-        {
-            // empty
         }
 
     }

@@ -83,12 +83,10 @@ namespace OTExchange.Core.Client.Relay {
                     // any attempt to connect.
                     EnforceRetryTimeout();
 
+                    if (!listenerLock.WaitOne(10)) return;
+
                     try
                     {
-                        // When this returns early, the finally block still runs and releases a
-                        // mutex this thread does not hold.
-                        if (!listenerLock.WaitOne(10)) return;
-
                         InitializeListener(out host, out connectionStatusBehavior);
                         ListenerThread_KeepAlive();
                     }

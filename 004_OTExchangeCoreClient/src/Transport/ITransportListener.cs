@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Nancy.TinyIoc;
 using OTExchange.Common.ServiceModel.Transport;
 using OTExchange.Core.Client.Azure;
 using OTExchange.Core.Client.Threading;

@@ -100,10 +100,10 @@ namespace OTExchange.Core.Client.Transport
                     EnforceRetryTimeout();
 
                     HybridConnectionListener[] listeners = null;
+                    if (!listenerLock.WaitOne(10)) return;
+
                     try
                     {
-                        if (!listenerLock.WaitOne(10)) return;
-
                         listeners = InitializeListeners();
                         ListenerThread_DoWork();
                     }
