@@ -1,6 +1,7 @@
 using ZalsaLix.APX.UI;
 using LantaDor;
 using LantaDor.Models.RecurringPayments;
+using LantaDor.UI;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.InteropServices;

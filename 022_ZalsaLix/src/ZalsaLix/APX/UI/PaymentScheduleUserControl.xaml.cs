@@ -1,7 +1,5 @@
 using LantaDor.Models.RecurringPayments;
 using LiveCharts;
-using LiveCharts.Configurations;
-using LiveCharts.Defaults;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.CompilerServices;
