@@ -1,6 +1,7 @@
 using LorraTia.HotDocsAdvance.Library;
 using ModuleA.Models;
 using ModuleA.Utilities;
+using Log = ModuleA.Utilities.Log;
 using System;
 using System.Threading.Tasks;
 

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Word = Microsoft.Office.Interop.Word;
+using ILog = LorraTia.HotDocsAdvance.Library.ILog;
 
 namespace ModuleA.HotDocs
 {

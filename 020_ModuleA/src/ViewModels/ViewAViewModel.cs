@@ -15,6 +15,7 @@ using ModuleA.ZalsaLix;
 using ModuleA.HotDocs;
 using ModuleA.Models;
 using ModuleA.Utilities;
+using Log = ModuleA.Utilities.Log;
 using Newtonsoft.Json;
 using NavigationApp.Infrastructure.Interfaces;
 using NavigationApp.Infrastructure.Services;
@@ -416,9 +417,9 @@ namespace ModuleA.ViewModels
                 {
                     ManageWorkItem manageWorkItem = new ManageWorkItem();
                     //outdir filename
-                    var outDocproperties = manageWorkItem.DocPropertyCheck(filename, _outDir, settings);
+                    var outDocproperties = manageWorkItem.DocPropertyCheck(filename, _outDir, settings, log);
                     //local file
-                    var localDocproperties = manageWorkItem.DocPropertyCheck(filename, settings.Dir_AnswerTemplates, settings);
+                    var localDocproperties = manageWorkItem.DocPropertyCheck(filename, settings.Dir_AnswerTemplates, settings, log);
                     // A higher local RevisionNumber means the file was saved locally after the
                     // published version, so the user is asked before it is overwritten. For
                     // example, local revision 12 against downloaded 9 triggers the prompt, while 9

@@ -9,7 +9,7 @@ using CefSharp;
 using Prism.Regions;
 using CefSharp.Wpf;
 using NavigationApp.Infrastructure.Interfaces;
-using ModuleA.HotDocs.ManageWorkItem;
+using static ModuleA.HotDocs.ManageWorkItem;
 using Xceed.Wpf.Toolkit;
 using LorraTia.HotDocsAdvance.Library;
 using ModuleA.Utilities;

@@ -31,6 +31,15 @@ namespace ModuleA.Views
             vm.InitializeCommand?.Execute(null);
         }
 
+        /// <summary>
+        /// A tree's selected item can't be bound, so the selected template is handed to the view model here.
+        /// </summary>
+        private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (this.DataContext is ViewModels.ViewAViewModel vm)
+                vm.SelectedTemplate = e.NewValue as Models.ITemplatePackageModel;
+        }
+
         private void ClearSearchButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             this.SearchTextBox.Text = string.Empty;

@@ -1,6 +1,7 @@
 using LorraTia.HotDocsAdvance.Library;
 using LorraTia.HotDocsAdvance.Library.Util;
 using ModuleA.Utilities;
+using Log = ModuleA.Utilities.Log;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -33,7 +34,7 @@ namespace ModuleA.ZalsaLix
                     string mess = null;
                     // A failed write is only logged, so a successful upload is repeated on the
                     // next start.
-                    if (InstallerUtil.WriteLicencekey(settings, enc, tag, "1", log, ref mess))
+                    if (InstallerUtil.WriteLicencekey(settings, enc, tag, "1", log, out mess))
                     {
                         log.Write(string.Format("After upload template success, attempted to write {0} Key. Result: {1}, Value 1", tag, true));
                     }
@@ -45,7 +46,7 @@ namespace ModuleA.ZalsaLix
                 else
                 {
                     string mess = null;
-                    if (InstallerUtil.WriteLicencekey(settings, enc, tag, "0", log, ref mess))
+                    if (InstallerUtil.WriteLicencekey(settings, enc, tag, "0", log, out mess))
                     {
                         log.Write(string.Format("After upload template failure, attempted to write {0} Key. Result: {1}, Value 0", tag, true));
                     }
