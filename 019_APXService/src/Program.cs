@@ -4,6 +4,7 @@ using APX_Service.Core.Constants;
 using APX_Service.Core.Models;
 using APX_Service.DAL.Interfaces;
 using APX_Service.Interfaces;
+using APX_Service.Objects.Singletons;
 using APX_Service.PostgresProvider;
 using APX_Service.Repository;
 using APX_Service.Repository.Interfaces;
@@ -66,6 +67,8 @@ namespace APX_Service
             // SystemInfo is a singleton because APXService fills it in and the payment services
             // read it later. A transient registration would hand them empty copies.
             container.RegisterSingleton<SystemInfo>();
+            // Filled by APXService with the operating merchant id that 1.0 recurring payments are booked by.
+            container.RegisterSingleton<ApxAuthentication>();
 
             // dal
             container.RegisterSingleton<IConnectionInfo, PgConnectionInfo>();

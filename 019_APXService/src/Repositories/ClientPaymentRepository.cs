@@ -1,7 +1,7 @@
 using APX_Service.DAL.Interfaces;
 using APX_Service.Objects.Singletons;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Has no state or methods; constructing it has no effect.

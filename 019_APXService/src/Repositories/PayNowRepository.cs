@@ -1,13 +1,14 @@
 using APX_Service.Core.Models;
 using APX_Service.DAL.Interfaces;
+using APX_Service.Repository.Interfaces;
 using System.Collections.Generic;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Shares the data provider and query builder held by RepositoryBase.
     /// </summary>
-    public class PayNowRepository : RepositoryBase
+    public class PayNowRepository : RepositoryBase, IPayNowRepository
     {
         public PayNowRepository(IDataProvider dataProvider, ISql sql): base(dataProvider, sql)
         {
@@ -40,6 +41,14 @@ namespace APX_Service.Repositories
                 ? _sql.UpdateSuccessfulPayNowPayment(id, status, transactionHistoryId, paymentDate)
                 : _sql.UpdateStatus(id, status);
             return _dataProvider.ExecuteNonQuery(query);
+        }
+
+        /// <summary>
+        /// The 2.0 form: the status, transaction id, payment date and surcharge are written together.
+        /// </summary>
+        public bool UpdatePayNowTransaction(int id, int status, string transactionHistoryId, string paymentDate, double surchargeFee)
+        {
+            return _dataProvider.ExecuteNonQuery(_sql.UpdateSuccessfulPayNowPayment(id, status, transactionHistoryId, paymentDate, surchargeFee));
         }
     }
 }

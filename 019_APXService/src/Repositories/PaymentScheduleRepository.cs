@@ -1,14 +1,15 @@
 using APX_Service.Core.Models;
 using APX_Service.DAL.Interfaces;
+using APX_Service.Repository.Interfaces;
 using System.Collections.Generic;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Reads and writes recurring payment schedules; each call returns the data provider's result
     /// unchanged.
     /// </summary>
-    public class PaymentScheduleRepository
+    public class PaymentScheduleRepository : IPaymentScheduleRepository
     {
         private readonly IDataProvider _dataProvider;
         private readonly ISql _sql;

@@ -1,15 +1,16 @@
 using APX_Service.Core.Models;
 using APX_Service.DAL.Interfaces;
+using APX_Service.Repository.Interfaces;
 using APX_Service.Objects.Singletons;
 using System.Collections.Generic;
 using LantaDor.APXN.Models.RecurringPayments;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Books collected recurring payments either to the operating account or as trust deposits.
     /// </summary>
-    public class RecurringPaymentRepository
+    public class RecurringPaymentRepository : IRecurringPaymentRepository
     {
         private readonly IDataProvider _dataProvider;
         private readonly ApxAuthentication _apxAuthentication;
@@ -36,7 +37,7 @@ namespace APX_Service.Repositories
         public bool AddRecurringPayment
             (RecurringPayment recurringPayment, RecurringPaymentSchedule schedule, MatterInfo matterInfo)
         {
-            var query = new List<string>();
+            var query = new List<SqlQuery>();
 
             query.Add(_sql.AddNewRecurringPayment(recurringPayment));
 
@@ -61,7 +62,7 @@ namespace APX_Service.Repositories
         /// </summary>
         public bool AddPayment(Payment payment, string accountNumber)
         {
-            var queries = new List<string>();
+            var queries = new List<SqlQuery>();
 
             queries.Add(_sql.AddCCDetailTransaction(new CCDetail(payment, accountNumber)));
 

@@ -1,7 +1,7 @@
 using APX_Service.DAL.Interfaces;
 using System.Runtime.CompilerServices;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Holds the data provider and query builder for derived repositories.

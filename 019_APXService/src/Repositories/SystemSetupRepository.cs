@@ -1,14 +1,15 @@
 using APX_Service.Core.Models;
 using APX_Service.DAL.Interfaces;
+using APX_Service.Repository.Interfaces;
 using APX_Service.Objects;
 using System;
 
-namespace APX_Service.Repositories
+namespace APX_Service.Repository
 {
     /// <summary>
     /// Reads system setup and the pay-now flag, and stores the token.
     /// </summary>
-    public class SystemSetupRepository
+    public class SystemSetupRepository : ISystemSetupRepository
     {
         private readonly IDataProvider _dataProvider;
         private readonly ISql _queries;

@@ -3,6 +3,7 @@ using APX_Service.Core.Models;
 using APX_Service.Core.Utils;
 using APX_Service.DAL.Interfaces;
 using APX_Service.Interfaces;
+using APX_Service.Objects.Singletons;
 using APX_Service.Repository;
 using APX_Service.Repository.Interfaces;
 using APX_Service.Utils;
@@ -186,6 +187,8 @@ namespace APX_Service.Services
                 _authenticate = _container.Resolve<IAuthenticate>("Authenticate" + _systemInfo.ApxVersion.ToString());
 
                 _authentication.Initialize(systemSetup);
+                int.TryParse(_authentication.MerchantId, out var merchantId);
+                _container.Resolve<ApxAuthentication>().MerchantId = merchantId;
 
                 SetUrl();
             }

@@ -11,7 +11,7 @@ namespace APX_Service.Utils
         /// throws AuthorizationException, whatever throwException says, so that callers can refresh
         /// the token.
         /// </summary>
-        public static void HandleApiCallFailure(string responseStr, string message, ILog log, bool throwException = false)
+        public static void HandleApiCallFailure(this string responseStr, string message, ILog log, bool throwException = false)
         {
             var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(responseStr);
             // A null result means the body was empty or did not parse to a JSON object. In that

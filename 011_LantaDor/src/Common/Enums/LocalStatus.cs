@@ -13,6 +13,10 @@ namespace LantaDor.Common.Enums
 		PaymentFailedAndActive,
 		PaidSuccessfully,
 		ToBeMigrated,
-		Migrated
+		Migrated,
+		// The payment service (019): a 2.0 PayNow payment taken by the gateway, not yet posted.
+		Pending,
+		// The payment service's name for 7 (a 1.0 PayNow payment recorded with its date).
+		PayNow_Success = PaidSuccessfully
 	}
 }

@@ -12,12 +12,12 @@ namespace APX_Service.Objects.APX
 {
     public class Authenticate : IAuthenticate
     {
-        private readonly IAuthentication _apxAuthentication;
+        private readonly LantaDor.IAuthentication _apxAuthentication;
         private readonly ISystemSetupRepository _systemSetupRepository;
         private readonly APX_Service.Interfaces.IAuthentication _authentication;
         private ILog _log;
 
-        public Authenticate(IAuthentication apxAuthentication, ISystemSetupRepository systemSetupRepository, IUnityContainer container, ILog log)
+        public Authenticate(LantaDor.IAuthentication apxAuthentication, ISystemSetupRepository systemSetupRepository, IUnityContainer container, ILog log)
         {
             _apxAuthentication = apxAuthentication;
             _systemSetupRepository = systemSetupRepository;

@@ -1,5 +1,4 @@
 using LantaDor;
-using LantaDor.Common.Extensions;
 using LantaDor.Constants;
 using LantaDor.Models.PayNow;
 using APX_Service.Core.Constants;
@@ -13,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LantaDor.Common.Enums;
 using Unity;
+using IAuthentication = APX_Service.Interfaces.IAuthentication;
 
 namespace APX_Service.Objects.APX
 {
@@ -121,10 +121,10 @@ namespace APX_Service.Objects.APX
                 // ProcessNewSuccessfulPayments records those along with the payment date. A status
                 // not in PayNowStatus_Map throws KeyNotFoundException, and nothing catches it
                 // here.
-                if (transaction.LocalStatus != (int)ConstantValues.PayNowStatus_Map[paymentStatus.Status]  &&
+                if (transaction.LocalStatus != (int)LantaDor.Constants.ConstantValues.PayNowStatus_Map[paymentStatus.Status]  &&
                     paymentStatus.Status != "PaidSuccessfully")
                 {
-                    int newStatus = (int)ConstantValues.PayNowStatus_Map[paymentStatus.Status];
+                    int newStatus = (int)LantaDor.Constants.ConstantValues.PayNowStatus_Map[paymentStatus.Status];
                     try
                     {
                         if (_payNowRepository.UpdatePayNowTransaction(transaction.ID, newStatus,

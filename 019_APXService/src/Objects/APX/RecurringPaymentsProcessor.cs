@@ -11,6 +11,7 @@ using APX_Service.Core.Constants;
 using LantaDor;
 using LantaDor.Models.RecurringPayments;
 using Unity;
+using IAuthentication = APX_Service.Interfaces.IAuthentication;
 
 namespace APX_Service.Objects.APX
 {

@@ -31,7 +31,7 @@ namespace APX_Service.Objects.APXN
             _recurringPaymentRepository = recurringPaymentRepository;
             // The authentication is resolved by a name built from a fixed prefix and version, so
             // it must be registered under that exact name.
-            _authentication = container.Resolve<IAuthentication>("Authentication" + ApxVersion.V1);
+            _authentication = container.Resolve<IAuthentication>("Authentication" + ApxVersion.APXN);
             _systemInfo = systemInfo;
             _log = log;
         }
