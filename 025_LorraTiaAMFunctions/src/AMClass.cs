@@ -10,7 +10,6 @@ using LantaDor.APXN.Models.Payments;
 using LantaDor.Common;
 using LantaDor.Constants;
 using TelbeFen.Common;
-using AmsModels;
 using AMFunctions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -144,12 +143,12 @@ namespace LorraTia.AMFunctions
 	        msg = "Success";
 	        try
 	        {
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 	            string qryStr =
 	                $"SELECT * FROM vendor_detail WHERE invoice_number = 'TRUST' AND LEFT(UPPER(description),31) = 'TRUST MONEY APLIED TO INVOICE:' AND control_number = :ControlNumber";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("ControlNumber", ControlNumber);
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 // Only when the vendor detail has no match is the client ledger searched. The same
                 // parameter dictionary serves both queries because each binds only ControlNumber.
                 if (dataRows.Count == 0)
@@ -183,17 +182,17 @@ namespace LorraTia.AMFunctions
 	        int RecCount = 0;
 	        try
 	        {
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
                 string qryStr = $"SELECT COUNT(*) AS Recs, COALESCE(SUM(fees_paid + hard_costs_paid + soft_costs_paid + taxes_paid + late_charges_paid + retainer_paid + scheduled_flat_fee_paid + prior_balance_paid), 0) AS TotalAmt FROM post_client_payments WHERE trust_control_number = :ControlNumber";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("ControlNumber", ControlNumber);
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 // An aggregate query normally returns one row even when nothing matches, in which
                 // case Recs is 0 and the method returns false. The trust-ledger fallback runs only
                 // if the data layer returns no row at all.
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+                    foreach (DataAccessLayer.Row r in dataRows)
                     {
                         RecCount += Convert.ToInt32(r.fields["Recs"]);
                         TotalPaidAmt += Convert.ToDecimal(r.fields["TotalAmt"].Val);
@@ -216,7 +215,7 @@ namespace LorraTia.AMFunctions
                     dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                     if (dataRows.Count > 0)
                     {
-                        foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+                        foreach (DataAccessLayer.Row r in dataRows)
                         {
                             RecCount += Convert.ToInt32(r.fields["Recs"]);
                         }
@@ -252,21 +251,21 @@ namespace LorraTia.AMFunctions
 	    public void CheckPymtOrder()
 	    {
 	        string msg = "Success";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             string qryStr = $"SELECT * FROM  payment_distribution_order ";
 
 	        Dictionary<string, object> parameters = new Dictionary<string, object>();
-	        List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+	        List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
 	        if (dataRows.Count == 0)
 	        {
-	            Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField> saveFields =
-	                new Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField>();
+	            Dictionary<string, DataAccessLayer.SaveField> saveFields =
+	                new Dictionary<string, DataAccessLayer.SaveField>();
 	            qryStr =$"INSERT INTO  payment_distribution_order ";
-	            DataAccessLayer.DataAccessLayer.SaveField PymtFor = new DataAccessLayer.DataAccessLayer.SaveField();
+	            DataAccessLayer.SaveField PymtFor = new DataAccessLayer.SaveField();
 	            PymtFor.Type = "Hard Costs".GetType();
 	            PymtFor.Val = "Hard Costs";
                 saveFields.Add("PymtFor", PymtFor);
-                DataAccessLayer.DataAccessLayer.SaveField abOrder = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField abOrder = new DataAccessLayer.SaveField();
                 abOrder.Type = 1.GetType();
                 abOrder.Val = 1;
                 saveFields.Add("abOrder", abOrder);
@@ -301,17 +300,17 @@ namespace LorraTia.AMFunctions
 	    public Dictionary<int, string> GetPymtOrder(out string msg)
 	    {
 	        msg = "Success";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             int seq = 1;
             Dictionary<int, string> pymtOrder = new Dictionary<int, string>();
             try
             {
                 string qryStr = $"SELECT * FROM  payment_distribution_order  ORDER BY  aborder ";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row dr in dataRows)
+                    foreach (DataAccessLayer.Row dr in dataRows)
                     {
 
                         pymtOrder.Add(seq, dr.fields["PYMTFOR"].Val);
@@ -341,7 +340,7 @@ namespace LorraTia.AMFunctions
 	    public int GetNextControlNumber(string TranType, out string msg)
 	    {
             string tranTypeFldName = "";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             int ControlNumber = 0;
             msg = "Success";
 
@@ -361,10 +360,10 @@ namespace LorraTia.AMFunctions
                 string qryStr = $"SELECT{tranTypeFldName} AS ControlNumber FROM  financial_control_file ";
 
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row dr in dataRows)
+                    foreach (DataAccessLayer.Row dr in dataRows)
                     {
                         // If several rows come back, the last one wins.
                         ControlNumber = int.Parse(dr.fields["CONTROLNUMBER"].Val.ToString());
@@ -387,7 +386,7 @@ namespace LorraTia.AMFunctions
 	    /// </summary>
 	    public string GetDefaultOperatingAccount(out string msg)
 	    {
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             string DefOperAcctNum = "";
             msg = "Success";
 
@@ -395,10 +394,10 @@ namespace LorraTia.AMFunctions
 	        {
 	            string qryStr = $"SELECT  default_operating  FROM  automatic_account_setup ";
 	            Dictionary<string, object> parameters = new Dictionary<string, object>();
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
 	            if (dataRows.Count > 0)
 	            {
-	                foreach (DataAccessLayer.DataAccessLayer.Row dr in dataRows)
+	                foreach (DataAccessLayer.Row dr in dataRows)
 	                {
 	                    DefOperAcctNum = dr.fields["DEFAULT_OPERATING"].Val;
 	                }
@@ -418,7 +417,7 @@ namespace LorraTia.AMFunctions
 	    /// </summary>
 	    public string GetResponsibleAttorney(string MatterNumber, out string msg)
 	    {
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 	        string ResponsibleAttorney = "";
             msg = "Success";
 
@@ -427,10 +426,10 @@ namespace LorraTia.AMFunctions
                 string qryStr = $"SELECT  attorney  FROM  law3  WHERE  caseNum  = :MatterNumber";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("MatterNumber", MatterNumber);
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row dr in dataRows)
+                    foreach (DataAccessLayer.Row dr in dataRows)
                     {
                         ResponsibleAttorney = dr.fields["ATTORNEY"].Val.Trim();
                     }
@@ -455,7 +454,7 @@ namespace LorraTia.AMFunctions
 	    {
             string FeeCode = "";
             decimal FeeAmt = 0;
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             Dictionary<string, decimal> TypeOfCode = new Dictionary<string, decimal>();
             msg = "Success";
 
@@ -470,10 +469,10 @@ namespace LorraTia.AMFunctions
 
 	        try
 	        {
-	            List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+	            List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
 	            if (dataRows.Count > 0)
 	            {
-	                foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+	                foreach (DataAccessLayer.Row r in dataRows)
 	                {
 	                    FeeCode = r.fields["TYPE_OF_CODE"].Val;
 	                    FeeAmt = decimal.Parse(r.fields["AMOUNT"].Val.ToString());
@@ -502,7 +501,7 @@ namespace LorraTia.AMFunctions
             List<MatterWithBalance> mattersWithBalance = new List<MatterWithBalance>();
 	        try
 	        {
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
                 string billDate = DateTime.Today.ToString("yyyy-MM-dd");
                 string qryStr =
                     $"SELECT m.matter_number, m.transfer_cc_surcharge, l3.matter,l3.opened, MatterARBalanceForCP(m.matter_number, " +
@@ -519,10 +518,10 @@ namespace LorraTia.AMFunctions
                 bool TransferCCSurcharge = false;
                 parameters.Add("ClientNumber", ClientNumber);
 
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+                    foreach (DataAccessLayer.Row r in dataRows)
                     {
                         List<Invoice> unpaidInvoices = new List<Invoice>();
                         MatterNumber = r.fields["MATTER_NUMBER"].Val;
@@ -570,7 +569,7 @@ namespace LorraTia.AMFunctions
                 decimal InvoiceAmount = 0;
                 decimal Receipts = 0;
                 decimal invoiceBalance = 0;
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 
 	            // An invoice is kept if it was billed within the last 12 calendar months, has no
 	            // receipts, or still has an amount owing. The month gap is (year difference × 12)
@@ -591,10 +590,10 @@ namespace LorraTia.AMFunctions
 	                  "ORDER BY bd.invoice_number";
                 Dictionary<string, object> paramaters = new Dictionary<string, object>();
                 paramaters.Add("MatterNumber", MatterNumber);
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, paramaters, out msg);
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, paramaters, out msg);
                 if (dataRows.Count > 0)
                 {
-                    foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+                    foreach (DataAccessLayer.Row r in dataRows)
                     {
                         invoiceNumber = int.Parse(r.fields["INVOICE_NUMBER"].Val.ToString());
                         billDate = System.Convert.ToDateTime(r.fields["DATE_OF_BILL"].Val);
@@ -608,7 +607,7 @@ namespace LorraTia.AMFunctions
                         Dictionary<string, object> paramaters2 = new Dictionary<string, object>();
                         paramaters2.Add("MatterNumber", MatterNumber);
                         paramaters2.Add("InvoiceNum", invoiceNumber);
-                        DataAccessLayer.DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, paramaters2, out msg).FirstOrDefault();
+                        DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, paramaters2, out msg).FirstOrDefault();
                         // Because of COALESCE and ROUND, a returned row holds 0.00 when there were
                         // no portal payments, which leaves the figures unchanged.
                         if (r2 != null)
@@ -680,7 +679,7 @@ namespace LorraTia.AMFunctions
 	    public AbacusClient GetAbacusClientInfo(out string msg)
 	    {
 	        msg = "Success";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             string CompanyId = "";
 	        string FirmName = "";
 	        string MachineId = "";
@@ -707,7 +706,7 @@ namespace LorraTia.AMFunctions
 	            // The parameters dictionary is reused for the system_setup query, which has no
 	            // placeholders, so connSchema is bound there but never used.
 	            parameters.Add("connSchema", connSchema);
-                DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(testStr, parameters, out msg).FirstOrDefault();
+                DataAccessLayer.Row r = dataAccessLayer.GetRecords(testStr, parameters, out msg).FirstOrDefault();
 	            if (r != null)
 	            {
 	                Exists = r.fields["RESULT"].Val == "True";
@@ -720,7 +719,7 @@ namespace LorraTia.AMFunctions
 	            }
 
 	            string qryStr = $"SELECT * FROM  system_setup";
-                DataAccessLayer.DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
+                DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
 	            if (r2 != null)
 	            {
 	                // Provider code 5 maps to "APX" and 6 maps to "APXN". Only those two count as
@@ -780,17 +779,17 @@ namespace LorraTia.AMFunctions
 	        string apxToken = "";
             string APXApplicationId = "";
 	        DateTime lastAPXTokenDate = DateTime.MinValue;
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        string qryStr = "";
             APXInfo apxInfo = null;
 
-            CountryCode regionCode = CountryCode.US; //default
+            CountryCode regionCode = CountryCode.USA; //default
 
             try
 	        {
 	            qryStr = $"SELECT * FROM  system_setup ";
-                DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
+                DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
                 if (r != null)
 	            {
 	                APX_STATUS = Convert.ToInt32(r.fields["APX_STATUS"].Val);
@@ -812,12 +811,12 @@ namespace LorraTia.AMFunctions
 	                    }
 	                    else
 	                    {
-	                        regionCode = CountryCode.US; //default
+	                        regionCode = CountryCode.USA; //default
 	                    }
 	                }
 	                else
 	                {
-	                    regionCode = CountryCode.US; //default
+	                    regionCode = CountryCode.USA; //default
 	                }
 	                ;
 
@@ -877,7 +876,7 @@ namespace LorraTia.AMFunctions
 	    {
 	        bool result = false;
 
-	        DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+	        DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 	        string msg = "";
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        
@@ -886,7 +885,7 @@ namespace LorraTia.AMFunctions
 	        {
 	            string qryStr = $"SELECT transfer_cc_surcharge FROM matters WHERE matter_number = :matter_number";
 	            parameters.Add("matter_number", matterNumber);
-	            DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
+	            DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
 	            if (r != null)
 	            {
                     result = Convert.ToBoolean(r.fields["transfer_cc_surcharge"].Val);
@@ -915,17 +914,17 @@ namespace LorraTia.AMFunctions
 	        string APXApplicationId = "";
 	        string apxMerchantSecret = "";
 	        DateTime lastAPXTokenDate = DateTime.MinValue;
-	        DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+	        DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 	        Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        string qryStr = "";
 	        APXInfo apxInfo = null;
 
-	        CountryCode regionCode = CountryCode.US; //default
+	        CountryCode regionCode = CountryCode.USA; //default
 
 	        try
 	        {
 	            qryStr = $"SELECT * FROM system_setup";
-	            DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
+	            DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
 	            if (r != null)
 	            {
 	                APX_STATUS = Convert.ToInt32(r.fields["APXN_STATUS"].Val);
@@ -952,12 +951,12 @@ namespace LorraTia.AMFunctions
 	                    }
 	                    else
 	                    {
-	                        regionCode = CountryCode.US; //default
+	                        regionCode = CountryCode.USA; //default
 	                    }
 	                }
 	                else
 	                {
-	                    regionCode = CountryCode.US; //default
+	                    regionCode = CountryCode.USA; //default
 	                }
 	                ;
 
@@ -990,7 +989,7 @@ namespace LorraTia.AMFunctions
         public UserClientInfo GetUserClientInfo(string ClientNumber, out string msg)
 	    {
 	        msg = "Success";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        string qryStr = "";
             UserClientInfo UserClientInfo = null;
@@ -1007,7 +1006,7 @@ namespace LorraTia.AMFunctions
 	        try
             {
                 qryStr = $"SELECT * FROM  system_setup ";
-                DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
+                DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
 	            if (r != null)
 	            {
 	                CPID2 = r.fields["CPID2"].Val.ToString().Trim();
@@ -1015,7 +1014,7 @@ namespace LorraTia.AMFunctions
 
                 qryStr = $"SELECT first, last, label1, label2, city, state, zip, dayphone, Email FROM law1 WHERE  id  = :ClientNumber";
 	            parameters.Add("ClientNumber", ClientNumber);
-                DataAccessLayer.DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
+                DataAccessLayer.Row r2 = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault(); ;
                 if (r2 != null)
 	            {
 	                ContactName = r2.fields["FIRST"].Val.ToString().Trim() + " " + r2.fields["LAST"].Val.ToString().Trim();
@@ -1047,7 +1046,7 @@ namespace LorraTia.AMFunctions
         public List<CreditCard> GetCCOnfile(string ClientNumber, out string msg)
 	    {
 	        msg = "Success";
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        string qryStr = "";
             int CardId = 0;
@@ -1060,8 +1059,8 @@ namespace LorraTia.AMFunctions
                 qryStr = $"SELECT * FROM (SELECT  unique_identifier ,  account_type ,  account_number , CASE  primary_or_secondary  " +
 	                     $"WHEN 'P' THEN 1 WHEN 'S' THEN 2 ELSE 9 END AS SortOrder FROM  ccinfo  WHERE  (ccprocessor = 5 OR ccprocessor = 6) AND  client_number  = :ClientNumber) AS Temp ORDER BY sortorder,  account_type ,  account_number ";
 	            parameters.Add("ClientNumber", ClientNumber);
-                List<DataAccessLayer.DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
-	            foreach (DataAccessLayer.DataAccessLayer.Row r in dataRows)
+                List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
+	            foreach (DataAccessLayer.Row r in dataRows)
 	            {
 	                CardId = Convert.ToInt32(r.fields["UNIQUE_IDENTIFIER"].Val);
 	                CardNumber = Convert.ToInt32(r.fields["ACCOUNT_NUMBER"].Val);
@@ -1191,7 +1190,7 @@ namespace LorraTia.AMFunctions
         /// </summary>
         public CCInfo GetCCInfo(int CardId)
         {
-            DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+            DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 	        string qryStr = "";
 	        string msg = "Success";
@@ -1201,7 +1200,7 @@ namespace LorraTia.AMFunctions
             {
                 qryStr = $"SELECT * FROM  ccinfo  WHERE  unique_identifier  = :UniqueIdentifier";
                 parameters.Add("UniqueIdentifier", CardId);
-                DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
+                DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
                 if (r != null)
                 {
                     ccInfo.CardId = CardId;
@@ -1296,22 +1295,22 @@ namespace LorraTia.AMFunctions
 
                 string qryStr = $"UPDATE  system_setup ";
 
-                Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField> saveFields =
-                    new Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField>();
+                Dictionary<string, DataAccessLayer.SaveField> saveFields =
+                    new Dictionary<string, DataAccessLayer.SaveField>();
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFld1 = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFld1 = new DataAccessLayer.SaveField();
                 saveFld1.Type = token.GetType();
                 saveFld1.Val = token;
                 saveFields.Add("apx_token_cp", saveFld1);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFld2 = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFld2 = new DataAccessLayer.SaveField();
                 saveFld2.Type = Today.GetType();
                 saveFld2.Val = Today;
                 DateTime dt = DateTime.Parse(Today);
                 parameters.Add("lastapxtokencpdate", dt);
 
-                DataAccessLayer.DataAccessLayer dataAccessLayer =
-                    new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer =
+                    new DataAccessLayer(connStr, connSchema);
                 if (!dataAccessLayer.UpdateRecordAsObject(qryStr, "", saveFields, parameters, out msg))
                 {
                     msg = "Error. " + msg;
@@ -2137,36 +2136,36 @@ namespace LorraTia.AMFunctions
                 string whereClause = $" WHERE  (ccprocessor = 5 OR ccprocessor = 6) AND  unique_identifier  = :CCId ";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("CCId", cc.CardId);
-                Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField> saveFields =
-                    new Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField>();
+                Dictionary<string, DataAccessLayer.SaveField> saveFields =
+                    new Dictionary<string, DataAccessLayer.SaveField>();
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldExpMonth = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldExpMonth = new DataAccessLayer.SaveField();
                 saveFldExpMonth.Type = cc.ExpMonth.GetType();
                 saveFldExpMonth.Val = cc.ExpMonth;
                 saveFields.Add("EXPIRATION_MONTH", saveFldExpMonth);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldExpYear = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldExpYear = new DataAccessLayer.SaveField();
                 saveFldExpYear.Type = cc.ExpYear.GetType();
                 saveFldExpYear.Val = cc.ExpYear;
                 saveFields.Add("EXPIRATION_YEAR", saveFldExpYear);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldCardHolderName =
-                    new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldCardHolderName =
+                    new DataAccessLayer.SaveField();
                 saveFldCardHolderName.Type = cc.CardHolderName.GetType();
                 saveFldCardHolderName.Val = cc.CardHolderName;
                 saveFields.Add("CARDHOLDER_NAME", saveFldCardHolderName);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldApxAccountNumber =
-                    new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldApxAccountNumber =
+                    new DataAccessLayer.SaveField();
                 saveFldApxAccountNumber.Type = cc.ApxAccountNumber.GetType();
                 saveFldApxAccountNumber.Val = cc.ApxAccountNumber;
                 saveFields.Add("APX_ACCOUNT_NUMBER", saveFldApxAccountNumber);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldApxPayerId = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldApxPayerId = new DataAccessLayer.SaveField();
                 saveFldApxPayerId.Type = cc.ApxPayerId.GetType();
                 saveFldApxPayerId.Val = cc.ApxPayerId;
                 saveFields.Add("APX_PAYER_ID", saveFldApxPayerId);
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
                 result = dataAccessLayer.UpdateRecordAsObject(qryStr, whereClause, saveFields, parameters, out msg);
             }
             catch (Exception e)
@@ -2191,59 +2190,59 @@ namespace LorraTia.AMFunctions
             {
                 string PrimaryOrSecondary = GetPrimarySecondaryStatus(cc.ClientNumber);
                 cc.PrimaryOrSecondary = PrimaryOrSecondary;
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
-                Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField> saveFields =
-                    new Dictionary<string, DataAccessLayer.DataAccessLayer.SaveField>();
-                DataAccessLayer.DataAccessLayer.SaveField saveFld = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
+                Dictionary<string, DataAccessLayer.SaveField> saveFields =
+                    new Dictionary<string, DataAccessLayer.SaveField>();
+                DataAccessLayer.SaveField saveFld = new DataAccessLayer.SaveField();
                 string qryStr = "INSERT INTO  ccinfo ";
                 saveFld.Type = cc.ClientNumber.GetType();
                 saveFld.Val = cc.ClientNumber;
                 saveFields.Add("CLIENT_NUMBER", saveFld);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFld2 = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFld2 = new DataAccessLayer.SaveField();
                 saveFld2.Type = cc.AccountType.GetType();
                 saveFld2.Val = cc.AccountType;
                 saveFields.Add("ACCOUNT_TYPE", saveFld2);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFld3 = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFld3 = new DataAccessLayer.SaveField();
                 saveFld3.Type = cc.AccountNumber.GetType();
                 saveFld3.Val = cc.AccountNumber;
                 saveFields.Add("ACCOUNT_NUMBER", saveFld3);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldExpMonth = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldExpMonth = new DataAccessLayer.SaveField();
                 saveFldExpMonth.Type = cc.ExpMonth.GetType();
                 saveFldExpMonth.Val = cc.ExpMonth;
                 saveFields.Add("EXPIRATION_MONTH", saveFldExpMonth);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldExpYear = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldExpYear = new DataAccessLayer.SaveField();
                 saveFldExpYear.Type = cc.ExpYear.GetType();
                 saveFldExpYear.Val = cc.ExpYear;
                 saveFields.Add("EXPIRATION_YEAR", saveFldExpYear);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldCardholderName =
-                    new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldCardholderName =
+                    new DataAccessLayer.SaveField();
                 saveFldCardholderName.Type = cc.CardHolderName.GetType();
                 saveFldCardholderName.Val = cc.CardHolderName;
                 saveFields.Add("CARDHOLDER_NAME", saveFldCardholderName);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldPrimarySecondary =
-                    new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldPrimarySecondary =
+                    new DataAccessLayer.SaveField();
                 saveFldPrimarySecondary.Type = cc.PrimaryOrSecondary.GetType();
                 saveFldPrimarySecondary.Val = cc.PrimaryOrSecondary;
                 saveFields.Add("PRIMARY_OR_SECONDARY", saveFldPrimarySecondary);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldCCProcessor = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldCCProcessor = new DataAccessLayer.SaveField();
                 saveFldCCProcessor.Type = cc.CCProcessor.GetType();
                 saveFldCCProcessor.Val = cc.CCProcessor;
                 saveFields.Add("CCProcessor", saveFldCCProcessor);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldApxAccountNumber =
-                    new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldApxAccountNumber =
+                    new DataAccessLayer.SaveField();
                 saveFldApxAccountNumber.Type = cc.ApxAccountNumber.GetType();
                 saveFldApxAccountNumber.Val = cc.ApxAccountNumber;
                 saveFields.Add("APX_ACCOUNT_NUMBER", saveFldApxAccountNumber);
 
-                DataAccessLayer.DataAccessLayer.SaveField saveFldApxPayerId = new DataAccessLayer.DataAccessLayer.SaveField();
+                DataAccessLayer.SaveField saveFldApxPayerId = new DataAccessLayer.SaveField();
                 saveFldApxPayerId.Type = cc.ApxPayerId.GetType();
                 saveFldApxPayerId.Val = cc.ApxPayerId;
                 saveFields.Add("APX_PAYER_ID", saveFldApxPayerId);
@@ -2272,12 +2271,12 @@ namespace LorraTia.AMFunctions
 
 	        try
 	        {
-                DataAccessLayer.DataAccessLayer dataAccessLayer = new DataAccessLayer.DataAccessLayer(connStr, connSchema);
+                DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
                 string qryStr =
 	                $"SELECT COUNT(*) Recs FROM  ccinfo  WHERE   client_number  = :ClientNumber ";
 	            Dictionary<string, object> parameters = new Dictionary<string, object>();
 	            parameters.Add("ClientNumber", ClientNumber);
-                DataAccessLayer.DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
+                DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
                 if (r != null)
 	            {
 	                if (Convert.ToInt16(r.fields["RECS"].Val.ToString().Trim()) == 0)
@@ -2305,7 +2304,6 @@ namespace LorraTia.AMFunctions
         public string GetAPIToken(string apiURL = "http://localhost:50231")
         {
             string myReq = apiURL + "/connect/token";
-            MSXML2.ServerXMLHTTP myHttp = new MSXML2.ServerXMLHTTP();
             string loginVals =
                 "client_id=YOUR_CLIENT_ID" +
                 "&client_secret=YOUR_CLIENT_SECRET" +
@@ -2314,11 +2312,12 @@ namespace LorraTia.AMFunctions
                 "&username=portal.user@example.com" +
                 "&password=YOUR_PASSWORD&acr_values=company:tenant.example";
 
-            myHttp.open("POST", myReq, false);
-            myHttp.setRequestHeader("Content-Type", "application/x-www-form-urlencoded");
-
-            myHttp.send(loginVals);
-            string response = myHttp.responseText;
+            string response;
+            using (var myHttp = new System.Net.Http.HttpClient())
+            {
+                var body = new System.Net.Http.StringContent(loginVals, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+                response = myHttp.PostAsync(myReq, body).Result.Content.ReadAsStringAsync().Result;
+            }
             APIToken apiToken = JsonConvert.DeserializeObject<APIToken>(response);
             string accessToken = apiToken.accessToken;
             return accessToken;

@@ -1,5 +1,4 @@
 using LorraTia.Common;
-using LorraTia.CommonCC;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,5 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.Globalization;
-using LorraTia.Domain.QuarorenTables.Service;
-using LorraTia.Domain.LawDict.Interface;
 using LorraTia.Domain.User.Model;
 using System;
 using System.Collections.Generic;

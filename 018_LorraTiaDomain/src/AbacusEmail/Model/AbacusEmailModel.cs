@@ -1,4 +1,3 @@
-using LorraTia.Domain.SystemDrive.Model;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorraTia.Common;
 
-using LorraTia.Common.Auth.Model;
 
 using LorraTia.Domain.ActivityCode.Model;
 

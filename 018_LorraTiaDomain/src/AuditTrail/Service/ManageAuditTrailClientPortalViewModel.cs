@@ -57,7 +57,7 @@ namespace LorraTia.Domain.AuditTrail.Service
             SelectGenerateWithPaging.GeneratePaging(stmt, viewSql, stmtClientPortalFilters, paging);
             // Launch Query.
 
-            Common.Common query = new Common.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common query = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
             string sqlStmt = stmt.GetSQL();
             List<Dictionary<string, string>> results = query.QueryAbacusDB(sqlStmt, stmt.paramList);
             // This runs after the query, so calc values set here can't be used to filter or sort
@@ -152,7 +152,7 @@ namespace LorraTia.Domain.AuditTrail.Service
             SelectGenerateWithPaging.GeneratePaging(stmt, viewSql, stmtClientPortalFilters, paging);
             // Launch Query.
 
-            Common.Common query = new Common.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common query = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
             string sqlStmt = stmt.GetSQL();
             List<Dictionary<string, string>> results = query.QueryAbacusDB(sqlStmt, stmt.paramList);
             processCalcField(uvm, results);

@@ -1,8 +1,6 @@
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.Domain.QuarorenTables.Model;
-using LorraTia.Domain.QuarorenTables.Service;
 using LorraTia.Domain.User.Model;
 using System.Collections.Generic;
 using LorraTia.Domain.LawCode.Service;

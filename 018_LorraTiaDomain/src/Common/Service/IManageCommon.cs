@@ -1,7 +1,4 @@
 using LorraTia.Domain.Contact.Model;
-using LorraTia.Domain.Contact.Model.FormModel;
-using LorraTia.Domain.Activity.Model;
-using LorraTia.Domain.Revision.Model;
 
 using LorraTia.Domain.User.Model;
 using LorraTia.DataAccessLayer.Common;

@@ -1,13 +1,9 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.Globalization;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Query;
-using LorraTia.Domain.QuarorenTables.Model;
-using LorraTia.Domain.QuarorenTables.Service;
-using LorraTia.Domain.LawDict.Interface;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using System;

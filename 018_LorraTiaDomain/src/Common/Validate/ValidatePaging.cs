@@ -1,10 +1,7 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.Globalization;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.Domain.QuarorenTables.Service;
-using LorraTia.Domain.LawDict.Interface;
 using LorraTia.Domain.LawDict.Model;
 using LorraTia.Domain.LawDict.Validate;
 using LorraTia.Domain.User.Model;

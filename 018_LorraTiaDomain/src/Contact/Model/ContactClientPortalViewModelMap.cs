@@ -1,4 +1,3 @@
-using LorraTia.Common.Attributes;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.Common;

@@ -4,14 +4,10 @@ using System.Linq;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
 using System.Data;
-using LorraTia.Domain.Contact.MetaData;
 using LorraTia.Common;
-using LorraTia.Common.ExtensionMethods;
 using LorraTia.Domain.User.Model;
 using LorraTia.Common.Models;
-using Common.Library;
 using Newtonsoft.Json;
-using LorraTia.Domain.Address.Model;
 using LorraTia.DataAccessLayer.Models;
 
 namespace LorraTia.Domain.Contact.Model
@@ -67,7 +63,7 @@ namespace LorraTia.Domain.Contact.Model
 
 
 
-        public static TableProperties currentTable = TableMap.GetTableMap(TableMap.DBTables.Contact);
+        public static TableProperties currentTable = TableMap.GetTableMap("Contact");
         /// <summary>
         /// The default sort is on the first-name column. This relies on the map above being
         /// initialised first, which it is because static field initialisers run in textual order.
@@ -224,7 +220,7 @@ namespace LorraTia.Domain.Contact.Model
             vm.active = vm.active == null ? true : vm.active;
             vm.cpShare = uvm.user.calcUserType == DropDownList.UserType.UserClient;
             vm.entry = vm.entry == null ? DateTime.Now.Date : vm.entry;
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
             vm.rateLevel = vm.rateLevel == null ? 0 : vm.rateLevel;
             vm.sendReminder = vm.sendReminder == null ? 0 : vm.sendReminder;
             vm.appOperator = uvm.user.appOperator;
@@ -245,7 +241,7 @@ namespace LorraTia.Domain.Contact.Model
             vm.faxphone = vm.faxphone ?? old.faxphone ?? "(   )   -";
             vm.cellphone = vm.cellphone ?? old.cellphone ?? "(   )   -";
             // The timestamp is refreshed on every edit, patch or not.
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
             if (!isPatch)
             {
                 vm.privateAccess = vm.privateAccess ?? old.privateAccess ?? false;

@@ -314,7 +314,7 @@ namespace LorraTia.Domain.Contact.Model
             List<LorraTia.Common.Models.complexFilter> filtersToRemove = new List<LorraTia.Common.Models.complexFilter>();
             foreach (var filter in paging.complexFilters)
             {
-                if (filter.fieldName == "calcFirstNameLastName" && Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
+                if (filter.fieldName == "calcFirstNameLastName" && global::LorraTia.Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                 {
                     // For LIKE the value is wrapped in wildcards, so "smi" becomes "%SMI%". The
                     // value and both columns are uppercased, which makes the match
@@ -331,7 +331,7 @@ namespace LorraTia.Domain.Contact.Model
                     filtersToRemove.Add(filter);
                 }
 
-                if (filter.fieldName == "calcLastNameFirstName" && Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
+                if (filter.fieldName == "calcLastNameFirstName" && global::LorraTia.Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                 {
                     string filterValue = filter.operation.ToUpper() == "LIKE" ? "%" + filter.filterValue.ToString() + "%" : filter.filterValue.ToString();
                     string paramName = $":filter_{filter.fieldName}";
@@ -352,7 +352,7 @@ namespace LorraTia.Domain.Contact.Model
                                 //-- TimeStamp is an 'epoch' time =  seconds from 1/1/1970
                 if (filter.fieldName.ToUpper() == "calcTimeStampUTC".ToUpper())
                 {
-                    if (Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
+                    if (global::LorraTia.Common.Models.pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                     {
                         // The offset is in minutes. Subtracting it turns the user's local time
                         // into UTC. With an offset of 300, 10:00 becomes 05:00.

@@ -1,7 +1,6 @@
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.Common;
-using LorraTia.Domain.Common.RestApi;
 using LorraTia.Domain.LawCode.Model;
 using LorraTia.Domain.User.Model;
 using Newtonsoft.Json;

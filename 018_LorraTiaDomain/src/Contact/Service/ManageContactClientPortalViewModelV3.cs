@@ -9,8 +9,6 @@ using LorraTia.Domain.User.Validate;
 using System.Collections.Generic;
 using System.Web;
 using LorraTia.DataAccessLayer.Query;
-using LorraTia.Domain.EGIS.Model;
-using LorraTia.Domain.Project.Model;
 
 namespace LorraTia.Domain.Contact.Service
 {
@@ -52,7 +50,7 @@ namespace LorraTia.Domain.Contact.Service
         }
 
         #region class methods
-        private IManageUserViewModels manageUserViewModels = new IManageUserViewModelsHolder().Value;
+        private IManageUserViewModels manageUserViewModels = new ManageUserViewModels();
 
         #endregion
     }

@@ -46,7 +46,7 @@ namespace LorraTia.Domain.Contact.Service
             // totalRecordCount is left untouched.
             if (paging != null)
             {
-                string countSql = SelectGenerateWithPaging.GetRecordCount(sql);
+                SelectStmt countSql = SelectGenerateWithPaging.GetRecordCount(sql);
                 int recordCount = common.ScalarQueryAbacusDB<int>(sql.GetSQL(), sql.paramList);
                 paging.totalRecordCount = recordCount;
             }
@@ -65,7 +65,7 @@ namespace LorraTia.Domain.Contact.Service
             LorraTia.DataAccessLayer.Query.Common common = new LorraTia.DataAccessLayer.Query.Common(ci);
             if (paging != null)
             {
-                string countSql = SelectGenerateWithPaging.GetRecordCount(sql);
+                SelectStmt countSql = SelectGenerateWithPaging.GetRecordCount(sql);
                 int recordCount = common.ScalarQueryAbacusDB<int>(sql.GetSQL(), sql.paramList);
                 paging.totalRecordCount = recordCount;
             }
@@ -445,7 +445,7 @@ namespace LorraTia.Domain.Contact.Service
             {
                 // The timestamp comes from the server clock with the company offset applied. Any
                 // timestamp sent by the client is overwritten.
-                model.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+                model.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
                 model.dayphone = ProcessPhoneMask(model.dayphone);
                 model.evephone = ProcessPhoneMask(model.evephone);
                 model.faxphone = ProcessPhoneMask(model.faxphone);

@@ -13,7 +13,6 @@ using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Validate;
-using LorraTia.Domain.Project.Service;
 
 #endregion
 

@@ -4,7 +4,6 @@ using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.User.Model;
 using static LorraTia.DataAccessLayer.Models.ViewSql.Table;
-using static LorraTia.DataAccessLayer.Models.ViewSql.Table.Field.Property;
 using static LorraTia.DataAccessLayer.Models.ViewSql.Table.Field;
 using LorraTia.Domain.LawDictCustomTable.Service;
 

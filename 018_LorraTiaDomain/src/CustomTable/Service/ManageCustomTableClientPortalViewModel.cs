@@ -1,6 +1,4 @@
-using LorraTia.Common.Enums;
 using LorraTia.Common.Models;
-using LorraTia.Common.Utils;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
@@ -144,7 +142,7 @@ namespace LorraTia.Domain.CustomTable.Service
         {
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
 
-            CustomTableModelMap.MapCustomTableDefaults(typeof(CustomTableModelMap), uvm, insertModel);
+            CustomTableModelMap.MapCustomTableDefaults(uvm, insertModel);
 
             // This is a JSON block from the Law Dict - it drives validations and error messages
 
@@ -194,7 +192,7 @@ namespace LorraTia.Domain.CustomTable.Service
 
             TableProperties childTables = new TableProperties();
 
-            InsertStmt insertParentTable = CustomTableModelMap.mapInsert(typeof(CustomTableModelMap), uvm, 
+            InsertStmt insertParentTable = CustomTableModelMap.mapInsert(uvm, 
                 insertModel, tblName, ci, ref childTables);
 
             var dc = new DataAccessLayer.Commands.Common(ci);
@@ -234,7 +232,7 @@ namespace LorraTia.Domain.CustomTable.Service
             // the update and the final re-read both target the record that was checked for access.
             updateModel.pk = uid;
 
-            CustomTableModelMap.MapCustomTableDefaults(typeof(CustomTableModelMap), uvm, updateModel);
+            CustomTableModelMap.MapCustomTableDefaults(uvm, updateModel);
 
             // This is a JSON block from the Law Dict - it drives validations and error messages
 
@@ -286,7 +284,7 @@ namespace LorraTia.Domain.CustomTable.Service
                 throw new ArgumentException("Custom table failed update validation. ");
             }
 
-            UpdateStmt updateParentTable = CustomTableModelMap.mapUpdate(typeof(CustomTableModelMap), uvm, ci, updateModel, tblName);
+            UpdateStmt updateParentTable = CustomTableModelMap.mapUpdate(uvm, ci, updateModel, tblName);
 
             var dc = new DataAccessLayer.Commands.Common(ci);
 

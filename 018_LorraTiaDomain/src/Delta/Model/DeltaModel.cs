@@ -1,5 +1,4 @@
 using LorraTia.Common.Models;
-using LorraTia.Common.Notification.db;
 using LorraTia.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Common;

@@ -42,7 +42,7 @@ namespace LorraTia.Domain.Delta.Service
         /// One shared logger instance. Every message is logged at DEBUG and filtered by the user's
         /// own log level.
         /// </summary>
-        private readonly Common.Logger log = Common.Logger.Instance;
+        private readonly global::LorraTia.Common.Logger log = global::LorraTia.Common.Logger.Instance;
 
         #region ***Lawgroups***
         /// <summary>
@@ -1370,7 +1370,7 @@ namespace LorraTia.Domain.Delta.Service
                 string addsme = "";
                 // The setting value is parsed as a timestamp. The second argument is passed by
                 // reference and is not read again in this method.
-                DateTime dtmEWSLastChange = Common.DateUtils.ConvertTimestampSec(state.settingValue, ref addsme); //Now it is a date time object.
+                DateTime dtmEWSLastChange = global::LorraTia.Common.DateUtils.ConvertTimestampSec(state.settingValue, out addsme); //Now it is a date time object.
                 var offsetUp = uvm.userCompany.TimeZoneOffset_DbToUTC;
                 // The stored change time is shifted by the negated company offset so it can be
                 // compared with the begin date in the same frame. For example, an offset of 300

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.Common;
-using LorraTia.DataAccessLayer.Service;
 using LorraTia.DataAccessLayer.Commands;
 
 using LorraTia.Domain.Document.Model;

@@ -2,7 +2,6 @@ using LorraTia.Common;
 using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.DataAccessLayer.Service;
 using System;
 using System.Collections.Generic;
 using System.Web;

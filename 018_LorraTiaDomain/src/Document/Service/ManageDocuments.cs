@@ -1255,7 +1255,7 @@ namespace LorraTia.Domain.Document.Service
             if (!AssociatedContactListByMatter.ContainsKey(matterUid + "|" + linkType))
             {
                 IManageContactViewModels manageContactViewModels = new ManageContactViewModels();
-                ContactViewModel contactViewModel = manageContactViewModels.GetContactViewModelByMatterUIDAndLinkType(uvm, matterUid, linkType).FirstOrDefault();
+                ContactViewModel contactViewModel = manageContactViewModels.GetContactViewModelByMatterUIDAndLinkType(uvm, matterUid, linkType, null).FirstOrDefault();
                 if (contactViewModel == null)
                 {
                     string constructedPathError = "Contact Validation error: Contact does not exist for matter uid " + matterUid + " and link type " + linkType + ".  ";

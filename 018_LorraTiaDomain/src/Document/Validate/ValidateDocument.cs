@@ -6,7 +6,6 @@ using LorraTia.Domain.Document.Model;
 using LorraTia.Domain.Document.Service;
 using LorraTia.Domain.LawCode.Validate;
 using LorraTia.Domain.Matter.Validate;
-using LorraTia.Domain.Pager.Model;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Validate;
 using System;

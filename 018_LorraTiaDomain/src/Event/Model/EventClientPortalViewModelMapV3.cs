@@ -133,7 +133,7 @@ namespace LorraTia.Domain.Event.Model
                         TableMap.GetTableMap("TimeTicket").DBTableName + " where " +
                         TimeTicketModelMap.TimeTicketModelMapToLorraTiaDB["abdb_uid"] + " = CONCAT('02' , " +
                         TableMap.GetTableMap("Event").DBTableAlias + "." +
-                        LawNoteModelMap.LawNoteModelMapToLorraTiaDB[nameof(EventViewModel.uid)] + ") LIMIT 1)",
+                        LawNoteModelMap.LawNoteModelMapToLorraTiaDB[nameof(EventModel.uid)] + ") LIMIT 1)",
                     FieldName = "calcTimeticket_uid",
                     FieldType = DbType.AnsiString,
                     isSimpleFilterable = false,

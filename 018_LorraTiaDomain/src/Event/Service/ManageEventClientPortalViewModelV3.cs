@@ -30,7 +30,7 @@ namespace LorraTia.Domain.Event.Service
             ConnectionInfo connInfo = manageUserViewModels.getUserConnectionInfo(uvm);
 
             var viewSql = EventClientPortalViewModelMapV3.GetModelMap_ForListV3(uvm);
-            SelectGenerateWithPagingV3.GenerateSelect(selectStmt, viewSql: viewSql, distinct: true);
+            SelectGenerateWithPagingV3.GenerateSelect(selectStmt, viewSql: viewSql, autoMap: true);
             SelectGenerateWithPagingV3.GenerateSelectForUserDefinedFields(selectStmt, viewSql, paging, jsr);
 
             SelectGenerateWithPagingV3.GenerateFrom(selectStmt, viewSql);
@@ -69,7 +69,7 @@ namespace LorraTia.Domain.Event.Service
             ConnectionInfo connInfo = manageUserViewModels.getUserConnectionInfo(uvm);
 
             var viewSql = EventClientPortalViewModelMapV3.GetModelMap_ForListV3(uvm);
-            SelectGenerateWithPagingV3.GenerateSelect(selectStmt, viewSql: viewSql, distinct: true);
+            SelectGenerateWithPagingV3.GenerateSelect(selectStmt, viewSql: viewSql, autoMap: true);
 
             SelectGenerateWithPagingV3.GenerateSelectForUserDefinedFields(selectStmt, viewSql, paging, jsr);
             SelectGenerateWithPagingV3.GenerateFrom(selectStmt, viewSql);

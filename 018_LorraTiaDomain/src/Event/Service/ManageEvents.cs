@@ -16,10 +16,7 @@ using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Common.Service;
-using LorraTia.Domain.DataDict.Service;
 using LorraTia.Domain.LawDict.Validate;
-using LorraTia.Domain.Time.Service;
-using LorraTia.Domain.Time.Model;
 
 using LorraTia.Domain.TimeTicket.Model;
 using LorraTia.Domain.TimeTicket.Service;

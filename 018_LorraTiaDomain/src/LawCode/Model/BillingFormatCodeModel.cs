@@ -6,9 +6,7 @@ using LorraTia.Domain;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.LawCode.Validate;
-using LorraTia.Domain.Security.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Domain.Repository.Model.Common;
 using Newtonsoft.Json;
 
 namespace LorraTia.Domain.LawCode.Model

@@ -4,8 +4,6 @@ using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.LawCode.Service;
-using LorraTia.Domain.Repository.Model.Common;
-using LorraTia.Domain.Security.Service;
 using LorraTia.Domain.User.Model;
 
 namespace LorraTia.Domain.LawCode.Model

@@ -4,7 +4,6 @@ using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.LawCode.Validate;
-using LorraTia.Domain.Security.Service;
 using LorraTia.Domain.User.Model;
 using System;
 using Newtonsoft.Json;

@@ -8,7 +8,7 @@ namespace LorraTia.Domain.LawCode.Service
     /// </summary>
     public interface IManageLawCodeClientPortalViewModel
     {
-        List<Dictionary<string, string>> GetLawCodeViewModel(UserViewModel uvm, Common.Models.Paging paging);
+        List<Dictionary<string, string>> GetLawCodeViewModel(UserViewModel uvm, global::LorraTia.Common.Models.Paging paging);
 
         List<Dictionary<string, string>> GetLawCodeViewModelByCodeType(UserViewModel uvm, string codeType);
 

@@ -7,7 +7,6 @@ using LorraTia.DataAccessLayer.Query;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.Common.Service;
 using LorraTia.Domain.LawCode.Model;
-using LorraTia.Domain.Security.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.Setting.Service;

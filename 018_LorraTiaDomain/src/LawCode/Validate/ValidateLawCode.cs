@@ -1,6 +1,5 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.Globalization;
 using LorraTia.Domain.LawCode.Model;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.User.Model;

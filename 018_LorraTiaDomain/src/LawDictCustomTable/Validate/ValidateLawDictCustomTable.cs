@@ -33,7 +33,7 @@ namespace LorraTia.Domain.LawDictCustomTable.Validate
                 // Dictionary.Add throws if this key is already in the error list, e.g. when an
                 // earlier check already failed on the same response.
                 jsResponse.error.Add(this.field, new List<string>() { message });
-                this.log.Log(new Common.Models.LogValue { logLevelOfMsg = LogLevel.Error, logLevelOfLogger = uvm.logLevel, message = message, username = uvm.user.webUserID });
+                this.log.Log(new global::LorraTia.Common.Models.LogValue { logLevelOfMsg = LogLevel.Error, logLevelOfLogger = uvm.logLevel, message = message, username = uvm.user.webUserID });
                 return false;
             }
             return true;
@@ -50,7 +50,7 @@ namespace LorraTia.Domain.LawDictCustomTable.Validate
                 jsResponse.success = false;
                 message = "Extra DB Validation Error. Table Id is required and was not supplied. ";
                 jsResponse.error.Add(this.field, new List<string>() { message });
-                this.log.Log(new Common.Models.LogValue { logLevelOfMsg = LogLevel.Error, logLevelOfLogger = uvm.logLevel, message = message, username = uvm.user.webUserID });
+                this.log.Log(new global::LorraTia.Common.Models.LogValue { logLevelOfMsg = LogLevel.Error, logLevelOfLogger = uvm.logLevel, message = message, username = uvm.user.webUserID });
                 return false;
             }
             return true;

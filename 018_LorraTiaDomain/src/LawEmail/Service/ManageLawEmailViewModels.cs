@@ -1,6 +1,5 @@
 using LorraTia.Common.Models;
 using LorraTia.Domain.Contact.Model;
-using LorraTia.Domain.LawCase.Service;
 using LorraTia.Domain.LawLink.Service;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.LawEmail.Model;
@@ -9,8 +8,6 @@ using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.User.Model;
 using System.Collections.Generic;
 using System.Linq;
-using LorraTia.Domain.LawCaseAssociatedContact.Model;
-using LorraTia.Domain.LawCaseAssociatedContact.Service;
 using LorraTia.Domain.LawLink.Model;
 
 namespace LorraTia.Domain.LawEmail.Service

@@ -12,8 +12,6 @@ using LorraTia.Domain.LawEmail.Model;
 using LorraTia.Domain.LawEmail.Validate;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Matter.Service;
-using LorraTia.Domain.Staff.Model;
-using LorraTia.Domain.Staff.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Common;
@@ -420,7 +418,7 @@ namespace LorraTia.Domain.LawEmail.Service
 
                 // The timestamp is always replaced with the current DB time, whatever the client
                 // sent.
-                model.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+                model.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
 
                 if (!string.IsNullOrWhiteSpace(insertUpdateModel.matterUid))
                 {

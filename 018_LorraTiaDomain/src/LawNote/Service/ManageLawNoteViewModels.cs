@@ -32,8 +32,8 @@ namespace LorraTia.Domain.LawNote.Service
             // The code, contact and matter lists are loaded in full and matched in memory, so each
             // call reads every contact and matter the user can see, whatever the page size.
             List<Dictionary<string, string>> noteCodeSet = manageLawCodeClientPortalViewModels.GetLawCodeViewModelByCodeType(uvm, codeType);
-            List<ContactModel> contactModels = manageContacts.GetContacts(uvm);
-            List<MatterModel> matterModels = manageMatters.GetMatters(uvm);
+            List<ContactModel> contactModels = manageContacts.GetContacts(uvm, null);
+            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, null);
             List<LawNoteModel> lawNoteModels = manageLawNotes.GetLawNotes(uvm, paging);
 
             // A null note list gives null, not an empty list. A note whose type, contact or matter
@@ -58,8 +58,8 @@ namespace LorraTia.Domain.LawNote.Service
             string codeType = "NOTETYPE";
 
             List<Dictionary<string, string>> noteCodeSet = manageLawCodeClientPortalViewModels.GetLawCodeViewModelByCodeType(uvm, codeType);
-            List<ContactModel> contactModels = manageContacts.GetContacts(uvm);
-            List<MatterModel> matterModels = manageMatters.GetMatters(uvm);
+            List<ContactModel> contactModels = manageContacts.GetContacts(uvm, null);
+            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, null);
             List<LawNoteModel> lawNoteModels = manageLawNotes.GetLawNotesByType(uvm, type);
 
             return (lawNoteModels == null) ? null : lawNoteModels.Select(
@@ -84,8 +84,8 @@ namespace LorraTia.Domain.LawNote.Service
             string codeType = "NOTETYPE";
 
             List<Dictionary<string, string>> noteCodeSet = manageLawCodeClientPortalViewModels.GetLawCodeViewModelByCodeType(uvm, codeType);
-            List<ContactModel> contactModels = manageContacts.GetContacts(uvm);
-            List<MatterModel> matterModels = manageMatters.GetMatters(uvm);
+            List<ContactModel> contactModels = manageContacts.GetContacts(uvm, null);
+            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, null);
             LawNoteModel lawNotes = manageLawNotes.GetLawNoteByUid(uvm, uid);
 
             if (lawNotes == null)

@@ -299,7 +299,7 @@ namespace LorraTia.Domain.LawNote.Service
             //we use the IDictionry bc our mapper code is tested to work with this
             var dictionary = LawNote.ToDynamic() as IDictionary<string, object>;
 
-            InsertStmt insertStmt = LawNoteModelMap.mapInsert(dictionary: dictionary, connectionInfo: connectionInfo);
+            InsertStmt insertStmt = LawNoteModelMap.mapInsert(vm: dictionary, connectionInfo: connectionInfo);
             LorraTia.DataAccessLayer.Commands.Common common = new LorraTia.DataAccessLayer.Commands.Common(connectionInfo);
             string newUID = (string)common.InsertAbacusDBAndSetUid(insertStmt.GetSQL(), insertStmt.paramList, "U_ID4", LawNoteModelMap.currentTable);
 
@@ -341,7 +341,7 @@ namespace LorraTia.Domain.LawNote.Service
             //don't use the mapUpdate, use the Dynamic version since it can look at null values
             var dictionary = LawNote.ToDynamic() as IDictionary<string, object>;
 
-            UpdateStmt updateStmt = LawNoteModelMap.mapUpdate(dictionary: dictionary, connectionInfo: connectionInfo);
+            UpdateStmt updateStmt = LawNoteModelMap.mapUpdate(vm: dictionary, connectionInfo: connectionInfo);
 
             LorraTia.DataAccessLayer.Commands.Common common = new LorraTia.DataAccessLayer.Commands.Common(connectionInfo);
             bool commandSuccessful = common.UpdateAbacusDBwParams(updateStmt.GetSQL(), updateStmt.paramList, LawNoteModelMap.currentTable);

@@ -1,12 +1,7 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Domain.Law.Service;
-using LorraTia.Domain.LawSys.Data;
-using LorraTia.Domain.LawSys.Service;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Infrastructure;
-using AMFunctions.AMError;
 using System.Collections.Generic;
 
 namespace LorraTia.Domain.LawPersist.Validate
@@ -39,7 +34,7 @@ namespace LorraTia.Domain.LawPersist.Validate
                 // must be set then.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID
@@ -58,7 +53,7 @@ namespace LorraTia.Domain.LawPersist.Validate
                 jsResponse.error[field] = new List<string> { message };
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID

@@ -1,12 +1,8 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Domain.LawSys.Data;
-using LorraTia.Domain.LawSys.Service;
 using LorraTia.Domain.Setting.Model;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Infrastructure;
-using AMFunctions.AMError;
 using System.Collections.Generic;
 
 namespace LorraTia.Domain.LawSysIni.Validate
@@ -47,7 +43,7 @@ namespace LorraTia.Domain.LawSysIni.Validate
                 // there.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID
@@ -67,7 +63,7 @@ namespace LorraTia.Domain.LawSysIni.Validate
                 jsResponse.error[field] = new List<string> { message };
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID

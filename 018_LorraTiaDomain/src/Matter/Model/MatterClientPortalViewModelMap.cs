@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorraTia.Common.Helpers;
 using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;

@@ -1,7 +1,5 @@
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
-using LorraTia.Domain.Client.Model;
-using LorraTia.Domain.Email.Model;
 using System;
 using System.Collections.Generic;
 
@@ -105,7 +103,7 @@ namespace LorraTia.Domain.Matter.Model
         /// Builds the paged, filtered and sorted query. The where argument is used as given and
         /// becomes the start of the WHERE clause; the simple filter is appended with AND.
         /// </summary>
-        public static SelectStmt mapMatterExtModelToDB(string where = "",  Common.Models.Paging paging = null)
+        public static SelectStmt mapMatterExtModelToDB(string where = "",  global::LorraTia.Common.Models.Paging paging = null)
         {
             SelectStmt select = new SelectStmt();
 

@@ -4,7 +4,6 @@ using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
 using System.Net.Http;
-using System.Web.Http;
 using System;
 using System.Linq;
 using LorraTia.Domain.User.Model;
@@ -187,7 +186,7 @@ namespace LorraTia.Domain.Matter.Model
         public static void MapMatterDefaults(UserViewModel uvm, MatterModel vm)
         {
             vm.uid = string.IsNullOrWhiteSpace(vm.uid) ? "" : vm.uid;
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
             vm.opened = !vm.opened.HasValue ? DateTime.Now.Date : vm.opened;
             vm.entry = !vm.entry.HasValue ? DateTime.Now.Date : vm.entry;
             // Only users of type UserClient create shared records. All other users get false.
@@ -205,7 +204,7 @@ namespace LorraTia.Domain.Matter.Model
         public static void MapMatterDefaults(UserViewModel uvm, MatterModel vm, MatterModel old, bool isPatch)
         {
 
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
 
             if (!isPatch)
             {

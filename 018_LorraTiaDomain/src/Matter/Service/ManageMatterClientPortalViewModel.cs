@@ -2,7 +2,6 @@ using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Query;
-using LorraTia.Domain.Attorney.Model;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.Common.Validate;
 using LorraTia.Domain.Matter.Model;
@@ -51,7 +50,7 @@ namespace LorraTia.Domain.Matter.Service
             SelectStmt calcFieldsSS = MatterModelMap.processFiltersOnCalcFields(uvm, paging);
             SelectGenerateWithPaging.GeneratePaging(selectStmt, viewSqlMap, calcFieldsSS, paging);
 
-            Query.Common qc = new Query.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
 
             string sql = selectStmt.GetSQL();
 
@@ -88,7 +87,7 @@ namespace LorraTia.Domain.Matter.Service
             SelectStmt calcFieldsSS = MatterModelMap.processFiltersOnCalcFields(uvm, paging);
             SelectGenerateWithPaging.GeneratePaging(selectStmt, viewSqlMap, calcFieldsSS, paging);
 
-            Query.Common qc = new Query.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
 
             string sql = selectStmt.GetSQL();
 
@@ -250,7 +249,7 @@ namespace LorraTia.Domain.Matter.Service
             SelectStmt calcFieldsSS = MatterModelMap.processFiltersOnCalcFields(uvm, paging);
             SelectGenerateWithPaging.GeneratePaging(selectStmt, viewSqlMap, calcFieldsSS, paging);
 
-            Query.Common qc = new Query.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
 
             string sql = selectStmt.GetSQL();
 
@@ -286,7 +285,7 @@ namespace LorraTia.Domain.Matter.Service
             SelectStmt calcFieldsSS = MatterModelMap.processFiltersOnCalcFields(uvm, paging);
             SelectGenerateWithPaging.GeneratePaging(selectStmt, viewSqlMap, calcFieldsSS, paging);
 
-            Query.Common qc = new Query.Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
 
             string sql = selectStmt.GetSQL();
 

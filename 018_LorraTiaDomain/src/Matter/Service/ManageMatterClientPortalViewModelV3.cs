@@ -1,9 +1,7 @@
 using LorraTia.Common;
-using LorraTia.Common.Enums;
 using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.DataAccessLayer.Metadata.Service;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Query;
 using LorraTia.Domain.Common;
@@ -11,16 +9,12 @@ using LorraTia.Domain.Common.Validate;
 using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
-using LorraTia.Domain.Metadata.Model;
-using LorraTia.Domain.TaskEvent.Model;
-using LorraTia.Domain.TaskEvent.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using LorraTia.DataAccessLayer.DAO;
 
 namespace LorraTia.Domain.Matter.Service
 {
@@ -76,7 +70,7 @@ namespace LorraTia.Domain.Matter.Service
                 // Turns the same statement into a count query. It runs after the page query, so
                 // the page SQL has already been read, and it keeps the same filters and
                 // restrictions through paramList.
-                selectStmt.GetRecordCount();
+                SelectGenerateWithPagingV3.GetRecordCount(selectStmt);
                 int recordCount = common.ScalarQueryAbacusDB<Int32>(selectStmt.GetSQL(), selectStmt.paramList);
 
                 paging.totalRecordCount = recordCount;
@@ -115,7 +109,7 @@ namespace LorraTia.Domain.Matter.Service
             var common = new LorraTia.DataAccessLayer.Query.Common(connInfo);
             if (paging != null)
             {
-                selectStmt.GetRecordCount();
+                SelectGenerateWithPagingV3.GetRecordCount(selectStmt);
                 int recordCount = common.ScalarQueryAbacusDB<Int32>(selectStmt.GetSQL(), selectStmt.paramList);
 
                 paging.totalRecordCount = recordCount;
@@ -150,7 +144,7 @@ namespace LorraTia.Domain.Matter.Service
             string Alias = MatterModelMapV3.currentTable.DBTableAlias;
             string FieldName = MatterModelMapV3.MatterModelMapToLorraTiaDB["uid"];
             //note: mdb doesn't get table name in the field name.
-            selectStmt.GetIDField("[" + Alias + "].[" + FieldName + "]");
+            SelectGenerateWithPagingV3.GetIDField(selectStmt, "[" + Alias + "].[" + FieldName + "]");
 
             var taskList = myCommon.QueryAbacusDB(selectStmt.GetSQL(), selectStmt.paramList);
 
@@ -266,7 +260,7 @@ namespace LorraTia.Domain.Matter.Service
             var common = new LorraTia.DataAccessLayer.Query.Common(connInfo);
             if (paging != null)
             {
-                selectStmt.GetRecordCount();
+                SelectGenerateWithPagingV3.GetRecordCount(selectStmt);
                 int recordCount = common.ScalarQueryAbacusDB<Int32>(selectStmt.GetSQL(), selectStmt.paramList);
 
                 paging.totalRecordCount = recordCount;
@@ -309,7 +303,7 @@ namespace LorraTia.Domain.Matter.Service
             var common = new LorraTia.DataAccessLayer.Query.Common(connInfo);
             if (paging != null)
             {
-                selectStmt.GetRecordCount();
+                SelectGenerateWithPagingV3.GetRecordCount(selectStmt);
                 int recordCount = common.ScalarQueryAbacusDB<Int32>(selectStmt.GetSQL(), selectStmt.paramList);
 
                 paging.totalRecordCount = recordCount;

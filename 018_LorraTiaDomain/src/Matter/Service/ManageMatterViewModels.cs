@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.User.Model;
-using LorraTia.Domain.Company.Model;
 using LorraTia.Domain.MatterToContactxRef.Model;
 using LorraTia.Domain.MatterToContactxRef.Service;
 using LorraTia.Domain.Contact.Model;
@@ -30,7 +29,7 @@ namespace LorraTia.Domain.Matter.Service
         {
             
             List<MatterWithMatterExtModel> matters = new List<MatterWithMatterExtModel>();
-            UserCompanyModel ucm = new UserCompanyModel();
+            WebUserCompany ucm = new WebUserCompany();
             ucm = uvm.userCompany;
 
             // Accounting access decides whether the extended matter details are loaded. Without

@@ -4,7 +4,6 @@ using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Query;
 using LorraTia.Domain.BillingFormatCode.Model;
-using LorraTia.Domain.BillingFormatCode.Service;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.Common.Service;
 using LorraTia.Domain.LawDict.Validate;

@@ -5,8 +5,6 @@ using LorraTia.Domain.Matter.Model;
 using LorraTia.Common.Models;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
-using LorraTia.Domain.Client.Model;
-using LorraTia.Domain.Client.Service;
 using LorraTia.Domain.Common;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
@@ -40,7 +38,7 @@ namespace LorraTia.Domain.Matter.Service
             // NAMES.[id], so the statement must join NAMES.
             selectStmt.Where = selectStmt.Where.Replace("[clientid]", "NAMES.[id]");
 
-            Query.Common qc = new Query.Common(ci);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(ci);
 
             RunSQLQuery q = new RunSQLQuery();
             List<Dictionary<string, string>> lVal = q.GetAll(selectStmt, ci, selectStmt.paramList);
@@ -74,7 +72,7 @@ namespace LorraTia.Domain.Matter.Service
             string sqlClientFieldName = "[" + MatterExtModelMap.MatterExtModelMapToLorraTiaDB["clientId"] + "]";
             DomainCommon.CreateRestrictions_FieldLevel(uvm, null, selectStmt, sqlClientFieldName, null, false);
             selectStmt.Where = selectStmt.Where.Replace("[clientid]", "NAMES.[id]");
-            Query.Common qc = new Query.Common(ci);
+            LorraTia.DataAccessLayer.Query.Common qc = new LorraTia.DataAccessLayer.Query.Common(ci);
 
             RunSQLQuery q = new RunSQLQuery();
             // No paging is passed here, so the whole restricted set is read.

@@ -11,7 +11,6 @@ using LorraTia.Common.Models;
 using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.Common;
 using LorraTia.Domain.Common.Model;
-using LorraTia.DataAccessLayer.Map;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.User.Service;

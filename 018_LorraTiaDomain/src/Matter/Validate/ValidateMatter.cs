@@ -265,9 +265,9 @@ namespace LorraTia.Domain.Matter.Validate
             bool result = true;
 
             // Every check runs even after one fails, so all errors are collected in one response.
-            if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, field: "Attorney"))
+            if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, lawCodeDesc: "Attorney"))
                 result = false;
-            if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, field: "Case Code")) result = false;
+            if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, lawCodeDesc: "Case Code")) result = false;
             // This call can change model.caseNum, so the insert saves the adjusted number.
             if (!this.CaseNumSuppliedAndForcedToBeUnique(uvm, model, jsResponse))
                 result = false;
@@ -288,8 +288,8 @@ namespace LorraTia.Domain.Matter.Validate
             IValidateLawCode validateLawCode = new ValidateLawCode();
             bool result = true;
 
-            if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, field: "Attorney")) result = false;
-            if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, field: "Case Code")) result = false;
+            if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, lawCodeDesc: "Attorney")) result = false;
+            if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, lawCodeDesc: "Case Code")) result = false;
             if (!this.CaseNumSupplied(uvm, model.caseNum, jsResponse)) result = false;
             if (!this.MatterSupplied(uvm, model.matter, jsResponse)) result = false;
             if (!this.ValidatePrivateAccessOperator(uvm, model.access, model.privateAccess, jsResponse)) result = false;            
@@ -305,8 +305,8 @@ namespace LorraTia.Domain.Matter.Validate
         {
             IValidateLawCode validateLawCode = new ValidateLawCode();
             bool result = true;
-            if (model.attorney != null) if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, field: "Attorney")) result = false;
-            if (model.caseCode != null) if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, field: "Case Code")) result = false;
+            if (model.attorney != null) if (!validateLawCode.LawCodeExists(uvm, "WHO", model.attorney, jsResponse, lawCodeDesc: "Attorney")) result = false;
+            if (model.caseCode != null) if (!validateLawCode.LawCodeExists(uvm, "CASECODE", model.caseCode, jsResponse, lawCodeDesc: "Case Code")) result = false;
             if (model.caseNum != null) if (!this.CaseNumSupplied(uvm, model.caseNum, jsResponse)) result = false;
             if (model.matter != null) if (!this.MatterSupplied(uvm, model.matter, jsResponse)) result = false;
             if (model.privateAccess != null) if (!this.ValidatePrivateAccessOperator(uvm, model.access, model.privateAccess, jsResponse)) result = false;           

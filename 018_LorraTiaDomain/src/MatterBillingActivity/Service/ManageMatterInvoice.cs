@@ -13,8 +13,6 @@ using System;
 using System.Collections.Generic;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.Common;
-using LorraTia.Common.Validations;
-using LorraTia.DataAccessLayer.ModelMaps;
 
 namespace LorraTia.Domain.MatterBillingActivity.Service {
    /// <summary>
@@ -39,7 +37,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             utils.SetConnSchemaString(uvm.userCompany.dbschema);
 
             // get the matters with balance
-            List<MatterWithBalance> matterBalanceList = utils.GetMattersWithBalance(ClientNum, ref strErrMsg);
+            List<MatterWithBalance> matterBalanceList = utils.GetMattersWithBalance(ClientNum, out strErrMsg);
 
             return matterBalanceList;
         }
@@ -73,7 +71,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
 
             // The error message is passed by ref but is not examined, so callers only see what the
             // returned object carries.
-            var invoiceByMatter = utils.GetInvoiceByMatter( ClientNum, ref strErrMsg);
+            var invoiceByMatter = utils.GetInvoiceByMatter( ClientNum, out strErrMsg);
             return invoiceByMatter;
         }
 
@@ -112,7 +110,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             
             utils.SetConnString(connectionInfo.connectionString);
             utils.SetConnSchemaString(uvm.userCompany.dbschema);
-            bool results = utils.AddCreditCard(cc, ref ccToken);
+            bool results = utils.AddCreditCard(cc, out ccToken);
             jsr.success = results;
 
             // When the call fails, ccToken is what gets reported as the error text, so the same
@@ -177,7 +175,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
 
                 successfulCCPayment = utils.ProcessCCPayment(uvm.userCompany.companyID, matterPaymentModel.clientNumber,
                                                    matterPaymentModel.invoicesForMatter.matterNumber, matterPaymentModel.cardId,
-                                                   amt_to_charge_spc, invoiceList, ref strErrMsg, ref strReceiptNumber, ref strPaymentError);
+                                                   amt_to_charge_spc, invoiceList, out strErrMsg, out strReceiptNumber, out strPaymentError);
                 if (!successfulCCPayment) {
                     jsr.error.Add("Add Payment Error during APX transaction", new List<string>() { strPaymentError });
                     jsr.success = successfulCCPayment;
@@ -194,7 +192,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
                                                    matterPaymentModel.invoicesForMatter.matterNumber, matterPaymentModel.cardId,
                                                    amt_to_charge, invoiceList, matterPaymentModel.invoicesForMatter.matter,
                                                    matterPaymentModel.invoicesForMatter.transferSurcharge,
-                                                   ref strErrMsg, ref strReceiptNumber, ref strPaymentError, ref transferSurcharge, ref annualPaymentTotal);
+                                                   out strErrMsg, out strReceiptNumber, out strPaymentError, out transferSurcharge, out annualPaymentTotal);
                 
                 if (!successfulCCPayment) {
                     jsr.error.Add("Add Payment Error during APXN transaction", new List<string>() { strPaymentError });
@@ -207,7 +205,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
                 ClientPayment clientPayment = new ClientPayment(matterPaymentModel.clientNumber, matterPaymentModel.invoicesForMatter.matterNumber, payDate, tempPaymentTotal,
                 strReceiptNumber, invoiceList, connectionInfo.connectionString, matterPaymentModel.billingEmailAddress, sg_info, uvm.userCompany.dbschema, annualPaymentTotal);
 
-                var inserted = clientPayment.Insert(ref strInsertError);
+                var inserted = clientPayment.Insert(out strInsertError);
                 if (!inserted) {
                     // Add to error list
                     jsr.success = inserted;
@@ -270,7 +268,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
                 successfulCCPayment = utils.GetSurcharge(uvm.userCompany.companyID, matterPaymentModel.clientNumber,
                                                    matterPaymentModel.invoicesForMatter.matterNumber, matterPaymentModel.cardId,
                                                    amt_to_charge, matterPaymentModel.invoicesForMatter.transferSurcharge,
-                                                   ref strErrMsg, ref transferSurcharge);
+                                                   out strErrMsg, out transferSurcharge);
 
                 if (!successfulCCPayment) {
                     jsr.error.Add("Get Surcharge Error during APXN transaction", new List<string>() { strErrMsg });

@@ -8,7 +8,6 @@ using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
-using LorraTia.DataAccessLayer.Providers;
 using LorraTia.Domain.Common;
 
 namespace LorraTia.Domain.MatterToContactxRef.Model {

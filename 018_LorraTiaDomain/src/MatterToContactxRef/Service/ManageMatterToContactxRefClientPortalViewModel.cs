@@ -11,7 +11,6 @@ using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Domain.Common.Exceptions;
 using LorraTia.Domain.MatterToContactxRef.Model;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.Domain.Common;

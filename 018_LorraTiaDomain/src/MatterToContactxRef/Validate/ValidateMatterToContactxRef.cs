@@ -9,7 +9,6 @@ using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.MatterToContactxRef.Service;
-using LorraTia.Domain.Common.Exceptions;
 using LorraTia.Domain.Contact.Validate;
 
 namespace LorraTia.Domain.MatterToContactxRef.Validate {

@@ -17,6 +17,8 @@ namespace LorraTia.Domain.Setting.Service
 
         LawSysIniModel GetLawSysIniByUid(UserViewModel uvm, object uid);
 
+        LawSysIniModel GetSettingFromLawSysIniBySectionAndKey(UserViewModel uvm, string section, string key);
+
         Dictionary<string, string> GetStartUpSettings(UserViewModel uvm, CompanyInfo companyInfo);
 
         /// <summary>

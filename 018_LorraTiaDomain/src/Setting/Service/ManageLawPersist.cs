@@ -4,13 +4,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Web;
 using Newtonsoft.Json;
-using LorraTia.Domain.Core.DomainException;
-using LorraTia.DataAccessLayer.Utilities;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.Domain.Setting.Model;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.DataAccessLayer.Utilities.DaoExceptions;
 using LorraTia.DataAccessLayer.Query;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Common;
@@ -20,8 +17,6 @@ using LorraTia.Domain.User.Model;
 using LorraTia.Domain.Common.Model;
 using LorraTia.Domain.LawPersist;
 using LorraTia.Domain.LawPersist.Validate;
-using LorraTia.Domain.Firm.Service;
-using LorraTia.Domain.Firm.Model;
 
 
 namespace LorraTia.Domain.Setting.Service

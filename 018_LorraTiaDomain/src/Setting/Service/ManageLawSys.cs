@@ -1,12 +1,10 @@
 namespace LorraTia.Domain.Setting.Service
 {
-    using LorraTia.Common.Models.JsTree;
     using LorraTia.DataAccessLayer.Commands;
     using LorraTia.DataAccessLayer.Common;
     using LorraTia.DataAccessLayer.Models;
     using LorraTia.DataAccessLayer.Query;
     using LorraTia.Domain.Common.Service;
-    using LorraTia.Domain.DataBridge.Service;
     using LorraTia.Domain.Setting.Model;
     using LorraTia.Domain.User.Model;
     using System;
@@ -82,7 +80,7 @@ namespace LorraTia.Domain.Setting.Service
 
             // Update isn't going to update "NULL" values.  We have to go after them with replace
             // NextBridge should be used by default unlsss you can't get all settings
-            Common dbupdate = new Common(connInfo);
+            LorraTia.DataAccessLayer.Commands.Common dbupdate = new LorraTia.DataAccessLayer.Commands.Common(connInfo);
             var boolUpdateNB = dbupdate.UpdateAbacusDBwParams(lawfilelawsys.GetSQL(), lawfilelawsys.paramList, LawSysModelMap.currentTable);
 
             var mdb = new ManageCommon();

@@ -361,7 +361,7 @@ namespace LorraTia.Domain.Setting.Service
             InsertStmt lawfilelawsysini = LawSysIniModelMap.mapInsert(model);
 
             // NextBridge should be used by default unless you can't get all settings
-            Common dbupdate = new Common(connInfo);
+            LorraTia.DataAccessLayer.Commands.Common dbupdate = new LorraTia.DataAccessLayer.Commands.Common(connInfo);
             // The insert returns the new primary key, which is then copied onto the model.
             var lawwizinsertpk = dbupdate.InsertAbacusDB(lawfilelawsysini.GetSQL(), lawfilelawsysini.paramList, LawSysIniModelMap.currentTable, "PK");
             model.pk = Convert.ToInt64(lawwizinsertpk);
@@ -423,7 +423,7 @@ namespace LorraTia.Domain.Setting.Service
 
             // update the data in NextBridge
             // NextBridge should be used by default unlsss you can't get all settings
-            Common dbupdate = new Common(connInfo);
+            LorraTia.DataAccessLayer.Commands.Common dbupdate = new LorraTia.DataAccessLayer.Commands.Common(connInfo);
             bool boolUpdateNB = dbupdate.UpdateAbacusDBwParams(lawfilelawsysini.GetSQL(), lawfilelawsysini.paramList, LawSysIniModelMap.currentTable);
 
             var mdb = new ManageCommon();
@@ -454,7 +454,7 @@ namespace LorraTia.Domain.Setting.Service
 
             // Delete the LawSysLawSysIni in NextBridge and the LawFile
             // NextBridge should be used by default unlsss you can't get all settings
-            Common dbupdate = new Common(connInfo);
+            LorraTia.DataAccessLayer.Commands.Common dbupdate = new LorraTia.DataAccessLayer.Commands.Common(connInfo);
 
             // update the data in NextBridge
             bool boolDeleteNB = dbupdate.DeleteFromAbacusDBwParams(lawsysinidelete.GetSQL(), lawsysinidelete.paramList, LawSysIniModelMap.currentTable);

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Web;
 using Newtonsoft.Json;
-using LorraTia.Domain.Core.DomainException;
-using LorraTia.DataAccessLayer.Utilities;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.Domain.Setting.Model;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.DataAccessLayer.Utilities.DaoExceptions;
 using LorraTia.DataAccessLayer.Query;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Common;
@@ -19,8 +16,6 @@ using LorraTia.Domain.User.Model;
 using LorraTia.Domain.Common.Model;
 using LorraTia.Domain.LawPersist;
 using LorraTia.Domain.LawPersist.Validate;
-using LorraTia.Domain.Firm.Service;
-using LorraTia.Domain.Firm.Model;
 using System.IO;
 
 

@@ -1,16 +1,9 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Domain.Law;
-using LorraTia.Domain.Law.Form;
-using LorraTia.Domain.Law.Model;
-using LorraTia.Domain.Law.Service;
-using LorraTia.Domain.Law.Validate;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Validate;
 using AMFunctions;
-using AMFunctions.AMError;
-using AMFunctions.AMGeneralControls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -123,7 +116,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = "UserViewModelByWebUserId called from MemoryCache",
                 username = webUserID
             });
@@ -134,7 +127,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     message = "UserViewModelByWebUserId being pulled from DB"
                 });
                 IManageUserViewModels manageUserViewModel = new ManageUserViewModels();
@@ -150,7 +143,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = "UserViewModelByWebUserId being pulled from Memory",
                 username = webUserID
             });
@@ -168,7 +161,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = "getUserViewModelByWebUserId_updateLogLevel called from MemoryCache",
                 username = webUserId
             });
@@ -178,7 +171,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     message = "Error: getUserViewModelByWebUserId_updateLogLevel: UVM record not found in memory cache."
                 });
 
@@ -189,7 +182,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = "getUserViewModelByWebUserId_updateLogLevel being updated from Memory",
                 username = webUserId
             });
@@ -205,7 +198,7 @@ namespace LorraTia.Domain.Setting.Service
         {
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = $"Checking if its time to Purge Memory Cache.  Next purge: {purgeVariablesDate}",
                 username = webUserID
             });
@@ -222,7 +215,7 @@ namespace LorraTia.Domain.Setting.Service
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG3,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     message = $"Purging Memory Cache",
                     username = webUserID
                 });
@@ -248,7 +241,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG3,
+                logLevelOfMsg = LogLevel.DEBUG,
                 message = msg,
                 username = webUserID
             });

@@ -5,7 +5,6 @@ using LorraTia.Common;
 using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
-using LorraTia.DataAccessLayer.Interfaces;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Query;
 using LorraTia.Domain.QueryRestriction.Service;

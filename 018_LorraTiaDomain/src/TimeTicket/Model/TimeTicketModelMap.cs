@@ -1,6 +1,5 @@
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.Domain.Common;
-using LorraTia.Domain.Client.Service;
 using LorraTia.Domain.Matter.Service;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Commands;
 using Newtonsoft.Json;
 using LorraTia.Domain.User.Model;
-using static LorraTia.Domain.AbacusWebAPI.Common.ApiNamespaces;
 using LorraTia.Domain.TimeTicket.Service;
 using System.Net.Http;
 using LorraTia.Domain.TimeTicketInactive.Model;

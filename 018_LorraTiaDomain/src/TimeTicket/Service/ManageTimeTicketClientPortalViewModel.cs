@@ -74,7 +74,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             // sit in the plain WHERE built from the model map.
             SelectGenerateWithPaging.GeneratePaging(selectClause, modelMap, whereClause, paging);
 
-            Common queryAbacusDataAccess = new Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common queryAbacusDataAccess = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
             String query = selectClause.GetSQL();
 
             List<Dictionary<String, string>> theResult = queryAbacusDataAccess.QueryAbacusDB(query, selectClause.paramList);

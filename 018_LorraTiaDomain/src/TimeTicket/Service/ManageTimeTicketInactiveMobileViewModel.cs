@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using LorraTia.Common.Enums;
 using LorraTia.Common.Models;
 using LorraTia.Common;
 
@@ -12,27 +11,15 @@ using LorraTia.DataAccessLayer.Query;
 using LorraTia.Domain.User.Service;
 
 using LorraTia.Domain.Common;
-using LorraTia.Domain.AbacusWebAPI.Common;
-using LorraTia.Domain.AbacusDesktopWorkers.Common;
 using LorraTia.Domain.TimeTicket.Model;
 using LorraTia.Domain.TimeTicketInactive.Model;
 using LorraTia.Domain.User.Model;
-using LorraTia.DataAccessLayer.Context.Query;
 using Newtonsoft.Json;
 using LorraTia.Domain.ActivityCode.Model;
 using LorraTia.Domain.ActivityCode.Service;
-using LorraTia.Domain.ActivityCodeRate.Service;
-using LorraTia.Domain.ActivityCodeRate.Model;
 using System.Net.Http;
-using LorraTia.Domain.AbacusWebAPI.AMRequestHandler;
 using System.Net.Http.Headers;
 using LorraTia.Domain.Common.Service;
-using LorraTia.DataAccessLayer.AbacusContext.Query.QueryPool;
-using LorraTia.ExceptionManagerLayer;
-using LorraTia.Domain.Timekeeper.Service;
-using LorraTia.Domain.Timekeeper.Model;
-using LorraTia.Domain.InsiteConfig.Service;
-using LorraTia.Domain.InsiteConfig.Model;
 using ABCommon = LorraTia.DataAccessLayer.Query.Common;
 
 namespace LorraTia.Domain.TimeTicket.Service

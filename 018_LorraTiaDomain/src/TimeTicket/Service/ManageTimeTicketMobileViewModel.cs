@@ -63,7 +63,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             // limits apply after them.
             SelectGenerateWithPaging.GeneratePaging(selectClause, modelMap, whereClause, paging);
 
-            Common queryAbacusDataAccess = new Common(connectionInfo);
+            LorraTia.DataAccessLayer.Query.Common queryAbacusDataAccess = new LorraTia.DataAccessLayer.Query.Common(connectionInfo);
             String query = selectClause.GetSQL();
 
             List<Dictionary<String, string>> theResult = queryAbacusDataAccess.QueryAbacusDB(query, selectClause.paramList);

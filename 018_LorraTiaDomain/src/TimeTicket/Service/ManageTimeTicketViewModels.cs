@@ -1,5 +1,4 @@
 using LorraTia.Domain.Common;
-using LorraTia.Domain.Receipt.Model;
 using LorraTia.Domain.TimeTicket.Model;
 using LorraTia.Domain.User.Model;
 using System.Collections.Generic;

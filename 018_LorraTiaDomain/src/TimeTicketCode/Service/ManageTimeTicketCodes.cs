@@ -1,9 +1,7 @@
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.DataAccessLayer.Commands.FilterSystem;
 using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.DataAccessLayer.Query;
-using LorraTia.Domain.EventHistory.Model;
 using LorraTia.Domain.TimeTicketCode.Model;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;

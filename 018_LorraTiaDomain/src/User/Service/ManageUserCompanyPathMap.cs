@@ -23,7 +23,7 @@ namespace LorraTia.Domain.User.Service
             // passed-in-credentials branch below.
             bool success = Int32.TryParse(appSettingStore.GetSetting("deploymentMethod"), out deploymentVAL);
             var log = Logger.Instance;
-            log.Log(new Common.Models.LogValue()
+            log.Log(new global::LorraTia.Common.Models.LogValue()
             {
                 logLevelOfMsg = LogLevel.verbose,
                 message = string.Format("Within GetCompanyPath deploymentmethod {0} ", deploymentVAL),
@@ -36,7 +36,7 @@ namespace LorraTia.Domain.User.Service
                 case 0:
                 case 1:
                     {
-                        log.Log(new Common.Models.LogValue()
+                        log.Log(new global::LorraTia.Common.Models.LogValue()
                         {
                             logLevelOfMsg = LogLevel.verbose,
                             message = "Within GetCompanyPath.  Using passed in creds! ",
@@ -50,7 +50,7 @@ namespace LorraTia.Domain.User.Service
                     {
                         if (passedInCreds != null && !String.IsNullOrWhiteSpace(passedInCreds.companyID))
                         {
-                            log.Log(new Common.Models.LogValue()
+                            log.Log(new global::LorraTia.Common.Models.LogValue()
                             {
                                 logLevelOfMsg = LogLevel.verbose,
                                 message = "Within GetCompanyPath.  Using passed in creds! ",
@@ -60,7 +60,7 @@ namespace LorraTia.Domain.User.Service
                         }
                         else
                         {
-                            log.Log(new Common.Models.LogValue()
+                            log.Log(new global::LorraTia.Common.Models.LogValue()
                             {
                                 logLevelOfMsg = LogLevel.verbose,
                                 message = "Within GetCompanyPath.  Went to text file (BAD)! ",
@@ -83,7 +83,7 @@ namespace LorraTia.Domain.User.Service
 
             string folderLocation = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             string myPath = Path.Combine(folderLocation, "Abacus", "WebAPI_CompanyMapPath.txt");
-            log.Log(new Common.Models.LogValue()
+            log.Log(new global::LorraTia.Common.Models.LogValue()
             {
                 logLevelOfMsg = LogLevel.verbose,
                 message = "Attempting to retrieve the path of the database for this company " + companyHostName + " from a local file. ",
@@ -116,7 +116,7 @@ namespace LorraTia.Domain.User.Service
                     // one short line anywhere before the match aborts the whole lookup.
                     if (items.Count() <= 4)
                     {
-                        log.Log(new Common.Models.LogValue()
+                        log.Log(new global::LorraTia.Common.Models.LogValue()
                         {
                             logLevelOfMsg = LogLevel.verbose,
                             message = "Error: Could not retrieve connection timeout property for this company " + companyHostName + " from local file. A timeout value is required in the Company Map Path file.  Set it to zero to use the global default.  ",
@@ -163,7 +163,7 @@ namespace LorraTia.Domain.User.Service
             {
                 throw new InvalidDataException("Error: Credentials for determining db path mapping are missing. ");
             }
-            log.Log(new Common.Models.LogValue()
+            log.Log(new global::LorraTia.Common.Models.LogValue()
             {
                 logLevelOfMsg = LogLevel.verbose,
                 message = "Attempting to retrieve the path of the database for this company " + passedInCreds.companyHostName + " from a Database. ",
@@ -189,7 +189,7 @@ namespace LorraTia.Domain.User.Service
 
 
             Logger log = Logger.Instance;
-            log.Log(new Common.Models.LogValue()
+            log.Log(new global::LorraTia.Common.Models.LogValue()
             {
                 logLevelOfMsg = LogLevel.verbose,
                 message = "Get global timeout ",

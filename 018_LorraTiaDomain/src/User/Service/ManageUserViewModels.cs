@@ -114,7 +114,7 @@ namespace LorraTia.Domain.User.Service
                  uvm.userCompany.connectionString,
                 uvm.userCompany.connectionTimeout
                 , uvm.userCompany.dbschema
-                , ConnxType.QUERY);
+                , ConnxType.Advantage_DataDictionary);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace LorraTia.Domain.User.Service
                     uvm.userCompany.connectionString_FreeFiles,
                     uvm.userCompany.connectionTimeout
                     , uvm.userCompany.dbschema
-                    , ConnxType.FREE);
+                    , ConnxType.Advantage_FreeTable);
         }
         private UserViewModel GetUserViewModelForZalsaLixAdmin(string webUserId, string companyId, 
             bool useMemoryCache = true, WebUserCompany webUserCompany = null)
@@ -1044,7 +1044,7 @@ namespace LorraTia.Domain.User.Service
 
                 // WHAT
                 // Verify password
-                bool matched = BCrypto.Verify(password.Trim(), foundUserVM.user.webPassword.Trim());
+                bool matched = TelbeFenDLL.BCrypt_Verify(password.Trim(), foundUserVM.user.webPassword.Trim());
                 // mask the password value
                 if (matched)
                 {
@@ -1598,7 +1598,7 @@ namespace LorraTia.Domain.User.Service
 
             switch (whoami.user.calcUserType)
             {
-                case "UserClient":
+                case "UserClient": {
                     // Dashboard
                     UserAuthorizationModel userAuthorizationModel_d = new UserAuthorizationModel
                     {
@@ -1841,8 +1841,8 @@ namespace LorraTia.Domain.User.Service
                     };
                     whoami.userAuthorization.Add(userAuthorizationModel_ae.Domain, userAuthorizationModel_ae);
 
-                    break;
-                case "User":
+                    } break;
+                case "User": {
                     // Dashboard
                     UserAuthorizationModel userAuthorizationModelu_d = new UserAuthorizationModel
                     {
@@ -2085,9 +2085,9 @@ namespace LorraTia.Domain.User.Service
                         isDelete = false,
                     };
                     whoami.userAuthorization.Add(userAuthorizationModel_ae.Domain, userAuthorizationModel_ae);
-                    break;
+                    } break;
                 // The built-in admin identity gets only User, Company, Document and Delta.
-                case "ZalsaLixAdmin":
+                case "ZalsaLixAdmin": {
                     // Users
                     UserAuthorizationModel userAuthorizationModel_s = new UserAuthorizationModel
                     {
@@ -2131,7 +2131,7 @@ namespace LorraTia.Domain.User.Service
                         isDelete = false
                     };
                     whoami.userAuthorization.Add(userAuthorizationModel_delta.Domain, userAuthorizationModel_delta);
-                    break;
+                    } break;
                 default: // no special code for Aurthentication
                     break;
             }
@@ -2149,7 +2149,7 @@ namespace LorraTia.Domain.User.Service
 
             switch (whoami.webuser.calcUserType)
             {
-                case "UserClient":                    
+                case "UserClient": {
                     // Dashboard
                     UserAuthorizationModel userAuthorizationModel_d = new UserAuthorizationModel
                     {
@@ -2381,8 +2381,8 @@ namespace LorraTia.Domain.User.Service
                         isDelete = false,
                     };
                     whoami.userAuthorization.Add(userAuthorizationModel_ae.Domain, userAuthorizationModel_ae);
-                    break;
-                case "User":
+                    } break;
+                case "User": {
                     // Dashboard
                     UserAuthorizationModel userAuthorizationModelu_d = new UserAuthorizationModel
                     {
@@ -2614,8 +2614,8 @@ namespace LorraTia.Domain.User.Service
                     };
                     whoami.userAuthorization.Add("Delta", userAuthorizationModel_delta);
 
-                    break;
-                case "ZalsaLixAdmin":
+                    } break;
+                case "ZalsaLixAdmin": {
                     // Users
                     UserAuthorizationModel userAuthorizationModel_s = new UserAuthorizationModel
                     {
@@ -2626,7 +2626,7 @@ namespace LorraTia.Domain.User.Service
                         isDelete = false
                     };
                     whoami.userAuthorization.Add("User", userAuthorizationModel_s);
-                    break;
+                    } break;
                 default: // no special code for Aurthentication
                     break;
             }

@@ -13,18 +13,11 @@ using System.Linq;
 namespace LorraTia.Domain.UserClient.Model
 {
   [Serializable]
-  public class UserClientModel
+  public partial class UserClientModel
   {
     public string contactUid { get; set; }
-    public Int64? pk { get; set; }
-    public string webPassword { get; set; }
     public string currentPassword { get; set; }
-    public string firstName { get; set; }
-    public string lastName { get; set; }
-    public string email { get; set; }
-    public string accessLevel { get; set; }
     public string calcUserType { get; set; }
-		public Int32? pwdFailCount { get; set; }
 
 		public UserClientModel()
     {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorraTia.DataAccessLayer.Common;
 using System.ComponentModel.DataAnnotations;
-using LorraTia.Domain.User.Security;
 
 
 namespace LorraTia.Domain.UserClient.Model
@@ -110,7 +109,7 @@ namespace LorraTia.Domain.UserClient.Model
 
 
 
-    public class UserClientModel
+    public partial class UserClientModel
     {
         [Defaults(DefaultsMeta.MainPk)]
         [Public(isPublic = false)]
@@ -142,11 +141,6 @@ namespace LorraTia.Domain.UserClient.Model
         [DataLength(0)]
         public long? userID { get; set; }
 
-        [Defaults(DefaultsMeta.Int)]
-        [Public(isPublic = true)]
-        [Required]
-        [DataLength(0)]
-        public long? contactUid { get; set; }
 
         [Defaults(DefaultsMeta.BoolFalse)]
         [Public(isPublic = true)]

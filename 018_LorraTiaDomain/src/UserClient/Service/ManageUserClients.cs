@@ -12,7 +12,6 @@ using LorraTia.DataAccessLayer.Query;
 using System.Linq;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Common.Exceptions;
 using System.Web;
 
 namespace LorraTia.Domain.UserClient.Service
@@ -147,7 +146,7 @@ namespace LorraTia.Domain.UserClient.Service
 
             model.webPassword = TelbeFenDLL.BCrypt(model.webPassword, 12);
             var encrypt = model.accessLevel.PadRight(20);
-            model.accessLevel = ConvertToHex.StrToHex(HBCrypt.HB_Crypt(encrypt, salt, encode));   // hb_crypt
+            model.accessLevel = new TelbeFen.Common.ConvertToHex().StrToHex(HBCrypt.HB_Crypt(encrypt, salt, encode));   // hb_crypt
 
 
             var insert = UserClientModelMap.mapInsert(model);

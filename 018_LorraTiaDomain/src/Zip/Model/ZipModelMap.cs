@@ -1,7 +1,6 @@
 using LorraTia.Common.Models;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Common;
-using LorraTia.Domain.Common.Validation;
 using System.Collections.Generic;
 using System.Reflection.Emit;
 

@@ -12,7 +12,7 @@ namespace LorraTia.Domain.Zip.Service
     /// <summary>
     /// Zip lookups and changes, all run against the signed-in user's connection.
     /// </summary>
-    interface IManageZips
+    public interface IManageZips
     {
         List<ZipModel> GetZips(UserViewModel uvm);
 

@@ -6,7 +6,6 @@ using LorraTia.Domain.Zip.Service;
 using System;
 using System.Collections.Generic;
 using LorraTia.DataAccessLayer.Commands;
-using LorraTia.Domain.Common.Validation;
 using LorraTia.Common;
 
 namespace LorraTia.Domain.Zip.Validate
