@@ -888,7 +888,7 @@ namespace LorraTia.AMFunctions
 	            DataAccessLayer.Row r = dataAccessLayer.GetRecords(qryStr, parameters, out msg).FirstOrDefault();
 	            if (r != null)
 	            {
-                    result = Convert.ToBoolean(r.fields["transfer_cc_surcharge"].Val);
+                    result = Convert.ToBoolean(r.fields["TRANSFER_CC_SURCHARGE"].Val);
 	            }
             }
 	        catch (Exception e)
@@ -1240,9 +1240,9 @@ namespace LorraTia.AMFunctions
 
             try
             {
-                apxToken = string.Empty;
                 if (cp.RefreshToken(aPXInfo.APXURL, apxToken, ref msg))
                 {
+                    apxToken = msg;
                     UpdateTokenInSystem(apxToken, out msg);
                 }
                 else
@@ -1695,7 +1695,7 @@ namespace LorraTia.AMFunctions
                         // by the payment call that follows.
                         payments.CalculateSurchargeAmount(APXURL, apxToken, apxPayment.MerchantProfileId, apxPayment.PaymentMethodId, Amount, transferSurcharge, false, ref processJson);
                     }
-                    string paymentReference = new Guid().ToString();
+                    string paymentReference = Guid.NewGuid().ToString();
                     if (payments.ProcessPayment(APXURL, apxToken, AbClient.CompanyId, Amount, apxPayment.PaymentMethodId, paymentReference, ClientNumber, MatterNumber, MatterName, false, string.Empty, transferSurcharge, ref processJson))
                     {
                         if (Write2Log) log.Log(new LogValue()

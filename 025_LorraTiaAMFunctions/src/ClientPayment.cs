@@ -59,7 +59,7 @@ namespace LorraTia.AMFunctions
 
                 //get email details from file
                 string currentDir = Environment.CurrentDirectory;
-                string userFile = currentDir + "\\SendGrid.txt";
+                string userFile = System.IO.Path.Combine(currentDir, "SendGrid.txt");
 
                 // SendGrid.txt sits in the process's current directory. Line one overrides the
                 // mail user id and line two the password. A missing or empty line keeps the value
