@@ -5,7 +5,8 @@ namespace Postgres.Data.Provider
 {
     /// <summary>
     /// Runs one command on a PostgreSQL connection, opening the connection first when it is
-    /// closed. The connection stays open afterwards, also under a returned reader.
+    /// closed. The connection stays open afterwards, also under a returned reader. Each command
+    /// gets copies of the parameters, so one array can serve several commands.
     /// </summary>
     public static class AdsPGHelper
     {
@@ -16,7 +17,7 @@ namespace Postgres.Data.Provider
             var command = new NpgsqlCommand(commandText, connection) { CommandType = commandType };
             if (parameters != null)
                 foreach (var p in parameters)
-                    if (p != null) command.Parameters.Add(p);
+                    if (p != null) command.Parameters.Add(p.Clone()); // callers pass one set to several commands
             return command;
         }
 

@@ -169,7 +169,9 @@ ALTER TABLE lawsys
     ADD COLUMN IF NOT EXISTS dateformat character varying(20) NOT NULL DEFAULT '',
     ADD COLUMN IF NOT EXISTS timezone   character varying(100) NOT NULL DEFAULT '';
 
+-- 007 pages through law1 and law2 reading pk as a 4-byte integer.
 ALTER TABLE law1
+    ALTER COLUMN pk TYPE integer,
     ALTER COLUMN ratelevel TYPE numeric, ALTER COLUMN sendremind TYPE numeric,
     ADD COLUMN IF NOT EXISTS ph_control  character varying(10) NOT NULL DEFAULT '',
     ADD COLUMN IF NOT EXISTS emailwork   character varying(100) NOT NULL DEFAULT '',
@@ -191,6 +193,7 @@ ALTER TABLE law1
     ADD COLUMN IF NOT EXISTS akey2       character varying(30) NOT NULL DEFAULT '';
 
 ALTER TABLE law2
+    ALTER COLUMN pk TYPE integer,
     ALTER COLUMN remind1 TYPE numeric, ALTER COLUMN remind2 TYPE numeric, ALTER COLUMN parent TYPE numeric,
     ALTER COLUMN eventno TYPE numeric, ALTER COLUMN rno TYPE numeric, ALTER COLUMN alarmmins TYPE numeric,
     ALTER COLUMN sndnamerem TYPE numeric, ALTER COLUMN banner TYPE numeric,
@@ -208,9 +211,9 @@ CREATE TABLE IF NOT EXISTS lawsysini (
     data    text
 );
 
--- Users; syncmode 2 = synchronised with a mailbox.
+-- Users; syncmode 2 = synchronised with a mailbox. The key is read as a 4-byte integer.
 CREATE TABLE IF NOT EXISTS lawusers (
-    pk        bigserial PRIMARY KEY,
+    pk        serial PRIMARY KEY,
     operator  character varying(10) NOT NULL DEFAULT '',
     emailaddr character varying(100) NOT NULL DEFAULT '',
     syncmode  integer NOT NULL DEFAULT 0
