@@ -28,7 +28,7 @@ namespace ixtevex.client
 
             ClientLicence clientLicence = new ClientLicence();
 
-            clientLicence.license = new License();
+            clientLicence.license = new OTExchange.Common.ServiceModel.Authentication.License();
             clientLicence.license.Add("hostname", customerid);
 
             // The relay is registered in the constructor, before OnStart, so the licence exists
@@ -60,6 +60,8 @@ namespace ixtevex.client
             {
                 _server.Dispose();
             }
+
+            IXTEVEX.App.StopIXTEVEX();
 
             base.OnStop();
         }

@@ -2,7 +2,6 @@ using LorraTia.Common;
 using Newtonsoft.Json.Linq;
 using Nancy;
 using ixtevex.client.Utilities;
-using ixtevex.client.Notify;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,6 +10,7 @@ using LorraTia.Common;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         /// <summary>
@@ -23,8 +24,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.Addition,
-                    logLevelOfLogger = LogLevel.Actions,
+                    logLevelOfMsg = LogLevel.Info,
+                    logLevelOfLogger = LogLevel.Info,
                     message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path,
                 });
 
@@ -53,8 +54,8 @@ namespace ixtevex.client.Modules
                 // Logged before the await, so "End" marks the hand-off, not the response.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.Addition,
-                    logLevelOfLogger = LogLevel.Actions,
+                    logLevelOfMsg = LogLevel.Info,
+                    logLevelOfLogger = LogLevel.Info,
                     message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path,
                 });
                 // The indexer throws when a key is missing from hdr.

@@ -10,6 +10,7 @@ using LorraTia.Common.Models;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         public async Task<string> Put_ZalsaLixAPI_Param8(dynamic arg)

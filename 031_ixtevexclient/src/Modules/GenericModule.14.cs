@@ -11,6 +11,7 @@ using LorraTia.Common.Models;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         async public Task<string> Post_ZalsaLixAPI_Param5(dynamic arg)
@@ -20,8 +21,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LorraTia.Common.Models.LogValue
                 {
-                    logLevelOfMsg = LogLevel.SimpleElapsed,
-                    logLevelOfLogger = LogLevel.DeviatedElapse,
+                    logLevelOfMsg = LogLevel.Info,
+                    logLevelOfLogger = LogLevel.Info,
                     message = stringUtils.GetCurrentMethodForAsync(nameof(this.Post_ZalsaLixAPI_Param5)) + " Start Client Module. " + this.Request.Path,
                 });
 
@@ -57,8 +58,8 @@ namespace ixtevex.client.Modules
                 // own work.
                 log.Log(new LorraTia.Common.Models.LogValue
                 {
-                    logLevelOfMsg = LogLevel.SimpleElapsed,
-                    logLevelOfLogger = LogLevel.DeviatedElapse,
+                    logLevelOfMsg = LogLevel.Info,
+                    logLevelOfLogger = LogLevel.Info,
                     message = stringUtils.GetCurrentMethodForAsync(nameof(this.Post_ZalsaLixAPI_Param5)) + " End Client Module. " + this.Request.Path,
                 });
                 return await sendRequest.Post2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, uri, contentBody);

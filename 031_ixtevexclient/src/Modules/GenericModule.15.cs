@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         /// <summary>

@@ -23,7 +23,7 @@ namespace ixtevex.client.Modules
         {
             try
             {
-                log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path });
+                log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path });
                 string domain = arg.domain;
                 string param1 = arg.param1;
                 string param2 = arg.param2;
@@ -44,7 +44,7 @@ namespace ixtevex.client.Modules
                 // catch below.
                 var requestUrl = new Uri(url);
 
-                log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
+                log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
                 return await sendRequest.Patch2API(pubkey["Auth1"], pubkey["Sess1"], webApiBaseUrl, requestUrl, contentBody);
             }
             catch (Exception e) { return new JSResponse<string>().ProcessException(e); }
@@ -57,7 +57,7 @@ namespace ixtevex.client.Modules
         {
             try
             {
-                log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path });
+                log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path });
                 string domain = arg.domain;
                 string param1 = arg.param1;
                 string param2 = arg.param2;
@@ -73,7 +73,7 @@ namespace ixtevex.client.Modules
 
                 var requestUrl = new Uri(url);
 
-                log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
+                log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
                 return await sendRequest.Patch2API(pubkey["Auth1"], pubkey["Sess1"], webApiBaseUrl, requestUrl, contentBody);
             }
             catch (Exception e) { return new JSResponse<string>().ProcessException(e); }

@@ -1,6 +1,5 @@
 using System;
 using Nancy;
-using Nancy.Responses.Negotiation;
 using System.IO;
 using System.Collections.Generic;
 using LorraTia.Common;
@@ -11,10 +10,10 @@ using Nancy.Extensions;
 using Newtonsoft.Json.Linq;
 using ixtevex.client.Utilities;
 using System.Net.Http;
-using IXTEVEX.ClientServer.Utilities;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     /// <summary>
     /// This is a general NancyModule that forwards browser requests to the WebApi
     /// the general form:

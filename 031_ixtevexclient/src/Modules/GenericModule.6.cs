@@ -1,25 +1,18 @@
 using Nancy;
-using Nancy.ModelBinding;
-using OTExchange.Common.Attributes;
-using OTExchange.Common.Models;
-using OTExchange.Common.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Dynamic;
-using ixtevex.service.model.FormModel;
 using System.Net.Http;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Utilities;
-using LorraTia.Common.Enums;
 using Newtonsoft.Json;
 using ixtevex.client.Utilities;
-using ixtevex.model;
 using Newtonsoft.Json.Linq;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         /// <summary>

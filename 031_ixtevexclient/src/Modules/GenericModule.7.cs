@@ -13,19 +13,9 @@ using Newtonsoft.Json;
 
 namespace ixtevex.client.Modules
 {
-    public class GenericModule : Nancy.NancyModule
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
+    public partial class GenericModule : Nancy.NancyModule
     {
-        SendRequest sendRequest = new SendRequest();
-        private Logger log = new Logger();
-        private StringUtils stringUtils = new StringUtils();
-
-        /// <summary>
-        /// Built once per process from app settings; a missing key leaves an empty part, and the
-        /// Uri constructors below then throw.
-        /// </summary>
-        private static readonly string webApiBaseUrl = string.Format(@"{0}://{1}:{2}", ConfigurationManager.AppSettings["IXTEVEXClientProtocol"],
-        ConfigurationManager.AppSettings["IXTEVEXClientEndpoint"], ConfigurationManager.AppSettings["IXTEVEXClientPort"]);
-
 
         public dynamic GetHeartbeatData_RelayThruALRelay(dynamic arg)
         {
@@ -91,8 +81,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.ClientModuleEventLevelDebug,
-                    logLevelOfLogger = LogLevel.TCP_Packet,
+                    logLevelOfMsg = LogLevel.Debug,
+                    logLevelOfLogger = LogLevel.Debug,
                     message = stringUtils.GetCurrentMethodForAsync("Get_ZalsaLixAPI") + " Start Client Module. " + Request.Path
                 });
 
@@ -107,8 +97,8 @@ namespace ixtevex.client.Modules
 
                 log.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.ClientModuleEventLevelDebug,
-                    logLevelOfLogger = LogLevel.TCP_Packet,
+                    logLevelOfMsg = LogLevel.Debug,
+                    logLevelOfLogger = LogLevel.Debug,
                     message = stringUtils.GetCurrentMethodForAsync("Get_ZalsaLixAPI") + " End Client Module. " + Request.Path
                 });
 

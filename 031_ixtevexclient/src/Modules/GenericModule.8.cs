@@ -5,7 +5,6 @@ using ixtevex.client.Utilities;
 using System.Dynamic;
 using Newtonsoft.Json.Linq;
 using LorraTia.Common.Models;
-using static ixtevex.client.Utilities.JsonFormatter;
 using System.Net.Http;
 using System.IO;
 using System.Net.Http.Headers;
@@ -13,6 +12,7 @@ using System.Threading.Tasks;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         /// <summary>

@@ -6,7 +6,6 @@ using ixtevex.client.Utilities;
 using ixtevex.client.Modules;
 using LorraTia.Common.Models;
 using LorraTia.Common;
-using IXTEVEX.ClientServer;
 using Nancy.Extensions;
 using Newtonsoft.Json;
 using Nancy;
@@ -15,6 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace ixtevex.client.Modules
 {
+    using ixtevex.client.Utilities; // so that JSResponse is 031's own, not the one in LorraTia.Common.Models
     public partial class GenericModule : NancyModule
     {
         /// <summary>

@@ -1,12 +1,9 @@
 using System.Web;
 using Nancy;
-using Nancy.Responses;
 using ixtevex.client.Utilities;
 using ixtevex.service.model;
 using Newtonsoft.Json;
 using LorraTia.Common;
-using ixtevex.client.Nancy;
-using ixtevex.client.ServiceClient;
 
 namespace ixtevex.client.Modules
 {

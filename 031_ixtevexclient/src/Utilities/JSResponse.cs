@@ -21,6 +21,13 @@ namespace ixtevex.client.Utilities
             success = false;
         }
 
+        /// <summary>A successful response carrying the model.</summary>
+        public JSResponse(T model) : this()
+        {
+            this.model = model;
+            success = true;
+        }
+
         public T model { get; set; }
 
         public bool success { get; set; }
