@@ -298,7 +298,7 @@ namespace LorraTia.OAuth
                     //  if it is an api client, just get the user
                     if (clientId == "localonpreminstallotxapiclient")
                     {
-                        uvm = manageUsers.CheckPassword_FromConfig(uvm, companyInfo, context.Password, ref error);
+                        uvm = manageUsers.CheckPassword_FromConfig(uvm, companyInfo, context.Password, out error);
 
                         if (uvm != null)
                         {
@@ -314,7 +314,7 @@ namespace LorraTia.OAuth
                     {
                         //  get me the user and check the password
                         log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth check password.", username = context.UserName });
-                        uvm = manageUsers.CheckPassword(uvm, companyInfo, context.Password, ref error);
+                        uvm = manageUsers.CheckPassword(uvm, companyInfo, context.Password, out error);
 
                         if (uvm != null)
                         {
@@ -342,7 +342,7 @@ namespace LorraTia.OAuth
                         // if we got the user, check the client portal access
                         if (clientId == "angularwebapiclient")
                         {
-                            bool allowAccess = manageUsers.CheckClientPortalAccess(requestUvm, ref error);
+                            bool allowAccess = manageUsers.CheckClientPortalAccess(requestUvm, out error);
 
                             if (allowAccess == false)
                             {
@@ -351,7 +351,7 @@ namespace LorraTia.OAuth
                                 return Task.FromResult(0);
                             }
 
-                            bool allowAccess1 = manageUsers.CheckHostName(uvm, ref error);
+                            bool allowAccess1 = manageUsers.CheckHostName(uvm, out error);
 
                             if (allowAccess1 == false)
                             {
@@ -366,7 +366,7 @@ namespace LorraTia.OAuth
                         else if (clientId == "mobileclient")
                         {
 
-                            bool allowAccess = manageUsers.CheckMobileAccess(requestUvm, ref error);
+                            bool allowAccess = manageUsers.CheckMobileAccess(requestUvm, out error);
 
                             if (allowAccess == false)
                             {
@@ -379,7 +379,7 @@ namespace LorraTia.OAuth
                         //check the customer id, if it isn't valid, error out
 
                         log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth CheckCustomerId.", username = context.UserName });
-                        bool allowCustomerIDAccess = manageUsers.CheckCustomerId(uvm, ref error);
+                        bool allowCustomerIDAccess = manageUsers.CheckCustomerId(uvm, out error);
                         if (allowCustomerIDAccess == false)
                         {
                             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = string.Format("OAuth found customer id was invalid. {0}", error), username = context.UserName });
@@ -636,7 +636,8 @@ namespace LorraTia.OAuth
 
         private Dictionary<string, string> GetAcrValues(IEnumerable<string> msg)
         {
-            Dictionary<string, string> acrValues = msg.ToDictionary(v => v.Split(':').GetValue(0).ToString(), v => HttpUtility.UrlDecode(v.Split(':').GetValue(1).ToString()));
+            // Split at the first ':' only, so values such as "C:\path" or "host:port" stay whole.
+            Dictionary<string, string> acrValues = msg.ToDictionary(v => v.Split(new[] { ':' }, 2).GetValue(0).ToString(), v => HttpUtility.UrlDecode(v.Split(new[] { ':' }, 2).GetValue(1).ToString()));
 
             return acrValues;
         }

@@ -1,7 +1,6 @@
 namespace LorraTia.OAuth.Controllers
 {
     using LorraTia.Common;
-    using LorraTia.Common.Exceptions;
     using LorraTia.Domain.User.Service;
     using IdentityServer3.Core;
     using System;
