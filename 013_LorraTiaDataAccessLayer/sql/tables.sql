@@ -328,3 +328,12 @@ CREATE TABLE IF NOT EXISTS lawaudittrail (
     action       character varying(1) NOT NULL DEFAULT '',
     modifieddate timestamp NOT NULL DEFAULT now()
 );
+
+-- ---------------------------------------------------------------------------------------------
+-- Domain services (018): postal codes (model "Zip", alias ZIP).
+CREATE TABLE IF NOT EXISTS zipcodes (
+    pk      bigserial PRIMARY KEY,
+    zipcode character varying(10) NOT NULL DEFAULT '',
+    city    character varying(40) NOT NULL DEFAULT '',
+    state   character varying(20) NOT NULL DEFAULT ''
+);

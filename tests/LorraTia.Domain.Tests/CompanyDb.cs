@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using LorraTia.Domain.User.Model;
+using Npgsql;
+
+namespace LorraTia.Domain.Tests
+{
+    /// <summary>
+    /// The company database of these tests (lt_domain_tests, schema firm1), made once per run from
+    /// 013's sql/ files, with a few contacts and matters; and the signed-in user that reads it.
+    /// </summary>
+    public class CompanyDb
+    {
+        private const string Db = "lt_domain_tests";
+        private static readonly string Server = "Host=127.0.0.1;Port=" + (Environment.GetEnvironmentVariable("PGPORT") ?? "5432") + ";Username=postgres;Password=postgres;";
+
+        public CompanyDb()
+        {
+            using (var conn = new NpgsqlConnection(Server + "Database=postgres"))
+            {
+                conn.Open();
+                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db, conn).ExecuteNonQuery();
+                new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
+            }
+            using (var conn = new NpgsqlConnection(Server + "Database=" + Db))
+            {
+                conn.Open();
+                new NpgsqlCommand("CREATE SCHEMA firm1; SET search_path TO firm1;", conn).ExecuteNonQuery();
+                foreach (string f in new[] { "tables.sql", "functions.sql" })
+                    new NpgsqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", f)), conn).ExecuteNonQuery();
+                new NpgsqlCommand(@"INSERT INTO lawsys (myudn) VALUES ('AB');
+                    INSERT INTO law1 (u_id, id, last, first, class) VALUES
+                      ('AB00101', 'C1', 'Adams', 'Ann', 'CLI'), ('AB00102', 'C2', 'Brown', 'Bob', 'CLI'),
+                      ('AB00103', 'C3', 'Clark', 'Cy', 'VEN'), ('AB00104', 'C4', 'Davis', 'Di', 'CLI');
+                    INSERT INTO law3 (u_id, casenum, matter, ewaxs) VALUES
+                      ('AB00301', 'M1', 'Open to user 7', ' U7 '), ('AB00302', 'M2', 'Walled to group 9', 'G9'),
+                      ('AB00303', 'M3', 'Open to all', '<>');", conn).ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>User 7 (operator TST) of company 1, restricted by nothing.</summary>
+        public static UserViewModel User()
+        {
+            var uvm = new UserViewModel();
+            uvm.user.pk = 7;
+            uvm.user.webUserID = "tester";
+            uvm.user.appOperator = "TST";
+            uvm.user.calcUserType = "User";
+            uvm.userCompany.companyID = "1";
+            uvm.userCompany.companyHostName = "test.example";
+            uvm.userCompany.connectionString = Server + "Database=" + Db + ";Search Path=firm1";
+            uvm.userCompany.dbschema = "firm1";
+            uvm.userCompany.connectionTimeout = 30;
+            uvm.userCompany.ispostgres = true;
+            return uvm;
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Linq;
+using LorraTia.Common.Models;
+using LorraTia.Domain.Contact.Service;
+using LorraTia.Domain.Matter.Service;
+using LorraTia.Domain.Zip.Model;
+using LorraTia.Domain.Zip.Service;
+using LorraTia.Domain.Zip.Validate;
+using Xunit;
+
+namespace LorraTia.Domain.Tests
+{
+    public class DomainTests : IClassFixture<CompanyDb>
+    {
+        [Fact]
+        public void ZipIsSavedReadUpdatedAndDeleted()
+        {
+            var uvm = CompanyDb.User();
+            var zips = new ManageZips();
+            ZipModel saved = zips.SaveZip(uvm, new ZipModel { zipCode = "02101", city = "Boston", state = "MA" }, new JSResponse<ZipModel>());
+
+            ZipModel read = zips.GetZipByPK(uvm, saved.pk);
+            Assert.Equal("Boston", read.city);
+
+            read.city = "Cambridge";
+            Assert.Equal("Cambridge", zips.SaveZip(uvm, saved.pk, read, new JSResponse<ZipModel>()).city);
+            Assert.Single(zips.GetZipsByCode(uvm, "02101"));
+
+            Assert.True(zips.DeleteZip(uvm, saved.pk));
+            Assert.Null(zips.GetZipByPK(uvm, saved.pk));
+        }
+
+        [Fact]
+        public void UnknownZipIsRefused()
+        {
+            var jsr = new JSResponse<ZipModel>();
+            Assert.False(new ValidateZip().ZipSuppliedAndExists(CompanyDb.User(), "zip", "99999", jsr));
+            Assert.False(jsr.success);
+            Assert.True(jsr.error.ContainsKey("zip"));
+        }
+
+        [Fact]
+        public void ContactListIsPagedAndNarrowedByTheUsersRestriction()
+        {
+            var uvm = CompanyDb.User();
+            uvm.restrictions.contactRestrictionSQL = "(NAMES.class = 'CLI')";
+            var paging = new Paging { pageNum = 1, recordsPerPage = 2, sortField = "lastname", sortFieldAsc = "ASC" };
+
+            List<Dictionary<string, string>> page = new ManageContactClientPortalViewModel()
+                .GetContactClientPortalViewModelwMultiTablePaging(uvm, paging, new JSResponse<List<Dictionary<string, string>>>());
+
+            Assert.Equal(new[] { "Adams", "Brown" }, page.Select(r => r["lastname"]));
+            Assert.Equal(3, paging.totalRecordCount);
+        }
+
+        [Fact]
+        public void EthicalWallHidesMattersWalledFromTheUser()
+        {
+            var uvm = CompanyDb.User();
+            // The wall ProcessEthicalWall builds for user 7 with no groups.
+            uvm.restrictions.ethicalWallMatterRestrictionSQL = " ( POSITION( ' U7 ' IN CONCAT(' ' , MATTERS.EWAXS , ' ') ) > 0 OR "
+                + " POSITION( ' <> ' IN CONCAT(' ' , MATTERS.EWAXS , ' ') ) > 0  OR COALESCE(MATTERS.U_ID, '')=''  ) ";
+
+            var matters = new ManageMatters().GetMatters(uvm, null).Select(m => m.caseNum).OrderBy(c => c);
+
+            Assert.Equal(new[] { "M1", "M3" }, matters);
+        }
+    }
+}
