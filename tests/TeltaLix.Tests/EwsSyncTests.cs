@@ -8,23 +8,97 @@ using Xunit.Abstractions;
 
 namespace TeltaLix.Tests
 {
+    /// <summary>Sync passes for a user whose mailbox is on an on-premises server over EWS.</summary>
     public class EwsSyncTests
     {
         readonly ITestOutputHelper output;
         public EwsSyncTests(ITestOutputHelper output) { this.output = output; }
 
+        static string Day => DateTime.Today.AddDays(2).ToString("yyyy-MM-dd");
+
+        SyncWorld NewWorld()
+        {
+            var w = new SyncWorld();
+            w.UseEws();
+            w.Register();
+            return w;
+        }
+
+        void Pass(SyncWorld w)
+        {
+            w.Pass();
+            output.WriteLine(w.Log.ToString());
+            w.Log.Clear();
+        }
+
         [Fact]
         public void ContactMadeInDatabaseAppearsInMailbox()
         {
-            using (var w = new SyncWorld())
+            using (var w = NewWorld())
             {
-                w.UseEws();
                 w.Sql("insert into law1(u_id, last, first, email, time_stamp) values ('AA00001', 'Smith', 'Anna', 'anna@x.test', '20260101000000')");
-                w.Register();
-                w.Pass();
-                output.WriteLine(w.Log.ToString());
-                var contacts = w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().ToList();
-                Assert.Contains(contacts, c => c.Surname == "Smith" && c.GivenName == "Anna");
+                Pass(w);
+                var contact = w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().Single();
+                Assert.Equal("Smith", contact.Surname);
+                Assert.Equal("anna@x.test", contact.EmailAddresses[EmailAddressKey.EmailAddress1].Address);
+            }
+        }
+
+        [Fact]
+        public void EventAndToDoMadeInDatabaseAppearInMailboxAndSecondPassChangesNothing()
+        {
+            using (var w = NewWorld())
+            {
+                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', ' 600', 1, 'Review the file', '20260101000000')");
+                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', '{Day}', 'TODO', 0, 'Call the clerk', '20260101000000')");
+                Pass(w);
+                var appointment = w.Items(WellKnownFolderName.Calendar).Items.Cast<Appointment>().Single();
+                Assert.Contains("Review the file", appointment.Subject);
+                Assert.Equal(DateTime.Parse(Day).AddHours(10), appointment.Start);
+                Assert.Contains("Call the clerk", w.Items(WellKnownFolderName.Tasks).Items.Single().Subject);
+
+                var stamps = w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2");
+                Pass(w);
+                Assert.Single(w.Items(WellKnownFolderName.Calendar).Items);
+                Assert.Single(w.Items(WellKnownFolderName.Tasks).Items);
+                Assert.Equal(2L, w.Scalar("select count(*) from law2"));
+                Assert.Equal(stamps, w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2"));
+            }
+        }
+
+        [Fact]
+        public void ItemsMadeInMailboxAppearInDatabase()
+        {
+            using (var w = NewWorld())
+            {
+                // New names take the next id after the last one given, so the table holds one.
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
+                Pass(w);
+                var svc = w.Ews();
+                var contact = new Contact(svc) { GivenName = "Bob", Surname = "Jones", CompanyName = "Jones LLC" };
+                contact.EmailAddresses[EmailAddressKey.EmailAddress1] = "bob@jones.test";
+                contact.Save();
+                var appointment = new Appointment(svc) { Subject = "Deposition", Start = DateTime.Parse(Day).AddHours(14), End = DateTime.Parse(Day).AddHours(15) };
+                appointment.Save(SendInvitationsMode.SendToNone);
+                new Task(svc) { Subject = "File the motion", DueDate = DateTime.Parse(Day) }.Save();
+                Pass(w);
+                Assert.Equal("Bob", w.Scalar("select first from law1 where last = 'Jones'"));
+                Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) <> 'TODO' and what || note ilike '%Deposition%'"));
+                Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) = 'TODO' and what || note ilike '%File the motion%'"));
+            }
+        }
+
+        [Fact]
+        public void ContactDeletedInDatabaseIsDeletedFromMailbox()
+        {
+            using (var w = NewWorld())
+            {
+                w.Sql("insert into law1(u_id, last, first, time_stamp) values ('AA00004', 'Brown', 'Carl', '20260101000000')");
+                Pass(w);
+                Assert.Single(w.Items(WellKnownFolderName.Contacts).Items);
+                w.Sql("delete from law1 where u_id = 'AA00004'; insert into lawaudittrail(u_id, tablename, action, data, modifieddate) values ('AA00004', 'law1', 'D', '', now())");
+                Pass(w);
+                Assert.Empty(w.Items(WellKnownFolderName.Contacts).Items);
             }
         }
     }
