@@ -337,3 +337,40 @@ CREATE TABLE IF NOT EXISTS zipcodes (
     city    character varying(40) NOT NULL DEFAULT '',
     state   character varying(20) NOT NULL DEFAULT ''
 );
+
+-- ---------------------------------------------------------------------------------------------
+-- Sign-in (016 through 018): the web-user columns of lawusers, client-portal users, and the
+-- application/system options (e.g. SYSTEM / Main / CustomerID).
+ALTER TABLE lawusers
+  ADD COLUMN IF NOT EXISTS webuserid character varying(100) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS webpword character varying(100) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS webqryid1 character varying(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS webqryid2 character varying(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS webqryid3 character varying(20) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS webenabled boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS webprofile character varying(40) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS active boolean NOT NULL DEFAULT true,
+  ADD COLUMN IF NOT EXISTS username character varying(60) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS firstname character varying(40) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS lastname character varying(40) NOT NULL DEFAULT '',
+  ADD COLUMN IF NOT EXISTS passfailcount integer NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS webremotewipe boolean NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS lawworkstationoptions (
+    uniqueidentifier bigserial PRIMARY KEY,
+    userid      character varying(10) NOT NULL DEFAULT '',
+    application character varying(40) NOT NULL DEFAULT '',
+    section     character varying(40) NOT NULL DEFAULT '',
+    name        character varying(40) NOT NULL DEFAULT '',
+    value       character varying(254) NOT NULL DEFAULT '',
+    data        text NOT NULL DEFAULT ''
+);
+CREATE TABLE IF NOT EXISTS lawportalusers (
+    pk            serial PRIMARY KEY,
+    u_id1         character varying(20) NOT NULL DEFAULT '',
+    id            character varying(100) NOT NULL DEFAULT '',
+    first         character varying(40) NOT NULL DEFAULT '',
+    last          character varying(40) NOT NULL DEFAULT '',
+    email         character varying(100) NOT NULL DEFAULT '',
+    access        character varying(10) NOT NULL DEFAULT '',
+    passfailcount integer NOT NULL DEFAULT 0
+);
