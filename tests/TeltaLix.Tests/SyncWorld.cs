@@ -34,6 +34,10 @@ namespace TeltaLix.Tests
             settings["PasswordKey"] = "5Ha1M+QJvDrbcz26GvxPiLkrMM1Otsoqg4aGiOUe7F0=";
             settings["BaseLogPath"] = Path.Combine(Path.GetTempPath(), "teltalix-tests", "logs");
             settings["EwsUrl"] = "https://127.0.0.1/EWS/Exchange.asmx";
+            // Customers left by an earlier run point at schemas that no longer exist.
+            using (var key = Registry.LocalMachine.CreateSubKey(RegKeyPath))
+                foreach (var name in key.GetValueNames().Where(n => n.StartsWith("CUST:")))
+                    key.DeleteValue(name);
         }
 
         public SyncWorld()
