@@ -55,7 +55,7 @@ namespace APX_Service
         /// "RecurringPayments" followed by ApxVersion.ToString(). A mismatch fails only when that
         /// version is first resolved.
         /// </summary>
-        static UnityContainer Configure()
+        internal static UnityContainer Configure()
         {
             var container = new UnityContainer();
 
@@ -101,6 +101,7 @@ namespace APX_Service
             // then keeps running until the process exits.
             container.RegisterType<IPayNowRepository, PayNowRepository>();
             container.RegisterType<IRecurringPaymentRepository, RecurringPaymentRepository>();
+            container.RegisterType<IPaymentScheduleRepository, PaymentScheduleRepository>();
             // This registers ISystemSetupRepository a second time with the same mapping. The later
             // registration replaces the earlier one.
             container.RegisterType<ISystemSetupRepository, SystemSetupRepository>();

@@ -5,3 +5,4 @@ using System.Reflection;
 [assembly: AssemblyDescription("Payment service: PayNow statuses and payments, recurring payments.")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("APX_Service.Tests")]

@@ -200,7 +200,7 @@ namespace APX_Service.Services
 
         void SetUrl()
         {
-            var url = IniFile.ReadValue(_systemInfo.DataDir + @"\accounting\bolink.ini", _systemInfo.ApxVersion.ToString(), "URL");
+            var url = IniFile.ReadValue(System.IO.Path.Combine(_systemInfo.DataDir, "accounting", "bolink.ini"), _systemInfo.ApxVersion.ToString(), "URL");
             // An empty URL entry in bolink.ini keeps the default URL from the provider's
             // authentication object.
             _authentication.Url = url == "" ? _authentication.Url : url;
