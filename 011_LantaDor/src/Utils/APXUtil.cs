@@ -18,11 +18,12 @@ namespace LantaDor.Utils
 
         /// <summary>
         /// Returns the base host only. Callers pass it as APXURL, and CallRest joins it to
-        /// relativeUrl with plain string concatenation.
+        /// relativeUrl with plain string concatenation. The host program's appSettings "ApxUrl"
+        /// names it (e.g. 127.0.0.1:5110 for the gateway stand-in).
         /// </summary>
         public static string GetApxUrl()
         {
-            string SiteUrl = "apxtest.example";
+            string SiteUrl = System.Configuration.ConfigurationManager.AppSettings["ApxUrl"] ?? "apxtest.example";
 
             return SiteUrl;
         }
