@@ -374,3 +374,107 @@ CREATE TABLE IF NOT EXISTS lawportalusers (
     access        character varying(10) NOT NULL DEFAULT '',
     passfailcount integer NOT NULL DEFAULT 0
 );
+
+-- ---------------------------------------------------------------------------------------------
+-- Accounting functions (025): client payments from the portal.
+-- The order in which a payment settles an invoice's buckets (seeded by AMClass.CheckPymtOrder).
+CREATE TABLE IF NOT EXISTS payment_distribution_order (
+    pk      bigserial PRIMARY KEY,
+    pymtfor character varying(20) NOT NULL DEFAULT '',
+    aborder integer NOT NULL DEFAULT 0
+);
+
+-- Last control numbers used (one row).
+CREATE TABLE IF NOT EXISTS financial_control_file (
+    last_client_payment_control_number_used integer NOT NULL DEFAULT 0
+);
+
+-- Default accounts (one row).
+CREATE TABLE IF NOT EXISTS automatic_account_setup (
+    default_operating character varying(20) NOT NULL DEFAULT ''
+);
+
+-- Invoices with an unpaid balance: the buckets, and the fee split over up to ten timekeepers.
+CREATE TABLE IF NOT EXISTS unpaid_invoice (
+    invoice_number      integer PRIMARY KEY,
+    matter_number       character varying(20) NOT NULL DEFAULT '',
+    client_number       character varying(20) NOT NULL DEFAULT '',
+    bill_date           date,
+    prior_balance       numeric(12,2) NOT NULL DEFAULT 0,
+    fees_unpaid         numeric(12,2) NOT NULL DEFAULT 0,
+    retainer_unpaid     numeric(12,2) NOT NULL DEFAULT 0,
+    hard_costs_unpaid   numeric(12,2) NOT NULL DEFAULT 0,
+    soft_costs_unpaid   numeric(12,2) NOT NULL DEFAULT 0,
+    taxes_unpaid        numeric(12,2) NOT NULL DEFAULT 0,
+    late_charges_unpaid numeric(12,2) NOT NULL DEFAULT 0,
+    timekeeper_1    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_2    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_3    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_4    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_5    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_6    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_7    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_8    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_9    character varying(10) NOT NULL DEFAULT '',
+    timekeeper_10    character varying(10) NOT NULL DEFAULT '',
+    unpaid_amount_1 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_2 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_3 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_4 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_5 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_6 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_7 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_8 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_9 numeric(12,2) NOT NULL DEFAULT 0,
+    unpaid_amount_10 numeric(12,2) NOT NULL DEFAULT 0
+);
+
+-- Client payments waiting to be posted (one row per invoice paid).
+CREATE TABLE IF NOT EXISTS post_client_payments (
+    unique_identifier        bigserial PRIMARY KEY,
+    payment_date             timestamp,
+    deposit_gl_account       character varying(20) NOT NULL DEFAULT '',
+    invoice_number           integer NOT NULL DEFAULT 0,
+    client_number            character varying(20) NOT NULL DEFAULT '',
+    matter_number            character varying(20) NOT NULL DEFAULT '',
+    description              character varying(60) NOT NULL DEFAULT '',
+    usecc                    character varying(1) NOT NULL DEFAULT '',
+    payment_on_account       boolean NOT NULL DEFAULT false,
+    vattype                  integer NOT NULL DEFAULT 0,
+    scheduled_flat_fee_paid  numeric(12,2) NOT NULL DEFAULT 0,
+    trust_control_number     integer NOT NULL DEFAULT 0,
+    trust_retainer_paid      numeric(12,2) NOT NULL DEFAULT 0,
+    review                   character varying(1) NOT NULL DEFAULT '',
+    control_number           integer NOT NULL DEFAULT 0,
+    prior_balance_on_invoice numeric(12,2) NOT NULL DEFAULT 0,
+    adjustpboninvoices       boolean NOT NULL DEFAULT false,
+    prior_balance_paid       numeric(12,2) NOT NULL DEFAULT 0,
+    fees_paid                numeric(12,2) NOT NULL DEFAULT 0,
+    retainer_paid            numeric(12,2) NOT NULL DEFAULT 0,
+    hard_costs_paid          numeric(12,2) NOT NULL DEFAULT 0,
+    soft_costs_paid          numeric(12,2) NOT NULL DEFAULT 0,
+    taxes_paid               numeric(12,2) NOT NULL DEFAULT 0,
+    late_charges_paid        numeric(12,2) NOT NULL DEFAULT 0,
+    fee_dist_atty_1 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_2 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_3 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_4 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_5 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_6 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_7 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_8 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_9 character varying(10) NOT NULL DEFAULT '',
+    fee_dist_atty_10 character varying(10) NOT NULL DEFAULT '',
+    fee_amount_1    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_2    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_3    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_4    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_5    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_6    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_7    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_8    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_9    numeric(12,2) NOT NULL DEFAULT 0,
+    fee_amount_10    numeric(12,2) NOT NULL DEFAULT 0,
+    apx_transaction_id       character varying(60) NOT NULL DEFAULT '',
+    cc_surcharge             numeric(12,2) NOT NULL DEFAULT 0
+);

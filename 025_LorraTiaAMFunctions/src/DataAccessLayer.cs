@@ -153,7 +153,7 @@ namespace LorraTia.AMFunctions {
 
                 ConnectionInfo cInfo = new ConnectionInfo("AM Functions", "AM Func Company", "AM Func HostName", connStr, 0, connSchema, ConnxType.ABACUSOLEDB);
                 global::LorraTia.DataAccessLayer.Commands.Common c = new global::LorraTia.DataAccessLayer.Commands.Common(cInfo);
-                object obj = c.InsertAbacusDB(sql, parms, null, pkName);
+                object obj = c.InsertAbacusDB(sql, parms, null, pkName ?? "None");
 
                 status = true;
                 msg = "Success";
