@@ -478,3 +478,59 @@ CREATE TABLE IF NOT EXISTS post_client_payments (
     apx_transaction_id       character varying(60) NOT NULL DEFAULT '',
     cc_surcharge             numeric(12,2) NOT NULL DEFAULT 0
 );
+
+-- Accounting functions (025): card payments. The firm's setup (one row; the gateway URLs and
+-- secrets are stored encrypted with the setting salt01), the clients' cards, the card transactions.
+CREATE TABLE IF NOT EXISTS system_setup (
+    pk                    bigserial PRIMARY KEY,
+    company_name          character varying(60) NOT NULL DEFAULT '',
+    address_1             character varying(60) NOT NULL DEFAULT '',
+    address_2             character varying(60) NOT NULL DEFAULT '',
+    city                  character varying(40) NOT NULL DEFAULT '',
+    state                 character varying(20) NOT NULL DEFAULT '',
+    zip                   character varying(10) NOT NULL DEFAULT '',
+    phone_number          character varying(25) NOT NULL DEFAULT '',
+    billing_email_address character varying(100) NOT NULL DEFAULT '',
+    cpid1                 character varying(40) NOT NULL DEFAULT '',
+    cpid2                 character varying(40) NOT NULL DEFAULT '',
+    ccprovider            integer NOT NULL DEFAULT 0,
+    transfer_cc_surcharge boolean NOT NULL DEFAULT false,
+    region                character varying(10) NOT NULL DEFAULT '',
+    apx_status            integer NOT NULL DEFAULT 0,
+    apxurl                text NOT NULL DEFAULT '',
+    apx_merchant_id       character varying(60) NOT NULL DEFAULT '',
+    apx_application_id    text NOT NULL DEFAULT '',
+    apxn_status           integer NOT NULL DEFAULT 0,
+    apxnurl               text NOT NULL DEFAULT '',
+    apxn_merchant_id      character varying(60) NOT NULL DEFAULT '',
+    apx_token_cp          text NOT NULL DEFAULT '',
+    lastapxtokencpdate    timestamp
+);
+
+CREATE TABLE IF NOT EXISTS ccinfo (
+    unique_identifier  serial PRIMARY KEY,
+    client_number      character varying(20) NOT NULL DEFAULT '',
+    account_number     character varying(30) NOT NULL DEFAULT '',
+    account_type       character varying(30) NOT NULL DEFAULT '',
+    ccprocessor        integer NOT NULL DEFAULT 0,
+    apx_account_number character varying(60) NOT NULL DEFAULT '',
+    apx_payer_id       character varying(60) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS ccdetail (
+    unique_identifier  bigserial PRIMARY KEY,
+    client_number      character varying(20) NOT NULL DEFAULT '',
+    matter_number      character varying(20) NOT NULL DEFAULT '',
+    account_number     character varying(30) NOT NULL DEFAULT '',
+    date               timestamp,
+    charge_amount      numeric(12,2) NOT NULL DEFAULT 0,
+    charge_type        character varying(10) NOT NULL DEFAULT '',
+    response_code      integer NOT NULL DEFAULT 0,
+    response_code_text text NOT NULL DEFAULT '',
+    apx_transaction_id character varying(60) NOT NULL DEFAULT '',
+    gl_account_number  character varying(20) NOT NULL DEFAULT '',
+    invoice_number     character varying(20) NOT NULL DEFAULT '',
+    reference_id       character varying(60) NOT NULL DEFAULT '',
+    ccprocessor        integer NOT NULL DEFAULT 0,
+    apx_account_number character varying(60) NOT NULL DEFAULT ''
+);
