@@ -15,15 +15,9 @@ namespace Microsoft.Web.WebView2.Core
             string targetCompatibleBrowserVersion, bool allowSingleSignOnUsingOSPrimaryAccount)
         {
             AdditionalBrowserArguments = additionalBrowserArguments;
-            Language = language;
-            TargetCompatibleBrowserVersion = targetCompatibleBrowserVersion;
-            AllowSingleSignOnUsingOSPrimaryAccount = allowSingleSignOnUsingOSPrimaryAccount;
         }
 
         public string AdditionalBrowserArguments { get; set; }
-        public string Language { get; set; }
-        public string TargetCompatibleBrowserVersion { get; set; }
-        public bool AllowSingleSignOnUsingOSPrimaryAccount { get; set; }
     }
 
     public class CoreWebView2Environment
@@ -66,11 +60,6 @@ namespace Microsoft.Web.WebView2.Core
         {
             if (name == null) throw new ArgumentNullException(nameof(name));
             _hostObjects[name] = rawObject;
-        }
-
-        public void RemoveHostObjectFromScript(string name)
-        {
-            _hostObjects.Remove(name);
         }
 
         /// <summary>Calls a host object's method by name, as page script does through

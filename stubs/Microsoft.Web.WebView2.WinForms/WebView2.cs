@@ -14,10 +14,6 @@ namespace Microsoft.Web.WebView2.WinForms
 {
     public class CoreWebView2CreationProperties
     {
-        public string BrowserExecutableFolder { get; set; }
-        public string UserDataFolder { get; set; }
-        public string Language { get; set; }
-        public string AdditionalBrowserArguments { get; set; }
     }
 
     public class WebView2 : Control, ISupportInitialize
