@@ -34,7 +34,9 @@ namespace LorraTia.Domain.Tests
                       ('AB00103', 'C3', 'Clark', 'Cy', 'VEN'), ('AB00104', 'C4', 'Davis', 'Di', 'CLI');
                     INSERT INTO law3 (u_id, casenum, matter, ewaxs) VALUES
                       ('AB00301', 'M1', 'Open to user 7', ' U7 '), ('AB00302', 'M2', 'Walled to group 9', 'G9'),
-                      ('AB00303', 'M3', 'Open to all', '<>');", conn).ExecuteNonQuery();
+                      ('AB00303', 'M3', 'Open to all', '<>');
+                    INSERT INTO lawusers (operator, webuserid, webpword, webenabled, username) VALUES ('ANN', 'ann', @hash, true, 'Ann');", conn)
+                    { Parameters = { new NpgsqlParameter("hash", TelbeFenDLL.BCrypt("right-pass", 4)) } }.ExecuteNonQuery();
             }
         }
 

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using LorraTia.Common.Models;
+using LorraTia.Common.Models.UserInfo;
+using LorraTia.Domain.User.Model;
+using LorraTia.Domain.User.Service;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Zip.Model;
@@ -64,6 +67,23 @@ namespace LorraTia.Domain.Tests
             var matters = new ManageMatters().GetMatters(uvm, null).Select(m => m.caseNum).OrderBy(c => c);
 
             Assert.Equal(new[] { "M1", "M3" }, matters);
+        }
+    
+
+        [Fact]
+        public void SignInTakesTheRightPasswordAndRefusesAWrongOne()
+        {
+            var uvm = CompanyDb.User();
+            var company = new CompanyInfo { CompanyId = "1", connectionString = uvm.userCompany.connectionString, dbschema = "firm1" };
+            string error;
+
+            uvm.user.webUserID = "ann";
+            Assert.Null(new ManageUserViewModels().CheckPassword(uvm, company, "wrong-pass", out error));
+            Assert.StartsWith("Error: Incorrect password for account ann. Attempt 1.", error);
+
+            UserViewModel signedIn = new ManageUserViewModels().CheckPassword(uvm, company, "right-pass", out error);
+            Assert.Equal("ANN", signedIn.user.appOperator);
+            Assert.Equal("*****", signedIn.user.webPassword);
         }
     }
 }
