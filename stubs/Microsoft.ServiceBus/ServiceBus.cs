@@ -61,9 +61,15 @@ namespace Microsoft.ServiceBus
         }
     }
 
-    /// <summary>Carries the listener's token to the relay; the local relay needs nothing more from it.</summary>
+    /// <summary>
+    /// Connects the listener to the relay with its token. On this machine the relay is a small
+    /// front (RelayFront) on the relay address that passes each request on to the listener, which
+    /// then listens on a private local port.
+    /// </summary>
     public class TransportClientEndpointBehavior : IEndpointBehavior
     {
+        private RelayFront front;
+
         public TokenProvider TokenProvider { get; set; }
 
         public TransportClientEndpointBehavior(TokenProvider tokenProvider)
@@ -71,10 +77,115 @@ namespace Microsoft.ServiceBus
             TokenProvider = tokenProvider;
         }
 
+        public void Validate(ServiceEndpoint endpoint)
+        {
+            Uri address = endpoint.Address.Uri;
+            if (front != null || address.Scheme != "http" || !(address.IsLoopback || System.Net.IPAddress.TryParse(address.Host, out _))) return;
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            endpoint.ListenUri = new UriBuilder(address) { Host = "127.0.0.1", Port = port }.Uri;
+            front = new RelayFront(address, endpoint.ListenUri);
+        }
+
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
         public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
-        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { }
-        public void Validate(ServiceEndpoint endpoint) { }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            var f = front;
+            if (f == null || endpointDispatcher.ChannelDispatcher == null) return;
+            endpointDispatcher.ChannelDispatcher.Opened += (s, e) => f.Start();
+            endpointDispatcher.ChannelDispatcher.Closed += (s, e) => f.Stop();
+            endpointDispatcher.ChannelDispatcher.Faulted += (s, e) => f.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The relay on this machine: takes requests at the relay address and passes them to the
+    /// listener's private address. Methods the local web host does not take (PATCH) travel as POST
+    /// with an X-HTTP-Method-Override header naming the method.
+    /// </summary>
+    internal class RelayFront
+    {
+        private static readonly string[] hostMethods = { "GET", "POST", "PUT", "DELETE", "OPTIONS" };
+        private static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(6) };
+        private readonly Uri publicAddress;
+        private readonly Uri listenAddress;
+        private System.Net.HttpListener listener;
+
+        public RelayFront(Uri publicAddress, Uri listenAddress)
+        {
+            this.publicAddress = publicAddress;
+            this.listenAddress = listenAddress;
+        }
+
+        public void Start()
+        {
+            listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(publicAddress.GetLeftPart(UriPartial.Path).TrimEnd('/') + "/");
+            listener.Start();
+            var l = listener;
+            new Thread(() =>
+            {
+                while (l.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = l.GetContext(); } catch (Exception) { return; }
+                    Task.Run(() => Forward(context));
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            var l = listener;
+            listener = null;
+            try { l?.Stop(); l?.Close(); } catch (Exception) { }
+        }
+
+        private async Task Forward(System.Net.HttpListenerContext context)
+        {
+            try
+            {
+                var incoming = context.Request;
+                string method = incoming.HttpMethod.ToUpperInvariant();
+                bool hosted = Array.IndexOf(hostMethods, method) >= 0;
+                var target = new UriBuilder(incoming.Url) { Host = listenAddress.Host, Port = listenAddress.Port }.Uri;
+                var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(hosted ? method : "POST"), target);
+                var body = new System.IO.MemoryStream();
+                await incoming.InputStream.CopyToAsync(body);
+                if (body.Length > 0 || !hosted)
+                {
+                    request.Content = new System.Net.Http.ByteArrayContent(body.ToArray());
+                    if (incoming.ContentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", incoming.ContentType);
+                }
+                foreach (string name in incoming.Headers.AllKeys)
+                {
+                    if (name == "Host" || name == "Content-Length" || name == "Content-Type" || name == "Connection" || name == "Transfer-Encoding" || name == "Expect") continue;
+                    request.Headers.TryAddWithoutValidation(name, incoming.Headers.GetValues(name));
+                }
+                if (!hosted) request.Headers.TryAddWithoutValidation("X-HTTP-Method-Override", method);
+
+                using (var response = await client.SendAsync(request))
+                {
+                    byte[] reply = await response.Content.ReadAsByteArrayAsync();
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    if (response.Content.Headers.ContentType != null) context.Response.ContentType = response.Content.Headers.ContentType.ToString();
+                    context.Response.ContentLength64 = reply.Length;
+                    await context.Response.OutputStream.WriteAsync(reply, 0, reply.Length);
+                }
+            }
+            catch (Exception)
+            {
+                context.Response.StatusCode = 502;
+            }
+            finally
+            {
+                try { context.Response.Close(); } catch (Exception) { }
+            }
+        }
     }
 
     /// <summary>Reports the endpoint Online once its listener opens and Offline when it faults.</summary>

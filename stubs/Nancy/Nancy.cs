@@ -313,7 +313,9 @@ namespace Nancy.Hosting.Wcf
             Response response;
             try
             {
-                response = engine.HandleRequest(new Request(incoming.Method, path, match.RequestUri.Query.TrimStart('?'), headers, body));
+                // The local relay sends methods this host does not take as POST, naming them in X-HTTP-Method-Override.
+                string method = incoming.Headers["X-HTTP-Method-Override"] ?? incoming.Method;
+                response = engine.HandleRequest(new Request(method, path, match.RequestUri.Query.TrimStart('?'), headers, body));
             }
             catch (Exception ex)
             {

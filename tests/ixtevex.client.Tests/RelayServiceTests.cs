@@ -136,6 +136,7 @@ namespace ixtevex.client.Tests
         [InlineData("GET", "/matters/v1/m-7", null, "/api/matters/v1/m-7", "")]
         [InlineData("POST", "/matters/v1", "{\"IncomingRequest\":{\"name\":\"Smith\"}}", "/api/matters/v1", "{\"name\":\"Smith\"}")]
         [InlineData("PUT", "/matters/v1/m-7", "{\"IncomingRequest\":{\"name\":\"Jones\"}}", "/api/matters/v1/m-7", "{\"name\":\"Jones\"}")]
+        [InlineData("PATCH", "/matters/v1/m-7", "{\"IncomingRequest\":{\"name\":\"Lee\"}}", "/api/matters/v1/m-7", "{\"name\":\"Lee\"}")]
         [InlineData("DELETE", "/matters/v1/m-7", null, "/api/matters/v1/m-7", "")]
         public void VerbRouteIsForwardedWithCallerHeaders(string method, string path, string body, string apiPath, string apiBody)
         {
