@@ -77,7 +77,7 @@ namespace ModuleB.ZalsaLix
             {
                 manageLawPersist.SaveLawPersist(uvm, new LawPersistModel { settingName = SettingName, json = JsonConvert.SerializeObject(settings) }, jsr);
             }
-            else
+            else if (row.json != JsonConvert.SerializeObject(settings))
             {
                 row.json = JsonConvert.SerializeObject(settings);
                 manageLawPersist.SaveLawPersist(uvm, row.pk, row, jsr);
