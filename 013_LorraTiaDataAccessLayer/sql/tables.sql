@@ -504,7 +504,14 @@ CREATE TABLE IF NOT EXISTS system_setup (
     apxnurl               text NOT NULL DEFAULT '',
     apxn_merchant_id      character varying(60) NOT NULL DEFAULT '',
     apx_token_cp          text NOT NULL DEFAULT '',
-    lastapxtokencpdate    timestamp
+    lastapxtokencpdate    timestamp,
+    -- read by the payment service (019) too
+    operatingdepositaccount      character varying(20) NOT NULL DEFAULT '',
+    trustdepositaccount          character varying(20) NOT NULL DEFAULT '',
+    paynowenabled                boolean NOT NULL DEFAULT false,
+    apx_merchant_trust_id        character varying(60) NOT NULL DEFAULT '',
+    apx_operating_account_number character varying(60) NOT NULL DEFAULT '',
+    apx_trust_account_number     character varying(60) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS ccinfo (

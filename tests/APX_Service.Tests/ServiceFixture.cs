@@ -52,7 +52,7 @@ namespace APX_Service.Tests
                     new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db + " WITH (FORCE)", conn).ExecuteNonQuery();
                     new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
                 }
-                foreach (var f in new[] { "apxservice.sql", "tables.sql" })
+                foreach (var f in new[] { "tables.sql", "apxservice.sql" })
                     Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", f)));
 
                 var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -106,7 +106,7 @@ namespace APX_Service.Tests
 
             Assert.Equal("M-7", Scalar($"SELECT matternumber FROM recurringpaymentschedules WHERE identifier = '{schedule}' AND totalamount = 300"));
             Assert.Equal(1L, Scalar($"SELECT count(*) FROM recurringpayments WHERE scheduleidentifier = '{schedule}'"));
-            Assert.Equal(100m, Scalar("SELECT paymentamount FROM post_client_payments WHERE depositglaccount = '1010' AND clientnumber = 'C-7'"));
+            Assert.Equal(100m, Scalar("SELECT fees_paid FROM post_client_payments WHERE deposit_gl_account = '1010' AND client_number = 'C-7'"));
             Assert.Equal(0L, Scalar("SELECT count(*) FROM post_trust_deposits"));
         }
 
@@ -130,8 +130,8 @@ namespace APX_Service.Tests
 
             Start();
 
-            Assert.Equal(200m, Scalar("SELECT charge_amount FROM ccdetail WHERE glaccountnumber = '1010'"));
-            Assert.Equal(200m, Scalar("SELECT paymentamount FROM post_client_payments WHERE description = 'APX Automatic Payment - Retainer'"));
+            Assert.Equal(200m, Scalar("SELECT charge_amount FROM ccdetail WHERE gl_account_number = '1010'"));
+            Assert.Equal(200m, Scalar("SELECT fees_paid FROM post_client_payments WHERE description = 'APX Automatic Payment - Retainer'"));
             Assert.True(recurring.GetSuccessfulPayments(dev, token, "M-APXN", ref json), json);
             Assert.Equal("[]", JToken.Parse(json).ToString(Formatting.None));
         }

@@ -76,29 +76,38 @@ namespace APX_Service.PostgresProvider
                 "@PaymentAmount, @TransactionHistoryId)", recurringPayment);
         }
 
+        /// <summary>
+        /// A payment on account in post_client_payments as 013's schema holds it: the amount is
+        /// paid to fees, split to the timekeeper in slot 1.
+        /// </summary>
         public SqlQuery AddClientPayment(ClientPayment clientPayment)
         {
-            return new SqlQuery("INSERT INTO post_client_payments (paymentdate, depositglaccount, paymentamount, paymentonaccount, " +
-                "timekeeper, timekeeperamount, clientnumber, matternumber, description, transactionhistoryid, surchargefee) VALUES " +
-                "(CAST(@PaymentDate AS date), @DepositGLAccount, @PaymentAmount, @PaymentOnAccount, @Timekeeper, @TimekeeperAmount, " +
-                "@ClientNumber, @MatterNumber, @Description, @TransactionHistoryId, @SurchargeFee)", clientPayment);
+            return new SqlQuery("INSERT INTO post_client_payments (payment_date, deposit_gl_account, fees_paid, payment_on_account, " +
+                "fee_dist_atty_1, fee_amount_1, client_number, matter_number, description, apx_transaction_id, cc_surcharge) VALUES " +
+                "(CAST(@PaymentDate AS date), @DepositGLAccount, @PaymentAmount, @PaymentOnAccount, COALESCE(@Timekeeper, ''), " +
+                "@TimekeeperAmount, COALESCE(@ClientNumber, ''), COALESCE(@MatterNumber, ''), LEFT(COALESCE(@Description, ''), 60), " +
+                "COALESCE(@TransactionHistoryId, ''), @SurchargeFee)", clientPayment);
         }
 
         public SqlQuery AddTrustDeposit(TrustDeposit trustDeposit)
         {
-            return new SqlQuery("INSERT INTO post_trust_deposits (date, amount, description, accountnumber, clientnumber, matternumber, " +
-                "feecostindicator, apxtransactionid, transactionhistoryid, usecc, postingstatus, ccchargestatus) VALUES " +
+            return new SqlQuery("INSERT INTO post_trust_deposits (date, amount, description, account_number, client_number, matter_number, " +
+                "fee_cost_indicator, apx_transaction_id, transaction_history_id, usecc, posting_status, cc_charge_status) VALUES " +
                 "(CAST(@Date AS date), @Amount, @Description, @AccountNumber, @ClientNumber, @MatterNumber, @FeeCostIndicator, " +
                 "@ApxTransactionId, @TransactionHistoryId, @UseCC, @PostingStatus, @CCChargeStatus)", trustDeposit);
         }
 
+        /// <summary>
+        /// A card transaction in ccdetail as 013's schema holds it (the payment method in
+        /// apx_account_number); OrderId, TimeStamp, AVSCode and ErrorString are always empty here.
+        /// </summary>
         public SqlQuery AddCCDetailTransaction(CCDetail ccDetail)
         {
-            return new SqlQuery("INSERT INTO ccdetail (date, charge_amount, matternumber, glaccountnumber, apxtransactionid, paymentmethodid, " +
-                "chargetype, responsecode, responsecodetext, invoicenumber, orderid, \"timestamp\", avscode, errorstring, referenceid, " +
-                "ccprocessor) VALUES (CAST(@Date AS date), @Amount, @MatterNumber, @GLAccountNumber, @ApxTransactionId, @PaymentMethodId, " +
-                "@ChargeType, @ResponseCode, @ResponseCodeText, @InvoiceNumber, @OrderId, @TimeStamp, @AVSCode, @ErrorString, " +
-                "@ReferenceId, @CCProcessor)", ccDetail);
+            return new SqlQuery("INSERT INTO ccdetail (date, charge_amount, matter_number, gl_account_number, apx_transaction_id, " +
+                "apx_account_number, charge_type, response_code, response_code_text, invoice_number, reference_id, ccprocessor) VALUES " +
+                "(CAST(@Date AS date), @Amount, COALESCE(@MatterNumber, ''), COALESCE(@GLAccountNumber, ''), COALESCE(@ApxTransactionId, ''), " +
+                "COALESCE(@PaymentMethodId, ''), @ChargeType, @ResponseCode, @ResponseCodeText, CAST(@InvoiceNumber AS text), @ReferenceId, " +
+                "@CCProcessor)", ccDetail);
         }
 
         /// <summary>The first system_setup row, its columns named as SystemSetup's properties.</summary>
