@@ -67,7 +67,7 @@ namespace LorraTia.Tests
             using (var conn = new NpgsqlConnection(Server + "Database=postgres"))
             {
                 conn.Open();
-                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db, conn).ExecuteNonQuery();
+                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db + " WITH (FORCE)", conn).ExecuteNonQuery();
                 new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
             }
             using (var conn = new NpgsqlConnection(Server + "Database=" + Db))
