@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace TeltaLix.Tests
+{
+    /// <summary>Sync passes for a user whose Microsoft 365 mailbox is reached over Graph.</summary>
+    public class GraphSyncTests
+    {
+        readonly ITestOutputHelper output;
+        public GraphSyncTests(ITestOutputHelper output) { this.output = output; }
+
+        static string Day => DateTime.Today.AddDays(2).ToString("yyyy-MM-dd");
+
+        void Pass(SyncWorld w)
+        {
+            w.Pass();
+            output.WriteLine(w.Log.ToString());
+            w.Log.Clear();
+        }
+
+        [Fact]
+        public void RecordsMadeInDatabaseAppearInMailbox()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph())
+            {
+                w.Register();
+                w.Sql("insert into law1(u_id, last, first, email, time_stamp) values ('AA00001', 'Smith', 'Anna', 'anna@x.test', '20260101000000')");
+                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', '600', 1, 'Review the file', '20260101000000')");
+                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', '{Day}', 'TODO', 0, 'Call the clerk', '20260101000000')");
+                Pass(w);
+                Assert.Equal("Smith", (string)w.Graph("GET", "/me/contacts")["value"].Single()["surname"]);
+                Assert.Contains("Review the file", (string)w.Graph("GET", "/me/events")["value"].Single()["subject"]);
+                string list = (string)w.Graph("GET", "/me/todo/lists")["value"].Single()["id"];
+                Assert.Contains("Call the clerk", (string)w.Graph("GET", $"/me/todo/lists/{list}/tasks")["value"].Single()["title"]);
+
+                Pass(w); // a second pass changes nothing
+                Assert.Single(w.Graph("GET", "/me/events")["value"]);
+                Assert.Equal(2L, w.Scalar("select count(*) from law2"));
+            }
+        }
+            [Fact]
+        public void ItemsMadeInMailboxAppearInDatabase()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph())
+            {
+                w.Register();
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
+                Pass(w);
+                w.Graph("POST", "/me/contacts", new { givenName = "Bob", surname = "Jones", emailAddresses = new[] { new { address = "bob@jones.test", name = "Bob Jones" } } });
+                w.Graph("POST", "/me/events", new
+                {
+                    subject = "Deposition",
+                    start = new { dateTime = Day + "T14:00:00", timeZone = "UTC" },
+                    end = new { dateTime = Day + "T15:00:00", timeZone = "UTC" }
+                });
+                string list = (string)w.Graph("GET", "/me/todo/lists")["value"].Single()["id"];
+                w.Graph("POST", $"/me/todo/lists/{list}/tasks", new { title = "File the motion", dueDateTime = new { dateTime = Day + "T00:00:00", timeZone = "UTC" } });
+                Pass(w);
+                Assert.Equal("Bob", w.Scalar("select first from law1 where last = 'Jones'"));
+                Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) <> 'TODO' and what || note ilike '%Deposition%'"));
+                Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) = 'TODO' and what || note ilike '%File the motion%'"));
+            }
+        }
+    }
+}
