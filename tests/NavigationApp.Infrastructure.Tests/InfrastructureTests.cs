@@ -1,0 +1,31 @@
+using System.Linq;
+using Prism.Regions;
+using Xunit;
+
+namespace NavigationApp.Infrastructure.Tests
+{
+    public class Toolbar : ISupportDataContext { public object DataContext { get; set; } }
+
+    [DependentView(typeof(Toolbar), RegionNames.TabRegion)]
+    public class Page : ISupportDataContext { public object DataContext { get; set; } }
+
+    public class InfrastructureTests
+    {
+        [Fact]
+        public void DependentView_FollowsItsViewInAndOutWithSharedDataContext()
+        {
+            RegionManager.DefaultBehaviors.AddIfMissing("DependentViewRegionBehavior", typeof(DependentViewRegionBehavior));
+            var manager = new RegionManager();
+            manager.Regions.Add(new Region { Name = RegionNames.TabRegion });
+            manager.Regions.Add(new Region { Name = RegionNames.ContentRegion });
+
+            var page = new Page { DataContext = "the page's view model" };
+            manager.Regions[RegionNames.ContentRegion].Add(page);
+            var toolbar = Assert.IsType<Toolbar>(manager.Regions[RegionNames.TabRegion].Views.Single());
+            Assert.Equal("the page's view model", toolbar.DataContext);
+
+            manager.Regions[RegionNames.ContentRegion].Remove(page);
+            Assert.Empty(manager.Regions[RegionNames.TabRegion].Views);
+        }
+    }
+}
