@@ -22,7 +22,7 @@ namespace ModuleA.ZalsaLix
             {
                 MessageBox.Show("Error: Communication with AL was not initialized.");
                 log.Write("Error: Communication with AL was not initialized.");
-                settings = new Settings("https://docs-test.example", "https://provisioning-service.example", "CLIENT_NAME_PLACEHOLDER", "PRINCIPAL_NAME_PLACEHOLDER", "PRINCIPAL_PASSWORD_PLACEHOLDER");
+                settings = new Settings(System.Configuration.ConfigurationManager.AppSettings["HotDocsTenancyUrl"] ?? "https://docs-test.example", "https://provisioning-service.example", "CLIENT_NAME_PLACEHOLDER", "PRINCIPAL_NAME_PLACEHOLDER", "PRINCIPAL_PASSWORD_PLACEHOLDER");
                 return;
             }
             // The log is initialised only when the host supplies a log folder; earlier writes,
