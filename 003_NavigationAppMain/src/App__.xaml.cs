@@ -27,6 +27,8 @@ namespace NavigationApp.Main
 			// Building this object fills ICommandLineArgs, which ConfigureModuleCatalog reads
 			// later, so it has to stay in the constructor ahead of module loading.
 			CommandLineArgsInit argsInit = new CommandLineArgsInit();
+			// The modules log through log4net, configured in App.config.
+			log4net.Config.XmlConfigurator.Configure();
 		}
 
 		private void Application_Exit(object sender, ExitEventArgs e)
