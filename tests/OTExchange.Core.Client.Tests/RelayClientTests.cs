@@ -93,7 +93,7 @@ namespace OTExchange.Core.Client.Tests
         [Fact]
         public void AuthCacheRenewsExpiredTokenOnly()
         {
-            fixture.Server.TokenLifetime = TimeSpan.FromSeconds(1);
+            fixture.Server.TokenLifetime = TimeSpan.FromSeconds(2);
             try
             {
                 var cache = Locator.Locate<IAuthenticationCache>();
@@ -102,7 +102,7 @@ namespace OTExchange.Core.Client.Tests
                 Assert.Same(client, cache.GetClientAsync(Licence("CUST-T1")).GetAwaiter().GetResult());
                 Assert.Equal(before + 1, fixture.Server.Authentications);
 
-                Thread.Sleep(1200);
+                Thread.Sleep(2200);
                 Assert.False(client.IsAuthenticated);
                 cache.GetClientAsync(Licence("CUST-T1")).GetAwaiter().GetResult();
                 Assert.Equal(before + 2, fixture.Server.Authentications);

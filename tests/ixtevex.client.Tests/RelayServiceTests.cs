@@ -79,7 +79,7 @@ namespace ixtevex.client.Tests
             service = (ServiceBase)Activator.CreateInstance(type);
             Invoke("OnStart", new object[] { new string[0] });
 
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 300; i++)
             {
                 try
                 {
