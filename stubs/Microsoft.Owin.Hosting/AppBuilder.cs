@@ -14,8 +14,6 @@ namespace Microsoft.Owin.Hosting
     {
         private readonly List<DelegatingHandler> stages = new List<DelegatingHandler>();
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-
         public IAppBuilder Use(object middleware, params object[] args)
         {
             var stage = middleware as DelegatingHandler;

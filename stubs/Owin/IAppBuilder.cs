@@ -3,15 +3,10 @@
 // UseIdentityServer, UseIdentityServerBearerTokenAuthentication) add their stage to it.
 // A stage is a System.Net.Http.DelegatingHandler; stages run in the order they were added,
 // each passing to the next what it does not answer itself.
-using System.Collections.Generic;
-
 namespace Owin
 {
     public interface IAppBuilder
     {
-        /// <summary>Values shared by the stages of one pipeline.</summary>
-        IDictionary<string, object> Properties { get; }
-
         /// <summary>Adds a stage: a DelegatingHandler instance.</summary>
         IAppBuilder Use(object middleware, params object[] args);
     }
