@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -18,6 +19,7 @@ namespace ixtevex.client.Tests
     {
         private readonly HttpListener listener = new HttpListener();
         public string Method, Path, Authorization, Session, Body;
+        public System.Collections.Specialized.NameValueCollection Headers;
 
         public RecordingBackend(string prefix)
         {
@@ -33,6 +35,7 @@ namespace ixtevex.client.Tests
                     Path = c.Request.Url.PathAndQuery;
                     Authorization = c.Request.Headers["Authorization"];
                     Session = c.Request.Headers["APISessionId"];
+                    Headers = c.Request.Headers;
                     Body = new StreamReader(c.Request.InputStream).ReadToEnd();
                     byte[] reply = Encoding.UTF8.GetBytes("{\"echo\":\"" + Method + " " + Path + "\"}");
                     c.Response.ContentType = "application/json";
@@ -112,9 +115,10 @@ namespace ixtevex.client.Tests
 
         public RelayServiceTests(ServiceFixture fixture) { f = fixture; }
 
-        private string Send(string method, string path, string body = null, bool headers = true)
+        private string Send(string method, string path, string body = null, bool headers = true, params string[] more)
         {
             var request = new HttpRequestMessage(new HttpMethod(method), f.Relay + path);
+            for (int i = 0; i < more.Length; i += 2) request.Headers.Add(more[i], more[i + 1]);
             if (headers)
             {
                 request.Headers.Add("Auth1", "Bearer tok-1");
@@ -157,6 +161,27 @@ namespace ixtevex.client.Tests
             var api = JObject.Parse(Send("GET", "/v2/hostname/h/system/alapi"));
             Assert.Equal("GET /api/heartbeat/v2/quick", f.Backend.Method + " " + f.Backend.Path);
             Assert.Contains("/api/heartbeat/v2/quick", (string)api["model"]);
+        }
+
+        [Fact]
+        public void UploadSendsTheDecodedChunkWithItsRange()
+        {
+            Send("POST", "/documents/v1/upload", "{\"IncomingRequest\":\"Y2h1bms=\"}", true,
+                "docStartPos", "0", "docEndPos", "5", "docMatterUid", "m-7", "docContactUid", "c-3");
+            Assert.Equal("POST /api/documents/v1/upload", f.Backend.Method + " " + f.Backend.Path);
+            Assert.Equal("chunk", f.Backend.Body);
+            Assert.Equal("0|5|m-7|c-3", string.Join("|", new[] { "StartPosition", "EndPosition", "MatterUid", "ContactUid" }.Select(h => f.Backend.Headers[h])));
+        }
+
+        [Fact]
+        public void UploadEndPostsTheChunkListToBlobStorage()
+        {
+            Send("POST", "/documents/v1/uploadend", "{\"IncomingRequest\":{\"matterId\":\"m-7\",\"fileName\":\"a.pdf\",\"chunkIdList\":[\"k1\",\"k2\"],\"fileSize\":10}}");
+            Assert.Equal("POST /api/documents/v1/uploadend", f.Backend.Method + " " + f.Backend.Path);
+            Assert.Equal("AzureBlob", f.Backend.Headers["StorageType"]);
+            var end = JObject.Parse(f.Backend.Body);
+            Assert.Equal("k2", (string)end["chunkIdList"][1]);
+            Assert.Equal(10, (long)end["fileSize"]);
         }
 
         [Fact]
