@@ -232,7 +232,6 @@ namespace Ninject.Modules
         public IKernel Kernel { get; set; }
         public abstract void Load();
         protected IBindingToSyntax<T> Rebind<T>() => Kernel.Rebind<T>();
-        protected IBindingToSyntax<T> Bind<T>() => Kernel.Bind<T>();
     }
 }
 
