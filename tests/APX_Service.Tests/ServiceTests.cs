@@ -5,6 +5,8 @@ using LantaDor;
 using LantaDor.Common.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using APX_Service.Interfaces;
+using Unity;
 using Xunit;
 using static APX_Service.Tests.ServiceFixture;
 
@@ -66,6 +68,24 @@ namespace APX_Service.Tests
             Assert.Equal(7, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{paid}'"));
             Assert.Equal(DateTime.Today, Scalar($"SELECT paymentdate FROM paynowtransactions WHERE paynowtokenid = '{paid}' AND transactionhistoryid <> ''"));
             Assert.Equal(DateTime.Today.ToShortDateString(), Scalar("SELECT value FROM lawsysini WHERE key = 'PayNowGetPaymentsLastSuccess'"));
+        }
+
+        [Fact]
+        public void PayNow10LaterStatusRunDoesNotUndoAPayment()
+        {
+            var token = Token10();
+            Reset(5, token);
+            var container = Start();
+            var id = PayNowRequest10(token, "INV-4");
+            Exec($"UPDATE paynowtransactions SET localstatus = 6 WHERE paynowtokenid = '{id}'");
+            var payNow = container.Resolve<IProcessPayNow>("PayNowAPX");
+
+            payNow.UpdatePaymentRequestStatuses();
+            Pay(GatewayUrl + "/PayNow/" + id);
+            payNow.ProcessNewSuccessfulPayments();
+            payNow.UpdatePaymentRequestStatuses();
+
+            Assert.Equal(7, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{id}'"));
         }
 
         [Fact]

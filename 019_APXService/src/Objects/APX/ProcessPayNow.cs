@@ -23,8 +23,7 @@ namespace APX_Service.Objects.APX
         private readonly IPayNowRepository _payNowRepository;
         private readonly ILog _log;
         /// <summary>
-        /// Keyed by the response object, and never cleared. Entries from earlier runs stay and are
-        /// written again, and memory grows with each run.
+        /// Keyed by the response object; filled anew by each run from that run's active rows.
         /// </summary>
         private Dictionary<PaymentStatusResponse, PayNowTransaction> _paymentStatuses = new Dictionary<PaymentStatusResponse, PayNowTransaction>();
         private List<PayNowTransaction> _payNowTransactionsToProcess = new List<PayNowTransaction>();
@@ -80,6 +79,7 @@ namespace APX_Service.Objects.APX
 
         private void GetPaymentsStatuses()
         {
+            _paymentStatuses.Clear();
             foreach (var transaction in _payNowTransactionsToProcess)
             {
                 try
