@@ -78,6 +78,23 @@ namespace LorraTia.PostgresProvider
         /// Same integer type as INTEGER, but its constraint text adds UNIQUE.
         /// </summary>
         INTEGER_UNIQUE,
+
+        // The names the migration type map (012) uses for the same catalogue entries.
+        AUTOINC = SERIAL,
+        CHAR = CHARACTER,
+        VARCHAR = CHARACTER_VARYING,
+        DOUBLE = DOUBLE_PRECISION,
+        INT = INTEGER,
+        SHORT = SMALLINT,
+        TIME = TIME_WITHOUT_TIME_ZONE,
+        TIMESTAMP = TIMESTAMP_WITHOUT_TIME_ZONE,
+        DECIMAL = NUMERIC_CUSTOMMONEY,
+        TRANSACTIONID = NUMERIC_TRANSACTIONID,
+        STRING15 = CHAR_PWD,
+        STRING2000 = CHAR_ACCESS,
+        STRING4000 = CHAR_DESCRIPTION,
+        STRING5000 = CHAR_REMARKS,
+        FOREIGNKEY = INTEGER_UNIQUE,
     }
 
     /// <summary>

@@ -4,6 +4,7 @@ using LorraTia.PostgresProvider;
 using Newtonsoft.Json;
 using Npgsql;
 using NpgsqlTypes;
+using Parameters = LorraTia.PostgresProvider.Parameters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,10 +23,10 @@ namespace LorraTia.DBMigration.BL
         public void CreateTableSpace()
         {
             PostgresDML postgresDML = new PostgresDML(settingsMigration.PGConnectionInfo);
-            // The tablespace directory is built per customer id under a fixed path on the database
+            // The tablespace directory is built per customer id under the configured path on the database
             // server. That directory must already exist and be writable by the server for the
             // command to succeed.
-            string sql = "CREATE TABLESPACE " + settingsMigration.TableSpaceName + " LOCATION 'D:\\Postgres\\ClientData\\"+ settingsMigration.CustomerId+"';";
+            string sql = "CREATE TABLESPACE " + settingsMigration.TableSpaceName + " LOCATION '" + settingsMigration.TableSpaceLocation + settingsMigration.CustomerId+"';";
             postgresDML.NonQuery(sql, new Parameters());
         }
         public void CreateDB()
@@ -41,7 +42,7 @@ namespace LorraTia.DBMigration.BL
                 // An explicit encoding requires TEMPLATE template0, because Postgres refuses an
                 // encoding that differs from template1's. The custom tablespace is used only for
                 // the LawSys_Unknown environment.
-                sql = "CREATE DATABASE " + settingsMigration.DestinationDBName + " ENCODING " + settingsMigration.DestinationDBEncoding + " TEMPLATE template0 " + ((settingsMigration.Environment == MigrationEnvironment.LawSys_Unknown) ? "TABLESPACE "+ settingsMigration.TableSpaceName : "");
+                sql = "CREATE DATABASE " + settingsMigration.DestinationDBName + " ENCODING " + settingsMigration.DestinationDBEncoding + " TEMPLATE template0 " + ((settingsMigration.Environment == Environment.LawSys_Unknown) ? "TABLESPACE "+ settingsMigration.TableSpaceName : "");
             }
             Parameters parameters = new Parameters();
             postgresDML.NonQuery(sql, parameters);

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using LorraTia.AdvantageProvider;
-using LorraTia.AdvantageProvider.AdvantageFieldTypes;
+using static LorraTia.AdvantageProvider.AdvantageFieldTypes;
 using LorraTia.DBMigration.BL.Properties;
 using LorraTia.DBMigration.BL.Services;
 using LorraTia.PostgresProvider;
@@ -927,7 +927,7 @@ namespace LorraTia.DBMigration.BL
                 case "lawtrans.cdata":
                 case "law22.switch":
                     string UCUnlockAccess = "UNLOCK_CODE_PLACEHOLDER";
-                    string abacusComConfigPath =
+                    string abacusComConfigPath = settingsMigration.AbacusCOMDataPath ??
 
                         @"\\fileserver.example\C$\abacus\V23\Data01\abacus.add";
                     // "law22.switch" values are converted only when they start with "2". Any other
@@ -1157,7 +1157,7 @@ namespace LorraTia.DBMigration.BL
                     return abacusComLib.RunStringToHex(fieldValue, fieldName);
 
 
-                case "ccdetail.account_number ":
+                case "ccdetail.account_number":
                     if (fieldValue is DBNull || fieldValue == DBNull.Value)
                     {
                         return fieldValue;
@@ -1363,7 +1363,7 @@ namespace LorraTia.DBMigration.BL
             if (_settingsMigration.IsSilentInstallation)
             {
                 text1 =
-                    File.ReadAllText(Path.Combine(Directory.GetParent(_settingsMigration.SourceDBFilePath).ToString() + @"\Masters\",
+                    File.ReadAllText(Path.Combine(Directory.GetParent(_settingsMigration.SourceDBFilePath).ToString(), "Masters",
                         "NewDatabaseScript"));
 
                 text1 = _settingsMigration.Decrypt_NewDatabaseScript(text1);
@@ -1410,7 +1410,7 @@ namespace LorraTia.DBMigration.BL
 
             // The final script is saved beside the source database in "Masters" before it is
             // split, so the exact text that ran can be inspected.
-            File.WriteAllText(Path.Combine(Directory.GetParent(_settingsMigration.SourceDBFilePath).ToString() + @"\Masters\",
+            File.WriteAllText(Path.Combine(Directory.GetParent(_settingsMigration.SourceDBFilePath).ToString(), "Masters",
                     "DatabaseScript.txt"),
                 getText);
             // The prepared script is cut at the line that connects to the new customer database.

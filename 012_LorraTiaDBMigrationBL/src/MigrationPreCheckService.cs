@@ -29,7 +29,7 @@ namespace LorraTia.DBMigration.BL
 
             // abacus.ini is expected two folders above the source database path, in a Settings
             // folder.
-            _abacusIni = Path.GetFullPath(Path.Combine(_settingsMigration.SourceDBFilePath, "..\\..\\")) + "Settings\\abacus.ini";
+            _abacusIni = Path.Combine(Path.GetFullPath(Path.Combine(_settingsMigration.SourceDBFilePath, "..", "..")), "Settings", "abacus.ini");
 		}
 
         public void PreCheck()

@@ -223,10 +223,8 @@ namespace LorraTia.DBMigration.BL
 				List<Dictionary<string, object>> data_results = new List<Dictionary<string, object>>();
 				for (int tableCount = 1; tableCount <= tableCountPartitions; tableCount++)
 				{
-					// This widens the take window cumulatively. With a limit of 1600, pass 1 takes
-					// 1600 and pass 2 takes 3200 starting at skip 1600. The skip count is then set
-					// from this product.
-					maxFieldsPerTable = maxFieldsPerTable * tableCount;
+					// Each pass takes at most the limit, starting after the fields of the earlier
+					// passes: with a limit of 1600, pass 1 takes fields 1-1600, pass 2 1601-3200.
 
 					List<SystemColumns> tableFields;
 
@@ -395,7 +393,7 @@ namespace LorraTia.DBMigration.BL
 					}
 
 
-					listOfFields_SkipCount = maxFieldsPerTable;
+					listOfFields_SkipCount = maxFieldsPerTable * tableCount;
 
 					//Record Count
 					destinationTableCount = destinationDB.RecordCount(tableName_PG.Trim());

@@ -56,6 +56,15 @@ namespace LorraTia.DBMigration.BL
         public bool IsNewDBInstallation { get; set; }
         public bool DefaultDatabase { get; set; } = true;
         public bool IsSilentInstallation { get; set; }
+        /// <summary>
+        /// Data path handed to AbacusCOM for the memo conversions (setting AbacusCOM_DataPath).
+        /// </summary>
+        internal string AbacusCOMDataPath { get; set; }
+        /// <summary>
+        /// Folder on the database server under which PROD tablespaces are made (setting
+        /// PGDb_TableSpaceLocation).
+        /// </summary>
+        internal string TableSpaceLocation { get; set; }
 
         private string sKey = "<encryption-key>";
 
@@ -110,6 +119,8 @@ namespace LorraTia.DBMigration.BL
             PGDbPwd_alrwc = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalrwc, sKey);
             PGDbPwd_alcserw = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalcserw, sKey);
             PGDbPwd_alpsrwc = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalpsrwc, sKey);
+            AbacusCOMDataPath = configJson["AbacusCOM_DataPath"];
+            TableSpaceLocation = configJson["PGDb_TableSpaceLocation"] ?? "D:\\Postgres\\ClientData\\";
             int fieldMax;
             // Both numeric settings are required; a missing key parses as null and fails just like
             // text that is not a number.
@@ -336,8 +347,8 @@ namespace LorraTia.DBMigration.BL
         {
             var fullpath = System.IO.Path.GetFullPath(sourceDBFilePath);
 
-            // The log sits under the source path; the backslashes are Windows separators.
-            LogFilePath = System.IO.Path.Combine(fullpath, "Sync\\Logs\\DataMigration");
+            // The log sits under the source path.
+            LogFilePath = System.IO.Path.Combine(fullpath, "Sync", "Logs", "DataMigration");
             return LogFilePath;
         }
 

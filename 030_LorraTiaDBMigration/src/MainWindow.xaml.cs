@@ -204,7 +204,12 @@ namespace LorraTia.DBMigration
             FileInfo logFileInfo = (from f in logDirInfo.GetFiles()
                                     where f.Name.Contains("AL-DataMigration") && f.Name.Contains(".log")
                                     orderby f.LastWriteTime descending
-                                    select f).First();
+                                    select f).FirstOrDefault();
+            if (logFileInfo == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show("No log file found in " + logDirInfo.FullName);
+                return;
+            }
 
             System.Diagnostics.Process prc = new System.Diagnostics.Process();
             prc.StartInfo.FileName = logFileInfo.FullName;
@@ -256,8 +261,8 @@ namespace LorraTia.DBMigration
             }
             else
             {
-                Page2.CanSelectNextPage = false;
-                Page2.CanSelectPreviousPage = true;
+                Page1.CanSelectNextPage = false;
+                Page1.CanSelectPreviousPage = true;
             }
         }
 

@@ -14,7 +14,7 @@ using System.Text;
 namespace AbacusCOM
 {
     [ProgId("AbacusCOM.AbacusCOM.1")]
-    public class AbacusCOM
+    public partial class AbacusCOM
     {
         public string Encrypt(string text, string key)
         {

@@ -8,6 +8,16 @@ namespace LorraTia.DBMigration.BL.Services
         private const string AbacusComDLL = "AbacusCOM.AbacusCOM.1";
         public ILog Log;
 
+        // COM does not exist here: when the ProgID is not registered, the managed stand-in
+        // (stubs/AbacusCOM) takes the COM object's place.
+        private static Type GetAbacusComType()
+        {
+            Type comType = null;
+            try { comType = Type.GetTypeFromProgID(AbacusComDLL); }
+            catch (NotImplementedException) { } // Mono: no COM activation at all
+            return comType ?? Type.GetType("AbacusCOM.AbacusCOM, AbacusCOM", true);
+        }
+
         public AbacusCOMLib(string dbPath, string username, ILog log)
         {
             DBPath = dbPath;
@@ -21,7 +31,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         public string RunFunc(object fieldValue, string tableAndFieldName)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
 
             var instance = Activator.CreateInstance(mytype);
 
@@ -76,7 +86,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         public string RunDecodeFunc(object fieldValue, string tableAndFieldName)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
 
             var instance = Activator.CreateInstance(mytype);
 
@@ -123,7 +133,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         public string RunLawUsersHashFunc(object[] fieldValues, string tableAndFieldName)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
 
             var instance = Activator.CreateInstance(mytype);
 
@@ -169,7 +179,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         public string RunStringToHex(object fieldValue, string tableAndFieldName)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
 
             var instance = Activator.CreateInstance(mytype);
 
@@ -269,7 +279,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         private string GetErrorMessage(int errNum)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
             var instance = Activator.CreateInstance(mytype);
 
             var isOpen = false;
@@ -312,7 +322,7 @@ namespace LorraTia.DBMigration.BL.Services
 
         public string RunCOMVersionCheck(object fieldValue)
         {
-            var mytype = Type.GetTypeFromProgID(AbacusComDLL);
+            var mytype = GetAbacusComType();
 
             var instance = Activator.CreateInstance(mytype);
 

@@ -28,7 +28,7 @@ namespace LorraTia.DBMigration.UI
             UIUtils.CenterOnParent(this, installerName);
             _rootDir = Directory.GetParent(dataDir).ToString().ToUpper();
             _defaultDataDir = dataDir;
-            _dataDirsFile = dataDir + "\\Sync\\Logs\\DataMigration\\DataDirs.txt";
+            _dataDirsFile = Path.Combine(dataDir, "Sync", "Logs", "DataMigration", "DataDirs.txt");
 
             // The default database is always first, selected and locked. Siblings are added later
             // as optional and unselected.
@@ -63,7 +63,7 @@ namespace LorraTia.DBMigration.UI
                 File.Delete(_dataDirsFile);
             }
 
-            System.IO.Directory.CreateDirectory(_defaultDataDir + "\\Sync\\Logs\\DataMigration");
+            System.IO.Directory.CreateDirectory(Path.Combine(_defaultDataDir, "Sync", "Logs", "DataMigration"));
 
             using (StreamWriter writer = File.AppendText(_dataDirsFile))
             {
@@ -74,13 +74,13 @@ namespace LorraTia.DBMigration.UI
         private void GetDataDirs()
         {
             List<string> filteredDirs = new List<string>(Directory.GetDirectories(this._rootDir))
-                .Where(x => !defaultFolders.Any(y => x.ToUpper() == this._rootDir + "\\" + y.ToUpper())).ToList();
+                .Where(x => !defaultFolders.Any(y => x.ToUpper() == Path.Combine(this._rootDir, y.ToUpper()))).ToList();
 
             foreach (string dir in filteredDirs)
             {
                 // Only folders holding abacus.add count as databases. The fixed program folders
                 // listed in defaultFolders are skipped before this check.
-                if (File.Exists(dir + "\\abacus.add"))
+                if (File.Exists(Path.Combine(dir, "abacus.add")))
                 {
                     DataDirs.Add(new DataDir() { Optional = true, Migrate = false, Path = dir });
                 }

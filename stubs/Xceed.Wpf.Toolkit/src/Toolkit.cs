@@ -68,6 +68,11 @@ namespace Xceed.Wpf.Toolkit
         public bool CanSelectPreviousPage { get; set; } = true;
         public WizardPage NextPage { get; set; }
         public WizardPage PreviousPage { get; set; }
+
+        // Raised when the wizard shows this page (030's progress page starts the migration here).
+        public static readonly RoutedEvent EnterEvent =
+            EventManager.RegisterRoutedEvent("Enter", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(WizardPage));
+        public event RoutedEventHandler Enter { add => AddHandler(EnterEvent, value); remove => RemoveHandler(EnterEvent, value); }
     }
 
     public class Wizard : ItemsControl
