@@ -98,8 +98,10 @@ namespace PMParentHost
                     break;
                 case "GetFieldValues":
                     JObject request = JObject.Parse(payload);
-                    JObject matter = matters.FirstOrDefault(m => (string)m["uid"] == (string)request["MatterId"]);
-                    reply["MatterId"] = request["MatterId"];
+                    // A request that names no matter is for the matter open in the parent.
+                    string uid = (string)request["MatterId"] ?? (string)data["InitialData"]?["matter_uid"];
+                    JObject matter = matters.FirstOrDefault(m => (string)m["uid"] == uid);
+                    reply["MatterId"] = uid;
                     if (matter == null)
                     {
                         reply["ok"] = false;

@@ -47,10 +47,9 @@ namespace ModuleA.Tests
                         ["ServicePrincipalPassword"] = Password, ["ClientUniqueName"] = Client
                     }
                 },
-                // The matter open in the parent answers field requests that name no matter.
                 ["matters"] = new JArray(new JObject
                 {
-                    ["matter"] = "Smith v Jones", ["casenum"] = "CV-1", ["DNCFileName"] = Path.Combine(Root, "out", "FORMID_Smith.docx"),
+                    ["uid"] = "M1", ["matter"] = "Smith v Jones", ["casenum"] = "CV-1", ["DNCFileName"] = Path.Combine(Root, "out", "FORMID_Smith.docx"),
                     ["fields"] = new JObject { ["Client Name"] = "Ann Smith", ["Matter"] = "Smith v Jones", ["Attorney Name"] = "J. Law" }
                 })
             };
