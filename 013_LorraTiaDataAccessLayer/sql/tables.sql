@@ -557,3 +557,216 @@ ALTER TABLE lawusers
     ADD COLUMN IF NOT EXISTS lastname      character varying(40) NOT NULL DEFAULT '',
     ADD COLUMN IF NOT EXISTS passfailcount integer NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS webremotewipe boolean NOT NULL DEFAULT false;
+
+-- ---------------------------------------------------------------------------------------------
+-- Domain services (018): the tables of the other entities, columns from their model maps.
+-- Time tickets (model "TimeTicket", alias TIMETICKET) and the inactive ones (same columns).
+CREATE TABLE IF NOT EXISTS time_tickets (
+    unique_identifier    bigserial PRIMARY KEY,
+    ticket_number        integer NOT NULL DEFAULT 0,
+    timekeeper           character varying(254) NOT NULL DEFAULT '',
+    date                 timestamp,
+    hours                character varying(254) NOT NULL DEFAULT '',
+    type                 character varying(254) NOT NULL DEFAULT '',
+    task_code            character varying(254) NOT NULL DEFAULT '',
+    billing_status       character varying(254) NOT NULL DEFAULT '',
+    tax_status           character varying(254) NOT NULL DEFAULT '',
+    invoice_number       integer NOT NULL DEFAULT 0,
+    flat_rate_amount     numeric NOT NULL DEFAULT 0,
+    text                 text NOT NULL DEFAULT '',
+    on_hold              boolean NOT NULL DEFAULT false,
+    nonbillable_hours    character varying(254) NOT NULL DEFAULT '',
+    activity_code        character varying(254) NOT NULL DEFAULT '',
+    client_number        character varying(254) NOT NULL DEFAULT '',
+    matter_number        character varying(254) NOT NULL DEFAULT '',
+    abdb_uid             character varying(254) NOT NULL DEFAULT '',
+    master_matter_number character varying(254) NOT NULL DEFAULT '',
+    transid              numeric NOT NULL DEFAULT 0,
+    utcmodifieddate      timestamp,
+    utccreateddate       timestamp
+);
+
+CREATE TABLE IF NOT EXISTS inactive_time_tickets (
+    unique_identifier    bigserial PRIMARY KEY,
+    ticket_number        integer NOT NULL DEFAULT 0,
+    timekeeper           character varying(254) NOT NULL DEFAULT '',
+    date                 timestamp,
+    hours                character varying(254) NOT NULL DEFAULT '',
+    type                 character varying(254) NOT NULL DEFAULT '',
+    task_code            character varying(254) NOT NULL DEFAULT '',
+    billing_status       character varying(254) NOT NULL DEFAULT '',
+    tax_status           character varying(254) NOT NULL DEFAULT '',
+    invoice_number       integer NOT NULL DEFAULT 0,
+    flat_rate_amount     numeric NOT NULL DEFAULT 0,
+    text                 text NOT NULL DEFAULT '',
+    on_hold              boolean NOT NULL DEFAULT false,
+    nonbillable_hours    character varying(254) NOT NULL DEFAULT '',
+    activity_code        character varying(254) NOT NULL DEFAULT '',
+    client_number        character varying(254) NOT NULL DEFAULT '',
+    matter_number        character varying(254) NOT NULL DEFAULT '',
+    abdb_uid             character varying(254) NOT NULL DEFAULT '',
+    master_matter_number character varying(254) NOT NULL DEFAULT '',
+    transid              numeric NOT NULL DEFAULT 0,
+    utcmodifieddate      timestamp,
+    utccreateddate       timestamp
+);
+
+CREATE TABLE IF NOT EXISTS timekeepers (
+    pk                   bigserial PRIMARY KEY,
+    timekeepers_initials character varying(254) NOT NULL DEFAULT '',
+    first_name           character varying(254) NOT NULL DEFAULT '',
+    middle_initial       character varying(254) NOT NULL DEFAULT '',
+    last_name            character varying(254) NOT NULL DEFAULT '',
+    inactive             boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE IF NOT EXISTS time_ticket_codes (
+    pk                       bigserial PRIMARY KEY,
+    code                     character varying(254) NOT NULL DEFAULT '',
+    description              character varying(254) NOT NULL DEFAULT '',
+    alpha_lookup_description character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS time_ticket_categories (
+    pk               bigserial PRIMARY KEY,
+    category_code    character varying(254) NOT NULL DEFAULT '',
+    text             text NOT NULL DEFAULT '',
+    type_of_category character varying(254) NOT NULL DEFAULT '',
+    summary_level    boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE IF NOT EXISTS activity_codes (
+    pk               bigserial PRIMARY KEY,
+    activity_code    character varying(254) NOT NULL DEFAULT '',
+    description      character varying(254) NOT NULL DEFAULT '',
+    time_ticket_text character varying(254) NOT NULL DEFAULT '',
+    task_based_code  character varying(254) NOT NULL DEFAULT '',
+    rate_1           numeric NOT NULL DEFAULT 0,
+    rate_2           numeric NOT NULL DEFAULT 0,
+    rate_3           numeric NOT NULL DEFAULT 0,
+    rate_type_1      character varying(254) NOT NULL DEFAULT '',
+    rate_type_2      character varying(254) NOT NULL DEFAULT '',
+    rate_type_3      character varying(254) NOT NULL DEFAULT '',
+    hours_1          numeric NOT NULL DEFAULT 0,
+    hours_2          numeric NOT NULL DEFAULT 0,
+    hours_3          numeric NOT NULL DEFAULT 0,
+    track_in_invoice boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE IF NOT EXISTS lawcourt (
+    pk     bigserial PRIMARY KEY,
+    u_id   character varying(254) NOT NULL DEFAULT '',
+    id     character varying(254) NOT NULL DEFAULT '',
+    name   character varying(254) NOT NULL DEFAULT '',
+    county character varying(254) NOT NULL DEFAULT '',
+    jdx_id character varying(254) NOT NULL DEFAULT '',
+    branch character varying(254) NOT NULL DEFAULT '',
+    mzip   character varying(254) NOT NULL DEFAULT '',
+    szip   character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS abstats (
+    userid   character varying(254) NOT NULL DEFAULT '',
+    type     character varying(254) NOT NULL DEFAULT '',
+    optionid character varying(254) NOT NULL DEFAULT '',
+    count    bigint NOT NULL DEFAULT 0,
+    pk       bigserial PRIMARY KEY
+);
+
+CREATE TABLE IF NOT EXISTS lawdocs (
+    u_id       character varying(254) NOT NULL DEFAULT '',
+    pk         bigserial PRIMARY KEY,
+    id         character varying(254) NOT NULL DEFAULT '',
+    doc_name   character varying(254) NOT NULL DEFAULT '',
+    full_path  character varying(254) NOT NULL DEFAULT '',
+    form_path  character varying(254) NOT NULL DEFAULT '',
+    author     character varying(254) NOT NULL DEFAULT '',
+    abwhen     timestamp,
+    abwhere    character varying(254) NOT NULL DEFAULT '',
+    casenum    character varying(254) NOT NULL DEFAULT '',
+    type       character varying(254) NOT NULL DEFAULT '',
+    status     character varying(254) NOT NULL DEFAULT '',
+    box_number character varying(254) NOT NULL DEFAULT '',
+    note       text NOT NULL DEFAULT '',
+    u_id1      character varying(254) NOT NULL DEFAULT '',
+    u_id3      character varying(254) NOT NULL DEFAULT '',
+    duration   numeric NOT NULL DEFAULT 0,
+    billstatus character varying(254) NOT NULL DEFAULT '',
+    operator   character varying(254) NOT NULL DEFAULT '',
+    ewaxs      character varying(254) NOT NULL DEFAULT '',
+    cpshare    boolean NOT NULL DEFAULT false,
+    time_stamp character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS lawemail (
+    u_id       character varying(254) NOT NULL DEFAULT '',
+    u_id1      character varying(254) NOT NULL DEFAULT '',
+    u_id3      character varying(254) NOT NULL DEFAULT '',
+    casenum    character varying(254) NOT NULL DEFAULT '',
+    id         character varying(254) NOT NULL DEFAULT '',
+    hostid     character varying(254) NOT NULL DEFAULT '',
+    host       character varying(254) NOT NULL DEFAULT '',
+    subject    character varying(254) NOT NULL DEFAULT '',
+    abfrom     character varying(254) NOT NULL DEFAULT '',
+    abto       character varying(254) NOT NULL DEFAULT '',
+    to_extra   character varying(254) NOT NULL DEFAULT '',
+    abwhen     timestamp,
+    time       character varying(254) NOT NULL DEFAULT '',
+    duration   numeric NOT NULL DEFAULT 0,
+    cc         character varying(254) NOT NULL DEFAULT '',
+    bcc        character varying(254) NOT NULL DEFAULT '',
+    body       text NOT NULL DEFAULT '',
+    entry      timestamp,
+    operator   character varying(254) NOT NULL DEFAULT '',
+    orguserid  character varying(254) NOT NULL DEFAULT '',
+    billstatus character varying(254) NOT NULL DEFAULT '',
+    replied    boolean NOT NULL DEFAULT false,
+    forwarded  boolean NOT NULL DEFAULT false,
+    prvtaxs    boolean NOT NULL DEFAULT false,
+    axs        character varying(254) NOT NULL DEFAULT '',
+    ewaxs      character varying(254) NOT NULL DEFAULT '',
+    cpshare    boolean NOT NULL DEFAULT false,
+    pk         bigserial PRIMARY KEY,
+    attachment boolean NOT NULL DEFAULT false,
+    note       text NOT NULL DEFAULT '',
+    time_stamp character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS billing_format_codes (
+    pk               bigserial PRIMARY KEY,
+    code             character varying(254) NOT NULL DEFAULT '',
+    time_categorized boolean NOT NULL DEFAULT false,
+    code_description character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS billing_frequency_codes (
+    pk               bigserial PRIMARY KEY,
+    code             character varying(254) NOT NULL DEFAULT '',
+    code_description character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS billing_mode_codes (
+    pk               bigserial PRIMARY KEY,
+    code             character varying(254) NOT NULL DEFAULT '',
+    code_description character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS billing_detail (
+    pk                bigserial PRIMARY KEY,
+    unique_identifier bigint NOT NULL DEFAULT 0,
+    invoice_number    bigint NOT NULL DEFAULT 0,
+    lawdoc_id         character varying(254) NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS audit_trail (
+    pk                     bigserial PRIMARY KEY,
+    user_id                character varying(254) NOT NULL DEFAULT '',
+    date                   timestamp,
+    activity_code          integer NOT NULL DEFAULT 0,
+    table_affected         character varying(254) NOT NULL DEFAULT '',
+    additional_information text NOT NULL DEFAULT '',
+    before                 text NOT NULL DEFAULT '',
+    after                  text NOT NULL DEFAULT '',
+    area                   numeric NOT NULL DEFAULT 0
+);
+
