@@ -101,5 +101,18 @@ namespace TeltaLix.Tests
                 Assert.Empty(w.Items(WellKnownFolderName.Contacts).Items);
             }
         }
+            [Fact]
+        public void WrongMailboxPasswordIsRefusedAndFlagged()
+        {
+            using (var w = new SyncWorld())
+            {
+                w.UseEws("not-the-password");
+                w.Register();
+                w.Sql("insert into law1(u_id, last, first, time_stamp) values ('AA00001', 'Smith', 'Anna', '20260101000000')");
+                Pass(w);
+                Assert.Empty(w.Items(WellKnownFolderName.Contacts).Items);
+                Assert.Contains("\"invalidCredentials\": true", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
+            }
+        }
     }
 }

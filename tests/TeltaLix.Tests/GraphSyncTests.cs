@@ -65,5 +65,20 @@ namespace TeltaLix.Tests
                 Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) = 'TODO' and what || note ilike '%File the motion%'"));
             }
         }
+            [Fact]
+        public void EventDeletedInDatabaseIsDeletedFromMailbox()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph())
+            {
+                w.Register();
+                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', '600', 1, 'Review the file', '20260101000000')");
+                Pass(w);
+                Assert.Single(w.Graph("GET", "/me/events")["value"]);
+                w.Sql("delete from law2 where u_id = 'AA00002'; insert into lawaudittrail(u_id, tablename, action, data, modifieddate) values ('AA00002', 'law2', 'D', '', now())");
+                Pass(w);
+                Assert.Empty(w.Graph("GET", "/me/events")["value"]);
+            }
+        }
     }
 }

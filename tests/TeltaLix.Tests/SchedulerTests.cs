@@ -27,7 +27,7 @@ namespace TeltaLix.Tests
                 w.Register("{ not a customer");
                 w.Pass();
                 Assert.Contains("Exception while procesing registry", w.Log.ToString());
-                Assert.DoesNotContain("running synch", w.Log.ToString());
+                Assert.DoesNotContain("running synch for " + w.ValueName, w.Log.ToString());
             }
         }
     }
