@@ -8,11 +8,13 @@ namespace LorraTia.Common
 
         // Other spellings that the parts use, as aliases of the levels above.
         L = LOGIN,
-        Debug = DEBUG, debug = DEBUG, DEBUGGER = DEBUG, DEV = DEBUG, Detail = DEBUG, Trace = DEBUG, TRACE = DEBUG, trace = DEBUG,
+        Debug = DEBUG, debug = DEBUG, DEBUG3 = DEBUG, DEBUGGER = DEBUG, DEV = DEBUG, Detail = DEBUG, Trace = DEBUG, TRACE = DEBUG, trace = DEBUG,
         VERBOSE = DEBUG, Verbose = DEBUG, verbose = DEBUG, PIMSClientPortalDebug = DEBUG,
         Info = INFO, info = INFO, Informational = INFO, API_INFO = INFO, Message = INFO, Write = INFO, Webapi = INFO,
         Warning = WARN,
         Error = ERROR, error = ERROR, EXCEPTION = ERROR, ClientFacingError = ERROR,
-        Fatal = FATAL, CRITICAL = FATAL
+        Fatal = FATAL, CRITICAL = FATAL,
+        Addition = INFO, Actions = INFO, SimpleElapsed = INFO, DeviatedElapse = INFO,
+        ClientModuleEventLevelDebug = DEBUG, TCP_Packet = DEBUG
     };
 }

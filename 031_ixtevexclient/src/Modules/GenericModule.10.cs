@@ -24,8 +24,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.Info,
-                    logLevelOfLogger = LogLevel.Info,
+                    logLevelOfMsg = LogLevel.Addition,
+                    logLevelOfLogger = LogLevel.Actions,
                     message = stringUtils.GetCurrentMethodForAsync() + " Start Client Module. " + Request.Path,
                 });
 
@@ -54,8 +54,8 @@ namespace ixtevex.client.Modules
                 // Logged before the await, so "End" marks the hand-off, not the response.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.Info,
-                    logLevelOfLogger = LogLevel.Info,
+                    logLevelOfMsg = LogLevel.Addition,
+                    logLevelOfLogger = LogLevel.Actions,
                     message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path,
                 });
                 // The indexer throws when a key is missing from hdr.

@@ -21,8 +21,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LorraTia.Common.Models.LogValue
                 {
-                    logLevelOfMsg = LogLevel.Info,
-                    logLevelOfLogger = LogLevel.Info,
+                    logLevelOfMsg = LogLevel.SimpleElapsed,
+                    logLevelOfLogger = LogLevel.DeviatedElapse,
                     message = stringUtils.GetCurrentMethodForAsync(nameof(this.Post_ZalsaLixAPI_Param5)) + " Start Client Module. " + this.Request.Path,
                 });
 
@@ -58,8 +58,8 @@ namespace ixtevex.client.Modules
                 // own work.
                 log.Log(new LorraTia.Common.Models.LogValue
                 {
-                    logLevelOfMsg = LogLevel.Info,
-                    logLevelOfLogger = LogLevel.Info,
+                    logLevelOfMsg = LogLevel.SimpleElapsed,
+                    logLevelOfLogger = LogLevel.DeviatedElapse,
                     message = stringUtils.GetCurrentMethodForAsync(nameof(this.Post_ZalsaLixAPI_Param5)) + " End Client Module. " + this.Request.Path,
                 });
                 return await sendRequest.Post2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, uri, contentBody);

@@ -81,8 +81,8 @@ namespace ixtevex.client.Modules
             {
                 log.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.Debug,
-                    logLevelOfLogger = LogLevel.Debug,
+                    logLevelOfMsg = LogLevel.ClientModuleEventLevelDebug,
+                    logLevelOfLogger = LogLevel.TCP_Packet,
                     message = stringUtils.GetCurrentMethodForAsync("Get_ZalsaLixAPI") + " Start Client Module. " + Request.Path
                 });
 
@@ -97,8 +97,8 @@ namespace ixtevex.client.Modules
 
                 log.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.Debug,
-                    logLevelOfLogger = LogLevel.Debug,
+                    logLevelOfMsg = LogLevel.ClientModuleEventLevelDebug,
+                    logLevelOfLogger = LogLevel.TCP_Packet,
                     message = stringUtils.GetCurrentMethodForAsync("Get_ZalsaLixAPI") + " End Client Module. " + Request.Path
                 });
 

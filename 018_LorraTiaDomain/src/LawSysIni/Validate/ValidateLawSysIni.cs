@@ -43,7 +43,7 @@ namespace LorraTia.Domain.LawSysIni.Validate
                 // there.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID
@@ -63,7 +63,7 @@ namespace LorraTia.Domain.LawSysIni.Validate
                 jsResponse.error[field] = new List<string> { message };
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID

@@ -292,7 +292,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 logger.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = "Session Check disabled",
                     username = uvm.user.webUserID
@@ -306,7 +306,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 logger.Log(new LogValue()
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = "Session Check disabled for User Clients",
                     username = uvm.user.webUserID
@@ -381,7 +381,7 @@ namespace LorraTia.Domain.Setting.Service
                 {
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = "Write Authorization Check disabled",
                         username = uvm.user.webUserID
@@ -395,7 +395,7 @@ namespace LorraTia.Domain.Setting.Service
                 {
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = "Write Authorization Check disabled for Professional Services.",
                         username = uvm.user.webUserID
@@ -407,7 +407,7 @@ namespace LorraTia.Domain.Setting.Service
                 {
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = authorizationRequired.Value + " Authorization Denied.  No Authorization Information was found for this user " + uvm.user.webUserID + ".",
                         username = uvm.user.webUserID
@@ -427,7 +427,7 @@ namespace LorraTia.Domain.Setting.Service
                     var foundApp = authApp.Where(app => app == uvm.application.ClientId);
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = "Domain " + domain.Value + "; CallingAppClientID " + uvm.application.ClientId + "; AnyCallingAppFoundinAuthList " + String.Join(",", foundApp.ToArray()) + "; AuthorizedApps " + String.Join(",", authApp.ToArray()),
                         username = uvm.user.webUserID
@@ -437,7 +437,7 @@ namespace LorraTia.Domain.Setting.Service
                     {
                         logger.Log(new LogValue()
                         {
-                            logLevelOfMsg = LogLevel.DEBUG,
+                            logLevelOfMsg = LogLevel.DEBUG3,
                             logLevelOfLogger = uvm.logLevel,
                             message = "Authorization Denied.  " + uvm.application.Name + " application does not have access to this " + domain.Value + " endpoint.",
                             username = uvm.user.webUserID
@@ -461,7 +461,7 @@ namespace LorraTia.Domain.Setting.Service
                 {
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = authorizationRequired.Value + " Authorization Denied.  User " + uvm.user.webUserID + " does not have access to " + authorizationRequired.Value + " " + domain.Value + " records.",
                         username = uvm.user.webUserID
@@ -478,7 +478,7 @@ namespace LorraTia.Domain.Setting.Service
                 {
                     logger.Log(new LogValue()
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.DEBUG3,
                         logLevelOfLogger = uvm.logLevel,
                         message = authorizationRequired.Value + " Authorization Denied.  Remote wipe requested for user " + uvm.user.webUserID + ".",
                         username = uvm.user.webUserID
@@ -514,7 +514,7 @@ namespace LorraTia.Domain.Setting.Service
                     {
                         logger.Log(new LogValue()
                         {
-                            logLevelOfMsg = LogLevel.DEBUG,
+                            logLevelOfMsg = LogLevel.DEBUG3,
                             logLevelOfLogger = uvm.logLevel,
                             message = App.M.Name + " Authorization Denied.  Mobile access is disabled.",
                             username = uvm.user.webUserID
@@ -529,7 +529,7 @@ namespace LorraTia.Domain.Setting.Service
                     {
                         logger.Log(new LogValue()
                         {
-                            logLevelOfMsg = LogLevel.DEBUG,
+                            logLevelOfMsg = LogLevel.DEBUG3,
                             logLevelOfLogger = uvm.logLevel,
                             message = App.CP.Name + " Authorization Denied.  Client Portal access is disabled.",
                             username = uvm.user.webUserID

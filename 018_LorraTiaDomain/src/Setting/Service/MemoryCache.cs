@@ -116,7 +116,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = "UserViewModelByWebUserId called from MemoryCache",
                 username = webUserID
             });
@@ -127,7 +127,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     message = "UserViewModelByWebUserId being pulled from DB"
                 });
                 IManageUserViewModels manageUserViewModel = new ManageUserViewModels();
@@ -143,7 +143,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = "UserViewModelByWebUserId being pulled from Memory",
                 username = webUserID
             });
@@ -161,7 +161,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = "getUserViewModelByWebUserId_updateLogLevel called from MemoryCache",
                 username = webUserId
             });
@@ -171,7 +171,7 @@ namespace LorraTia.Domain.Setting.Service
             {
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     message = "Error: getUserViewModelByWebUserId_updateLogLevel: UVM record not found in memory cache."
                 });
 
@@ -182,7 +182,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = "getUserViewModelByWebUserId_updateLogLevel being updated from Memory",
                 username = webUserId
             });
@@ -198,7 +198,7 @@ namespace LorraTia.Domain.Setting.Service
         {
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = $"Checking if its time to Purge Memory Cache.  Next purge: {purgeVariablesDate}",
                 username = webUserID
             });
@@ -215,7 +215,7 @@ namespace LorraTia.Domain.Setting.Service
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     message = $"Purging Memory Cache",
                     username = webUserID
                 });
@@ -241,7 +241,7 @@ namespace LorraTia.Domain.Setting.Service
 
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.DEBUG3,
                 message = msg,
                 username = webUserID
             });

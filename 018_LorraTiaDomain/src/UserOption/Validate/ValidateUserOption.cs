@@ -34,7 +34,7 @@ namespace LorraTia.Domain.UserOption.Validate
                 // whenever the value can be blank.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID
@@ -53,7 +53,7 @@ namespace LorraTia.Domain.UserOption.Validate
                 jsResponse.error[field] = new List<string> { message };
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.DEBUG3,
                     logLevelOfLogger = uvm.logLevel,
                     message = message,
                     username = uvm.user.webUserID
