@@ -9,6 +9,8 @@ namespace LorraTia.DataAccessAPI
         {
             // Configure Web API for self-host.
             HttpConfiguration config = new HttpConfiguration();
+            // The heartbeat's attribute route (~/dataaccessservice/heartbeat/v1/quick).
+            config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "{controller}/{action}/{id}",

@@ -46,6 +46,8 @@ namespace LorraTia.RestfulAPI
                 log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.Info, message = "Restful WebApi Program.Main started", username = "System" });
             }
 
+            // Hand the service to the service manager (mono-service here), which calls OnStart.
+            ServiceBase.Run(new ServiceBase[] { new RestfulWebAPIService() });
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Security.Permissions;
 using System.Web;
 using System.Web.Http;
-using System.Web.Mvc;
 using LorraTia.Common;
 using LorraTia.RestfulAPI.CustomRoutines;
 using Owin;

@@ -8,6 +8,9 @@ namespace LorraTia.DataAccessLayer.Models
         Advantage_DataDictionary,
         Advantage_DataDictionary_Enc,
         Advantage_FreeTable,
-        ABACUSOLEDB
+        ABACUSOLEDB,
+        // What the data-access relay (015) sets on the calls it receives: like
+        // Advantage_DataDictionary_Enc, it runs them here instead of relaying them again.
+        AbacusWeb = Advantage_DataDictionary_Enc
     }
 }

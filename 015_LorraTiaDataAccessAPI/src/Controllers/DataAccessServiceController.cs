@@ -130,8 +130,8 @@ namespace LorraTia.DataAccessAPI.Controllers
             try {
                 jsResponse.success = false;
 
-                jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams);
+                jsResponse.model = Convert.ToInt64(new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
+                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams, null));
 
                 jsResponse.success = true;
             }
@@ -158,7 +158,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .InsertAbacusDBAndSetUid(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.var1);
+                .InsertAbacusDBAndSetUid(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.var1, null);
 
                 jsResponse.success = true;
             }
@@ -186,7 +186,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .UpdateAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams);
+                .UpdateAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, null);
 
                 jsResponse.success = true;
             }
@@ -242,7 +242,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .DeleteFromAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams);
+                .DeleteFromAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, null);
 
                 jsResponse.success = true;
             }
@@ -271,6 +271,34 @@ namespace LorraTia.DataAccessAPI.Controllers
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
                 .QueryAbacusSP(sqlandparams.sql, sqlandparams.sqlParams);
+
+                jsResponse.success = true;
+            }
+            catch (Exception ex) {
+                ProcessError(ex, jsResponse);
+            }
+
+            return jsResponse;
+        }
+
+        // RESTful service POST request with a return for select, function style
+        [ActionName("QueryAbacusFunc")]
+        [HttpPost]
+        public JSResponse<List<Dictionary<string, string>>> PostFuncDatawSQLandParams([FromBody] SqlAndParams sqlandparams)
+        {
+            JSResponse<List<Dictionary<string, string>>> jsResponse = new JSResponse<List<Dictionary<string, string>>>();
+
+            IsLocal(jsResponse);
+            DecryptionAndHashCheck(sqlandparams, jsResponse);
+            CheckSqlParams(sqlandparams, jsResponse);
+
+            sqlandparams.connectionInfo.connectionType = ConnxType.AbacusWeb;
+
+            try {
+                jsResponse.success = false;
+
+                jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
+                .QueryAbacusFunc(sqlandparams.sql, sqlandparams.sqlParams);
 
                 jsResponse.success = true;
             }
@@ -384,7 +412,7 @@ namespace LorraTia.DataAccessAPI.Controllers
             //If it gets this far, then the hash values have passed, so let's decrypt all the data
             IStringExtenx_Dashes sd = new StringExtenx_Dashes();
 
-            string Key_link = "KEY_LINK_PLACEHOLDER";
+            string Key_link = StringExtenx_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
 
             string Key_secure = sqlAndParams.transferSecurity.Key + Key_link;
 
@@ -398,7 +426,7 @@ namespace LorraTia.DataAccessAPI.Controllers
 
             if (sqlAndParams != null && sqlAndParams.sqlParams != null) {
                 foreach (SqlParams sqlParam in sqlAndParams.sqlParams) {
-                    sqlParam.paramValue = sd.RemoveDashes(sqlParam.paramValue, Key_secure);
+                    sqlParam.paramValue = sd.RemoveDashes(sqlParam.paramValue?.ToString(), Key_secure);
                 }
             }
         }
@@ -444,7 +472,7 @@ namespace LorraTia.DataAccessAPI.Controllers
             //If it gets this far, then the hash values have passed, so let's decrypt all the data
             IStringExtenx_Dashes sd = new StringExtenx_Dashes();
 
-            string Key_link = "KEY_LINK_PLACEHOLDER";
+            string Key_link = StringExtenx_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
 
             string Key_secure = sqlAndParams.transferSecurity.Key + Key_link;
 

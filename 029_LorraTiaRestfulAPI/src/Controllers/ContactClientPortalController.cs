@@ -40,7 +40,7 @@ namespace LorraTia.RestfulAPI.Controllers
             try
             {
                 var principal = User as System.Security.Claims.ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(out u
+                if (!manageDomain.InitializeDomain(ref u
                                                         ,principal
                                                         ,Request
                                                         ,AuthDomain.Contact
@@ -112,7 +112,7 @@ namespace LorraTia.RestfulAPI.Controllers
             try
             {
                 var principal = User as System.Security.Claims.ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(out u
+                if (!manageDomain.InitializeDomain(ref u
                                                         , principal
                                                         , Request
                                                         , AuthDomain.Contact

@@ -7,14 +7,13 @@ using System.Web.Http;
 
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.App;
+using static LorraTia.Common.Models.App;
 using LorraTia.Domain.Document.Model;
 using LorraTia.Domain.Stat.Model;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.Document.Service;
-using LorraTia.RestfulAPI.Models;
 
 using System.Net.Http;
 
@@ -91,14 +90,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 //Pass in the Permissions for a BackOffice Desk
                 if (!manageDomain.InitializeDomain(
-                    model: out model,
-                    principal: principal,
-                    request: Request,
-                    authDomain: Setting.Service.AuthDomain.Document,
-                    authLevel: Setting.Service.AuthLevel.View,
-                    clientIds: new List<string> { App.CP.ClientId },
-                    stat: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
-                    initializationView: jsr))
+                    uvm: ref model,
+                    claimsPrincipal: principal,
+                    httpRequestMessage: Request,
+                    authDomain: AuthDomain.Document,
+                    authLevel: AuthLevel.View,
+                    authApp: new List<string> { App.CP.ClientId },
+                    statmodel: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
+                    jsr: jsr))
                 {
                     // InitializeDomain returning false means the principal lacks View rights on
                     // the Document domain for the given client ids, or the domain could not be set
@@ -290,14 +289,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 //Pass in the Permissions for a BackOffice Desk
                 if (!manageDomain.InitializeDomain(
-                    model: out model,
-                    principal: principal,
-                    request: Request,
-                    authDomain: Setting.Service.AuthDomain.Document,
-                    authLevel: Setting.Service.AuthLevel.View,
-                    clientIds: new List<string> { null },
-                    stat: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
-                    initializationView: jsr))
+                    uvm: ref model,
+                    claimsPrincipal: principal,
+                    httpRequestMessage: Request,
+                    authDomain: AuthDomain.Document,
+                    authLevel: AuthLevel.View,
+                    authApp: new List<string> { null },
+                    statmodel: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
+                    jsr: jsr))
                 {
                     // Unlike the other two actions, InitializeDomain here receives a client id
                     // list holding a single null instead of App.CP.ClientId.
@@ -466,14 +465,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 //Pass in the Permissions for a BackOffice Desk
                 if (!manageDomain.InitializeDomain(
-                    model: out model,
-                    principal: principal,
-                    request: Request,
-                    authDomain: Setting.Service.AuthDomain.Document,
-                    authLevel: Setting.Service.AuthLevel.View,
-                    clientIds: new List<string> { App.CP.ClientId },
-                    stat: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
-                    initializationView: jsr))
+                    uvm: ref model,
+                    claimsPrincipal: principal,
+                    httpRequestMessage: Request,
+                    authDomain: AuthDomain.Document,
+                    authLevel: AuthLevel.View,
+                    authApp: new List<string> { App.CP.ClientId },
+                    statmodel: new StatModel { @type = "Q", optionId = "W_DOCUMENT" },
+                    jsr: jsr))
                 {
                     jsr.success = false;
                     jsr.error.Add("initializationError", new List<string> { "Controller failed to Initialize." });

@@ -2,10 +2,9 @@ using System;
 using LorraTia.Common;
 using LorraTia.Common.Models;
 using System.Web.Http;
+using System.Net.Http;
 using System.Linq;
-using LorraTia.RestfulAPI.ReadModels.Events;
 using System.Collections.Generic;
-using LorraTia.Common.Models.ReadModels.WizardView;
 using LorraTia.Domain.Event.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
@@ -106,7 +105,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     // Paging is cleared on every error path so the client never receives paging
                     // details for rows it did not get.
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Call to ContactClientPortalController Start", username = user.user.webUserID });
@@ -134,7 +133,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Query Did Not Return Any Results", username = user.user.webUserID });
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 if (dictionaryReturned == null)
@@ -143,7 +142,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Execution Returned A Null", username = user.user.webUserID });
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "ContactClientPortalController Get Request Success", username = user.user.webUserID });
@@ -167,7 +166,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // initialization failure or an empty result reaches the client with both its own
                 // error key and "apiError" added. The message of the HttpResponseException itself
                 // is appended too.
-                throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
             }
 
             return response;
@@ -237,7 +236,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
                     this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Controller failed to Initialize.", username = user.user.webUserID });
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Call to ContactClientPortalController Start", username = user.user.webUserID });
@@ -258,7 +257,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Query Did Not Return Any Results", username = user.user.webUserID });
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 if (dictionaryReturned == null)
@@ -267,7 +266,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Execution Returned A Null", username = user.user.webUserID });
                     response.paging = null;
-                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                    throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
                 this.log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "ContactClientPortalController Get Request Success", username = user.user.webUserID });
@@ -285,7 +284,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // The client gets only the error dictionary and success = false, with no model
                 // rows or paging details.
                 response.paging = null;
-                throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError(new Dictionary<string, object> { { "message", response } })));
+                throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
             }
 
             return response;

@@ -1,10 +1,8 @@
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.Input;
 using LorraTia.Domain.Stat.Model;
 using LorraTia.Domain.User.Model;
-using LorraTia.RestfulAPI.Modules;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using System.Web.Http;
 using System.Security.Claims;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.App;
+using static LorraTia.Common.Models.App;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.Setting.Service;

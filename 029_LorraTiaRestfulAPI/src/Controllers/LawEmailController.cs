@@ -10,7 +10,6 @@ using System.Security.Claims;
 using System.Collections.Generic;
 using LorraTia.Domain.LawEmail.Service;
 using LorraTia.Domain.LawEmail.Model;
-using Microsoft.AspNet.Identity;
 using System.Linq;
 using LorraTia.Common.Models;
 using LorraTia.Domain.Stat.Model;
@@ -84,7 +83,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { Models.App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
                 {
                     // A failed initialization becomes a 500 whose body wraps rv under "message",
                     // not a 401 or 403.
@@ -437,7 +436,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { Models.App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
@@ -554,7 +553,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Insert, new List<string> { Models.App.CP.ClientId }, new StatModel() { type = "C", optionId = "W_LAWNOTE" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Insert, new List<string> { App.CP.ClientId }, new StatModel() { type = "C", optionId = "W_LAWNOTE" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
@@ -649,7 +648,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Insert, new List<string> { Models.App.CP.ClientId }, new StatModel() { type = "C", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Insert, new List<string> { App.CP.ClientId }, new StatModel() { type = "C", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
@@ -748,7 +747,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Update, new List<string> { Models.App.CP.ClientId }, new StatModel() { type = "U", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Update, new List<string> { App.CP.ClientId }, new StatModel() { type = "U", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });

@@ -3,19 +3,18 @@ namespace LorraTia.RestfulAPI.Controllers {
     using System.Collections.Generic;
     using System.Linq;
     using LorraTia.Common.Models;
+    using static LorraTia.Common.Models.App;
     using LorraTia.Common;
-    using LorraTia.Common.Models.Amerinote;
     using LorraTia.Domain.Matter.Model;
     using LorraTia.Domain.Matter.Service;
     using System.Web.Http;
+    using System.Net.Http;
     using System.Security.Claims;
     using System.Net;
     using LorraTia.Domain.Setting.Service;
     using LorraTia.Domain.Stat.Model;
     using LorraTia.Domain.User.Model;
     using LorraTia.Domain.User.Service;
-    using LorraTia.Domain.AttachCategory.Service;
-    using LorraTia.Common.Models.App;
 
     /// <summary>
     /// Every action here needs an authenticated caller. Web API answers requests without an

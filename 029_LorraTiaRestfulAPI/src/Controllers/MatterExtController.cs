@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Web.Http;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.DataAccessLayer.Membership2.Entities;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.User.Model;

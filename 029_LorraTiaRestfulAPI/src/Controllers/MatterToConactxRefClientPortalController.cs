@@ -14,7 +14,6 @@ using LorraTia.Domain.MatterToContactxRef.Service;
 using LorraTia.Domain.Stat.Model;
 using System.Security.Claims;
 using LorraTia.Domain.Matter.Service;
-using LorraTia.Domain.Entity.Service;
 
 namespace LorraTia.RestfulAPI.Controllers
 {

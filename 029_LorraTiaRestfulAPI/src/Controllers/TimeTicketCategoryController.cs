@@ -8,7 +8,6 @@ using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Net;
 using System.Net.Http;

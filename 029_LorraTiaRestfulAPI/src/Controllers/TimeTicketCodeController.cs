@@ -7,7 +7,7 @@ using System.Security.Claims;
 using System.Web.Http;
 using LorraTia.Common;
 using LorraTia.Common.Models;
-using LorraTia.Common.Models.App;
+using static LorraTia.Common.Models.App;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.Stat.Model;
 using LorraTia.Domain.TimeTicketCode.Model;

@@ -60,14 +60,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // App.M and App.CSTS clients may call this route, and only with View rights on the
                 // TimeTicket domain.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.View,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
-                            apiFrequency: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.View,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
+                            statmodel: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -86,7 +86,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "Call to TimeTicket Start", username = userViewModel.user.webUserID });
                 // The service result is wrapped with AsQueryable. Count() below enumerates it in
                 // memory, and serialization enumerates it again.
-                IQueryable<TimeTicketViewModel> timeTickets = manageTimeTicketViewModels.GetTimeTicketViewModel(user: userViewModel).AsQueryable();
+                IQueryable<TimeTicketViewModel> timeTickets = manageTimeTicketViewModels.GetTimeTicketViewModel(uvm: userViewModel).AsQueryable();
                 response.success = true;
                 response.model = timeTickets;
                 // An empty list is not returned as a successful empty result. It is reported as a
@@ -146,14 +146,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // The billed-entries route is narrower than the plain list. Only the App.CP client
                 // is on its whitelist.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.View,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId },
-                            apiFrequency: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.View,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId },
+                            statmodel: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -168,7 +168,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // The matter, timekeeper and date strings come straight from the route as text and
                 // go to the service unparsed. Route token names bind to these parameters without
                 // regard to case.
-                IQueryable<System.Collections.Generic.Dictionary<string, string>> timeTickets = manageMatterBillingActivity.GetBilledTimeTickets(user: userViewModel, MatterNum, TimeKeeper, FromDate, ToDate).AsQueryable();
+                IQueryable<System.Collections.Generic.Dictionary<string, string>> timeTickets = manageMatterBillingActivity.GetBilledTimeTickets(uvm: userViewModel, MatterNum, TimeKeeper, FromDate, ToDate).AsQueryable();
                 response.success = true;
                 response.model = timeTickets;
                 // As in the plain list, zero billed rows come back as an "Info" error with a 500
@@ -229,14 +229,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 // Like the billed route, unbilled entries are limited to the App.CP client.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.View,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId },
-                            apiFrequency: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.View,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId },
+                            statmodel: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -250,7 +250,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "Call to GetUnbilledTimeTickets Start", username = userViewModel.user.webUserID });
                 // The unbilled query takes the same four text filters as the billed one. The
                 // parameterless route sends all of them as empty strings.
-                IQueryable<System.Collections.Generic.Dictionary<string, string>> timeTickets = manageMatterBillingActivity.GetUnBilledTimeTickets(user: userViewModel, MatterNum, TimeKeeper, FromDate, ToDate).AsQueryable();
+                IQueryable<System.Collections.Generic.Dictionary<string, string>> timeTickets = manageMatterBillingActivity.GetUnBilledTimeTickets(uvm: userViewModel, MatterNum, TimeKeeper, FromDate, ToDate).AsQueryable();
                 response.success = true;
                 response.model = timeTickets;
                 // Zero unbilled rows are likewise reported as an "Info" error with a 500 status.
@@ -306,14 +306,14 @@ namespace LorraTia.RestfulAPI.Controllers
             {
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.View,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
-                            apiFrequency: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.View,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
+                            statmodel: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -340,7 +340,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "Call to Create New TimeTicket with Defaults Start", username = userViewModel.user.webUserID });
                     // CreateDefaultTimeTicket receives the user so the defaults can depend on who
                     // is asking.
-                    timeTicket.timeTicket = manageTimeTicket.CreateDefaultTimeTicket(user: userViewModel); 
+                    timeTicket.timeTicket = manageTimeTicket.CreateDefaultTimeTicket(uvm: userViewModel); 
                 }
                 response.success = true;
                 response.model = timeTicket;
@@ -390,14 +390,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // The template is checked against Insert rights, because it exists to prepare an
                 // insert or update.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Insert,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
-                            apiFrequency: new StatModel { type = "C", optionId = "W_LAWNOTE" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Insert,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
+                            statmodel: new StatModel { type = "C", optionId = "W_LAWNOTE" },
+                            jsr: response
                     )
                    )
                 {
@@ -457,14 +457,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Creating a ticket needs Insert rights. The same three clients as the list route
                 // are allowed.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Insert,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
-                            apiFrequency: new StatModel { type = "C", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Insert,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
+                            statmodel: new StatModel { type = "C", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -523,14 +523,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Put needs Update rights and reports the "U" stat type. The whitelist matches
                 // Post.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Update,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
-                            apiFrequency: new StatModel { type = "U", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Update,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
+                            statmodel: new StatModel { type = "U", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -588,14 +588,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Delete is the only action whose whitelist holds just App.M. Its permission is
                 // Delete rather than Update.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Delete,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.M.ClientId},
-                            apiFrequency: new StatModel { type = "E", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Delete,
+                            authApp: new System.Collections.Generic.List<string>() { App.M.ClientId},
+                            statmodel: new StatModel { type = "E", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -656,14 +656,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Patch-insert uses the same permission, clients and stat type as Post, so the two
                 // ways to create stay in line.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Insert,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId,App.CSTS.ClientId },
-                            apiFrequency: new StatModel { type = "C", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Insert,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId,App.CSTS.ClientId },
+                            statmodel: new StatModel { type = "C", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -720,14 +720,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 // Patch-update uses the same permission, clients and stat type as Put.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.Update,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
-                            apiFrequency: new StatModel { type = "U", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.Update,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId},
+                            statmodel: new StatModel { type = "U", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {
@@ -785,14 +785,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 // only App.CP may call it. The rules run on the posted view model, so nothing is
                 // looked up by ID.
                 if (!manageDomain.InitializeDomain(
-                            userViewModel: out userViewModel,
-                            principal: principal,
-                            request: this.Request,
-                            domain: AuthDomain.TimeTicket,
-                            action: AuthLevel.View,
-                            clientIdsWhiteList: new System.Collections.Generic.List<string>() { App.CP.ClientId },
-                            apiFrequency: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
-                            response: response
+                            uvm: ref userViewModel,
+                            claimsPrincipal: principal,
+                            httpRequestMessage: this.Request,
+                            authDomain: AuthDomain.TimeTicket,
+                            authLevel: AuthLevel.View,
+                            authApp: new System.Collections.Generic.List<string>() { App.CP.ClientId },
+                            statmodel: new StatModel { type = "Q", optionId = "W_TIMETICKET" },
+                            jsr: response
                     )
                    )
                 {

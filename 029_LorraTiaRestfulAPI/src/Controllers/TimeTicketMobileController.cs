@@ -16,7 +16,6 @@ using LorraTia.Domain.TimeTicket.Model;
 using LorraTia.Domain.TimeTicketType.Model;
 using LorraTia.Domain.TimeTicket.Service;
 using LorraTia.Domain.TimeTicketType.Service;
-using LorraTia.Domain.Task.Service;
 
 namespace LorraTia.RestfulAPI.Controllers
 {
@@ -64,7 +63,7 @@ namespace LorraTia.RestfulAPI.Controllers
             // controller. Log searches must use these exact strings.
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.L4,
+                logLevelOfMsg = LogLevel.DEBUG,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketClientPortalController Get Request Start"
             });
@@ -73,7 +72,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 // This checks View rights on the TimeTicket domain for the mobile, CSTS and portal
                 // client apps.
-                if (!manageDomain.InitializeDomain(out userVM, principal, Request, AuthDomain.TimeTicket,
+                if (!manageDomain.InitializeDomain(ref userVM, principal, Request, AuthDomain.TimeTicket,
                     AuthLevel.View,
                     new List<string>() { App.M.ClientId, App.CSTS.ClientId, App.CP.ClientId },
                     new StatModel { type = "Q", optionId = "W_TIMETICKET" },
@@ -83,7 +82,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -98,7 +97,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to TimeTicketMobileController Start",
                     username = userVM.user.webUserID
@@ -122,7 +121,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Query Did Not Return Any Results",
                         username = userVM.user.webUserID
@@ -142,7 +141,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -156,7 +155,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketClientPortalController Get Request Success",
                     username = userVM.user.webUserID
@@ -176,7 +175,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 response.error.Add(ErrorLevel.apiError.ToString(), err);
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L7,
+                    logLevelOfMsg = LogLevel.ERROR,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketMobileController Get Request Failure",
                     ex = exception,

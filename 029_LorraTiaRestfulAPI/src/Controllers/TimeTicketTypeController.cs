@@ -6,14 +6,6 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using LorraTia.Common.Models;
-using LorraTia.Domain.Client.Service;
-using LorraTia.Domain.Country.Service;
-using LorraTia.Domain.Currency.Service;
-using LorraTia.Domain.Organization.Model;
-using LorraTia.Domain.Organization.Service;
-using LorraTia.Domain.Permissions.Model;
-using LorraTia.Domain.Permissions.Service;
-using LorraTia.Domain.Staff.Service;
 using LorraTia.Domain.TimeTicket.Model;
 using LorraTia.Domain.TimeTicketType.Model;
 using LorraTia.Domain.TimeTicket.Service;
@@ -22,12 +14,9 @@ using LorraTia.Domain.Stat.Model;
 using LorraTia.Domain.Stat.Service;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
-using LorraTia.Domain.Task.Service;
 using System.Collections.Generic;
 using System.Linq;
 using LorraTia.Domain.Setting.Service;
-using LorraTia.Domain.StaffLeave.Service;
-using LorraTia.Domain.XprMap;
 
 namespace LorraTia.RestfulAPI.Controllers
 {
@@ -67,7 +56,7 @@ namespace LorraTia.RestfulAPI.Controllers
             // caller is not known yet.
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.L4,
+                logLevelOfMsg = LogLevel.DEBUG,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketTypeController Get Request Start"
             });
@@ -80,7 +69,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // domain. It accepts only the three listed client apps and records the stat option
                 // with the request. It receives the response so it can write its own details into
                 // it.
-                if (!manageDomain.InitializeDomain(out userVM, principal, Request, AuthDomain.TimeTicketType,
+                if (!manageDomain.InitializeDomain(ref userVM, principal, Request, AuthDomain.TimeTicketType,
                     AuthLevel.View,
                     new List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "Q", optionId = "W_TTTYPE" },
@@ -92,7 +81,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -110,7 +99,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to TimeTicketType Start",
                     username = userVM.user.webUserID
@@ -128,7 +117,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Query Did Not Return Any Results",
                         username = userVM.user.webUserID
@@ -146,7 +135,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -160,7 +149,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Success",
                     username = userVM.user.webUserID
@@ -183,7 +172,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Level L7 marks failures, while L4 is used for normal progress entries.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L7,
+                    logLevelOfMsg = LogLevel.ERROR,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Failure",
                     ex = exception,
@@ -217,7 +206,7 @@ namespace LorraTia.RestfulAPI.Controllers
             IManageTimeTicketTypes manageTimeTicketTypes = new ManageTimeTicketTypes();
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.L4,
+                logLevelOfMsg = LogLevel.DEBUG,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketTypeController Get Request Start"
             });
@@ -226,7 +215,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
                 // This uses the same domain and View level as the list endpoint but a different
                 // stat option.
-                if (!manageDomain.InitializeDomain(out userVM, principal, Request, AuthDomain.TimeTicketType,
+                if (!manageDomain.InitializeDomain(ref userVM, principal, Request, AuthDomain.TimeTicketType,
                     AuthLevel.View,
                     new List<string>() { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "Q", optionId = "W_TTCATEGORY" },
@@ -236,7 +225,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -251,7 +240,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to get one TimeTicketType Start",
                     username = userVM.user.webUserID
@@ -268,7 +257,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.L4,
+                        logLevelOfMsg = LogLevel.DEBUG,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -282,7 +271,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L4,
+                    logLevelOfMsg = LogLevel.DEBUG,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Success",
                     username = userVM.user.webUserID
@@ -300,7 +289,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 response.error.Add(ErrorLevel.apiError.ToString(), err);
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.L7,
+                    logLevelOfMsg = LogLevel.ERROR,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Failure",
                     ex = exception,

@@ -1,8 +1,6 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
 using Apps = LorraTia.Common.Models.App;
-using LorraTia.Domain.CarrierGroup.Service;
-using LorraTia.Domain.CarrierGroup.ViewModel;
 using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.Stat.Model;
 using LorraTia.Domain.UserGroup.Service;

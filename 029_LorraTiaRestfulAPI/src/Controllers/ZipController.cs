@@ -1,5 +1,4 @@
 using LorraTia.Common.Models;
-using LorraTia.Domain.Resource.ViewModel;
 using LorraTia.Domain.Setting.Service;
 using System;
 using System.Collections.Generic;
@@ -8,12 +7,8 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using LorraTia.Common;
-using LorraTia.Domain.Carrier.Service;
-using LorraTia.Domain.Carrier.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Model;
-using LorraTia.Domain.CarrierGroup.ViewModel;
-using LorraTia.Domain.CarrierGroup.Service;
 using LorraTia.Domain.Zip.Model;
 using LorraTia.Domain.Stat.Model;
 using Apps = LorraTia.Common.Models.App;
