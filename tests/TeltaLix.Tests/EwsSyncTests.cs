@@ -114,5 +114,22 @@ namespace TeltaLix.Tests
                 Assert.Contains("\"invalidCredentials\": true", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
             }
         }
+            [Fact]
+        public void PhoneFromMailboxIsStoredThroughTheDictionaryPicture()
+        {
+            using (var w = new SyncWorld())
+            {
+                w.UseEws(adjust: cfg => cfg.cWorkPhone = "dayphone");
+                w.Register();
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000');"
+                    + "insert into lawdict(dbf_alias, field_name, picture) values ('NAMES     ', 'DAYPHONE  ', '(999) 999-9999')");
+                Pass(w);
+                var contact = new Contact(w.Ews()) { GivenName = "Bob", Surname = "Jones" };
+                contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = "1-555.123.4567";
+                contact.Save();
+                Pass(w);
+                Assert.Equal("(555) 123-4567", w.Scalar("select dayphone from law1 where last = 'Jones'"));
+            }
+        }
     }
 }

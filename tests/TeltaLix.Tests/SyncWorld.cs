@@ -92,9 +92,10 @@ namespace TeltaLix.Tests
         }
 
         /// <summary>The user's settings (lawpersist SyncExch365) for a mailbox on an on-premises server over EWS.</summary>
-        public void UseEws(string password = "pw")
+        public void UseEws(string password = "pw", Action<SyncExch365Cfg> adjust = null)
         {
             var cfg = BaseCfg();
+            adjust?.Invoke(cfg);
             cfg.nServerType = 2;
             cfg.cExchServer = "127.0.0.1";
             cfg.cExchPasswc = LorraTia.Common.HBCrypt.HB_CryptBase64(password, "Exchange");
