@@ -80,5 +80,22 @@ namespace TeltaLix.Tests
                 Assert.Empty(w.Graph("GET", "/me/events")["value"]);
             }
         }
+            [Fact]
+        public void ExpiredTokenIsRenewedAndTheNewOneSaved()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph(expired: true))
+            {
+                w.Register();
+                string before = (string)w.Scalar("select json from lawpersist where name = 'SyncExch365'");
+                w.Sql("insert into law1(u_id, last, first, time_stamp) values ('AA00001', 'Smith', 'Anna', '20260101000000')");
+                Pass(w);
+                Assert.Single(w.Graph("GET", "/me/contacts", token: NewToken(w))["value"]);
+                Assert.NotEqual(before, w.Scalar("select json from lawpersist where name = 'SyncExch365'"));
+            }
+        }
+
+        static string NewToken(SyncWorld w) =>
+            (string)Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(w.MailRoot, "graph", "accounts.json")))[0]["accessToken"];
     }
 }

@@ -109,7 +109,7 @@ namespace TeltaLix.Tests
         /// The user's settings for a Microsoft 365 mailbox over Graph, served by a Graph stand-in
         /// started for this customer; the OAuth2 tokens are stored encrypted as the setup does.
         /// </summary>
-        public GraphServer.Server UseGraph()
+        public GraphServer.Server UseGraph(bool expired = false)
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
@@ -124,7 +124,7 @@ namespace TeltaLix.Tests
             GraphUrl = $"http://127.0.0.1:{port}/v1.0";
             Properties.Settings.Default["GraphBaseUrl"] = GraphUrl;
             Properties.Settings.Default["LoginUrl"] = $"http://127.0.0.1:{port}/common/oauth2/v2.0/token";
-            var tokens = new OAuth2TokenInfo { access_token = "at-1", refresh_token = "rt-1", token_type = "Bearer", expires_in = 3600, expiry = DateTime.Now.AddHours(1) };
+            var tokens = new OAuth2TokenInfo { access_token = "at-1", refresh_token = "rt-1", token_type = "Bearer", expires_in = 3600, expiry = expired ? DateTime.Now.AddHours(-1) : DateTime.Now.AddHours(1) };
             var cfg = BaseCfg();
             cfg.nServerType = 3;
             cfg.cExchApi = "graph";
@@ -136,12 +136,12 @@ namespace TeltaLix.Tests
         public string GraphUrl;
 
         /// <summary>A call to the Graph stand-in as a mail client makes it.</summary>
-        public Newtonsoft.Json.Linq.JObject Graph(string method, string path, object body = null)
+        public Newtonsoft.Json.Linq.JObject Graph(string method, string path, object body = null, string token = "at-1")
         {
             using (var http = new System.Net.Http.HttpClient())
             {
                 var req = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(method), GraphUrl + path);
-                req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "at-1");
+                req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
                 if (body != null)
                     req.Content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
                 var text = http.SendAsync(req).Result.Content.ReadAsStringAsync().Result;
