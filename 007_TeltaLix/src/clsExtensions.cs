@@ -72,7 +72,7 @@ namespace TeltaLix
 
         internal override bool IsMeeting { get => appointment.IsMeeting; }
         /// <summary>
-        /// Assigns the EWS enum directly, which relies on AbMeetingResponseType being compatible
+        /// Casts the EWS enum by value, which relies on AbMeetingResponseType being compatible
         /// with it; the same applies to the other Ab enums below.
         /// </summary>
         internal override AbMeetingResponseType MyResponseType { get => (AbMeetingResponseType)appointment.MyResponseType;  }

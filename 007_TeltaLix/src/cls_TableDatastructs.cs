@@ -115,7 +115,7 @@ public static class LawSysIniManager
     /// <summary>
     /// Section and key match ignoring case and surrounding spaces. Value is preferred, with Data
     /// used when it is null. For a non-string T the text goes through Convert.ToInt32, so "15"
-    /// returns 15 and non-numeric text throws. The result is boxed as object.
+    /// returns 15 and non-numeric text throws. The result comes back as T.
     /// </summary>
     public static T GetSysIniValue<T>(List<LawSysIni> lawsysinilist, string section, string key, T defaultValue = default)
     {
