@@ -17,9 +17,9 @@ using EPocalipse.IFilter;
 namespace BralaTor {
     public class ALDocumentsController : ApiController {
 		private        String            obs = "<header-decryption-key>";
-		private        String docRoot        = myConfig.getDocFolder();
+		private static String docRoot        = myConfig.getDocFolder();
 
-		private String defEncPwd = "<default-encryption-password>"; 
+		private static String defEncPwd = "<default-encryption-password>"; 
 
         static private String AssemblyVersion;
 
@@ -39,7 +39,7 @@ namespace BralaTor {
         }
 
         // ----------------------------------------------------------------------------------------
-        private String buildPath(String customer, String datadir, String pId) {
+        internal static String buildPath(String customer, String datadir, String pId) {
 			String packageId, fixedSize = defEncPwd;
 			var    docPath = docRoot;
 			String subFolder = "";
@@ -62,10 +62,10 @@ namespace BralaTor {
 			}
 			String customerFolder = docPath + HBCrypt.HB_CryptHex(customer, "c" + fixedSize);
 			docPath = customerFolder + 
-			           "\\" + datadir + 
-						"\\" + HBCrypt.HB_CryptHex(subFolder, "p" + fixedSize) + 
-			           "\\" + HBCrypt.HB_CryptHex(pId, "d" + fixedSize);
-			String customerFull = Path.GetFullPath(customerFolder).TrimEnd('\\') + "\\";
+			           Path.DirectorySeparatorChar + datadir + 
+						Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(subFolder, "p" + fixedSize) + 
+			           Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(pId, "d" + fixedSize);
+			String customerFull = Path.GetFullPath(customerFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			if (!Path.GetFullPath(docPath).StartsWith(customerFull, StringComparison.OrdinalIgnoreCase)) {
 				throw new ArgumentException("Invalid data folder", "datadir");
 			}
@@ -195,7 +195,7 @@ namespace BralaTor {
 			} catch {
 				apiKey = String.Empty;
 			}
-			String keyValue = LorraTia.Common.HBCrypt.HB_DecryptBase64("<encrypted-api-key>", obs);
+			String keyValue = LorraTia.Common.HBCrypt.HB_DecryptBase64(Properties.Settings.Default.apikey, obs);
 
 			if (apiKey != keyValue) {
 				d.errorno = 403;
@@ -244,7 +244,7 @@ namespace BralaTor {
 				if (retDoc.chunkSize == 0 || retDoc.chunkNumber == 1) {
 					lawPrimaryKey = dst.createLawServiceEntry(id[0], id.Substring(1), out errorDesc);
 				} else {
-					lawPrimaryKey = dst.getLawServicePK(id[0], id.Substring(1), out startChunk, out errorDesc);
+					lawPrimaryKey = dst.getLawServicePK(id[0], id.Substring(1), out Int32 curVersion, out errorDesc);
 				}
 				if (lawPrimaryKey <= 0) {
 					retDoc.errorDesc = errorDesc;
@@ -461,8 +461,6 @@ namespace BralaTor {
 				dataEncPassword = defEncPwd;
 			}
 
-			dataEncPassword = defEncPwd;
-
 			var delPackageId = false;
 			if (id.StartsWith("-")) {
 				delPackageId = true;  // FORCE DELETE
@@ -500,7 +498,7 @@ namespace BralaTor {
 				}
 
 				if (delPackageId) {
-					DocFileStorage dfs = new DocFileStorage(customer, datadir, id, dataEncPassword);
+					DocFileStorage dfs = new DocFileStorage(customer, datadir, newId, dataEncPassword);
 					int maxVersion = dst.getDocMaxVersion(packageId, out errorDesc);
 					if (maxVersion < 0) {
 						maxVersion = 100;
@@ -618,7 +616,7 @@ namespace BralaTor {
 		}
 
 		// ----------------------------------------------------------------------------------------
-		private byte[] EncryptText(Byte[] input, String password, String filename) {
+		internal static byte[] EncryptText(Byte[] input, String password, String filename) {
 			Byte[] pwdBytes = System.Text.Encoding.UTF8.GetBytes(password);
 			// Hash the password with SHA256
 			pwdBytes = SHA256.Create().ComputeHash(pwdBytes);
@@ -626,7 +624,7 @@ namespace BralaTor {
 			return AES_Encrypt(input, pwdBytes);
 		}
 
-		private byte[] DecryptText(byte[] input, string password) {
+		internal static byte[] DecryptText(byte[] input, string password) {
 			Byte[] pwdBytes = System.Text.Encoding.UTF8.GetBytes(password);
 			// Hash the password with SHA256
 			pwdBytes = SHA256.Create().ComputeHash(pwdBytes);
@@ -634,7 +632,7 @@ namespace BralaTor {
 			return AES_Decrypt(input, pwdBytes);
 		}
 
-		private byte[] AES_Encrypt(byte[] bytesToBeEncrypted, byte[] passwordBytes) {
+		private static byte[] AES_Encrypt(byte[] bytesToBeEncrypted, byte[] passwordBytes) {
 			byte[] encryptedBytes = null;
 
 			// The salt bytes must be at least 8 bytes.
@@ -656,7 +654,7 @@ namespace BralaTor {
 			return encryptedBytes;
 		}
 
-		private byte[] AES_Decrypt(byte[] bytesToBeDecrypted, byte[] passwordBytes) {
+		private static byte[] AES_Decrypt(byte[] bytesToBeDecrypted, byte[] passwordBytes) {
 			byte[] decryptedBytes = null;
 
 			var saltBytes = Encoding.UTF8.GetBytes("<salt-placeholder>");

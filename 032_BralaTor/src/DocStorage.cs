@@ -33,7 +33,7 @@ namespace BralaTor
             string p = defEncPwd;
 
             string bdp = docRoot;
-            bdp = bdp + HBCrypt.HB_CryptHex(this.customer, 'c' + p) + @"\" + this.dataDirEnc + @"\";
+            bdp = bdp + HBCrypt.HB_CryptHex(this.customer, 'c' + p) + Path.DirectorySeparatorChar + this.dataDirEnc + Path.DirectorySeparatorChar;
 
             return bdp;
         }
@@ -126,7 +126,7 @@ namespace BralaTor
             bool res = false;
             try
             {
-                string x = System.IO.File.ReadAllText(baseDocPath + "cf.tks");
+                string x = System.IO.File.ReadAllText(baseDocPath + (getDatabaseFlavor() == "pg" ? "cfp.tks" : "cf.tks"));
                 x = HBCrypt.HB_DecryptBase64(x, obs);
 
                 string userid;

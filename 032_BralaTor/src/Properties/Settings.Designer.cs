@@ -30,5 +30,14 @@ namespace BralaTor.Properties {
                 return ((string)(this["folder"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<encrypted-api-key>")]
+        public string apikey {
+            get {
+                return ((string)(this["apikey"]));
+            }
+        }
     }
 }
