@@ -198,7 +198,7 @@ namespace TeltaLix.Tests
             Credentials = new WebCredentials(Mailbox, "pw"), Url = new Uri("https://127.0.0.1/EWS/Exchange.asmx")
         };
 
-        public FindItemsResults<Item> Items(WellKnownFolderName folder) => Ews().FindItems(folder, null, new ItemView(100));
+        public FindItemsResults<Item> Items(WellKnownFolderName folder) => Ews().FindItems(folder, null, new ItemView(100, 0));
 
         public void Dispose()
         {

@@ -1,20 +1,20 @@
 // Stand-in for the Exchange Web Services managed API: enumerations the sync service uses.
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013, Exchange2013_SP1 }
+    public enum ExchangeVersion { Exchange2007_SP1, Exchange2013_SP1 }
     public enum WellKnownFolderName { Calendar, Contacts, Tasks }
     public enum BasePropertySet { IdOnly, FirstClassProperties }
-    public enum BodyType { HTML, Text }
-    public enum MapiPropertyType { Binary, String, SystemTime, Integer }
-    public enum DefaultExtendedPropertySet { Meeting, Appointment, Common, PublicStrings, Address, InternetHeaders, CalendarAssistant, UnifiedMessaging, Task }
-    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
+    public enum BodyType { Text }
+    public enum MapiPropertyType { Binary, String, SystemTime }
+    public enum DefaultExtendedPropertySet { Meeting, Appointment, Common }
+    public enum DeleteMode { HardDelete, MoveToDeletedItems }
     public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
-    public enum SendInvitationsMode { SendToNone, SendOnlyToAll, SendToAllAndSaveCopy }
-    public enum SendInvitationsOrCancellationsMode { SendToNone, SendOnlyToAll, SendOnlyToChanged, SendToAllAndSaveCopy, SendToChangedAndSaveCopy }
-    public enum SyncFolderItemsScope { NormalItems, NormalAndAssociatedItems }
-    public enum ChangeType { Create, Update, Delete, ReadFlagChange }
-    public enum ContainmentMode { FullString, Prefixed, Substring, PrefixOnWords, ExactPhrase }
-    public enum ComparisonMode { Exact, IgnoreCase, IgnoreNonSpacingCharacters, IgnoreCaseAndNonSpacingCharacters }
+    public enum SendInvitationsMode { SendToNone }
+    public enum SendInvitationsOrCancellationsMode { SendToNone }
+    public enum SyncFolderItemsScope { NormalItems }
+    public enum ChangeType { Create, Update, Delete }
+    public enum ContainmentMode { FullString, Substring }
+    public enum ComparisonMode { Exact }
     public enum LogicalOperator { And, Or }
     public enum EmailAddressKey { EmailAddress1, EmailAddress2, EmailAddress3 }
     public enum PhysicalAddressKey { Business, Home, Other }
@@ -29,7 +29,7 @@ namespace Microsoft.Exchange.WebServices.Data
     }
     public enum ServiceError
     {
-        NoError, ErrorAccessDenied, ErrorAccountDisabled, ErrorInvalidPropertyRequest, ErrorInvalidSyncStateData,
-        ErrorItemNotFound, ErrorNonExistentMailbox, ErrorPropertyValidationFailure, ErrorServerBusy, ErrorInvalidIdMalformed
+        ErrorAccessDenied, ErrorAccountDisabled, ErrorInvalidPropertyRequest, ErrorInvalidSyncStateData,
+        ErrorItemNotFound, ErrorNonExistentMailbox, ErrorPropertyValidationFailure, ErrorServerBusy
     }
 }

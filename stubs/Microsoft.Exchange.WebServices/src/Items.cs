@@ -32,8 +32,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public void SetExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition, object value)
             => ExtendedProperties.Set(extendedPropertyDefinition, value);
 
-        public void Load() => Load(PropertySet.FirstClassProperties);
-
         public void Load(PropertySet propertySet)
         {
             if (Id == null)
@@ -243,12 +241,8 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal CompleteName(string given, string middle, string surname)
         {
-            GivenName = given; MiddleName = middle; Surname = surname;
             FullName = string.Join(" ", new[] { given, middle, surname }.Where(s => !string.IsNullOrWhiteSpace(s)));
         }
-        public string GivenName { get; }
-        public string MiddleName { get; }
-        public string Surname { get; }
         public string FullName { get; }
         public override string ToString() => FullName;
     }
@@ -311,7 +305,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public string City { get; set; }
         public string State { get; set; }
         public string PostalCode { get; set; }
-        public string CountryOrRegion { get; set; }
     }
 
     // ---- property definitions, extended properties, schemas ----
@@ -379,7 +372,6 @@ namespace Microsoft.Exchange.WebServices.Data
                 object value = s.Value;
                 if (s.Value != null && s.Type == MapiPropertyType.SystemTime) value = DateTime.Parse(s.Value, null, System.Globalization.DateTimeStyles.RoundtripKind);
                 else if (s.Value != null && s.Type == MapiPropertyType.Binary) value = Convert.FromBase64String(s.Value);
-                else if (s.Value != null && s.Type == MapiPropertyType.Integer) value = int.Parse(s.Value);
                 items.Add(new ExtendedProperty(def, value));
             }
         }
@@ -472,13 +464,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 object raw = property.ValueOf(target);
                 string v = raw is byte[] b ? BitConverter.ToString(b).Replace("-", "") : Convert.ToString(raw);
                 if (v == null || value == null) return false;
-                var cmp = comparison == ComparisonMode.Exact ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-                switch (containment)
-                {
-                    case ContainmentMode.FullString: return string.Equals(v, value, cmp);
-                    case ContainmentMode.Prefixed: return v.StartsWith(value, cmp);
-                    default: return v.IndexOf(value, cmp) >= 0;
-                }
+                return containment == ContainmentMode.FullString ? string.Equals(v, value, StringComparison.Ordinal) : v.IndexOf(value, StringComparison.Ordinal) >= 0;
             }
         }
 
@@ -489,8 +475,6 @@ namespace Microsoft.Exchange.WebServices.Data
             {
                 op = logicalOperator; filters = searchFilters.ToList();
             }
-            public SearchFilterCollection(LogicalOperator logicalOperator, params SearchFilter[] searchFilters)
-                : this(logicalOperator, (IEnumerable<SearchFilter>)searchFilters) { }
             internal override bool Matches(object target) =>
                 op == LogicalOperator.And ? filters.All(f => f.Matches(target)) : filters.Any(f => f.Matches(target));
         }

@@ -35,12 +35,10 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public ExchangeService(ExchangeVersion requestedServerVersion, TimeZoneInfo timeZone)
         {
-            RequestedServerVersion = requestedServerVersion;
             TimeZone = timeZone ?? TimeZoneInfo.Local;
         }
 
-        public ExchangeVersion RequestedServerVersion { get; }
-        public TimeZoneInfo TimeZone { get; }
+        internal TimeZoneInfo TimeZone { get; }
         public ExchangeCredentials Credentials { get; set; }
         public bool UseDefaultCredentials { get; set; }
         public Uri Url { get; set; }
@@ -206,7 +204,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class ItemView : ViewBase
     {
-        public ItemView(int pageSize) : this(pageSize, 0) { }
         public ItemView(int pageSize, int offset)
         {
             if (pageSize <= 0) throw new ArgumentException("The page size must be greater than 0.", nameof(pageSize));
@@ -219,10 +216,8 @@ namespace Microsoft.Exchange.WebServices.Data
     public sealed class PropertySet : IEnumerable<PropertyDefinitionBase>
     {
         readonly List<PropertyDefinitionBase> additional = new List<PropertyDefinitionBase>();
-        public PropertySet() : this(BasePropertySet.IdOnly) { }
         public PropertySet(BasePropertySet basePropertySet) { BasePropertySet = basePropertySet; }
         public static PropertySet IdOnly => new PropertySet(BasePropertySet.IdOnly);
-        public static PropertySet FirstClassProperties => new PropertySet(BasePropertySet.FirstClassProperties);
         public BasePropertySet BasePropertySet { get; }
         public BodyType? RequestedBodyType { get; set; }
         public void Add(PropertyDefinitionBase property) => additional.Add(property);
