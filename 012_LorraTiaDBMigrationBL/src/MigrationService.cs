@@ -552,7 +552,11 @@ namespace LorraTia.DBMigration.BL
 
 
 			settingsMigration.UpdatePGConnectionInfo_DatabaseName(settingsMigration.DestinationDBName);
+			// As in MigrateDB: the schema is made before the connection is pointed at it, and the
+			// hashing functions of pgcrypto are installed.
+			destinationDB.CreateDBSchema();
 			settingsMigration.UpdatePGConnectionInfo_ALSchema(settingsMigration.ALSchemaName);
+			destinationDB.DropAndCreatePgcryptoInDB();
 
 			List<SystemColumns> systemColumns = sourceDB.GetAllFields();
 			Dictionary<string, List<MapOfFields>> destinationtableAndFieldMapList = destinationDB.CreateTables(tables, systemColumns);
@@ -598,7 +602,11 @@ namespace LorraTia.DBMigration.BL
 
 
 			settingsMigration.UpdatePGConnectionInfo_DatabaseName(settingsMigration.DestinationDBName);
+			// As in MigrateDB: the schema is made before the connection is pointed at it, and the
+			// hashing functions of pgcrypto are installed.
+			destinationDB.CreateDBSchema();
 			settingsMigration.UpdatePGConnectionInfo_ALSchema(settingsMigration.ALSchemaName);
+			destinationDB.DropAndCreatePgcryptoInDB();
 
 			List<SystemColumns> systemColumns = sourceDB.GetAllFields();
 			Dictionary<string, List<MapOfFields>> destinationtableAndFieldMapList = destinationDB.CreateTables(tables, systemColumns);

@@ -167,6 +167,19 @@ namespace LorraTia.DBMigration.BL.Tests
         }
 
         [Fact]
+        public void BatchPath_recreates_the_database_and_copies_every_table()
+        {
+            string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "batch", "data01"), "dbmigtests_b");
+            Program.DropEarlierRun(MigrationFixture.Pg, "dbmigtests_b");
+            var settings = MigrationFixture.Settings(source, false, "");
+
+            new MigrationService(settings, new ProgressEventSubscribe(_ => { }), new Log()).MigrateDB_Batch();
+
+            Assert.Equal("10", MigrationFixture.Query("zalsalix_dbmigtests_b", "SELECT count(*) AS n FROM data01.law1")[0]["n"]);
+            Assert.Equal("1", MigrationFixture.Query("zalsalix_dbmigtests_b", "SELECT count(*) AS n FROM data01.lawtrans")[0]["n"]);
+        }
+
+        [Fact]
         public void PreCheck_refuses_a_prospects_database_in_the_silent_path()
         {
             string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "precheck", "data01"), "dbmigtests_p");
