@@ -63,7 +63,7 @@ namespace TeltaLix.Tests
             using (var conn = new NpgsqlConnection(Conn + "Database=postgres"))
             {
                 conn.Open();
-                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db, conn).ExecuteNonQuery();
+                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db + " WITH (FORCE)", conn).ExecuteNonQuery();
                 new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
             }
             created = true;
