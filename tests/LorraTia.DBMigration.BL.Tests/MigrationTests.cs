@@ -197,6 +197,15 @@ namespace LorraTia.DBMigration.BL.Tests
         }
 
         [Fact]
+        public void GetDBName_refuses_a_source_without_customer_id()
+        {
+            string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "nocid", "data01"), " ");
+
+            var ex = Assert.Throws<ApplicationException>(() => MigrationFixture.Settings(source, false, ""));
+            Assert.Contains("Customer id field may be empty", ex.Message);
+        }
+
+        [Fact]
         public void PreCheck_refuses_when_AbacusCOM_does_not_accept_the_key()
         {
             string source = Path.Combine(MigrationFixture.Root, "existing", "data01", "abacus.add");
