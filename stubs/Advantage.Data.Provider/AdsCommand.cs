@@ -64,7 +64,7 @@ namespace Advantage.Data.Provider
             return cmd;
         }
 
-        /// <summary>Advantage SQL to SQLite: TOP n [START AT m], LASTAUTOINC(), AUTOINC columns.</summary>
+        /// <summary>Advantage SQL to SQLite: TOP n [START AT m], LASTAUTOINC(), right(), AUTOINC columns.</summary>
         internal static string Translate(string sql)
         {
             Match top = Regex.Match(sql, @"^(\s*select\s+(?:distinct\s+)?)top\s+(\d+)(?:\s+start\s+at\s+(\d+))?\s", RegexOptions.IgnoreCase);
@@ -75,6 +75,8 @@ namespace Advantage.Data.Provider
                     limit += " OFFSET " + (long.Parse(top.Groups[3].Value) - 1);
                 sql = top.Groups[1].Value + sql.Substring(top.Length).TrimEnd().TrimEnd(';') + limit;
             }
+            // RIGHT is a join keyword in SQLite, so Advantage's right(s, n) is called by another name.
+            sql = Regex.Replace(sql, @"\bright\s*\(", "ads_right(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\blastautoinc\s*\(\s*(statement|connection)\s*\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             if (Regex.IsMatch(sql, @"^\s*create\s+table\b", RegexOptions.IgnoreCase))
                 sql = Regex.Replace(sql, @"\bautoinc\b", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);

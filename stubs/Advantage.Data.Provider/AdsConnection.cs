@@ -33,7 +33,7 @@ namespace Advantage.Data.Provider
             Sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DatabaseFile, Pooling = false }.ToString());
             Sqlite.Open();
             Sqlite.CreateFunction("now", () => DateTime.Now);
-            Sqlite.CreateFunction("right", (string s, int n) => s == null ? null : s.Length <= n ? s : s.Substring(s.Length - n));
+            Sqlite.CreateFunction("ads_right", (string s, int n) => s == null ? null : s.Length <= n ? s : s.Substring(s.Length - n));
             Execute("ATTACH DATABASE ':memory:' AS system;" +
                     "CREATE TABLE system.iota (iota INTEGER); INSERT INTO system.iota VALUES (1);" +
                     "CREATE TABLE system.tables (Name VARCHAR(200), Table_Primary_Key VARCHAR(200), Table_Relative_Path VARCHAR(260));" +
