@@ -20,7 +20,7 @@ cs "var c = new Advantage.Data.Provider.AdsConnection(\"Data Source=$TRY/docs.ad
   new Advantage.Data.Provider.AdsCommand(\"insert into LnkedDc (filename) values ('C:\\\\docs\\\\note.txt')\", c).ExecuteNonQuery();
   using (var z = new System.IO.Compression.ZipArchive(System.IO.File.Create(\"$TRY/letter.docx\"), System.IO.Compression.ZipArchiveMode.Create))
   using (var w = new System.IO.StreamWriter(z.CreateEntry(\"word/document.xml\").Open()))
-    w.Write(\"<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:p><w:r><w:t>Dear client,</w:t></w:r></w:p><w:p><w:r><w:t>your documents are ready.</w:t></w:r></w:p></w:body></w:document>\");"
+    w.Write(\"<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main'><w:body><w:p><w:r><w:t>Dear client,</w:t></w:r></w:p><w:p><w:r><w:t>your documents are ready.</w:t></w:r></w:p></w:body></w:document>\");" > /dev/null
 ENC=$(cs 'print(LorraTia.Common.HBCrypt.HB_CryptBase64("try-data-password", "<header-decryption-key>"));')
 H=(-H "X-Api-Key: $KEY" -H "X-enc: $ENC" -H "Content-Type: application/json")
 show() { echo "== $1"; shift; curl -s "$@"; echo; }
