@@ -109,12 +109,14 @@ namespace APX_Service.Tests
             }
         }
 
-        public static object Scalar(string sql)
+        public static object Scalar(string sql, object id = null)
         {
             using (var conn = new NpgsqlConnection(Server + "Database=" + Db))
             {
                 conn.Open();
-                return new NpgsqlCommand(sql, conn).ExecuteScalar();
+                var cmd = new NpgsqlCommand(sql, conn);
+                if (id != null) cmd.Parameters.AddWithValue("id", id);
+                return cmd.ExecuteScalar();
             }
         }
 

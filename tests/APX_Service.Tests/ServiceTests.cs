@@ -64,9 +64,9 @@ namespace APX_Service.Tests
 
             Start();
 
-            Assert.Equal((int)LocalStatus.Deleted, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{deleted}'"));
-            Assert.Equal(7, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{paid}'"));
-            Assert.Equal(DateTime.Today, Scalar($"SELECT paymentdate FROM paynowtransactions WHERE paynowtokenid = '{paid}' AND transactionhistoryid <> ''"));
+            Assert.Equal((int)LocalStatus.Deleted, Scalar("SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = @id", deleted));
+            Assert.Equal(7, Scalar("SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = @id", paid));
+            Assert.Equal(DateTime.Today, Scalar("SELECT paymentdate FROM paynowtransactions WHERE paynowtokenid = @id AND transactionhistoryid <> ''", paid));
             Assert.Equal(DateTime.Today.ToShortDateString(), Scalar("SELECT value FROM lawsysini WHERE key = 'PayNowGetPaymentsLastSuccess'"));
         }
 
@@ -77,7 +77,7 @@ namespace APX_Service.Tests
             Reset(5, token);
             var container = Start();
             var id = PayNowRequest10(token, "INV-4");
-            Exec($"UPDATE paynowtransactions SET localstatus = 6 WHERE paynowtokenid = '{id}'");
+            Exec("UPDATE paynowtransactions SET localstatus = 6 WHERE paynowtokenid = @id", new Dictionary<string, object> { ["id"] = id });
             var payNow = container.Resolve<IProcessPayNow>("PayNowAPX");
 
             payNow.UpdatePaymentRequestStatuses();
@@ -85,7 +85,7 @@ namespace APX_Service.Tests
             payNow.ProcessNewSuccessfulPayments();
             payNow.UpdatePaymentRequestStatuses();
 
-            Assert.Equal(7, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{id}'"));
+            Assert.Equal(7, Scalar("SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = @id", id));
         }
 
         [Fact]
@@ -104,7 +104,7 @@ namespace APX_Service.Tests
 
             Start();
 
-            Assert.Equal((int)LocalStatus.Pending, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{id}' AND transactionhistoryid <> ''"));
+            Assert.Equal((int)LocalStatus.Pending, Scalar("SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = @id AND transactionhistoryid <> ''", id));
             Assert.True(payNow.GetSuccessfulPayments(GatewayUrl + "/dev", token, "M-APXN", ref json), json);
             Assert.Equal("[]", JToken.Parse(json).ToString(Formatting.None));
         }
@@ -124,8 +124,8 @@ namespace APX_Service.Tests
 
             Start();
 
-            Assert.Equal("M-7", Scalar($"SELECT matternumber FROM recurringpaymentschedules WHERE identifier = '{schedule}' AND totalamount = 300"));
-            Assert.Equal(1L, Scalar($"SELECT count(*) FROM recurringpayments WHERE scheduleidentifier = '{schedule}'"));
+            Assert.Equal("M-7", Scalar("SELECT matternumber FROM recurringpaymentschedules WHERE identifier = @id AND totalamount = 300", schedule));
+            Assert.Equal(1L, Scalar("SELECT count(*) FROM recurringpayments WHERE scheduleidentifier = @id", schedule));
             Assert.Equal(100m, Scalar("SELECT fees_paid FROM post_client_payments WHERE deposit_gl_account = '1010' AND client_number = 'C-7'"));
             Assert.Equal(0L, Scalar("SELECT count(*) FROM post_trust_deposits"));
         }
@@ -181,7 +181,7 @@ namespace APX_Service.Tests
             Start();
 
             Assert.Equal(Environment.MachineName, Scalar("SELECT value FROM lawsysini WHERE key = 'MachineName'"));
-            Assert.Equal((int)LocalStatus.Active, Scalar($"SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = '{id}'"));
+            Assert.Equal((int)LocalStatus.Active, Scalar("SELECT localstatus FROM paynowtransactions WHERE paynowtokenid = @id", id));
         }
     }
 }

@@ -82,7 +82,7 @@ namespace LorraTia.AMFunctions.Tests
             Assert.True(am.ProcessCCPaymentAPXN("CO1", "C1", "M1", 1, 100, invoices, "One", true, out auth, out txn, out err, out original, out fee), err);
 
             Assert.Equal(3.0, fee);
-            var row = AccountingDb.Rows("SELECT charge_amount, invoice_number, response_code FROM ccdetail WHERE apx_transaction_id = '" + txn + "'")[0];
+            var row = AccountingDb.Rows("SELECT charge_amount, invoice_number, response_code FROM ccdetail WHERE apx_transaction_id = @id", txn)[0];
             Assert.Equal(new object[] { 103m, "101", 1 }, row);
         }
     }

@@ -42,13 +42,15 @@ namespace LorraTia.AMFunctions.Tests
             }
         }
 
-        public static List<object[]> Rows(string sql)
+        public static List<object[]> Rows(string sql, object id = null)
         {
             var rows = new List<object[]>();
             using (var conn = new NpgsqlConnection(ConnString))
             {
                 conn.Open();
-                using (var reader = new NpgsqlCommand(sql, conn).ExecuteReader())
+                var cmd = new NpgsqlCommand(sql, conn);
+                if (id != null) cmd.Parameters.AddWithValue("id", id);
+                using (var reader = cmd.ExecuteReader())
                     while (reader.Read())
                     {
                         var row = new object[reader.FieldCount];

@@ -49,8 +49,8 @@ namespace TeltaLix.Tests
         {
             using (var w = NewWorld())
             {
-                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', ' 600', 1, 'Review the file', '20260101000000')");
-                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', '{Day}', 'TODO', 0, 'Call the clerk', '20260101000000')");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, ' 600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
                 var appointment = w.Items(WellKnownFolderName.Calendar).Items.Cast<Appointment>().Single();
                 Assert.Contains("Review the file", appointment.Subject);

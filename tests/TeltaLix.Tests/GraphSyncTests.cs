@@ -28,8 +28,8 @@ namespace TeltaLix.Tests
             {
                 w.Register();
                 w.Sql("insert into law1(u_id, last, first, email, time_stamp) values ('AA00001', 'Smith', 'Anna', 'anna@x.test', '20260101000000')");
-                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', '600', 1, 'Review the file', '20260101000000')");
-                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', '{Day}', 'TODO', 0, 'Call the clerk', '20260101000000')");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, '600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
                 Assert.Equal("Smith", (string)w.Graph("GET", "/me/contacts")["value"].Single()["surname"]);
                 Assert.Contains("Review the file", (string)w.Graph("GET", "/me/events")["value"].Single()["subject"]);
@@ -72,7 +72,7 @@ namespace TeltaLix.Tests
             using (w.UseGraph())
             {
                 w.Register();
-                w.Sql($"insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', '{Day}', '600', 1, 'Review the file', '20260101000000')");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, '600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
                 Assert.Single(w.Graph("GET", "/me/events")["value"]);
                 w.Sql("delete from law2 where u_id = 'AA00002'; insert into lawaudittrail(u_id, tablename, action, data, modifieddate) values ('AA00002', 'law2', 'D', '', now())");
