@@ -69,7 +69,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             utils.SetConnString(connectionInfo.connectionString);
             utils.SetConnSchemaString(uvm.userCompany.dbschema);
 
-            // The error message is passed by ref but is not examined, so callers only see what the
+            // The error message comes back as an out parameter but is not examined, so callers only see what the
             // returned object carries.
             var invoiceByMatter = utils.GetInvoiceByMatter( ClientNum, out strErrMsg);
             return invoiceByMatter;
@@ -186,7 +186,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
                 double amt_to_charge = Convert.ToDouble(tempPaymentTotal);
 
                 // APXN takes the amount as a double in currency units and hands back the surcharge
-                // and an annual total by ref; only the annual total is carried into the recorded
+                // and an annual total as out parameters; only the annual total is carried into the recorded
                 // payment.
                 successfulCCPayment = utils.ProcessCCPaymentAPXN(uvm.userCompany.companyID, matterPaymentModel.clientNumber,
                                                    matterPaymentModel.invoicesForMatter.matterNumber, matterPaymentModel.cardId,
