@@ -18,7 +18,16 @@ CREATE TABLE IF NOT EXISTS lawsys (
     u_id7         bigint NOT NULL DEFAULT 0,
     u_id9         bigint NOT NULL DEFAULT 0,
     u_id18        bigint NOT NULL DEFAULT 0,
-    u_id26        bigint NOT NULL DEFAULT 0
+    u_id26        bigint NOT NULL DEFAULT 0,
+    -- Company settings every REST API request reads (018 LawSysModelMap).
+    timezone      character varying(40) NOT NULL DEFAULT '',
+    dateformat    character varying(20) NOT NULL DEFAULT '',
+    mobileaxs     boolean NOT NULL DEFAULT false,
+    cpaxs         boolean NOT NULL DEFAULT false,
+    roundstyle    integer NOT NULL DEFAULT 0,
+    docservice    integer NOT NULL DEFAULT 0,
+    version       character varying(20) NOT NULL DEFAULT '',
+    forceout      character varying(20) NOT NULL DEFAULT ''
 );
 
 -- Contacts (model "Contact", alias NAMES).
@@ -303,7 +312,11 @@ CREATE TABLE IF NOT EXISTS lawquery (
     pk        bigserial PRIMARY KEY,
     dbf_alias character varying(10) NOT NULL DEFAULT '',
     id        character varying(20) NOT NULL DEFAULT '',
-    sqlstring text NOT NULL DEFAULT ''
+    sqlstring text NOT NULL DEFAULT '',
+    -- User query restrictions as 018 QueryRestrictionModelMap reads them.
+    u_id      character varying(10) NOT NULL DEFAULT '',
+    string    text NOT NULL DEFAULT '',
+    descript  character varying(60) NOT NULL DEFAULT ''
 );
 
 -- Record <-> mailbox item id map per operator and mailbox.
@@ -770,3 +783,13 @@ CREATE TABLE IF NOT EXISTS audit_trail (
     area                   numeric NOT NULL DEFAULT 0
 );
 
+
+-- Accounting matters (joined to law3 as ACTGMATTER by 018's matter select; read by 025).
+CREATE TABLE IF NOT EXISTS matters (
+    pk                    bigserial PRIMARY KEY,
+    matter_number         character varying(15) NOT NULL DEFAULT '',
+    client_number         character varying(15) NOT NULL DEFAULT '',
+    abacusid              character varying(10) NOT NULL DEFAULT '',
+    billing_format_code   character varying(254) NOT NULL DEFAULT '',
+    transfer_cc_surcharge boolean NOT NULL DEFAULT false
+);

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceProcess;
+using System.Security.Cryptography;
+using System.Xml.Linq;
+using LorraTia.Common;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+
+namespace LorraTia.RestfulAPI.Tests
+{
+    /// <summary>
+    /// The OAuth service (016) and the REST API service (029) started as their OnStart does, on
+    /// free ports, each in an app domain that reads the config made for the run (signing certificate
+    /// made here), with a company database of its own (lt_restfulapi_tests, schema firm1) made
+    /// from 013's sql/ files with one user and a few records.
+    /// </summary>
+    public class ApiFixture : IDisposable
+    {
+        private const string CertPassword = "lt-api-test"; // as SigningCertificatePassword in App.config
+        public const string Db = "lt_restfulapi_tests", Schema = "firm1", User = "jdoe", Password = "Right-Pass-1", CustomerId = "CUST-042";
+        public const string Client = "angularwebapiclient", Secret = "<angular-web-api-client-secret>";
+        public static readonly string Server = "Host=127.0.0.1;Port=" + (Environment.GetEnvironmentVariable("PGPORT") ?? "5432") + ";Username=postgres;Password=postgres;";
+        public readonly string OAuthAddress, ApiAddress;
+        private readonly AppDomain oauthDomain, apiDomain;
+        private readonly ServiceHost oauth, api;
+        private string token;
+
+        /// <summary>
+        /// Runs one service in an app domain of its own, reading the config file made for the run,
+        /// as in production, where each is its own process: Web API serves the controllers of the
+        /// assemblies loaded in its domain, so no type here names a service class (that would load
+        /// the other service's controllers too).
+        /// </summary>
+        public class ServiceHost : MarshalByRefObject
+        {
+            private ServiceBase service;
+
+            public void Start(string serviceType)
+            {
+                if (serviceType.EndsWith("LorraTia.RestfulAPI"))
+                    new CustomRoutines.SettingsLoad().loadAppSettings(); // as Program.Main does before the service starts
+                service = (ServiceBase)Activator.CreateInstance(Type.GetType(serviceType, true));
+                Call("OnStart", new object[] { new string[0] });
+            }
+
+            public void Stop() { Call("OnStop", new object[0]); }
+
+            private void Call(string method, object[] args)
+            {
+                try { typeof(ServiceBase).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, args); }
+                catch (TargetInvocationException e) { throw new Exception(e.InnerException.ToString()); }
+            }
+        }
+
+        public ApiFixture()
+        {
+            MakeCompanyDb();
+            OAuthAddress = "http://127.0.0.1:" + FreePort();
+            ApiAddress = "http://127.0.0.1:" + FreePort();
+            string config = WriteConfig("oauthbaseaddress", OAuthAddress, "authorityserver", OAuthAddress, "webapibaseaddress", ApiAddress,
+                "SigningCertificate", Convert.ToBase64String(MakePfx(CertPassword)));
+            oauth = Host("LorraTia.SelfHostAPIService.OAuthService, LorraTia", config, out oauthDomain);
+            api = Host("LorraTia.RestfulAPI.RestfulWebAPIService, LorraTia.RestfulAPI", config, out apiDomain);
+        }
+
+        public void Dispose()
+        {
+            api.Stop();
+            oauth.Stop();
+            AppDomain.Unload(apiDomain);
+            AppDomain.Unload(oauthDomain);
+        }
+
+        private static ServiceHost Host(string serviceType, string config, out AppDomain domain)
+        {
+            domain = AppDomain.CreateDomain(serviceType, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            var host = (ServiceHost)domain.CreateInstanceAndUnwrap(typeof(ServiceHost).Assembly.FullName, typeof(ServiceHost).FullName);
+            host.Start(serviceType);
+            return host;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The acr values a client sends to sign in to this company's database.</summary>
+        public static string AcrValues =>
+            "company:firm.example companyid:" + CustomerId + " enviro:test connxto:30 path:C:\\Abacus\\Data ispostgres:true dbname:" + Db +
+            " dbhost:127.0.0.1 dbport:" + (Environment.GetEnvironmentVariable("PGPORT") ?? "5432") + " dbschema:" + Schema;
+
+        /// <summary>A token from the OAuth service for the seeded user (password grant), fetched once.</summary>
+        public string Token()
+        {
+            if (token != null) return token;
+            using (var http = new HttpClient())
+            {
+                var form = new Dictionary<string, string>
+                {
+                    ["grant_type"] = "password", ["client_id"] = Client, ["client_secret"] = Secret,
+                    ["scope"] = "openid LorraTiaScope", ["username"] = User, ["password"] = Password, ["acr_values"] = AcrValues,
+                };
+                string body = http.PostAsync(OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+                return token = (string)JObject.Parse(body)["access_token"];
+            }
+        }
+
+        private static void MakeCompanyDb()
+        {
+            using (var conn = new NpgsqlConnection(Server + "Database=postgres"))
+            {
+                conn.Open();
+                new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db + " WITH (FORCE)", conn).ExecuteNonQuery();
+                new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
+            }
+            using (var conn = new NpgsqlConnection(Server + "Database=" + Db))
+            {
+                conn.Open();
+                new NpgsqlCommand("CREATE SCHEMA " + Schema + "; SET search_path TO " + Schema + ";", conn).ExecuteNonQuery();
+                foreach (string f in new[] { "tables.sql", "functions.sql" })
+                    new NpgsqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", f)), conn).ExecuteNonQuery();
+                new NpgsqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql")), conn).ExecuteNonQuery();
+                var seed = new NpgsqlCommand(@"INSERT INTO lawusers (operator, emailaddr, webuserid, webpword, webenabled, active, username, firstname, lastname)
+                      VALUES ('JD', 'jdoe@firm.example', @user, @hash, true, true, 'Jane Doe', 'Jane', 'Doe');
+                    INSERT INTO lawworkstationoptions (application, section, name, value) VALUES ('SYSTEM', 'Main', 'CustomerID', @cust);", conn);
+                seed.Parameters.AddWithValue("user", User);
+                seed.Parameters.AddWithValue("hash", TelbeFenDLL.BCrypt(Password, 4));
+                seed.Parameters.AddWithValue("cust", CustomerId);
+                seed.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>The services' config file: this assembly's settings with the values made for the run.</summary>
+        private static string WriteConfig(params string[] keyValues)
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api-services.config");
+            XDocument doc = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            XElement settings = doc.Root.Element("appSettings");
+            for (int i = 0; i < keyValues.Length; i += 2)
+                settings.Elements("add").Single(e => (string)e.Attribute("key") == keyValues[i]).SetAttributeValue("value", keyValues[i + 1]);
+            doc.Save(file);
+            return file;
+        }
+
+        /// <summary>A self-signed RSA certificate with its key, as the base64 PFX the setting holds.</summary>
+        private static byte[] MakePfx(string password)
+        {
+            var rsa = new RSACryptoServiceProvider(2048);
+            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
+            {
+                SerialNumber = new byte[] { 2, 9, 0, 1 },
+                IssuerName = "CN=lorratia-api-tests",
+                SubjectName = "CN=lorratia-api-tests",
+                NotBefore = DateTime.UtcNow.AddDays(-1),
+                NotAfter = DateTime.UtcNow.AddDays(30),
+                SubjectPublicKey = rsa,
+                Hash = "SHA256",
+            };
+            var pfx = new Mono.Security.X509.PKCS12 { Password = password };
+            pfx.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
+            pfx.AddPkcs8ShroudedKeyBag(rsa);
+            return pfx.GetBytes();
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LorraTia.RestfulAPI.Tests
+{
+    /// <summary>Requests over HTTP to the running REST API service, as the seeded user with a token from the OAuth service.</summary>
+    public class ApiTests : IClassFixture<ApiFixture>
+    {
+        private readonly ApiFixture fx;
+        private static readonly HttpClient Http = new HttpClient();
+
+        public ApiTests(ApiFixture fx) { this.fx = fx; }
+
+        private (HttpStatusCode, JToken) Send(HttpMethod method, string path, string json = null, bool auth = true)
+        {
+            var req = new HttpRequestMessage(method, fx.ApiAddress + path);
+            if (auth) req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token());
+            req.Headers.Add("APISessionId", "test-session-1"); // client-portal users are held to one session
+            if (json != null) req.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            HttpResponseMessage r = Http.SendAsync(req).Result;
+            string body = r.Content.ReadAsStringAsync().Result;
+            return (r.StatusCode, body.StartsWith("{") || body.StartsWith("[") ? JToken.Parse(body) : new JValue(body));
+        }
+
+        [Fact]
+        public void Heartbeat_AnswersWithoutAToken()
+        {
+            var (status, body) = Send(HttpMethod.Get, "/api/heartbeat/v2/quick", auth: false);
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Contains("RESTful API is responding", (string)body);
+        }
+
+        [Fact]
+        public void WithoutAToken_Is401()
+        {
+            var (status, _) = Send(HttpMethod.Get, "/api/matters/v1", auth: false);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, status);
+        }
+
+        [Fact]
+        public void CorsPreflight_AnswersTheAllowedOriginOnly()
+        {
+            HttpResponseMessage Preflight(string origin)
+            {
+                var req = new HttpRequestMessage(HttpMethod.Options, fx.ApiAddress + "/api/matters/v1");
+                req.Headers.Add("Origin", origin);
+                req.Headers.Add("Access-Control-Request-Method", "GET");
+                req.Headers.Add("Access-Control-Request-Headers", "authorization");
+                return Http.SendAsync(req).Result;
+            }
+
+            HttpResponseMessage allowed = Preflight("http://127.0.0.1:4200"), other = Preflight("http://elsewhere.example");
+
+            Assert.Equal(HttpStatusCode.OK, allowed.StatusCode);
+            Assert.Equal("http://127.0.0.1:4200", allowed.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.False(other.Headers.Contains("Access-Control-Allow-Origin"));
+        }
+
+        [Fact]
+        public void Matters_PagedAndFiltered_ThenOneByUid()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/matters/v1/paging",
+                "{\"pageNum\":1,\"recordsPerPage\":1,\"sortField\":\"caseNum\",\"sortFieldAsc\":\"true\",\"complexFilters\":[{\"fieldName\":\"matter\",\"filterValue\":\"%e%\",\"operation\":\"LIKE\"}]}");
+            var (oneStatus, one) = Send(HttpMethod.Get, "/api/matters/v1/AA00303");
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(new[] { "M2" }, body["model"].Select(m => (string)m["matter"]["caseNum"]));
+            Assert.Equal(2, (int)body["paging"]["totalRecordCount"]);
+            Assert.Equal(HttpStatusCode.OK, oneStatus);
+            Assert.Equal("Davis lease", (string)one["model"]["matter"]);
+        }
+
+        [Fact]
+        public void Note_AddedToAMatter_IsListed()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/lawNotes/v1",
+                "{\"note\":\"Called the client\",\"type\":\"N\",\"calcTimeType\":\"NULL\",\"matterUid\":\"AA00301\",\"contactUid\":\"AA00101\"}");
+            var (_, list) = Send(HttpMethod.Get, "/api/lawNotes/v1");
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal("M1", (string)body["model"]["caseNum"]);
+            Assert.Contains((string)body["model"]["uid"], list["model"].ToString());
+        }
+
+        [Fact]
+        public void Contact_WithUnknownCodes_IsRefused()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/contacts/v1", "{\"contactNum\":\"C9\",\"lastname\":\"Evans\",\"firstname\":\"Eve\",\"contactClass\":\"VEN\",\"state\":\"ZZ\",\"attorney\":\"JD\"}");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            JToken errors = body["message"]["error"];
+            Assert.NotNull(errors["where Code"]);
+            Assert.NotNull(errors["state Code"]);
+            Assert.Null(errors["attorney Code"]);
+        }
+
+        [Fact]
+        public void Contact_Delete_IsNotAllowedForAUser()
+        {
+            var (status, body) = Send(HttpMethod.Delete, "/api/contacts/v1/AA00102");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Contains("does not have access to Delete Contact records", (string)body["message"]["error"]["authorizationCheck"][0]);
+        }
+
+        [Fact]
+        public void Codes_ByType()
+        {
+            var (status, body) = Send(HttpMethod.Get, "/api/lawcode/v1/codetype/STATE");
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(new[] { "NY" }, body["model"].Select(c => (string)c["code"]));
+        }
+
+        [Fact]
+        public void ClientPortalContacts_ListTheCompanysContacts()
+        {
+            var (status, body) = Send(HttpMethod.Get, "/api/contacts/filteredsql/v1");
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(new[] { "C1", "C2" }, body["model"].Select(c => (string)c["contactNum"]).OrderBy(c => c));
+        }
+    }
+}
