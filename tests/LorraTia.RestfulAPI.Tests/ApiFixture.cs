@@ -18,13 +18,15 @@ namespace LorraTia.RestfulAPI.Tests
     /// <summary>
     /// The OAuth service (016) and the REST API service (029) started as their OnStart does, on
     /// free ports, each in an app domain that reads the config made for the run (signing certificate
-    /// made here), with a company database of its own (lt_restfulapi_tests, schema firm1) made
+    /// made here), with a company database of its own (named after the test assembly, schema firm1) made
     /// from 013's sql/ files with one user and a few records.
     /// </summary>
     public class ApiFixture : IDisposable
     {
         private const string CertPassword = "lt-api-test"; // as SigningCertificatePassword in App.config
-        public const string Db = "lt_restfulapi_tests", Schema = "firm1", User = "jdoe", Password = "Right-Pass-1", CustomerId = "CUST-042";
+        /// <summary>One database per test assembly that runs these services (lt_lorratia_restfulapi_tests, ...).</summary>
+        public static readonly string Db = "lt_" + typeof(ApiFixture).Assembly.GetName().Name.Replace('.', '_').ToLowerInvariant();
+        public const string Schema = "firm1", User = "jdoe", Password = "Right-Pass-1", CustomerId = "CUST-042";
         public const string Client = "angularwebapiclient", Secret = "<angular-web-api-client-secret>";
         public static readonly string Server = "Host=127.0.0.1;Port=" + (Environment.GetEnvironmentVariable("PGPORT") ?? "5432") + ";Username=postgres;Password=postgres;";
         public readonly string OAuthAddress, ApiAddress;
