@@ -19,3 +19,17 @@ BEGIN
     OPEN result FOR SELECT rno AS vttnum FROM law2 WHERE u_id = eventuid;
 END
 $$;
+
+-- Gives the time ticket with this key the next ticket number (time_tickets.ticket_number) and
+-- returns it as vttnum. Called by 018 ManageTimeTickets through Commands.Common.QueryAbacusSP:
+-- CALL ...(:TimeTicketUid, :MatterNum, 'result'); fetch all in "result".
+CREATE OR REPLACE PROCEDURE sp_webapi_assignticketnumber(timeticketuid integer, matternum text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+DECLARE
+    next_no bigint;
+BEGIN
+    SELECT COALESCE(MAX(ticket_number), 0) + 1 INTO next_no FROM time_tickets;
+    UPDATE time_tickets SET ticket_number = next_no WHERE unique_identifier = timeticketuid AND COALESCE(ticket_number, 0) = 0;
+    OPEN result FOR SELECT ticket_number AS vttnum FROM time_tickets WHERE unique_identifier = timeticketuid;
+END
+$$;

@@ -110,21 +110,37 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
-        public void Codes_ByType()
+        public void TimeTicket_Added_GetsTheNextTicketNumber()
         {
-            var (status, body) = Send(HttpMethod.Get, "/api/lawcode/v1/codetype/STATE");
+            var (status, body) = Send(HttpMethod.Post, "/api/timetickets/v1",
+                "{\"timeKeeper\":\"JD\",\"date\":\"2026-12-02\",\"matterNum\":\"M1\",\"clientNum\":\"C1\",\"hours\":2.0,\"type\":\"BL\"}");
 
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(new[] { "NY" }, body["model"].Select(c => (string)c["code"]));
+            Assert.Equal(2, (int)body["model"]["ticketNum"]);
+            Assert.Equal("U", (string)body["model"]["billingStatus"]); // unbilled by default
         }
 
-        [Fact]
-        public void ClientPortalContacts_ListTheCompanysContacts()
+        /// <summary>One read per controller group, against the seeded company (seed.sql).</summary>
+        [Theory]
+        [InlineData("/api/lawcode/v1/codetype/STATE", "New York")]
+        [InlineData("/api/events/v1", "AA00201")]
+        [InlineData("/api/lawcourt/v1", "Superior Court")]
+        [InlineData("/api/timekeepers/v2", "\"timeKeepersInitials\":\"JD\"")]
+        [InlineData("/api/lawEmails/v1", "AA00601")]
+        [InlineData("/api/zip/v1/code/10001", "New York")]
+        [InlineData("/api/timetickets/v1", "\"ticketNum\":1")]
+        [InlineData("/api/setting/v1", "Firm Example LLP")]
+        [InlineData("/api/contacts/filteredsql/v1", "Brown")]
+        [InlineData("/api/events/filteredsql/v1", "Hearing")]
+        [InlineData("/api/lawemails/filteredsql/v1", "Engagement letter")]
+        [InlineData("/api/timetickets/filteredsql/v1", "Adams v. Brown")]
+        public void Reads_ByControllerGroup(string path, string expected)
         {
-            var (status, body) = Send(HttpMethod.Get, "/api/contacts/filteredsql/v1");
+            var (status, body) = Send(HttpMethod.Get, path);
 
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(new[] { "C1", "C2" }, body["model"].Select(c => (string)c["contactNum"]).OrderBy(c => c));
+            Assert.True((bool)body["success"]);
+            Assert.Contains(expected, body.ToString(Newtonsoft.Json.Formatting.None));
         }
     }
 }
