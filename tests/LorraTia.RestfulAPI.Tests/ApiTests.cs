@@ -77,6 +77,19 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void Matter_Created_ThenUpdated()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/matters/v1", "{\"matter\":\"Fox v. Gray\",\"caseNum\":\"M9\",\"attorney\":\"JD\",\"caseCode\":\"LIT\"}");
+            string uid = (string)body["model"]["uid"];
+            var (putStatus, put) = Send(HttpMethod.Put, "/api/matters/v1/" + uid, "{\"matter\":\"Fox v. Gray (settled)\",\"caseNum\":\"M9\",\"attorney\":\"JD\",\"caseCode\":\"LIT\"}");
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(HttpStatusCode.OK, putStatus);
+            Assert.Equal("Fox v. Gray (settled)", (string)put["model"]["matter"]);
+            Assert.Equal("Fox v. Gray (settled)", (string)Send(HttpMethod.Get, "/api/matters/v1/" + uid).Item2["model"]["matter"]);
+        }
+
+        [Fact]
         public void Note_AddedToAMatter_IsListed()
         {
             var (status, body) = Send(HttpMethod.Post, "/api/lawNotes/v1",
@@ -134,6 +147,8 @@ namespace LorraTia.RestfulAPI.Tests
         [InlineData("/api/events/filteredsql/v1", "Hearing")]
         [InlineData("/api/lawemails/filteredsql/v1", "Engagement letter")]
         [InlineData("/api/timetickets/filteredsql/v1", "Adams v. Brown")]
+        [InlineData("/api/documents/filteredsql/v1", "Engagement letter.docx")]
+        [InlineData("/api/matterext/v1", "\"clientName\":\"Ann Adams\"")]
         public void Reads_ByControllerGroup(string path, string expected)
         {
             var (status, body) = Send(HttpMethod.Get, path);

@@ -14,3 +14,6 @@ INSERT INTO zipcodes (zipcode, city, state) VALUES ('10001', 'New York', 'NY');
 INSERT INTO time_tickets (ticket_number, timekeeper, date, hours, type, client_number, matter_number) VALUES (1, 'JD', '2026-12-01', 1.5, 'BL', 'C1', 'M1');
 INSERT INTO system_setup (company_name) VALUES ('Firm Example LLP');
 INSERT INTO matters (matter_number, client_number, abacusid, assigned_timekeeper) VALUES ('M1', 'C1', 'AA00301', 'JD');
+INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA05', 'LIT', 'Litigation', 'CASECODE');
+INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOCSROOTDIR":"C:\\Abacus\\Docs\\","CDOCSROOTDIRUNC":"\\\\docshost.example\\Abacus\\Docs\\"}');
+INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum, u_id1, u_id3, cpshare) VALUES ('AA00701', 'C1', 'Engagement letter.docx', '{Abacus}\Docs\M1\Engagement letter.docx', 'M1', 'AA00101', 'AA00301', true);
