@@ -44,6 +44,16 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void ATokenWithABrokenSignature_Is401()
+        {
+            string token = fx.Token();
+            var req = new HttpRequestMessage(HttpMethod.Get, fx.ApiAddress + "/api/matters/v1");
+            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.Substring(0, token.Length - 4) + (token.EndsWith("AAAA") ? "BBBB" : "AAAA"));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Http.SendAsync(req).Result.StatusCode);
+        }
+
+        [Fact]
         public void CorsPreflight_AnswersTheAllowedOriginOnly()
         {
             HttpResponseMessage Preflight(string origin)
