@@ -100,6 +100,16 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void Event_AddedToAMatter()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/events/v1",
+                "{\"title\":\"DEPO\",\"priority\":\"H\",\"where\":\"OFF\",\"status\":\"O\",\"calcWhenDateTimeUTC\":\"2026-12-22T00:00:00\",\"calcTimeType\":\"NULL\",\"type\":\"A\",\"matterUid\":\"AA00301\",\"who\":\"JD\"}");
+
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            Assert.Equal("M1", (string)body["model"]["caseNum"]);
+        }
+
+        [Fact]
         public void Note_AddedToAMatter_IsListed()
         {
             var (status, body) = Send(HttpMethod.Post, "/api/lawNotes/v1",

@@ -17,3 +17,5 @@ INSERT INTO matters (matter_number, client_number, abacusid, assigned_timekeeper
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA05', 'LIT', 'Litigation', 'CASECODE');
 INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOCSROOTDIR":"C:\\Abacus\\Docs\\","CDOCSROOTDIRUNC":"\\\\docshost.example\\Abacus\\Docs\\"}');
 INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum, u_id1, u_id3, cpshare) VALUES ('AA00701', 'C1', 'Engagement letter.docx', '{Abacus}\Docs\M1\Engagement letter.docx', 'M1', 'AA00101', 'AA00301', true);
+INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA06', 'DEPO', 'Deposition', 'WHAT'), ('AA07', 'A', 'Appointment', 'TYPE'),
+    ('AA08', 'H', 'High', 'PRIORITY'), ('AA09', 'OFF', 'Office', 'WHERE');
