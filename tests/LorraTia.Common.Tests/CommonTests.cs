@@ -42,6 +42,15 @@ namespace LorraTia.Common.Tests
         }
 
         [Fact]
+        public void TimestampsReadBackInTheStyleTheyWereWritten()
+        {
+            var when = new DateTime(2026, 12, 13, 9, 30, 5);
+            Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampS2M(when)));
+            Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampSec(when), 3));
+            Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampSec(when)));
+        }
+
+        [Fact]
         public void PageCountRoundsUp()
         {
             var paging = new Paging { recordsPerPage = 10, totalRecordCount = 21 };

@@ -122,6 +122,18 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void Contact_Created_ThenUpdated()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/contacts/v1", "{\"contactNum\":\"C8\",\"lastname\":\"Evans\",\"firstname\":\"Eve\",\"contactClass\":\"CLI\",\"state\":\"NY\",\"attorney\":\"JD\"}");
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            string uid = (string)body["model"]["uid"];
+            var (putStatus, put) = Send(HttpMethod.Put, "/api/contacts/v1/" + uid, "{\"contactNum\":\"C8\",\"lastname\":\"Evans-Hart\",\"firstname\":\"Eve\",\"contactClass\":\"CLI\",\"state\":\"NY\",\"attorney\":\"JD\"}");
+
+            Assert.True(putStatus == HttpStatusCode.OK, put.ToString());
+            Assert.Equal("Evans-Hart", (string)Send(HttpMethod.Get, "/api/contacts/v1/" + uid).Item2["model"]["lastname"]);
+        }
+
+        [Fact]
         public void Contact_WithUnknownCodes_IsRefused()
         {
             var (status, body) = Send(HttpMethod.Post, "/api/contacts/v1", "{\"contactNum\":\"C9\",\"lastname\":\"Evans\",\"firstname\":\"Eve\",\"contactClass\":\"VEN\",\"state\":\"ZZ\",\"attorney\":\"JD\"}");
