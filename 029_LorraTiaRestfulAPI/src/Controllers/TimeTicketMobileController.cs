@@ -63,7 +63,7 @@ namespace LorraTia.RestfulAPI.Controllers
             // controller. Log searches must use these exact strings.
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.L4,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketClientPortalController Get Request Start"
             });
@@ -82,7 +82,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -97,7 +97,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to TimeTicketMobileController Start",
                     username = userVM.user.webUserID
@@ -121,7 +121,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Query Did Not Return Any Results",
                         username = userVM.user.webUserID
@@ -141,7 +141,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -155,7 +155,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketClientPortalController Get Request Success",
                     username = userVM.user.webUserID
@@ -175,7 +175,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 response.error.Add(ErrorLevel.apiError.ToString(), err);
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.ERROR,
+                    logLevelOfMsg = LogLevel.L7,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketMobileController Get Request Failure",
                     ex = exception,

@@ -56,7 +56,7 @@ namespace LorraTia.RestfulAPI.Controllers
             // caller is not known yet.
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.L4,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketTypeController Get Request Start"
             });
@@ -81,7 +81,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -99,7 +99,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to TimeTicketType Start",
                     username = userVM.user.webUserID
@@ -117,7 +117,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("Info", new List<string>() { "Query Did Not Return Any Results", "Try Different Parameters" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Query Did Not Return Any Results",
                         username = userVM.user.webUserID
@@ -135,7 +135,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -149,7 +149,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Success",
                     username = userVM.user.webUserID
@@ -172,7 +172,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Level L7 marks failures, while L4 is used for normal progress entries.
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.ERROR,
+                    logLevelOfMsg = LogLevel.L7,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Failure",
                     ex = exception,
@@ -206,7 +206,7 @@ namespace LorraTia.RestfulAPI.Controllers
             IManageTimeTicketTypes manageTimeTicketTypes = new ManageTimeTicketTypes();
             log.Log(new LogValue
             {
-                logLevelOfMsg = LogLevel.DEBUG,
+                logLevelOfMsg = LogLevel.L4,
                 logLevelOfLogger = userVM.logLevel,
                 message = "TimeTicketTypeController Get Request Start"
             });
@@ -225,7 +225,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add(ErrorLevel.initializationError.ToString(), new List<string>() { "Controller failed to Initialize." });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Controller failed to Initialize.",
                         username = userVM.user.webUserID
@@ -240,7 +240,7 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "Call to get one TimeTicketType Start",
                     username = userVM.user.webUserID
@@ -257,7 +257,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
                     log.Log(new LogValue
                     {
-                        logLevelOfMsg = LogLevel.DEBUG,
+                        logLevelOfMsg = LogLevel.L4,
                         logLevelOfLogger = userVM.logLevel,
                         message = "Execution Returned A Null",
                         username = userVM.user.webUserID
@@ -271,7 +271,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.DEBUG,
+                    logLevelOfMsg = LogLevel.L4,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Success",
                     username = userVM.user.webUserID
@@ -289,7 +289,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 response.error.Add(ErrorLevel.apiError.ToString(), err);
                 log.Log(new LogValue
                 {
-                    logLevelOfMsg = LogLevel.ERROR,
+                    logLevelOfMsg = LogLevel.L7,
                     logLevelOfLogger = userVM.logLevel,
                     message = "TimeTicketTypeController Get Request Failure",
                     ex = exception,
