@@ -352,7 +352,7 @@ CREATE TABLE IF NOT EXISTS zipcodes (
 );
 
 -- ---------------------------------------------------------------------------------------------
--- Sign-in (016 through 018): the web-user columns of lawusers, client-portal users, and the
+-- Sign-in (016 through 018; UserModelMap): the web-user columns of lawusers, client-portal users, and the
 -- application/system options (e.g. SYSTEM / Main / CustomerID).
 ALTER TABLE lawusers
   ADD COLUMN IF NOT EXISTS webuserid character varying(100) NOT NULL DEFAULT '',
@@ -554,22 +554,6 @@ CREATE TABLE IF NOT EXISTS ccdetail (
     ccprocessor        integer NOT NULL DEFAULT 0,
     apx_account_number character varying(60) NOT NULL DEFAULT ''
 );
-
--- Domain services (018): the web sign-in columns of users (UserModelMap).
-ALTER TABLE lawusers
-    ADD COLUMN IF NOT EXISTS webuserid     character varying(100) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS webpword      character varying(384) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS webqryid1     character varying(20) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS webqryid2     character varying(20) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS webqryid3     character varying(20) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS webenabled    boolean NOT NULL DEFAULT false,
-    ADD COLUMN IF NOT EXISTS webprofile    character varying(20) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS active        boolean NOT NULL DEFAULT true,
-    ADD COLUMN IF NOT EXISTS username      character varying(60) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS firstname     character varying(40) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS lastname      character varying(40) NOT NULL DEFAULT '',
-    ADD COLUMN IF NOT EXISTS passfailcount integer NOT NULL DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS webremotewipe boolean NOT NULL DEFAULT false;
 
 -- ---------------------------------------------------------------------------------------------
 -- Domain services (018): the tables of the other entities, columns from their model maps.
