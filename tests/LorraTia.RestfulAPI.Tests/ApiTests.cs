@@ -185,7 +185,7 @@ namespace LorraTia.RestfulAPI.Tests
         {
             var (status, body) = Send(HttpMethod.Get, path);
 
-            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
             Assert.True((bool)body["success"]);
             Assert.Contains(expected, body.ToString(Newtonsoft.Json.Formatting.None));
         }

@@ -13,13 +13,13 @@ namespace ZalsaLix.Tests
     /// <summary>022's WinForms screens against the gateway stand-in; the test answers as the page's script would.</summary>
     public class ScreenTests
     {
-        /// <summary>Runs act on the first open form of type T once the modal loop is running.</summary>
+        /// <summary>Runs act on the first shown form of type T once the modal loop is running.</summary>
         private static Timer WhenOpen<T>(Action<T> act) where T : Form
         {
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
                 if (form == null) return;
                 timer.Stop();
                 act(form);
