@@ -28,38 +28,28 @@ namespace ZalsaLix.Tests
             return timer;
         }
 
+        // One secure payment form per test run: under Mono, a second WinForms WebBrowser in the same
+        // process may fail to navigate.
         [Fact]
-        public void SecurePaymentFormReturnsThePaymentMethodThePageReports()
+        public void SecurePaymentFormStaysOpenOnAPageErrorThenReturnsThePaymentMethodThePageReports()
         {
             var token = Gateway.Token();
             var page = Gateway.Url + "/PaymentMethodApp?merchantProfileId=801&token=" + token;
+            var stillOpen = false;
             WhenOpen<SecurePaymentForm>(form =>
             {
-                var m = Gateway.Submit(page, new Dictionary<string, string> { { "Name", "Ann Payer" }, { "AccountNumber", "4111111111111111" }, { "ExpDate", "12/30" }, { "Type", "Visa" } });
                 // window.external.PaymentResponse(payerId, paymentMethodId, accountNumber, expirationDate, accountType, ccName, errorId, error)
+                form.PaymentResponse("", "", "", "", "", "", "E1", "Card declined");
+                stillOpen = form.Visible;
+                var m = Gateway.Submit(page, new Dictionary<string, string> { { "Name", "Ann Payer" }, { "AccountNumber", "4111111111111111" }, { "ExpDate", "12/30" }, { "Type", "Visa" } });
                 form.PaymentResponse((string)m["payerId"], (string)m["TokenId"], (string)m["AccountNumber"], (string)m["ExpDate"], (string)m["Type"], (string)m["Name"], "", "");
             });
             string json = "";
             Assert.True(new Payment().AddPaymentMethod(Gateway.Url, token, 801, "Lee Law", "1 Main", "", "Town", "NY", "10001", "5551234", "a@b.example", "Smith", ref json), json);
+            Assert.True(stillOpen, "closed by a page error");
             var response = JsonConvert.DeserializeObject<PaymentResponse>(json);
             Assert.StartsWith("PM", response.PaymentMethodId);
             Assert.Equal("****1111", response.AccountNumber);
-        }
-
-        [Fact]
-        public void PageErrorKeepsTheFormOpenWithoutAResponse()
-        {
-            var stillOpen = false;
-            WhenOpen<SecurePaymentForm>(form =>
-            {
-                form.PaymentResponse("", "", "", "", "", "", "E1", "Card declined");
-                stillOpen = form.Visible;
-                form.Close();
-            });
-            string json = "x";
-            Assert.True(new Payment().AddPaymentMethod(Gateway.Url, Gateway.Token(), 801, "Lee Law", "", "", "", "", "", "", "", "", ref json));
-            Assert.True(stillOpen);
-            Assert.Equal("", json);
         }
 
         [Fact]
