@@ -6,6 +6,7 @@
 //   PMParentHost <data.json> <child> [args]   start the child with redirected stdio and serve it
 // data.json: {"InitialData":{...}, "matters":[{"uid","matter","casenum","DNCFileName","fields":{name:value}}],
 //             "pick":"<uid of the matter PickMatter answers>"}
+// The matter open in the parent is InitialData's matter_uid until PickMatter opens the picked one.
 // Every call received is written to stderr as "call <name> <json>".
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace PMParentHost
 {
     public static class Program
     {
+        static string openMatter;
+
         public static int Main(string[] args)
         {
             if (args.Length < 1)
@@ -50,6 +53,7 @@ namespace PMParentHost
         /// <summary>Answers calls read from input until Bye or the end of input.</summary>
         public static void Serve(JObject data, TextReader input, TextWriter output)
         {
+            openMatter = (string)data["InitialData"]?["matter_uid"];
             string call;
             while ((call = ReadFrame(input)) != null)
             {
@@ -63,7 +67,8 @@ namespace PMParentHost
                 string name = call.Substring(body + 3, colon - body - 3);
                 string payload = Encoding.UTF8.GetString(Convert.FromBase64String(call.Substring(colon + 1)));
                 Console.Error.WriteLine("call " + name + " " + payload);
-                output.Write(Answer(data, name, payload).ToString(Formatting.None));
+                // A line end after each reply: the child's reader (Mono's Console.In) returns only at one.
+                output.WriteLine(Answer(data, name, payload).ToString(Formatting.None));
                 output.Flush();
                 if (name == "Bye")
                     return;
@@ -99,7 +104,7 @@ namespace PMParentHost
                 case "GetFieldValues":
                     JObject request = JObject.Parse(payload);
                     // A request that names no matter is for the matter open in the parent.
-                    string uid = (string)request["MatterId"] ?? (string)data["InitialData"]?["matter_uid"];
+                    string uid = (string)request["MatterId"] ?? openMatter;
                     JObject matter = matters.FirstOrDefault(m => (string)m["uid"] == uid);
                     reply["MatterId"] = uid;
                     if (matter == null)
@@ -109,8 +114,10 @@ namespace PMParentHost
                         break;
                     }
                     reply["DNCFileName"] = matter["DNCFileName"];
+                    // Only the asked fields the matter holds are answered.
                     var wanted = (request["fields"] as JArray)?.Select(f => (string)f) ?? Enumerable.Empty<string>();
-                    reply["FieldList"] = new JArray(wanted.Select(f => new JArray(f, (string)matter["fields"]?[f] ?? "")));
+                    var held = matter["fields"] as JObject ?? new JObject();
+                    reply["FieldList"] = new JArray(wanted.Where(f => held[f] != null).Select(f => new JArray(f, (string)held[f])));
                     break;
                 case "GetAvailableFields":
                     var names = matters.SelectMany(m => ((JObject)m["fields"] ?? new JObject()).Properties().Select(p => p.Name)).Distinct();
@@ -120,7 +127,10 @@ namespace PMParentHost
                     JObject picked = matters.FirstOrDefault(m => (string)m["uid"] == (string)data["pick"]) ?? matters.FirstOrDefault();
                     reply["ok"] = picked != null;
                     if (picked != null)
+                    {
+                        openMatter = (string)picked["uid"];
                         reply["matter"] = new JObject { ["uid"] = picked["uid"], ["matter"] = picked["matter"], ["casenum"] = picked["casenum"] };
+                    }
                     break;
                 case "Test":
                 case "Bye":

@@ -102,7 +102,9 @@ namespace ModuleA.Tests
             var template = await Template(s, "Client Initial Appointment Letter");
             var mwi = new ManageWorkItem();
 
+            // The parent holds no "Appointment Date": the interview asks for it.
             var run = await mwi.RunSession(template, s, app.StdComm);
+            Assert.True(template.hasInterview);
             var page = await mwi.RunInterview(run, s);
             Assert.Contains(run.InterviewJsUrl, page);
             Assert.Contains(run.workItemId.ToString(), page);
