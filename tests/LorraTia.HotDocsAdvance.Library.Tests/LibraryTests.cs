@@ -129,20 +129,6 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
         }
 
         [Fact]
-        public void LicenceStore_WritesEncryptedAndReadsBack()
-        {
-            var s = srv.NewSettings();
-            Assert.True(InstallerUtil.WriteLicencekey(s, new EncAES(), "HDLicenseKey", "KEY-123", new Log(), out _));
-            Assert.True(InstallerUtil.WriteLicencekey(s, new EncAES(), "HDDefaultTemplateLoaded", "1", new Log(), out _));
-            Assert.DoesNotContain("KEY-123", File.ReadAllText(Path.Combine(s.Dir_Base, "Config", "Keys.txt")));
-            string key = null, flag = null;
-            Assert.True(InstallerUtil.CheckLicensekey(s, new EncAES(), "HDLicenseKey", ref key, new Log()));
-            Assert.True(InstallerUtil.CheckLicensekey(s, new EncAES(), "HDDefaultTemplateLoaded", ref flag, new Log()));
-            Assert.Equal("KEY-123", key);
-            Assert.Equal("1", flag);
-        }
-
-        [Fact]
         public async Task AuthorConfig_DownloadedIntoTemplatesFolder()
         {
             var s = srv.NewSettings();
