@@ -91,8 +91,6 @@ namespace Prism.Commands
         readonly List<ICommand> commands = new List<ICommand>();
         public event EventHandler CanExecuteChanged;
 
-        public IList<ICommand> RegisteredCommands { get { lock (commands) return commands.ToArray(); } }
-
         public virtual void RegisterCommand(ICommand command)
         {
             if (command == this) throw new ArgumentException("Cannot register a CompositeCommand in itself.");
@@ -104,22 +102,19 @@ namespace Prism.Commands
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual void UnregisterCommand(ICommand command)
-        {
-            lock (commands) commands.Remove(command);
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
-
         public virtual bool CanExecute(object parameter)
         {
-            var list = RegisteredCommands;
+            ICommand[] list;
+            lock (commands) list = commands.ToArray();
             foreach (var c in list) if (!c.CanExecute(parameter)) return false;
-            return list.Count > 0;
+            return list.Length > 0;
         }
 
         public virtual void Execute(object parameter)
         {
-            foreach (var c in RegisteredCommands) c.Execute(parameter);
+            ICommand[] list;
+            lock (commands) list = commands.ToArray();
+            foreach (var c in list) c.Execute(parameter);
         }
     }
 }
