@@ -142,7 +142,7 @@ namespace PaymentGateway
                 ctx.Response.OutputStream.Write(reply.Body, 0, reply.Body.Length);
                 ctx.Response.OutputStream.Close();
             }
-            catch (HttpListenerException) { }
+            catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException) { }   // the client is gone, or Mono answered already (411 to a POST with no body)
         }
 
         private static bool IsVersion(string s) => s.Length > 1 && s[0] == 'v' && s.Skip(1).All(char.IsDigit);

@@ -137,5 +137,17 @@ namespace APX_Service.Tests
             using (var client = new WebClient())
                 return JObject.Parse(client.UploadString(GatewayUrl + path, ""));
         }
+
+        /// <summary>A POST with no body, as `curl -X POST` sends it: Mono answers 411 itself, the gateway still gets the call.</summary>
+        public static void PostWithoutBody(string path)
+        {
+            using (var tcp = new TcpClient("127.0.0.1", new Uri(GatewayUrl).Port))
+            using (var stream = tcp.GetStream())
+            {
+                var head = System.Text.Encoding.ASCII.GetBytes("POST " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                stream.Write(head, 0, head.Length);
+                new StreamReader(stream).ReadToEnd();
+            }
+        }
     }
 }

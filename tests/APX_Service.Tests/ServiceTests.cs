@@ -120,7 +120,7 @@ namespace APX_Service.Tests
                 DateTime.Today.AddMonths(2).ToString("yyyy-MM-dd"), 3, 30000, 10000, 1, "PM7", "P7", 701, 701, "Smith", "INV-7",
                 "a@b.example", "Lee Law", "Ann", AppId, "USD", ref json), json);
             var schedule = (string)JObject.Parse(json)["PaymentSchedule"]["Identifier"];
-            Post("/gateway/run_schedule_payment?scheduleId=" + schedule);
+            PostWithoutBody("/gateway/run_schedule_payment?scheduleId=" + schedule + "&outcome=success");
 
             Start();
 
