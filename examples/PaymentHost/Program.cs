@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Forms;
@@ -38,15 +39,17 @@ namespace PaymentHost
             if (!payNow.GetPaymentRequestStatus(url, token, payNowId, ref json)) return Fail("GetPaymentRequestStatus", json);
             Console.WriteLine("PayNow status: " + json);
 
-            // The secure payment form (022): the payer fills in the page, whose script calls PaymentResponse.
+            // The secure payment form (022): the payer fills in the page, whose script calls PaymentResponse. Under Mono the
+            // form's WebBrowser has no engine (its window stays blank), so the page the form built is opened here.
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 var form = Application.OpenForms.OfType<ZalsaLix.APX.UI.SecurePaymentForm>().FirstOrDefault();
                 if (form == null) return;
                 timer.Stop();
-                var m = Submit(url + "/PaymentMethodApp?merchantProfileId=801&token=" + HttpUtility.UrlEncode(token),
-                    new Dictionary<string, string> { { "Name", "Ann Payer" }, { "AccountNumber", "4111111111111111" }, { "ExpDate", "12/30" }, { "Type", "Visa" } });
+                var page = (string)typeof(ZalsaLix.APX.UI.SecurePaymentForm).GetField("_url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Console.WriteLine("Secure payment page: " + page);
+                var m = Submit(page, new Dictionary<string, string> { { "Name", "Ann Payer" }, { "AccountNumber", "4111111111111111" }, { "ExpDate", "12/30" }, { "Type", "Visa" } });
                 form.PaymentResponse((string)m["payerId"], (string)m["TokenId"], (string)m["AccountNumber"], (string)m["ExpDate"], (string)m["Type"], (string)m["Name"], "", "");
             };
             timer.Start();

@@ -11,6 +11,7 @@ namespace ZalsaLix.APX.UI
     public class OnboardingForm : Form
     {
         private readonly WebBrowser webBrowser1;
+        private string _url;
 
         public OnboardingForm()
         {
@@ -26,7 +27,8 @@ namespace ZalsaLix.APX.UI
 
         public void Show(string apxUrl, string token)
         {
-            webBrowser1.Url = new BetterUri($"{apxUrl}/boarding?token={HttpUtility.UrlEncode(token)}");
+            _url = $"{apxUrl}/boarding?token={HttpUtility.UrlEncode(token)}";
+            webBrowser1.Url = new BetterUri(_url);
             ShowDialog();
         }
     }
