@@ -19,7 +19,7 @@ namespace APX_Service.Core.Tests
         [Fact]
         public void CompleteApxnSetupIsValid()
         {
-            Setup(6).Validate();
+            Assert.Null(Record.Exception(() => Setup(6).Validate()));
         }
 
         [Fact]
