@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using LorraTia.Common;
 using LorraTia.Domain.QueryRestriction.Model;
 using ModuleB.Models;
 using ModuleB.ZalsaLix;
@@ -34,9 +33,9 @@ namespace ModuleB.Tests
                 foreach (string f in new[] { "tables.sql", "functions.sql" })
                     new NpgsqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", f)), conn).ExecuteNonQuery();
             }
-            // The database sign-in the program's settings put in the store at start.
-            AppSettingsStore.Instance.AddSetting("thyme4", "postgres");
-            AppSettingsStore.Instance.AddSetting("paprika5", "postgres");
+            // As ViewBViewModel does at start: the settings from the program's App.config (003), the
+            // company database sign-in among them.
+            ModuleBSettings.LoadModuleBSettings();
         }
 
         /// The command-line arguments the parent program passes for company 1.

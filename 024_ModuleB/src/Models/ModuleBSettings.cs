@@ -1,5 +1,6 @@
 using NavigationApp.Infrastructure.Interfaces;
 using System.Configuration;
+using LorraTia.Common;
 
 namespace ModuleB.Models
 {
@@ -27,6 +28,11 @@ namespace ModuleB.Models
 
             string apiUrlOverrideProd = ConfigurationManager.AppSettings["RestApiUrl_Override_Prod"];
             string tokenUrlOverrideProd = ConfigurationManager.AppSettings["TokenUrl_Override_Prod"];
+
+            // The company database login (user thyme4, password paprika5) that 018's
+            // AppSettingsStoreByCompany puts into the connection string.
+            AppSettingsStore.Instance.AddSetting("thyme4", ConfigurationManager.AppSettings["thyme4"]);
+            AppSettingsStore.Instance.AddSetting("paprika5", ConfigurationManager.AppSettings["paprika5"]);
 
             if (environment == "dev")
             {
