@@ -69,8 +69,8 @@ namespace LorraTia.DBMigration.BL
         private string sKey = "<encryption-key>";
 
         /// <summary>
-        /// Connection defaults are built before GetConfigValues runs, so the ADS and PG defaults
-        /// are built with null user and password fields.
+        /// Config values are read first, so the ADS and PG defaults are built with their user and
+        /// password; a bad integer value there makes the constructor throw.
         /// </summary>
         public SettingsMigration()
         {
@@ -79,12 +79,11 @@ namespace LorraTia.DBMigration.BL
            .SetFileLoadExceptionHandler(handleException)
            .AddJsonFile("DBMigration-BL.json")
            .Build();
+            GetConfigValues();
             SetADSDefaultConnx();
             SetPGDefaultConnx();
             SetADSFreeFileDefaultConnx();
             DestinationDBName = "abacusadd";
-            // Config values are read last; a bad integer value here makes the constructor throw.
-            GetConfigValues();
         }
         /// <summary>
         /// Turns a missing or unreadable DBMigration-BL.json into a fatal error instead of an empty

@@ -150,15 +150,23 @@ namespace LorraTia.DBMigration.BL.Tests
         [Fact]
         public void SilentPath_migrates_each_data_directory()
         {
-            // As App does for the installer: each data directory DatabaseSelect lists is migrated silently.
+            // As App does for the installer: each data directory DatabaseSelect lists is migrated silently,
+            // with SettingsMigration's default connection (its database lorratiaapi is on the server).
+            if (MigrationFixture.Query("postgres", "SELECT 1 FROM pg_database WHERE datname = :d", ("d", "lorratiaapi")).Count == 0)
+                new PostgresDML(new ConnectionInfo("", "", "", MigrationFixture.Pg, 0)).NonQuery("CREATE DATABASE lorratiaapi", new Parameters());
             var results = new Dictionary<string, bool>();
             foreach (var (folder, cid) in new[] { ("data01", "dbmigtests_s1"), ("office2", "dbmigtests_s2") })
             {
-                string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "silent", folder), cid);
+                string dir = Path.GetDirectoryName(SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "silent", folder), cid));
                 Program.DropEarlierRun(MigrationFixture.Pg, cid);
-                var settings = MigrationFixture.Settings(source, false, "");
-                settings.IsSilentInstallation = true;
                 var log = new Log();
+                var settings = new SettingsMigration { IsSilentInstallation = true, SourceDBFilePath = dir };
+                settings.UpdateADSConnectionInfo_DatabasePath(Path.Combine(dir, "abacus.add"));
+                log.ConfigureLogPaths(settings.UpdateLogPathLocation(dir), "Silent");
+                var (dbName, alSchemaName, auditSchemaName) = settings.GetDBNameAndSchema();
+                settings.DestinationDBName = dbName;
+                settings.ALSchemaName = alSchemaName;
+                settings.AuditSchemaName = auditSchemaName;
                 results[cid] = new SilentMigrationService(settings, new ProgressEventSubscribe(log.Write), log).MigrateDB();
             }
 
