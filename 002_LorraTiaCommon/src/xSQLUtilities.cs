@@ -61,6 +61,9 @@ namespace LorraTia.Common
                 res = res.Replace("->", ".");
                 res = res.ToLower().Replace(".and.", " AND ");
                 res = res.ToLower().Replace(".or.", " OR ");
+                // The logical constants become the TRUE/FALSE that the logical-field rules below write.
+                res = res.Replace(".t.", "TRUE");
+                res = res.Replace(".f.", "FALSE");
                 res = res.Replace("!=", "<>");
                 res = res.Replace("\\\"", "'");
                 res = res.Replace("\"", "'");

@@ -1535,6 +1535,9 @@ namespace LorraTia.DBMigration.BL
                 strSQL = strSQL.ToLower().Replace(".and.", " AND ");
 
                 strSQL = strSQL.ToLower().Replace(".or.", " OR ");
+                // The logical constants become the TRUE/FALSE that the logical-field rules below write.
+                strSQL = strSQL.Replace(".t.", "TRUE");
+                strSQL = strSQL.Replace(".f.", "FALSE");
                 strSQL = strSQL.Replace("!=", "<>");
                 strSQL = strSQL.Replace("\\\"", "'");
                 strSQL = strSQL.Replace("\"", "'");

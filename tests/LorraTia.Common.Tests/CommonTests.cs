@@ -13,6 +13,7 @@ namespace LorraTia.Common.Tests
         {
             string sql = xSQLUtilities.ConvertXsqlToSql("law3->status == \"OPEN\" .and. law3->type != \"X\"");
             Assert.Equal("LAW3.STATUS='OPEN' AND LAW3.TYPE<>'X'", sql);
+            Assert.Equal("MATTERS.ACTIVE=TRUE OR MATTERS.CLOSED=FALSE", xSQLUtilities.ConvertXsqlToSql("matters->active = .T. .or. matters->closed = .F."));
             Assert.StartsWith("INVALID", xSQLUtilities.ConvertXsqlToSql("FILE(\"x\") .and. lisdir(a)"));
         }
 

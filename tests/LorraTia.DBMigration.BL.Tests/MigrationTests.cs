@@ -114,7 +114,9 @@ namespace LorraTia.DBMigration.BL.Tests
         public void LawQuery_text_is_converted_to_sql()
         {
             var rows = MigrationFixture.Query(Db, "SELECT trim(name) AS name, sqlstring FROM data01.lawquery ORDER BY pk");
-            Assert.Equal("LAW3.ACTIVE=.T. AND LAW3.MATTER_ID<>'X'", rows[0]["sqlstring"]);
+            Assert.Equal("LAW3.ACTIVE=TRUE AND LAW3.MATTER_ID<>'X'", rows[0]["sqlstring"]);
+            // PostgreSQL runs it as the filter of the table it names.
+            Assert.Equal("1", MigrationFixture.Query(Db, "SELECT count(*) AS n FROM data01.law3 WHERE " + rows[0]["sqlstring"])[0]["n"]);
             Assert.Equal("abWHEN>=CURRENT_DATE OR LENGTH(TRIM(NAME))>0", rows[1]["sqlstring"]);
             Assert.StartsWith("INVALID:", Map.ConvertXsqlToSql("x = FILE(\"a\")"));
         }

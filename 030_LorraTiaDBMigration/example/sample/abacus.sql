@@ -27,6 +27,6 @@ CREATE TABLE [cash receipts] (pk autoinc, [Matter ID] CHAR(15), [Date] DATE, Amo
 INSERT INTO [cash receipts] ([Matter ID], [Date], Amount, TransactionID) VALUES ('M-100', '2021-04-10', 100.00, 5001);
 CREATE TABLE ccdetail (pk autoinc, account_number CHAR(20), ccprocessor INTEGER, [Charge Amount] MONEY);
 INSERT INTO ccdetail (account_number, ccprocessor, [Charge Amount]) VALUES ('4111111111111111', 1, 100.00);
-CREATE TABLE law3 (pk autoinc, [Matter ID] CHAR(15), Responsible CHAR(5));
-INSERT INTO law3 ([Matter ID], Responsible) VALUES ('M-100', 'ADM');
+CREATE TABLE law3 (pk autoinc, [Matter ID] CHAR(15), Responsible CHAR(5), Active LOGICAL);
+INSERT INTO law3 ([Matter ID], Responsible, Active) VALUES ('M-100', 'ADM', 1);
 CREATE TABLE law1 (pk autoinc, f01 CHAR(10), f02 CHAR(10), f03 CHAR(10), f04 CHAR(10), f05 CHAR(10), f06 CHAR(10), f07 CHAR(10), f08 CHAR(10), f09 CHAR(10), f10 CHAR(10), f11 CHAR(10), f12 CHAR(10), f13 CHAR(10), f14 CHAR(10), f15 CHAR(10), f16 CHAR(10), f17 CHAR(10), f18 CHAR(10), f19 CHAR(10), f20 CHAR(10), f21 CHAR(10), f22 CHAR(10), f23 CHAR(10), f24 CHAR(10));
