@@ -207,6 +207,20 @@ namespace LorraTia.DBMigration.BL.Tests
         }
 
         [Fact]
+        public void PreCheck_refuses_InfusionSoft_sync_enabled_in_abacus_ini()
+        {
+            // abacus.ini sits in Settings two folders above the data directory.
+            string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "ini", "V23", "data01"), "dbmigtests_i");
+            Directory.CreateDirectory(Path.Combine(MigrationFixture.Root, "ini", "Settings"));
+            File.WriteAllLines(Path.Combine(MigrationFixture.Root, "ini", "Settings", "abacus.ini"), new[] { "[Infusionsoft]", "SysEnabled=1" });
+            var settings = MigrationFixture.Settings(source, false, "");
+            settings.IsSilentInstallation = true;
+
+            var ex = Assert.Throws<UnsupportedFeatureException>(() => new MigrationPreCheckService(settings, new ProgressEventSubscribe(_ => { }), new Log()).PreCheck());
+            Assert.Contains("InfusionSoft Sync", ex.Message);
+        }
+
+        [Fact]
         public void GetDBName_refuses_a_source_without_customer_id()
         {
             string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "nocid", "data01"), " ");

@@ -1,18 +1,41 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace LorraTia.DBMigration.BL.Util
 {
     /// <summary>
-    /// Reads and writes INI files ("[section]" lines, then "key=value" lines; names compare without
-    /// case, as the Windows profile calls do). A missing file or key reads as "".
+    /// Reads and writes INI files through the Windows profile APIs on Windows; elsewhere (Mono) the
+    /// file is read and written in managed code with the same rules ("[section]" lines, then
+    /// "key=value" lines; names compare without case; a missing file or key reads as "").
     /// </summary>
     public static class IniUtil
     {
+        [DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]
+        static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        [DllImport("kernel32", EntryPoint = "GetPrivateProfileString")]
+        static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+
         public static void WriteValue(string path, string section, string key, string value)
         {
-            var lines = File.Exists(path) ? new System.Collections.Generic.List<string>(File.ReadAllLines(path)) : new System.Collections.Generic.List<string>();
+            if (!OnWindows) { WriteManaged(path, section, key, value); return; }
+            WritePrivateProfileString(section, key, value, path);
+        }
+
+        public static string ReadValue(string path, string section, string key){
+            if (!OnWindows) return ReadManaged(path, section, key);
+            StringBuilder sb = new StringBuilder(255);
+            _ = GetPrivateProfileString(section, key, "", sb, 255, path);
+            return sb.ToString();
+        }
+
+        private static bool OnWindows => System.Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        private static void WriteManaged(string path, string section, string key, string value)
+        {
+            var lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path)) : new List<string>();
             int sectionLine = lines.FindIndex(l => IsSection(l, section));
             if (sectionLine < 0)
             {
@@ -36,7 +59,8 @@ namespace LorraTia.DBMigration.BL.Util
             File.WriteAllLines(path, lines);
         }
 
-        public static string ReadValue(string path, string section, string key){
+        private static string ReadManaged(string path, string section, string key)
+        {
             if (!File.Exists(path)) return "";
             bool inSection = false;
             foreach (string line in File.ReadAllLines(path, Encoding.Default))
