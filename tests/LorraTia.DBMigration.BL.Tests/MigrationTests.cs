@@ -114,7 +114,9 @@ namespace LorraTia.DBMigration.BL.Tests
         public void LawQuery_text_is_converted_to_sql()
         {
             var rows = MigrationFixture.Query(Db, "SELECT trim(name) AS name, sqlstring FROM data01.lawquery ORDER BY pk");
-            Assert.Equal("LAW3.ACTIVE=.T. AND LAW3.MATTER_ID<>'X'", rows[0]["sqlstring"]);
+            Assert.Equal("LAW3.ACTIVE=TRUE AND LAW3.MATTER_ID<>'X'", rows[0]["sqlstring"]);
+            // PostgreSQL runs it as the filter of the table it names.
+            Assert.Equal("1", MigrationFixture.Query(Db, "SELECT count(*) AS n FROM data01.law3 WHERE " + rows[0]["sqlstring"])[0]["n"]);
             Assert.Equal("abWHEN>=CURRENT_DATE OR LENGTH(TRIM(NAME))>0", rows[1]["sqlstring"]);
             Assert.StartsWith("INVALID:", Map.ConvertXsqlToSql("x = FILE(\"a\")"));
         }
@@ -150,15 +152,23 @@ namespace LorraTia.DBMigration.BL.Tests
         [Fact]
         public void SilentPath_migrates_each_data_directory()
         {
-            // As App does for the installer: each data directory DatabaseSelect lists is migrated silently.
+            // As App does for the installer: each data directory DatabaseSelect lists is migrated silently,
+            // with SettingsMigration's default connection (its database lorratiaapi is on the server).
+            if (MigrationFixture.Query("postgres", "SELECT 1 FROM pg_database WHERE datname = :d", ("d", "lorratiaapi")).Count == 0)
+                new PostgresDML(new ConnectionInfo("", "", "", MigrationFixture.Pg, 0)).NonQuery("CREATE DATABASE lorratiaapi", new Parameters());
             var results = new Dictionary<string, bool>();
             foreach (var (folder, cid) in new[] { ("data01", "dbmigtests_s1"), ("office2", "dbmigtests_s2") })
             {
-                string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "silent", folder), cid);
+                string dir = Path.GetDirectoryName(SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "silent", folder), cid));
                 Program.DropEarlierRun(MigrationFixture.Pg, cid);
-                var settings = MigrationFixture.Settings(source, false, "");
-                settings.IsSilentInstallation = true;
                 var log = new Log();
+                var settings = new SettingsMigration { IsSilentInstallation = true, SourceDBFilePath = dir };
+                settings.UpdateADSConnectionInfo_DatabasePath(Path.Combine(dir, "abacus.add"));
+                log.ConfigureLogPaths(settings.UpdateLogPathLocation(dir), "Silent");
+                var (dbName, alSchemaName, auditSchemaName) = settings.GetDBNameAndSchema();
+                settings.DestinationDBName = dbName;
+                settings.ALSchemaName = alSchemaName;
+                settings.AuditSchemaName = auditSchemaName;
                 results[cid] = new SilentMigrationService(settings, new ProgressEventSubscribe(log.Write), log).MigrateDB();
             }
 
@@ -194,6 +204,20 @@ namespace LorraTia.DBMigration.BL.Tests
 
             var ex = Assert.Throws<UnsupportedFeatureException>(() => precheck.PreCheck());
             Assert.Contains("Prospects Database", ex.Message);
+        }
+
+        [Fact]
+        public void PreCheck_refuses_InfusionSoft_sync_enabled_in_abacus_ini()
+        {
+            // abacus.ini sits in Settings two folders above the data directory.
+            string source = SampleAdvantageDatabase.Create(Path.Combine(MigrationFixture.Root, "ini", "V23", "data01"), "dbmigtests_i");
+            Directory.CreateDirectory(Path.Combine(MigrationFixture.Root, "ini", "Settings"));
+            File.WriteAllLines(Path.Combine(MigrationFixture.Root, "ini", "Settings", "abacus.ini"), new[] { "[Infusionsoft]", "SysEnabled=1" });
+            var settings = MigrationFixture.Settings(source, false, "");
+            settings.IsSilentInstallation = true;
+
+            var ex = Assert.Throws<UnsupportedFeatureException>(() => new MigrationPreCheckService(settings, new ProgressEventSubscribe(_ => { }), new Log()).PreCheck());
+            Assert.Contains("InfusionSoft Sync", ex.Message);
         }
 
         [Fact]
