@@ -18,6 +18,9 @@ namespace LorraTia.Common
         public static string LogInitials { get; set; } = LogInitialsTypes.Unknown;
         public static string DisableLogging { get; set; } = "";
 
+        // The levels' own names: LogLevel's aliases share their values, so the enum's text may be an alias.
+        private static readonly string[] LevelNames = { "ALL", "LOGIN", "SQL", "DEBUG", "INFO", "WARN", "ERROR", "FATAL", "OFF" };
+
         private Logger() { }
 
         public static Logger Instance { get { return instance; } }
@@ -36,7 +39,7 @@ namespace LorraTia.Common
                 return;
 
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} [{3}] {4}{5}",
-                DateTime.Now, LogInitials, value.logLevelOfMsg, value.username, value.message,
+                DateTime.Now, LogInitials, Array.Find(LevelNames, n => Enum.Parse(typeof(LogLevel), n).Equals(value.logLevelOfMsg)) ?? value.logLevelOfMsg.ToString(), value.username, value.message,
                 value.ex == null ? "" : Environment.NewLine + value.ex);
             try
             {

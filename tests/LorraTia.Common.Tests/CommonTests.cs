@@ -77,8 +77,8 @@ namespace LorraTia.Common.Tests
 
                 string text = File.ReadAllText(Logger.LogFileName);
                 Assert.DoesNotContain("below the logger", text);
-                Assert.Contains("[tester] an error", text);
-                Assert.Contains("forced debug", text);
+                Assert.Contains(" ERROR [tester] an error", text);
+                Assert.Contains(" DEBUG [unknown] forced debug", text);
                 Assert.DoesNotContain("silenced", text);
             }
             finally
