@@ -520,9 +520,9 @@ namespace LorveLia
             // primary SMTP address. Other types use SenderEmailAddress as it is.
             if (Operators.CompareString(Strings.UCase(item.SenderEmailType), "EX", false) == 0 | item.SenderEmailType == null)
             {
-                // The safe-mail COM wrapper that read the sender's address does not exist here: the
-                // item's own address is read.
-                olkRecipient = olkNameSpace.CreateRecipient(item.SenderEmailAddress);
+                oOLItem = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("AbacusRedemption.AbSafeMailItem", ""));
+                NewLateBinding.LateSet(oOLItem, null, "item", new object[] { item }, null, null);
+                olkRecipient = olkNameSpace.CreateRecipient(Conversions.ToString(NewLateBinding.LateGet(oOLItem, null, "SenderEmailAddress", new object[] { }, null, null, null)));
                 oExUser = olkRecipient.AddressEntry.GetExchangeUser();
                 cSmtpAddress = oExUser.PrimarySmtpAddress;
             }
@@ -894,12 +894,23 @@ namespace LorveLia
         }
 
         /// <summary>
-        /// FolderExists asked the Scripting.FileSystemObject COM object, which does not exist
-        /// here; Directory.Exists answers the same question.
+        /// FolderExists is called late-bound through a Scripting.FileSystemObject COM object.
         /// </summary>
         private bool FolderExists(string sFullPath)
         {
-            return Directory.Exists(sFullPath);
+            bool FolderExists;
+            object FSO;
+            object oResult;
+            FSO = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Scripting.FileSystemObject", ""));
+            var arguments = new object[] { sFullPath };
+            var argumentNames = (string[])null;
+            var argumentTypes = (Type[])null;
+            var argumentCopyBack = new bool[] { true };
+            oResult = NewLateBinding.LateGet(FSO, null, "FolderExists", arguments, argumentNames, argumentTypes, argumentCopyBack);
+            if (argumentCopyBack[0])
+                sFullPath = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(arguments[0]), typeof(string));
+            FolderExists = Conversions.ToBoolean(oResult);
+            return FolderExists;
         }
 
         public void FormatZalsaLixMessages()

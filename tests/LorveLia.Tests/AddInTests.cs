@@ -95,8 +95,15 @@ namespace LorveLia.Tests
             other.SenderEmailAddress = "clerk@firm.example";
             Assert.True(app.Send(other));
 
+            // An Exchange sender is read through the safe-mail object and resolved to its SMTP address.
+            var exchange = (MailItem)app.CreateItem(OlItemType.olMailItem);
+            exchange.SenderEmailType = "EX";
+            exchange.SenderEmailAddress = "/O=FIRM/CN=CLERK2";
+            app.Session.ExchangeUsers[exchange.SenderEmailAddress] = "clerk2@firm.example";
+            Assert.True(app.Send(exchange));
+
             Assert.Equal(new[] { "SEND " + mail.EntryID + " jdoe@firm.example", "SI_ADD " + mail.EntryID + " jdoe@firm.example",
-                                 "SEND " + other.EntryID + " clerk@firm.example" }, Calls());
+                                 "SEND " + other.EntryID + " clerk@firm.example", "SEND " + exchange.EntryID + " clerk2@firm.example" }, Calls());
         }
 
         [Fact]
