@@ -305,8 +305,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public int ViewType { get { return 0; } }
         public AutoFormatRules AutoFormatRules { get; } = new AutoFormatRules();
-        public int SaveCount { get; private set; }
-        public void Save() { SaveCount++; }
+        public void Save() { }
         public void Apply() { }
     }
 
