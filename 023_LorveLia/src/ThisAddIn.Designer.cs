@@ -73,7 +73,9 @@ namespace LorveLia.My
     /// <summary>The clipboard, through WinForms.</summary>
     internal sealed class ClipboardProxy
     {
-        internal void Clear() { System.Windows.Forms.Clipboard.Clear(); }
+        // Mono's X11 clipboard only queues the clear; the round trip of ContainsText sends it to the
+        // X server now, before the companion can put its answer there.
+        internal void Clear() { System.Windows.Forms.Clipboard.Clear(); System.Windows.Forms.Clipboard.ContainsText(); }
 
         internal string GetText() { return System.Windows.Forms.Clipboard.GetText(); }
     }
