@@ -35,10 +35,10 @@ namespace TeltaLix {
       string cnewStart = "";
       string tLast = "";
       string tFirst = "";
-      LawNames tLawNames = new LawNames();
+      LawNames tLawNames = null;
        Parameters p_ = new Parameters();
-      // With an empty LastFirst no lookup runs and tLawNames stays a new, non-null LawNames, so
-      // the person ids come from its default fields rather than staying empty.
+      // With an empty LastFirst no lookup runs and tLawNames stays null, so the person ids stay
+      // empty.
       if(LastFirst.Length > 0) {
         pm.SplitLastFirst(LastFirst, out tLast, out tFirst, true);
         // The last name is cut to 40 characters and the first name to 30 before the upper-cased

@@ -633,7 +633,7 @@ namespace TeltaLix
             string          matterUId = "";
             string          first = "";
             string          last = "";
-            LawNames        lawnames = new LawNames();
+            LawNames        lawnames = null;
             Parameters      parameters = new Parameters();
             LawMatters      lawmatters = new LawMatters();
 

@@ -45,24 +45,27 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
-        public void EventAndToDoMadeInDatabaseAppearInMailboxAndSecondPassChangesNothing()
+        public void EventAndToDoMadeInDatabaseAppearInMailboxAndSecondPassCarriesOnlyWhatIsNew()
         {
             using (var w = NewWorld())
             {
-                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, ' 600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
-                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000')", ("day", DateTime.Parse(Day)));
+                // Records of different times, as a company database holds them: the older ones come
+                // back from the mailbox on the next pass, below the checkpoint.
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, ' 600', 1, 'Review the file', '20260101000000'), ('AA00004', 'JD', 'MEETING', @day, ' 800', 1, 'Sign the papers', '20260102000000')", ("day", DateTime.Parse(Day)));
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000'), ('AA00005', 'JD', 'CALL', @day, 'TODO', 0, 'Call the bank', '20260102000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
-                var appointment = w.Items(WellKnownFolderName.Calendar).Items.Cast<Appointment>().Single();
-                Assert.Contains("Review the file", appointment.Subject);
+                var appointment = w.Items(WellKnownFolderName.Calendar).Items.Cast<Appointment>().Single(a => a.Subject.Contains("Review the file"));
                 Assert.Equal(DateTime.Parse(Day).AddHours(10), appointment.Start);
-                Assert.Contains("Call the clerk", w.Items(WellKnownFolderName.Tasks).Items.Single().Subject);
+                Assert.Contains(w.Items(WellKnownFolderName.Tasks).Items, t => t.Subject.Contains("Call the clerk"));
 
                 var stamps = w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00006', 'JD', 'MEETING', @day, ' 900', 1, 'Meet the expert', '20260103000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
-                Assert.Single(w.Items(WellKnownFolderName.Calendar).Items);
-                Assert.Single(w.Items(WellKnownFolderName.Tasks).Items);
-                Assert.Equal(2L, w.Scalar("select count(*) from law2"));
-                Assert.Equal(stamps, w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2"));
+                Assert.Equal(3, w.Items(WellKnownFolderName.Calendar).Items.Count);
+                Assert.Contains(w.Items(WellKnownFolderName.Calendar).Items, a => a.Subject.Contains("Meet the expert"));
+                Assert.Equal(2, w.Items(WellKnownFolderName.Tasks).Items.Count);
+                Assert.Equal(stamps, w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2 where u_id <> 'AA00006'"));
+                Assert.DoesNotContain("Error synchronizing", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
             }
         }
 
