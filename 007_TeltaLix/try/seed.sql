@@ -2,7 +2,8 @@
 -- with the company schema first on the search_path. One user syncs over EWS (on-premises server
 -- 127.0.0.1, password "pw"), one over Graph (tokens at-try / rt-try); each has a contact, an
 -- event and a to-do waiting in the database.
-insert into lawsys(myudn, version, dateformat, timezone) values ('AA', '24.01', 'mm/dd/yy', '');
+-- The u_id counters stand past the u_ids below, so the names and events the service adds take new ones.
+insert into lawsys(myudn, version, dateformat, timezone, u_id1, u_id2) values ('AA', '24.01', 'mm/dd/yy', '', 1, 3);
 insert into lawsysini(section, key, value) values
   ('SyncExch365', 'Enabled', '1'),
   ('SyncExch365', 'ServerIDs', '7f3c2a9e0b2d4c1e9a55c0ffee000001|try');

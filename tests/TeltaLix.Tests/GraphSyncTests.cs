@@ -28,17 +28,23 @@ namespace TeltaLix.Tests
             {
                 w.Register();
                 w.Sql("insert into law1(u_id, last, first, email, time_stamp) values ('AA00001', 'Smith', 'Anna', 'anna@x.test', '20260101000000')");
-                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, '600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
-                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000')", ("day", DateTime.Parse(Day)));
+                // Records of different times: the older ones come back from the mailbox below the checkpoint.
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, ' 600', 1, 'Review the file', '20260101000000'), ('AA00004', 'JD', 'MEETING', @day, ' 800', 1, 'Sign the papers', '20260102000000')", ("day", DateTime.Parse(Day)));
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'CALL', @day, 'TODO', 0, 'Call the clerk', '20260101000000'), ('AA00005', 'JD', 'CALL', @day, 'TODO', 0, 'Call the bank', '20260102000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
                 Assert.Equal("Smith", (string)w.Graph("GET", "/me/contacts")["value"].Single()["surname"]);
-                Assert.Contains("Review the file", (string)w.Graph("GET", "/me/events")["value"].Single()["subject"]);
+                Assert.Contains(w.Graph("GET", "/me/events")["value"], e => ((string)e["subject"]).Contains("Review the file"));
                 string list = (string)w.Graph("GET", "/me/todo/lists")["value"].Single()["id"];
-                Assert.Contains("Call the clerk", (string)w.Graph("GET", $"/me/todo/lists/{list}/tasks")["value"].Single()["title"]);
+                Assert.Contains(w.Graph("GET", $"/me/todo/lists/{list}/tasks")["value"], t => ((string)t["title"]).Contains("Call the clerk"));
 
-                Pass(w); // a second pass changes nothing
-                Assert.Single(w.Graph("GET", "/me/events")["value"]);
-                Assert.Equal(2L, w.Scalar("select count(*) from law2"));
+                var stamps = w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00006', 'JD', 'MEETING', @day, ' 900', 1, 'Meet the expert', '20260103000000')", ("day", DateTime.Parse(Day)));
+                Pass(w); // a second pass carries the new event and nothing else
+                Assert.Equal(3, w.Graph("GET", "/me/events")["value"].Count());
+                Assert.Contains(w.Graph("GET", "/me/events")["value"], e => ((string)e["subject"]).Contains("Meet the expert"));
+                Assert.Equal(5L, w.Scalar("select count(*) from law2"));
+                Assert.Equal(stamps, w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2 where u_id <> 'AA00006'"));
+                Assert.DoesNotContain("Error synchronizing", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
             }
         }
             [Fact]
@@ -51,6 +57,7 @@ namespace TeltaLix.Tests
                 w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
                 Pass(w);
                 w.Graph("POST", "/me/contacts", new { givenName = "Bob", surname = "Jones", emailAddresses = new[] { new { address = "bob@jones.test", name = "Bob Jones" } } });
+                w.Graph("POST", "/me/contacts", new { givenName = "Cara", surname = "Lane", emailAddresses = new[] { new { address = "cara@lane.test", name = "Cara Lane" } } });
                 w.Graph("POST", "/me/events", new
                 {
                     subject = "Deposition",
@@ -61,8 +68,25 @@ namespace TeltaLix.Tests
                 w.Graph("POST", $"/me/todo/lists/{list}/tasks", new { title = "File the motion", dueDateTime = new { dateTime = Day + "T00:00:00", timeZone = "UTC" } });
                 Pass(w);
                 Assert.Equal("Bob", w.Scalar("select first from law1 where last = 'Jones'"));
+                Assert.Equal("bob@jones.test", w.Scalar("select email from law1 where last = 'Jones'"));
+                Assert.Equal("cara@lane.test", w.Scalar("select email from law1 where last = 'Lane'"));
                 Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) <> 'TODO' and what || note ilike '%Deposition%'"));
                 Assert.Equal(1L, w.Scalar("select count(*) from law2 where upper(time) = 'TODO' and what || note ilike '%File the motion%'"));
+            }
+        }
+            [Fact]
+        public void ContactsAlreadyInMailboxArriveOnFirstPass()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph())
+            {
+                w.Register();
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
+                w.Graph("POST", "/me/contacts", new { givenName = "Bob", surname = "Jones", emailAddresses = new[] { new { address = "bob@jones.test", name = "Bob Jones" } } });
+                w.Graph("POST", "/me/contacts", new { givenName = "Cara", surname = "Lane", emailAddresses = new[] { new { address = "cara@lane.test", name = "Cara Lane" } } });
+                Pass(w);
+                Assert.Equal("bob@jones.test", w.Scalar("select email from law1 where last = 'Jones'"));
+                Assert.Equal("cara@lane.test", w.Scalar("select email from law1 where last = 'Lane'"));
             }
         }
             [Fact]
@@ -74,8 +98,12 @@ namespace TeltaLix.Tests
                 w.Register();
                 w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00002', 'JD', 'MEETING', @day, '600', 1, 'Review the file', '20260101000000')", ("day", DateTime.Parse(Day)));
                 Pass(w);
+                Pass(w); // the mailbox's echo of the new event is behind us: the delete goes by the audit trail
                 Assert.Single(w.Graph("GET", "/me/events")["value"]);
+                // The audit trail is read by whole seconds after the last pass: the passes here are a second apart.
+                System.Threading.Thread.Sleep(1100);
                 w.Sql("delete from law2 where u_id = 'AA00002'; insert into lawaudittrail(u_id, tablename, action, data, modifieddate) values ('AA00002', 'law2', 'D', '', now())");
+                System.Threading.Thread.Sleep(1100);
                 Pass(w);
                 Assert.Empty(w.Graph("GET", "/me/events")["value"]);
             }

@@ -220,11 +220,23 @@ namespace GraphServer
 
         internal static bool SameProperty(string a, string b) => PropertyKey(a) == PropertyKey(b);
 
+        /// <summary>
+        /// An extended property id as the service answers it, whatever form it was written in: the
+        /// GUID in lower case and the id without leading zeros ("String {00062008-0000-0000-c000-000000000046} Id 0x8535").
+        /// </summary>
+        static string Answered(string id)
+        {
+            var m = Regex.Match(id ?? "", @"^\s*(\w+)\s+(\{[^}]*\}\s+)?(Id\s+)?0x([0-9a-fA-F]+)\s*$");
+            if (!m.Success) return id;
+            return m.Groups[1].Value + " " + (m.Groups[2].Success ? m.Groups[2].Value.Trim().ToLowerInvariant() + " Id " : "") + "0x" + Convert.ToInt64(m.Groups[4].Value, 16).ToString("x");
+        }
+
         // Item as returned: the single-value extended properties only when expanded, and then only those asked for.
         static JObject Shape(JObject stored, Dictionary<string, string> query)
         {
             var item = (JObject)stored.DeepClone();
             item.Remove("_seq");
+            item.Remove("_created");
             var props = item["singleValueExtendedProperties"] as JArray;
             item.Remove("singleValueExtendedProperties");
             string expand = null;
@@ -233,7 +245,7 @@ namespace GraphServer
             {
                 var ids = Regex.Matches(expand, @"Id eq '([^']*)'", RegexOptions.IgnoreCase).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
                 var chosen = props.Where(p => ids.Count == 0 || ids.Any(id => SameProperty(id, (string)p["id"])));
-                item["singleValueExtendedProperties"] = new JArray(chosen);
+                item["singleValueExtendedProperties"] = new JArray(chosen.Select(p => new JObject { ["id"] = Answered((string)p["id"]), ["value"] = p["value"] }));
             }
             return item;
         }
@@ -285,9 +297,10 @@ namespace GraphServer
         }
 
         /// <summary>
-        /// Delta query. Without a token: every item now in the collection. With $deltatoken=N: the
-        /// items changed after change N (deleted ones as "@removed"). Pages end with a nextLink
-        /// ($skiptoken=base.snapshot.offset) until the last, which carries the deltaLink.
+        /// Delta query. Without a token (the initial round): the items the collection held at the
+        /// round's start, in creation order. With $deltatoken=N: the items changed after change N
+        /// (deleted ones as "@removed"). Pages end with a nextLink ($skiptoken=base.snapshot.offset,
+        /// base "i" in the initial round) until the last, which carries the deltaLink.
         /// </summary>
         Reply Delta(Mailbox box, string coll, Dictionary<string, string> query, int pageSize, string link, Func<JObject, bool> inWindow, string rawQuery)
         {
@@ -295,9 +308,9 @@ namespace GraphServer
             if (query.TryGetValue("$skiptoken", out var skip))
             {
                 var p = skip.Split('.');
-                if (p.Length != 3 || !long.TryParse(p[0], out baseSeq) || !long.TryParse(p[1], out snapshot) || !int.TryParse(p[2], out offset))
+                initial = p[0] == "i";
+                if (p.Length != 3 || !(initial || long.TryParse(p[0], out baseSeq)) || !long.TryParse(p[1], out snapshot) || !int.TryParse(p[2], out offset))
                     return Error(400, "badRequest", "Invalid skip token");
-                initial = baseSeq == 0;
             }
             else if (query.TryGetValue("$deltatoken", out var delta))
             {
@@ -305,15 +318,15 @@ namespace GraphServer
                     return Error(410, "syncStateNotFound", "The sync state is not valid.");
                 initial = false;
             }
-            else if (inWindow != null)
+            if (initial && inWindow != null && query.ContainsKey("startdatetime") && query.ContainsKey("enddatetime"))
             {
-                // The window is part of the first request only; later links carry the tokens.
+                // The window of the first request goes with the initial round's links.
                 link += "?startdatetime=" + Uri.EscapeDataString(query["startdatetime"]) + "&enddatetime=" + Uri.EscapeDataString(query["enddatetime"]);
             }
 
             List<JObject> changes;
             if (initial)
-                changes = box.Items(coll).Where(i => inWindow == null || inWindow(i)).OrderBy(i => (long)i["_seq"]).ToList();
+                changes = box.Items(coll).Where(i => (long)i["_created"] <= snapshot && (inWindow == null || inWindow(i))).OrderBy(i => (long)i["_created"]).ToList();
             else
                 changes = box.ChangedSince(coll, baseSeq, snapshot);
             var page = changes.Skip(offset).Take(pageSize).Select(i => i["@removed"] != null ? i : Shape(i, null)).ToList();
@@ -321,7 +334,7 @@ namespace GraphServer
             string sep = link.Contains("?") ? "&" : "?";
             var result = new JObject { ["@odata.context"] = link, ["value"] = new JArray(page) };
             if (offset + page.Count < changes.Count)
-                result["@odata.nextLink"] = link + sep + "$skiptoken=" + baseSeq + "." + snapshot + "." + (offset + page.Count);
+                result["@odata.nextLink"] = link + sep + "$skiptoken=" + (initial ? "i" : baseSeq.ToString()) + "." + snapshot + "." + (offset + page.Count);
             else
                 result["@odata.deltaLink"] = link + sep + "$deltatoken=" + snapshot;
             return Json(result);
@@ -449,6 +462,35 @@ namespace GraphServer
             }
         }
 
+        const string Email1Address = "String {00062004-0000-0000-C000-000000000046} Id 0x8083";
+
+        /// <summary>
+        /// A contact's Email1 address (extended property 0x8083) and the first of its emailAddresses
+        /// are one address: the one a write names sets the other.
+        /// </summary>
+        static void SameEmail1(JObject item, JObject written)
+        {
+            bool IsEmail1(JToken p) => Server.SameProperty((string)p["id"], Email1Address);
+            var props = item["singleValueExtendedProperties"] as JArray;
+            if ((written["singleValueExtendedProperties"] as JArray)?.Any(IsEmail1) == true)
+            {
+                string address = (string)props.First(IsEmail1)["value"] ?? "";
+                var rest = (item["emailAddresses"] as JArray ?? new JArray()).Skip(1);
+                item["emailAddresses"] = new JArray((address.Length > 0 ? new JToken[] { new JObject { ["address"] = address, ["name"] = address } } : new JToken[0]).Concat(rest));
+            }
+            else if (written["emailAddresses"] is JArray list)
+            {
+                string address = (string)list.FirstOrDefault()?["address"] ?? "";
+                var prop = props?.FirstOrDefault(IsEmail1);
+                if (prop != null) prop["value"] = address;
+                else if (address.Length > 0)
+                {
+                    if (props == null) item["singleValueExtendedProperties"] = props = new JArray();
+                    props.Add(new JObject { ["id"] = Email1Address, ["value"] = address });
+                }
+            }
+        }
+
         void Stamp(string coll, JObject item, string change)
         {
             Normalize(coll, item);
@@ -474,7 +516,9 @@ namespace GraphServer
             }
             if (coll.StartsWith("tasks:") && item["status"] == null)
                 item["status"] = "notStarted";
+            if (coll == "contacts") SameEmail1(item, item);
             Stamp(coll, item, "created");
+            item["_created"] = seq;
             Coll(coll)[(string)item["id"]] = item;
             Save();
             return item;
@@ -499,6 +543,7 @@ namespace GraphServer
                 else
                     item[p.Name] = p.Value.DeepClone();
             }
+            if (coll == "contacts") SameEmail1(item, patch);
             Stamp(coll, item, "updated");
             Save();
             return item;
