@@ -461,6 +461,8 @@ namespace BralaTor {
 				dataEncPassword = defEncPwd;
 			}
 
+			dataEncPassword = defEncPwd;
+
 			var delPackageId = false;
 			if (id.StartsWith("-")) {
 				delPackageId = true;  // FORCE DELETE

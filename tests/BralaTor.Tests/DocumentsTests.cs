@@ -25,7 +25,9 @@ namespace BralaTor.Tests
         [Fact]
         public void VersionAndSverAnswerWithoutKey()
         {
-            Assert.Equal(3, (int)JObject.Parse(svc.Http.GetStringAsync(svc.BaseAddress + "api3/version").Result)["Flavor"]);
+            JObject version = JObject.Parse(svc.Http.GetStringAsync(svc.BaseAddress + "api3/version").Result);
+            Assert.Equal(3, (int)version["Flavor"]);
+            Assert.Equal("1.0.0.0", (string)version["Version"]);
             JObject sver = svc.Call(HttpMethod.Get, "SVER", apiKey: null);
             Assert.Equal(0, (int)sver["errorno"]);
             Assert.Equal("ads", (string)sver["svcFlavor"]);
