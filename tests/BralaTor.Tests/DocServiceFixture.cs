@@ -34,9 +34,13 @@ namespace BralaTor.Tests
             IndexConnection = "Data Source=" + Path.Combine(Dir, "docs.add") + ";User ID=<DBUSR>;Password=<DBPWD>";
             Directory.CreateDirectory(Dir);
             string sql = Regex.Replace(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "docstore.sql")), "(?m)^--.*$", "");
-            Db(sql.Split(';').Where(s => s.Trim().Length > 0).Concat(new[] {
-                "insert into lawdocs (doc_name, full_path) values " + string.Join(", ", Enumerable.Range(1, 9).Select(i => "('doc" + i + "', 'C:\\docs\\doc" + i + "')")),
-                "insert into LnkedDc (filename) values " + string.Join(", ", Enumerable.Range(1, 9).Select(i => "('C:\\docs\\link" + i + ".txt')")) }).ToArray());
+            foreach (string statement in sql.Split(';').Where(s => s.Trim().Length > 0))
+                Db(statement);
+            for (int i = 1; i <= 9; i++)
+            {
+                Db("insert into lawdocs (doc_name, full_path) values (:name, :path)", new AdsParameter(":name", "doc" + i), new AdsParameter(":path", "C:\\docs\\doc" + i));
+                Db("insert into LnkedDc (filename) values (:path)", new AdsParameter(":path", "C:\\docs\\link" + i + ".txt"));
+            }
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -65,20 +69,16 @@ namespace BralaTor.Tests
                 return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
-        public object Scalar(string sql)
+        public object Scalar(string sql, params AdsParameter[] values)
         {
             using (var c = new AdsConnection(IndexConnection))
-                return AdsHelper.ExecuteScalar(c, System.Data.CommandType.Text, sql);
+                return AdsHelper.ExecuteScalar(c, System.Data.CommandType.Text, sql, values);
         }
 
-        public void Db(params string[] statements)
+        public void Db(string statement, params AdsParameter[] values)
         {
             using (var c = new AdsConnection(IndexConnection))
-            {
-                c.Open();
-                foreach (string s in statements)
-                    new AdsCommand(s, c).ExecuteNonQuery();
-            }
+                AdsHelper.ExecuteNonQuery(c, System.Data.CommandType.Text, statement, values);
         }
 
         public string[] DocFiles() =>

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using Advantage.Data.Provider;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -50,9 +51,9 @@ namespace BralaTor.Tests
             Assert.Equal(0, (int)PostWhole("D1", "notes.txt", data)["errorno"]);
 
             int ls = Convert.ToInt32(svc.Scalar("select fk from lawdocs where pk = 1"));
-            Assert.Equal("notes  txt\r\nMeeting notes\r\nCall the court on Monday.", (string)svc.Scalar("select body from lawservice where pk = " + ls));
-            Assert.Equal(string.Concat(MD5.Create().ComputeHash(data).Select(b => b.ToString("x2"))), ((string)svc.Scalar("select hash from lawservice where pk = " + ls)).Trim());
-            Assert.Equal(1L, Convert.ToInt64(svc.Scalar("select count(*) from lawservicehistory where fk = " + ls)));
+            Assert.Equal("notes  txt\r\nMeeting notes\r\nCall the court on Monday.", (string)svc.Scalar("select body from lawservice where pk = :pk", new AdsParameter(":pk", ls)));
+            Assert.Equal(string.Concat(MD5.Create().ComputeHash(data).Select(b => b.ToString("x2"))), ((string)svc.Scalar("select hash from lawservice where pk = :pk", new AdsParameter(":pk", ls))).Trim());
+            Assert.Equal(1L, Convert.ToInt64(svc.Scalar("select count(*) from lawservicehistory where fk = :fk", new AdsParameter(":fk", ls))));
             Assert.DoesNotContain(svc.DocFiles(), f => File.ReadAllText(f).Contains("Meeting"));
 
             JObject got = svc.Call(HttpMethod.Get, "D1");
@@ -113,8 +114,8 @@ namespace BralaTor.Tests
             int ls = Convert.ToInt32(svc.Scalar("select fk from lawdocs where pk = 5"));
 
             Assert.Equal(0, (int)svc.Call(HttpMethod.Delete, "D5")["errorno"]);
-            Assert.Equal(0L, Convert.ToInt64(svc.Scalar("select count(*) from lawservice where pk = " + ls)));
-            Assert.Equal(0L, Convert.ToInt64(svc.Scalar("select count(*) from lawservicehistory where fk = " + ls)));
+            Assert.Equal(0L, Convert.ToInt64(svc.Scalar("select count(*) from lawservice where pk = :pk", new AdsParameter(":pk", ls))));
+            Assert.Equal(0L, Convert.ToInt64(svc.Scalar("select count(*) from lawservicehistory where fk = :fk", new AdsParameter(":fk", ls))));
             Assert.Equal(0L, Convert.ToInt64(svc.Scalar("select count(*) from lawdocs where pk = 5")));
             Assert.Equal(before.OrderBy(f => f), svc.DocFiles().OrderBy(f => f));
         }
