@@ -20,7 +20,6 @@ namespace Topshelf
 
     public interface HostControl
     {
-        void RequestAdditionalTime(TimeSpan timeRemaining);
         void Stop();
         void Stop(TopshelfExitCode exitCode);
     }
@@ -228,7 +227,6 @@ namespace Topshelf.HostConfigurators
         public string Description { get; private set; }
         public TimeSpan StartTimeout { get; private set; } = TimeSpan.FromSeconds(10);
         public TimeSpan StopTimeout { get; private set; } = TimeSpan.FromSeconds(10);
-        public int RestartCount { get; private set; }
 
         public void SetDescription(string description) => Description = description;
         public void SetDisplayName(string name) => DisplayName = name;
@@ -240,17 +238,16 @@ namespace Topshelf.HostConfigurators
         public void StartAutomatically() { }
         public void UseServiceBuilder(Func<HostSettings, ServiceHandle> factory) => serviceFactory = factory;
 
+        // Recovery (restarts on failure) matters only to the Windows service manager.
         public void EnableServiceRecovery(Action<ServiceRecoveryConfigurator> configure)
         {
             var recovery = new Recovery();
             configure(recovery);
-            RestartCount = recovery.Count;
         }
 
         class Recovery : ServiceRecoveryConfigurator
         {
-            public int Count;
-            public ServiceRecoveryConfigurator RestartService(int delayInMinutes) { Count++; return this; }
+            public ServiceRecoveryConfigurator RestartService(int delayInMinutes) => this;
         }
 
         public Host CreateHost()
@@ -349,8 +346,6 @@ namespace Topshelf.Hosts
                 service.Dispose();
             }
         }
-
-        public void RequestAdditionalTime(TimeSpan timeRemaining) { }
 
         public void Stop() => exit.Set();
 
