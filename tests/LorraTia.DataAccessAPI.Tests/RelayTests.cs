@@ -23,7 +23,7 @@ namespace LorraTia.DataAccessAPI.Tests
     /// the config made for the run; 013's calls run in that domain too (as a caller on this
     /// machine would), against a company database of its own (lt_dataaccessapi_tests).
     /// </summary>
-    public class RelayFixture : IDisposable
+    public partial class RelayFixture : IDisposable
     {
         public const string Db = "lt_dataaccessapi_tests", Schema = "firm1";
         private static readonly string Port = Environment.GetEnvironmentVariable("PGPORT") ?? "5432";
@@ -35,7 +35,7 @@ namespace LorraTia.DataAccessAPI.Tests
         public readonly Caller Relay;
 
         /// <summary>Hosts the service and makes 013's calls in the service's app domain.</summary>
-        public class Caller : MarshalByRefObject
+        public partial class Caller : MarshalByRefObject
         {
             private ServiceBase service;
 
@@ -102,7 +102,7 @@ namespace LorraTia.DataAccessAPI.Tests
         }
     }
 
-    public class RelayTests : IClassFixture<RelayFixture>
+    public partial class RelayTests : IClassFixture<RelayFixture>
     {
         private readonly RelayFixture fx;
 

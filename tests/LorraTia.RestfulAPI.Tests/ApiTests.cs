@@ -8,7 +8,7 @@ using Xunit;
 namespace LorraTia.RestfulAPI.Tests
 {
     /// <summary>Requests over HTTP to the running REST API service, as the seeded user with a token from the OAuth service.</summary>
-    public class ApiTests : IClassFixture<ApiFixture>
+    public partial class ApiTests : IClassFixture<ApiFixture>
     {
         private readonly ApiFixture fx;
         private static readonly HttpClient Http = new HttpClient();

@@ -199,7 +199,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
                     foreach (SqlParams par in sqlParams)
                     {
-                        myCommand.Parameters.Add(new NpgsqlParameter(par.paramName, par.paramValue));
+                        Typed(myCommand.Parameters.Add(new NpgsqlParameter(par.paramName, par.paramValue)), par);
                     }
 
                     myCommand.CommandTimeout = connInfo.connectionTimeOut;
@@ -295,7 +295,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
                     foreach (SqlParams par in sqlParams)
                     {
-                        myCommand.Parameters.Add(new NpgsqlParameter(par.paramName, par.paramValue));
+                        Typed(myCommand.Parameters.Add(new NpgsqlParameter(par.paramName, par.paramValue)), par);
                     }
 
                     myCommand.CommandTimeout = connInfo.connectionTimeOut;
@@ -529,7 +529,7 @@ namespace LorraTia.DataAccessLayer.Commands
             // parse gives 0.
             if (connInfo.connectionString.Contains("DDPassword") && connInfo.connectionType != ConnxType.Advantage_DataDictionary_Enc)
             {
-                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDB", connInfo, sql, sqlParams, null));
+                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDB", connInfo, sql, sqlParams, PKFieldName));
 
                 string result = externalRequest.Result;
 
@@ -1321,8 +1321,9 @@ namespace LorraTia.DataAccessLayer.Commands
                         #endregion
 
                         // AddWithValue lets Npgsql infer the database type from the final .NET
-                        // value, so a blank numeric param sent as " " arrives as text.
-                        cmd.Parameters.AddWithValue(par.paramName, par.paramValue);
+                        // value, so a blank numeric param sent as " " arrives as text (unless Typed
+                        // sends it untyped).
+                        Typed(cmd.Parameters.AddWithValue(par.paramName, par.paramValue), par);
                     }
                 }
                 catch (Exception ex)
@@ -1332,6 +1333,16 @@ namespace LorraTia.DataAccessLayer.Commands
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Honours a declared type for a value that arrives as text (a key from a route, a filter
+        /// value; every value through the relay, 015): it goes untyped, and PostgreSQL reads it as
+        /// the type the statement needs. Text declared as text stays text.
+        /// </summary>
+        private static void Typed(NpgsqlParameter parameter, SqlParams par)
+        {
+            if (par.paramValue is string && par.Type != DbType.AnsiString) parameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = Convert.ToInt64(new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams, null));
+                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams, null, sqlandparams.var1));
 
                 jsResponse.success = true;
             }
@@ -427,6 +427,7 @@ namespace LorraTia.DataAccessAPI.Controllers
             if (sqlAndParams != null && sqlAndParams.sqlParams != null) {
                 foreach (SqlParams sqlParam in sqlAndParams.sqlParams) {
                     sqlParam.paramValue = sd.RemoveDashes(sqlParam.paramValue?.ToString(), Key_secure);
+                    sqlParam.Type = System.Data.DbType.Object;   // every value arrives as text: 013 sends it untyped, for PostgreSQL to read as the type needed
                 }
             }
         }
