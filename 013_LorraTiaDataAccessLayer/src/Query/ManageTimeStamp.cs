@@ -13,9 +13,9 @@ namespace LorraTia.DataAccessLayer.Query
         {
             // Offset is the UTC offset in minutes with the sign flipped, so it is positive west of
             // UTC. For example, a server at UTC-5 returns 300.
-            string _SQL = "select LOCALTIMESTAMP as \"Local\", " + 
-                " current_timestamp(0) at time zone 'UTC' \"UTC\", " + 
-                "((extract( timezone from now() ) /60 )*-1)::double precision as \"Offset\";";
+            string _SQL = "select LOCALTIMESTAMP as Local, " + 
+                " current_timestamp(0) at time zone 'UTC' UTC, " + 
+                "((extract( timezone from now() ) /60 )*-1)::double precision as Offset;";
 
             Query.Common com = new Common(connectionInfo);
 

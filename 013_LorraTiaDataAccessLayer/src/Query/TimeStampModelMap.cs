@@ -22,18 +22,18 @@ namespace LorraTia.DataAccessLayer.Query
         /// <summary>
         /// Maps model fields to the column aliases used by the timestamp queries. Dictionary
         /// lookups by key are case-sensitive, so rows from QueryAbacusDB are keyed by the column
-        /// names exactly as the reader reports them.
+        /// names exactly as the reader reports them (PostgreSQL folds unquoted aliases to lower case).
         /// </summary>
         private static Dictionary<string, string> timeStampModelMapToLorraTiaDB = new Dictionary<string, string>()
         {
-            { "utc", "UTC" },
-            { "local", "Local" },
-            { "offset", "Offset" }
+            { "utc", "utc" },
+            { "local", "local" },
+            { "offset", "offset" }
         };
 
         /// <summary>
         /// Indexing each row throws KeyNotFoundException when a mapped column is missing, so every
-        /// row must carry UTC, Local and Offset.
+        /// row must carry utc, local and offset.
         /// </summary>
         public static List<TimeStampModel> mapDBToTimeStampModel(List<Dictionary<string, string>> dbFields)
         {
