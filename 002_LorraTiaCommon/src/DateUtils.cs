@@ -67,14 +67,14 @@ namespace LorraTia.Common {
         }
 
         public static DateTime ConvertCurrentTimestampToDate(string timestamp, int timeStyleType = 1) {
-            // A stamp of style 1 (GetTimestampS2M: the date, then the seconds of the day) has 9 to 13
-            // digits, whichever style the reader names: some readers name 3 for rows written in 1.
-            if (timestamp != null && timestamp.Length > 8 && timestamp.Length < 14 && timestamp.All(char.IsDigit))
-                return DateTime.ParseExact(timestamp.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture).AddSeconds(int.Parse(timestamp.Substring(8)));
-
             switch (timeStyleType) // 1-default SEC to milliseconds, 2-milliseconds, 3-SEC, 4-DatabaseTimeStampMilli
             
             {
+                case 1:
+                    // GetTimestampS2M writes the date and then the seconds of the day: 9 to 13 digits.
+                    if (timestamp != null && timestamp.Length > 8 && timestamp.Length < 14 && timestamp.All(char.IsDigit))
+                        return DateTime.ParseExact(timestamp.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture).AddSeconds(int.Parse(timestamp.Substring(8)));
+                    return ConvertTimestampSec(timestamp);
                 default:
                     return ConvertTimestampSec(timestamp);
             }

@@ -219,10 +219,10 @@ namespace LorraTia.Domain.Contact.Service
         {
             foreach (var row in tableList)
             {
-                // The stored timeStamp is converted with mode 3 to a local date string; the UTC
+                // The stored timeStamp is converted with mode 1 to a local date string; the UTC
                 // value below is parsed back from that string, so both must use the current
                 // culture's date format or the parse fails.
-                row["calctimestamplocal"] = DateUtils.ConvertCurrentTimestampToDate(row["timeStamp"], 3).ToString();
+                row["calctimestamplocal"] = DateUtils.ConvertCurrentTimestampToDate(row["timeStamp"], 1).ToString();
                 // Adds the company's database-to-UTC offset in minutes; for example a local 10:00
                 // with an offset of 300 gives 15:00 UTC. A negative offset moves the time earlier.
                 row["calctimestamputc"] = DateTime.Parse(row["calctimestamplocal"]).AddMinutes(uvm.userCompany.TimeZoneOffset_DbToUTC).ToString();
