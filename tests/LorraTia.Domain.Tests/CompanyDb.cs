@@ -19,7 +19,7 @@ namespace LorraTia.Domain.Tests
             using (var conn = new NpgsqlConnection(Server + "Database=postgres"))
             {
                 conn.Open();
-                new NpgsqlCommand("SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = '" + Db + "' AND pid <> pg_backend_pid()", conn).ExecuteNonQuery();
+                new NpgsqlCommand("SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = @db AND pid <> pg_backend_pid()", conn) { Parameters = { new NpgsqlParameter("db", Db) } }.ExecuteNonQuery();
                 new NpgsqlCommand("DROP DATABASE IF EXISTS " + Db, conn).ExecuteNonQuery();
                 new NpgsqlCommand("CREATE DATABASE " + Db, conn).ExecuteNonQuery();
             }
