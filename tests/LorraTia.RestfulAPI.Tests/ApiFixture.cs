@@ -103,18 +103,20 @@ namespace LorraTia.RestfulAPI.Tests
             " dbhost:127.0.0.1 dbport:" + (Environment.GetEnvironmentVariable("PGPORT") ?? "5432") + " dbschema:" + Schema;
 
         /// <summary>A token from the OAuth service for the seeded user (password grant), fetched once.</summary>
-        public string Token()
+        public string Token() => token ?? (token = Token(Client, Secret));
+
+        /// <summary>A token for the seeded user through another client of the OAuth service.</summary>
+        public string Token(string client, string secret)
         {
-            if (token != null) return token;
             using (var http = new HttpClient())
             {
                 var form = new Dictionary<string, string>
                 {
-                    ["grant_type"] = "password", ["client_id"] = Client, ["client_secret"] = Secret,
+                    ["grant_type"] = "password", ["client_id"] = client, ["client_secret"] = secret,
                     ["scope"] = "openid LorraTiaScope", ["username"] = User, ["password"] = Password, ["acr_values"] = AcrValues,
                 };
                 string body = http.PostAsync(OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-                return token = (string)JObject.Parse(body)["access_token"];
+                return (string)JObject.Parse(body)["access_token"];
             }
         }
 
@@ -143,12 +145,19 @@ namespace LorraTia.RestfulAPI.Tests
             }
         }
 
-        /// <summary>The services' config file: this assembly's settings with the values made for the run.</summary>
+        /// <summary>
+        /// The services' config file: this assembly's settings with the values made for the run, and
+        /// the REST API's shipped settings (029's App.config) for the keys this assembly doesn't set.
+        /// </summary>
         private static string WriteConfig(params string[] keyValues)
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api-services.config");
             XDocument doc = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             XElement settings = doc.Root.Element("appSettings");
+            XDocument shipped = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LorraTia.RestfulAPI.exe.config"));
+            foreach (XElement add in shipped.Root.Element("appSettings").Elements("add").ToList())
+                if (!settings.Elements("add").Any(e => (string)e.Attribute("key") == (string)add.Attribute("key")))
+                    settings.Add(add);
             for (int i = 0; i < keyValues.Length; i += 2)
                 settings.Elements("add").Single(e => (string)e.Attribute("key") == keyValues[i]).SetAttributeValue("value", keyValues[i + 1]);
             doc.Save(file);
