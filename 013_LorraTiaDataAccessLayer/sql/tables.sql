@@ -263,6 +263,20 @@ CREATE TABLE IF NOT EXISTS lawdict (
     axs        character varying(254) NOT NULL DEFAULT ''
 );
 
+-- The firm's custom tables (018 LawDictCustomTable, table map "LawDictCustomTable"): one row per table,
+-- found by tabtext; filename is its table, filealias its lawdict alias. A custom table's alias starts
+-- with "_" and its lawdict rows list every column the custom-table routes name (PK, ID, U_ID1, CASENUM,
+-- U_ID3, OPERATOR, ENTRY, USERSCREEN and the firm's own), which it holds with pk as its key.
+CREATE TABLE IF NOT EXISTS lawextra (
+    pk        bigserial PRIMARY KEY,
+    filedesc  character varying(60) NOT NULL DEFAULT '',
+    display   character varying(60) NOT NULL DEFAULT '',
+    filename  character varying(60) NOT NULL DEFAULT '',
+    filealias character varying(10) NOT NULL DEFAULT '',
+    tabtext   character varying(60) NOT NULL DEFAULT '',
+    hinttext  character varying(254) NOT NULL DEFAULT ''
+);
+
 -- Groups of "who" codes.
 CREATE TABLE IF NOT EXISTS lawgroup (
     pk       bigserial PRIMARY KEY,
@@ -339,7 +353,15 @@ CREATE TABLE IF NOT EXISTS lawaudittrail (
     data         text NOT NULL DEFAULT '',
     tablename    character varying(20) NOT NULL DEFAULT '',
     action       character varying(1) NOT NULL DEFAULT '',
-    modifieddate timestamp NOT NULL DEFAULT now()
+    modifieddate timestamp NOT NULL DEFAULT now(),
+    -- who changed it, and the contact/matter of the record (018 AuditTrailLawModel, the delta reads)
+    modifiedbyapplication character varying(60) NOT NULL DEFAULT '',
+    modifiedby            character varying(60) NOT NULL DEFAULT '',
+    modifiedbyusermachine character varying(60) NOT NULL DEFAULT '',
+    modifiedbyipaddress   character varying(45) NOT NULL DEFAULT '',
+    u_id1                 character varying(10) NOT NULL DEFAULT '',
+    u_id3                 character varying(10) NOT NULL DEFAULT '',
+    fk                    bigint
 );
 
 -- ---------------------------------------------------------------------------------------------
@@ -420,6 +442,7 @@ CREATE TABLE IF NOT EXISTS unpaid_invoice (
     soft_costs_unpaid   numeric(12,2) NOT NULL DEFAULT 0,
     taxes_unpaid        numeric(12,2) NOT NULL DEFAULT 0,
     late_charges_unpaid numeric(12,2) NOT NULL DEFAULT 0,
+    scheduled_flat_fee_unpaid numeric(12,2) NOT NULL DEFAULT 0,
     timekeeper_1    character varying(10) NOT NULL DEFAULT '',
     timekeeper_2    character varying(10) NOT NULL DEFAULT '',
     timekeeper_3    character varying(10) NOT NULL DEFAULT '',
@@ -492,6 +515,15 @@ CREATE TABLE IF NOT EXISTS post_client_payments (
     cc_surcharge             numeric(12,2) NOT NULL DEFAULT 0
 );
 
+-- Receipts posted to a matter's invoices (025 GetUnpaidInvoices; matterarbalanceforcp).
+CREATE TABLE IF NOT EXISTS cash_receipts (
+    pk             bigserial PRIMARY KEY,
+    matter_number  character varying(20) NOT NULL DEFAULT '',
+    invoice_number integer NOT NULL DEFAULT 0,
+    date           date,
+    amount         numeric(12,2) NOT NULL DEFAULT 0
+);
+
 -- Accounting functions (025): card payments. The firm's setup (one row; the gateway URLs and
 -- secrets are stored encrypted with the setting salt01), the clients' cards, the card transactions.
 CREATE TABLE IF NOT EXISTS system_setup (
@@ -534,7 +566,8 @@ CREATE TABLE IF NOT EXISTS ccinfo (
     account_type       character varying(30) NOT NULL DEFAULT '',
     ccprocessor        integer NOT NULL DEFAULT 0,
     apx_account_number character varying(60) NOT NULL DEFAULT '',
-    apx_payer_id       character varying(60) NOT NULL DEFAULT ''
+    apx_payer_id       character varying(60) NOT NULL DEFAULT '',
+    primary_or_secondary character varying(1) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS ccdetail (
@@ -752,7 +785,18 @@ CREATE TABLE IF NOT EXISTS billing_detail (
     pk                bigserial PRIMARY KEY,
     unique_identifier bigint NOT NULL DEFAULT 0,
     invoice_number    bigint NOT NULL DEFAULT 0,
-    lawdoc_id         character varying(254) NOT NULL DEFAULT ''
+    lawdoc_id         character varying(254) NOT NULL DEFAULT '',
+    -- the bill's matter, date and billed amounts (025 GetUnpaidInvoices; matterarbalanceforcp)
+    matter_number       character varying(15) NOT NULL DEFAULT '',
+    date_of_bill        date,
+    fees_billed         numeric(12,2) NOT NULL DEFAULT 0,
+    misc_debits_billed  numeric(12,2) NOT NULL DEFAULT 0,
+    misc_credits_billed numeric(12,2) NOT NULL DEFAULT 0,
+    hard_costs_billed   numeric(12,2) NOT NULL DEFAULT 0,
+    soft_costs_billed   numeric(12,2) NOT NULL DEFAULT 0,
+    taxes_billed        numeric(12,2) NOT NULL DEFAULT 0,
+    late_charges_billed numeric(12,2) NOT NULL DEFAULT 0,
+    retainer_billed     numeric(12,2) NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS audit_trail (

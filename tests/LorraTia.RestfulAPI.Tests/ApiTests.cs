@@ -100,6 +100,15 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void Matter_WithACaseNumberTaken_GetsTheNextFreeOne()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/matters/v1", "{\"matter\":\"Adams v. Brown II\",\"caseNum\":\"M1\",\"attorney\":\"JD\",\"caseCode\":\"LIT\"}");
+
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            Assert.Equal("M1.1", (string)body["model"]["caseNum"]);
+        }
+
+        [Fact]
         public void Event_AddedToAMatter()
         {
             var (status, body) = Send(HttpMethod.Post, "/api/events/v1",
@@ -119,6 +128,55 @@ namespace LorraTia.RestfulAPI.Tests
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal("M1", (string)body["model"]["caseNum"]);
             Assert.Contains((string)body["model"]["uid"], list["model"].ToString());
+        }
+
+        [Fact]
+        public void Email_BodyIsKept_OnAddAndUpdate()
+        {
+            var (status, body) = Send(HttpMethod.Post, "/api/lawEmails/v1",
+                "{\"subject\":\"Retainer\",\"from\":\"jdoe@firm.example\",\"to\":\"ann@client.example\",\"body\":\"Please sign.\",\"matterUid\":\"AA00301\",\"calcTimeType\":\"NULL\"}");
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            string uid = (string)body["model"]["uid"];
+            var (putStatus, put) = Send(HttpMethod.Put, "/api/lawEmails/v1/" + uid,
+                "{\"subject\":\"Retainer\",\"from\":\"jdoe@firm.example\",\"to\":\"ann@client.example\",\"body\":\"Signed, thank you.\",\"matterUid\":\"AA00301\",\"calcTimeType\":\"NULL\"}");
+
+            Assert.Equal("Please sign.", (string)body["model"]["body"]);
+            Assert.True(putStatus == HttpStatusCode.OK, put.ToString());
+            Assert.Equal("Signed, thank you.", (string)Send(HttpMethod.Get, "/api/lawEmails/v1/" + uid).Item2["model"]["lawEmail"]["body"]);
+        }
+
+        [Fact]
+        public void Delta_OfMatters_ListsTheDeletedOne()
+        {
+            var req = new HttpRequestMessage(HttpMethod.Get, fx.ApiAddress + "/api/deltas/v1/matters/2026-01-01/2026-12-31");
+            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token("mobileclient", "<mobile-client-secret>")); // deltas serve the mobile app
+            HttpResponseMessage r = Http.SendAsync(req).Result;
+            string body = r.Content.ReadAsStringAsync().Result;
+
+            Assert.True(r.StatusCode == HttpStatusCode.OK, body);
+            Assert.Equal(new[] { "AA00399" }, JObject.Parse(body)["model"]["deleted"].Select(d => (string)d));
+        }
+
+        [Fact]
+        public void CustomTable_RowAdded_ThenUpdated()
+        {
+            var (status, body) = Send(new HttpMethod("PATCH"), "/api/customtable/v1/tablename/Intake", "{\"CASENUM\":\"M1\",\"REFERRAL\":\"web\"}");
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            string pk = (string)body["model"]["pk"];
+            var (putStatus, put) = Send(new HttpMethod("PATCH"), "/api/customtable/v1/tablename/Intake/" + pk, "{\"REFERRAL\":\"phone\"}");
+
+            Assert.Equal("M1", (string)body["model"]["casenum"]);
+            Assert.True(putStatus == HttpStatusCode.OK, put.ToString());
+            var (_, list) = Send(HttpMethod.Post, "/api/customtable/v1/tablename/Intake/PAGING", "{\"fieldsToSelect\":[\"PK\",\"REFERRAL\"]}");
+            Assert.Contains("\"referral\":\"phone\"", list.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
+        public void DeepHeartbeat_FindsTheShippedSetting()
+        {
+            var (_, body) = Send(HttpMethod.Post, "/api/heartbeat/v1", "[]", auth: false);
+
+            Assert.Contains("I found the web config!", body.ToString());
         }
 
         [Fact]
@@ -181,6 +239,9 @@ namespace LorraTia.RestfulAPI.Tests
         [InlineData("/api/timetickets/filteredsql/v1", "Adams v. Brown")]
         [InlineData("/api/documents/filteredsql/v1", "Engagement letter.docx")]
         [InlineData("/api/matterext/v1", "\"clientName\":\"Ann Adams\"")]
+        [InlineData("/api/MatterWithBalance/v1/clientnum/C1", "\"matterBalance\":270.0")]
+        [InlineData("/api/InvoiceByMatter/v1/clientnum/C1", "\"invoiceBalance\":270.0")]
+        [InlineData("/api/LastClientPayment/v1/matter/M1/client/C1", "\"amount\":\"50.00\"")]
         public void Reads_ByControllerGroup(string path, string expected)
         {
             var (status, body) = Send(HttpMethod.Get, path);

@@ -1,5 +1,5 @@
 -- A few records of the test company (loaded after 013's tables.sql, schema firm1 first on the path).
-INSERT INTO lawsys (myudn, timezone, dateformat, mobileaxs, cpaxs) VALUES ('AA', 'UTC', 'MM/dd/yyyy', true, true);
+INSERT INTO lawsys (myudn, timezone, dateformat, mobileaxs, cpaxs, version) VALUES ('AA', 'UTC', 'MM/dd/yyyy', true, true, '23.26');
 INSERT INTO lawews (mode, enabled) VALUES (0, false);
 INSERT INTO law1 (u_id, id, last, first, class) VALUES ('AA00101', 'C1', 'Adams', 'Ann', 'CLI'), ('AA00102', 'C2', 'Brown', 'Bob', 'CLI');
 INSERT INTO law3 (u_id, casenum, matter) VALUES ('AA00301', 'M1', 'Adams v. Brown'), ('AA00302', 'M2', 'Estate of Clark'), ('AA00303', 'M3', 'Davis lease');
@@ -19,3 +19,20 @@ INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOC
 INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum, u_id1, u_id3, cpshare) VALUES ('AA00701', 'C1', 'Engagement letter.docx', '{Abacus}\Docs\M1\Engagement letter.docx', 'M1', 'AA00101', 'AA00301', true);
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA06', 'DEPO', 'Deposition', 'WHAT'), ('AA07', 'A', 'Appointment', 'TYPE'),
     ('AA08', 'H', 'High', 'PRIORITY'), ('AA09', 'OFF', 'Office', 'WHERE');
+-- A matter deleted in June 2026 (the delta's audit trail).
+INSERT INTO lawaudittrail (u_id, tablename, action, modifieddate) VALUES ('AA00399', 'law3', 'D', '2026-06-01');
+-- Billing of M1 (client C1 is its bill-to party, shared to the portal): one bill of 520.00, 200.00
+-- received, 320.00 unpaid, a portal payment of 50.00 waiting to be posted.
+UPDATE law3 SET opened = '2026-01-15' WHERE u_id = 'AA00301';
+INSERT INTO law9 (u_id, id, casenum, type, u_id1, u_id3, cpshare) VALUES ('AA00901', 'C1', 'M1', 'BILLTO', 'AA00101', 'AA00301', true);
+INSERT INTO billing_detail (invoice_number, matter_number, date_of_bill, fees_billed, hard_costs_billed) VALUES (101, 'M1', '2026-11-30', 500, 20);
+INSERT INTO cash_receipts (matter_number, invoice_number, date, amount) VALUES ('M1', 101, '2026-12-05', 200);
+INSERT INTO unpaid_invoice (invoice_number, matter_number, client_number, bill_date, fees_unpaid, hard_costs_unpaid) VALUES (101, 'M1', 'C1', '2026-11-30', 300, 20);
+INSERT INTO post_client_payments (payment_date, invoice_number, client_number, matter_number, description, fees_paid) VALUES ('2026-12-10', 101, 'C1', 'M1', 'Pymt via Client Portal', 50);
+-- A custom table of the firm ("Intake", alias _INTAKE) with its dictionary: the standard columns and one of its own.
+CREATE TABLE lawx01 (pk bigserial PRIMARY KEY, id varchar(20) NOT NULL DEFAULT '', u_id1 varchar(10) NOT NULL DEFAULT '', casenum varchar(20) NOT NULL DEFAULT '',
+    u_id3 varchar(10) NOT NULL DEFAULT '', operator varchar(10) NOT NULL DEFAULT '', entry timestamp, userscreen text NOT NULL DEFAULT '', referral varchar(40) NOT NULL DEFAULT '');
+INSERT INTO lawextra (filedesc, display, filename, filealias, tabtext) VALUES ('Intake', 'Intake', 'lawx01', '_INTAKE', 'Intake');
+INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VALUES ('_INTAKE', 'PK', 'N', 10, 1), ('_INTAKE', 'ID', 'C', 20, 2),
+    ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
+    ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);

@@ -51,7 +51,7 @@ namespace LorraTia.Domain.LawEmail.Model
         }
 
         /// <summary>
-        /// Copies only the listed shared fields; every field declared in this class stays null
+        /// Copies the shared fields, body included; every field declared in this class stays null
         /// after this constructor.
         /// </summary>
         public LawEmailModel(LawEmailInsertUpdateModel lawEmailInsertUpdateModel)
@@ -65,6 +65,7 @@ namespace LorraTia.Domain.LawEmail.Model
             this.duration = lawEmailInsertUpdateModel.duration;
             this.cc = lawEmailInsertUpdateModel.cc;
             this.bcc = lawEmailInsertUpdateModel.bcc;
+            this.body = lawEmailInsertUpdateModel.body;
             this.privateAccessOperator = lawEmailInsertUpdateModel.privateAccessOperator;
             this.isPrivateAccess = lawEmailInsertUpdateModel.isPrivateAccess;
             this.calcWhenDateTimeUTC = lawEmailInsertUpdateModel.calcWhenDateTimeUTC;
