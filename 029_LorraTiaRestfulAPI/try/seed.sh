@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Makes a company database for a try of the REST API service (029) with the OAuth service (016):
 # lt_try (schema firm1) from 013's sql/ files, with one user (jdoe / try-pass, customer id
-# CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper. PostgreSQL must be
-# running (bash test.sh --start-db).
+# CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper, one matter's
+# billing and a custom table (Intake). PostgreSQL must be running (bash test.sh --start-db).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
 DB=${TRY_DB:-lt_try}
@@ -12,19 +12,32 @@ $PSQL -d postgres -c "DROP DATABASE IF EXISTS $DB WITH (FORCE)" -c "CREATE DATAB
   echo "CREATE SCHEMA firm1; SET search_path TO firm1, public; CREATE EXTENSION IF NOT EXISTS pgcrypto SCHEMA public;"
   cat 013_LorraTiaDataAccessLayer/sql/tables.sql 013_LorraTiaDataAccessLayer/sql/functions.sql
   cat <<'SQL'
-INSERT INTO lawsys (myudn, timezone, dateformat, mobileaxs, cpaxs) VALUES ('AA', 'UTC', 'MM/dd/yyyy', true, true);
+INSERT INTO lawsys (myudn, timezone, dateformat, mobileaxs, cpaxs, version) VALUES ('AA', 'UTC', 'MM/dd/yyyy', true, true, '23.26');
 INSERT INTO lawews (mode, enabled) VALUES (0, false);
 INSERT INTO lawusers (operator, emailaddr, webuserid, webpword, webenabled, active, username, firstname, lastname)
     VALUES ('JD', 'jdoe@firm.example', 'jdoe', crypt('try-pass', gen_salt('bf', 6)), true, true, 'Jane Doe', 'Jane', 'Doe');
 INSERT INTO lawworkstationoptions (application, section, name, value) VALUES ('SYSTEM', 'Main', 'CustomerID', 'CUST-042');
 INSERT INTO lawworkstationoptions (application, section, name, data) VALUES ('WEBAPI', 'ClientSetupSettings', 'DNS', 'firm.example');
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA01', 'CLI', 'Client', 'CLASS'), ('AA02', 'NY', 'New York', 'STATE'),
-    ('AA03', 'JD', 'Jane Doe', 'WHO'), ('AA04', 'N', 'Note', 'NOTETYPE');
+    ('AA03', 'JD', 'Jane Doe', 'WHO'), ('AA04', 'N', 'Note', 'NOTETYPE'), ('AA05', 'LIT', 'Litigation', 'CASECODE');
 INSERT INTO law1 (u_id, id, last, first, class) VALUES ('AA00101', 'C1', 'Adams', 'Ann', 'CLI'), ('AA00102', 'C2', 'Brown', 'Bob', 'CLI');
-INSERT INTO law3 (u_id, casenum, matter) VALUES ('AA00301', 'M1', 'Adams v. Brown'), ('AA00302', 'M2', 'Estate of Clark'), ('AA00303', 'M3', 'Davis lease');
+INSERT INTO law3 (u_id, casenum, matter, opened) VALUES ('AA00301', 'M1', 'Adams v. Brown', '2026-01-15'), ('AA00302', 'M2', 'Estate of Clark', '2026-02-01'), ('AA00303', 'M3', 'Davis lease', '2026-03-01');
 INSERT INTO matters (matter_number, client_number, abacusid, assigned_timekeeper) VALUES ('M1', 'C1', 'AA00301', 'JD');
 INSERT INTO timekeepers (timekeepers_initials, first_name, last_name) VALUES ('JD', 'Jane', 'Doe');
 INSERT INTO system_setup (company_name) VALUES ('Firm Example LLP');
+-- M1's billing (bill-to C1, shared to the portal): billed 520.00, received 200.00, a portal payment of 50.00 to post.
+INSERT INTO law9 (u_id, id, casenum, type, u_id1, u_id3, cpshare) VALUES ('AA00901', 'C1', 'M1', 'BILLTO', 'AA00101', 'AA00301', true);
+INSERT INTO billing_detail (invoice_number, matter_number, date_of_bill, fees_billed, hard_costs_billed) VALUES (101, 'M1', '2026-11-30', 500, 20);
+INSERT INTO cash_receipts (matter_number, invoice_number, date, amount) VALUES ('M1', 101, '2026-12-05', 200);
+INSERT INTO unpaid_invoice (invoice_number, matter_number, client_number, bill_date, fees_unpaid, hard_costs_unpaid) VALUES (101, 'M1', 'C1', '2026-11-30', 300, 20);
+INSERT INTO post_client_payments (payment_date, invoice_number, client_number, matter_number, description, fees_paid) VALUES ('2026-12-10', 101, 'C1', 'M1', 'Pymt via Client Portal', 50);
+-- A custom table "Intake" (alias _INTAKE) with its dictionary rows: the standard columns and one of the firm's.
+CREATE TABLE lawx01 (pk bigserial PRIMARY KEY, id varchar(20) NOT NULL DEFAULT '', u_id1 varchar(10) NOT NULL DEFAULT '', casenum varchar(20) NOT NULL DEFAULT '',
+    u_id3 varchar(10) NOT NULL DEFAULT '', operator varchar(10) NOT NULL DEFAULT '', entry timestamp, userscreen text NOT NULL DEFAULT '', referral varchar(40) NOT NULL DEFAULT '');
+INSERT INTO lawextra (filedesc, display, filename, filealias, tabtext) VALUES ('Intake', 'Intake', 'lawx01', '_INTAKE', 'Intake');
+INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VALUES ('_INTAKE', 'PK', 'N', 10, 1), ('_INTAKE', 'ID', 'C', 20, 2),
+    ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
+    ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);
 SQL
 } | $PSQL -d "$DB"
 echo "company database $DB ready (user jdoe / try-pass)"
