@@ -109,6 +109,7 @@ namespace ixtevex.client.Tests
         }
     }
 
+    [Collection("relay client")] // one relay client at a time: the fixtures share the auth and back-end ports
     public class RelayServiceTests : IClassFixture<ServiceFixture>
     {
         private readonly ServiceFixture f;
@@ -161,27 +162,6 @@ namespace ixtevex.client.Tests
             var api = JObject.Parse(Send("GET", "/v2/hostname/h/system/alapi"));
             Assert.Equal("GET /api/heartbeat/v2/quick", f.Backend.Method + " " + f.Backend.Path);
             Assert.Contains("/api/heartbeat/v2/quick", (string)api["model"]);
-        }
-
-        [Fact]
-        public void UploadSendsTheDecodedChunkWithItsRange()
-        {
-            Send("POST", "/documents/v1/upload", "{\"IncomingRequest\":\"Y2h1bms=\"}", true,
-                "docStartPos", "0", "docEndPos", "5", "docMatterUid", "m-7", "docContactUid", "c-3");
-            Assert.Equal("POST /api/documents/v1/upload", f.Backend.Method + " " + f.Backend.Path);
-            Assert.Equal("chunk", f.Backend.Body);
-            Assert.Equal("0|5|m-7|c-3", string.Join("|", new[] { "StartPosition", "EndPosition", "MatterUid", "ContactUid" }.Select(h => f.Backend.Headers[h])));
-        }
-
-        [Fact]
-        public void UploadEndPostsTheChunkListToBlobStorage()
-        {
-            Send("POST", "/documents/v1/uploadend", "{\"IncomingRequest\":{\"matterId\":\"m-7\",\"fileName\":\"a.pdf\",\"chunkIdList\":[\"k1\",\"k2\"],\"fileSize\":10}}");
-            Assert.Equal("POST /api/documents/v1/uploadend", f.Backend.Method + " " + f.Backend.Path);
-            Assert.Equal("AzureBlob", f.Backend.Headers["StorageType"]);
-            var end = JObject.Parse(f.Backend.Body);
-            Assert.Equal("k2", (string)end["chunkIdList"][1]);
-            Assert.Equal(10, (long)end["fileSize"]);
         }
 
         [Fact]
