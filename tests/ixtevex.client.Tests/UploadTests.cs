@@ -112,6 +112,7 @@ namespace ixtevex.client.Tests
 
             Assert.True((bool)end["success"], end.ToString());
             Assert.Equal("AA00302", (string)end["model"]["matterUid"]);
+            Assert.Equal(@"\\docshost.example\Abacus\Docs\upload-test.bin", (string)end["model"]["fullPath"]);
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(f.Upload.Folder, "files", "{Abacus}", "Docs", "upload-test.bin")));
         }
     }

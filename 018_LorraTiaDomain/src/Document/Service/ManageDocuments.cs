@@ -552,9 +552,10 @@ namespace LorraTia.Domain.Document.Service
                 }
                 set
                 {
-                    // Same normalisation as CDOCSROOTDIR. GetDocDirectory relies on the trailing
-                    // separator so that the sub-directory parts can be appended directly.
-                    cDOCSROOTDIRUNC = (value == null ? cDOCSROOTDIRUNC = null : cDOCSROOTDIRUNC = value.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
+                    // Same normalisation as CDOCSROOTDIR, with the backslash of a UNC path on every
+                    // platform. GetDocDirectory relies on the trailing separator so that the
+                    // sub-directory parts can be appended directly.
+                    cDOCSROOTDIRUNC = (value == null ? cDOCSROOTDIRUNC = null : cDOCSROOTDIRUNC = value.TrimEnd('\\') + '\\');
                 }
             }
             public string CDOCSSUBDIR1 { get; set; }
