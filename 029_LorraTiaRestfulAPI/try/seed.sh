@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Makes a company database for a try of the REST API service (029) with the OAuth service (016):
 # lt_try (schema firm1) from 013's sql/ files, with one user (jdoe / try-pass, customer id
-# CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper. PostgreSQL must be
+# CUST-042, host name firm.example) and a few contacts, matters, codes, a time keeper and the document folder. PostgreSQL must be
 # running (bash test.sh --start-db).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
@@ -25,6 +25,8 @@ INSERT INTO law3 (u_id, casenum, matter) VALUES ('AA00301', 'M1', 'Adams v. Brow
 INSERT INTO matters (matter_number, client_number, abacusid, assigned_timekeeper) VALUES ('M1', 'C1', 'AA00301', 'JD');
 INSERT INTO timekeepers (timekeepers_initials, first_name, last_name) VALUES ('JD', 'Jane', 'Doe');
 INSERT INTO system_setup (company_name) VALUES ('Firm Example LLP');
+INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOCSROOTDIR":"C:\\Abacus\\Docs\\","CDOCSROOTDIRUNC":"\\\\docshost.example\\Abacus\\Docs\\"}');
+INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA10', '', 'None', 'WHERE'), ('AA11', '', 'None', 'DOC_TYPE'), ('AA12', '', 'None', 'DOC_STATUS');
 SQL
 } | $PSQL -d "$DB"
 echo "company database $DB ready (user jdoe / try-pass)"
