@@ -2,7 +2,7 @@
 # Makes a company database for a try of the REST API service (029) with the OAuth service (016):
 # lt_try (schema firm1) from 013's sql/ files, with one user (jdoe / try-pass, customer id
 # CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper, one matter's
-# billing and a custom table (Intake). PostgreSQL must be running (bash test.sh --start-db).
+# billing, a custom table (Intake) and the document folder. PostgreSQL must be running (bash test.sh --start-db).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
 DB=${TRY_DB:-lt_try}
@@ -38,6 +38,8 @@ INSERT INTO lawextra (filedesc, display, filename, filealias, tabtext) VALUES ('
 INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VALUES ('_INTAKE', 'PK', 'N', 10, 1), ('_INTAKE', 'ID', 'C', 20, 2),
     ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
     ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);
+INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOCSROOTDIR":"C:\\Abacus\\Docs\\","CDOCSROOTDIRUNC":"\\\\docshost.example\\Abacus\\Docs\\"}');
+INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA10', '', 'None', 'WHERE'), ('AA11', '', 'None', 'DOC_TYPE'), ('AA12', '', 'None', 'DOC_STATUS');
 SQL
 } | $PSQL -d "$DB"
 echo "company database $DB ready (user jdoe / try-pass)"
