@@ -42,4 +42,7 @@ INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOC
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA10', '', 'None', 'WHERE'), ('AA11', '', 'None', 'DOC_TYPE'), ('AA12', '', 'None', 'DOC_STATUS');
 SQL
 } | $PSQL -d "$DB"
+# The practice program's data folder, where the deep heartbeat's library check opens its data dictionary
+# (C:\Abacus\V23\Data01): under Mono the drive letter is a folder of 029's working directory.
+mkdir -p "029_LorraTiaRestfulAPI/bin/Debug/net48/C:/Abacus/V23/Data01"
 echo "company database $DB ready (user jdoe / try-pass)"

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -172,11 +173,24 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
-        public void DeepHeartbeat_FindsTheShippedSetting()
+        public void DeepHeartbeat_FindsTheShippedSettingAndTheLibrary()
         {
-            var (_, body) = Send(HttpMethod.Post, "/api/heartbeat/v1", "[]", auth: false);
+            // The practice program's data folder, where the library check opens its data dictionary
+            // (C:\Abacus\V23\Data01): under Mono the drive letter is a folder of the working directory.
+            bool made = !Directory.Exists("C:");
+            Directory.CreateDirectory("C:/Abacus/V23/Data01");
+            try
+            {
+                var (status, body) = Send(HttpMethod.Post, "/api/heartbeat/v1", "[]", auth: false);
 
-            Assert.Contains("I found the web config!", body.ToString());
+                Assert.True(status == HttpStatusCode.OK, body.ToString());
+                Assert.Contains("I found the web config!", body.ToString());
+                Assert.Contains("I found the LorraTia DLL!", body.ToString());
+            }
+            finally
+            {
+                if (made) Directory.Delete("C:", true);
+            }
         }
 
         [Fact]
