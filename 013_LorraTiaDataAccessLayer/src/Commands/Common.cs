@@ -336,7 +336,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
             if (connInfo.connectionString.Contains("DDPassword") && connInfo.connectionType != ConnxType.Advantage_DataDictionary_Enc)
             {
-                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("UpdateAbacusDBwParams", connInfo, sql, sqlParams, null));
+                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("UpdateAbacusDBwParams", connInfo, sql, sqlParams, null, tableProperties));
 
                 string result = externalRequest.Result;
 
@@ -529,7 +529,7 @@ namespace LorraTia.DataAccessLayer.Commands
             // parse gives 0.
             if (connInfo.connectionString.Contains("DDPassword") && connInfo.connectionType != ConnxType.Advantage_DataDictionary_Enc)
             {
-                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDB", connInfo, sql, sqlParams, PKFieldName));
+                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDB", connInfo, sql, sqlParams, PKFieldName, tableProperties));
 
                 string result = externalRequest.Result;
 
@@ -610,7 +610,7 @@ namespace LorraTia.DataAccessLayer.Commands
         {
             if (connInfo.connectionString.Contains("DDPassword") && connInfo.connectionType != ConnxType.Advantage_DataDictionary_Enc)
             {
-                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDBAndSetUid", connInfo, sql, sqlParams, UidCounterFieldName));
+                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("InsertAbacusDBAndSetUid", connInfo, sql, sqlParams, UidCounterFieldName, tableProperties));
 
                 string result = externalRequest.Result;
 
@@ -998,7 +998,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
             if (connInfo.connectionString.Contains("DDPassword") && connInfo.connectionType != ConnxType.Advantage_DataDictionary_Enc)
             {
-                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("DeleteFromAbacusDBwParams", connInfo, sql, sqlParams, null));
+                Task<string> externalRequest = Task.Run(() => externalDALService.Post2API("DeleteFromAbacusDBwParams", connInfo, sql, sqlParams, null, tableProperties));
 
                 string result = externalRequest.Result;
 

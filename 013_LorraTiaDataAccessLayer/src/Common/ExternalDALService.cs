@@ -16,7 +16,7 @@ namespace LorraTia.DataAccessLayer.Common
 {
     public class ExternalDALService
     {
-       public async Task<string> Post2API(string queryType, ConnectionInfo connectionInfo1,string sql1, ICollection<SqlParams> sqlParams1 = null, string var1 = null)
+       public async Task<string> Post2API(string queryType, ConnectionInfo connectionInfo1,string sql1, ICollection<SqlParams> sqlParams1 = null, string var1 = null, TableProperties tableProperties1 = null)
         {
 
             var baseAddr = ConfigurationManager.AppSettings["DALServiceBaseAddress"];
@@ -33,7 +33,8 @@ namespace LorraTia.DataAccessLayer.Common
                 connectionInfo = tmpConnx,
                 sql = sql1,
                 sqlParams = tmpSqlParams2,
-                var1 = var1
+                var1 = var1,
+                tableProperties = tableProperties1
             };
 
             //  30 May 2020 - go get the security constants
@@ -199,6 +200,7 @@ namespace LorraTia.DataAccessLayer.Common
         public TransferSecurity transferSecurity { get; set; }
         public ICollection<SqlParams> sqlParams = null;
         public string var1 = null;
+        public TableProperties tableProperties = null;
     }
 
 

@@ -131,7 +131,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = Convert.ToInt64(new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams, null, sqlandparams.var1));
+                .InsertAbacusDB(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.tableProperties, sqlandparams.var1));
 
                 jsResponse.success = true;
             }
@@ -158,7 +158,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .InsertAbacusDBAndSetUid(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.var1, null);
+                .InsertAbacusDBAndSetUid(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.var1, sqlandparams.tableProperties);
 
                 jsResponse.success = true;
             }
@@ -186,7 +186,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .UpdateAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, null);
+                .UpdateAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.tableProperties);
 
                 jsResponse.success = true;
             }
@@ -242,7 +242,7 @@ namespace LorraTia.DataAccessAPI.Controllers
                 jsResponse.success = false;
 
                 jsResponse.model = new LorraTia.DataAccessLayer.Commands.Common(sqlandparams.connectionInfo)
-                .DeleteFromAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, null);
+                .DeleteFromAbacusDBwParams(sqlandparams.sql, sqlandparams.sqlParams, sqlandparams.tableProperties);
 
                 jsResponse.success = true;
             }
