@@ -98,8 +98,19 @@ namespace LorraTia.Tests
             return file;
         }
 
-        /// <summary>A self-signed RSA certificate with its key, as the base64 PFX the setting holds.</summary>
+        /// <summary>
+        /// A self-signed RSA certificate with its key, as the base64 PFX the setting holds. Under Mono
+        /// a fresh key now and then loads back without its private key (as 016 loads it): then another is made.
+        /// </summary>
         private static byte[] MakePfx(string password)
+        {
+            byte[] bytes;
+            do bytes = MakeOnePfx(password);
+            while (!new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes, password).HasPrivateKey);
+            return bytes;
+        }
+
+        private static byte[] MakeOnePfx(string password)
         {
             var rsa = new RSACryptoServiceProvider(2048);
             var builder = new Mono.Security.X509.X509CertificateBuilder(3)
