@@ -7,11 +7,11 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceProcess;
-using System.Security.Cryptography;
 using System.Xml.Linq;
 using LorraTia.Common;
 using Newtonsoft.Json.Linq;
 using Npgsql;
+using LorraTia.Tests;
 
 namespace LorraTia.RestfulAPI.Tests
 {
@@ -67,7 +67,7 @@ namespace LorraTia.RestfulAPI.Tests
             OAuthAddress = "http://127.0.0.1:" + FreePort();
             ApiAddress = "http://127.0.0.1:" + FreePort();
             string config = WriteConfig("oauthbaseaddress", OAuthAddress, "authorityserver", OAuthAddress, "webapibaseaddress", ApiAddress,
-                "SigningCertificate", Convert.ToBase64String(MakePfx(CertPassword)));
+                "SigningCertificate", Convert.ToBase64String(SigningCertificate.MakePfx(CertPassword, "lorratia-api-tests")));
             oauth = Host("LorraTia.SelfHostAPIService.OAuthService, LorraTia", config, out oauthDomain);
             api = Host("LorraTia.RestfulAPI.RestfulWebAPIService, LorraTia.RestfulAPI", config, out apiDomain);
         }
@@ -162,37 +162,6 @@ namespace LorraTia.RestfulAPI.Tests
                 settings.Elements("add").Single(e => (string)e.Attribute("key") == keyValues[i]).SetAttributeValue("value", keyValues[i + 1]);
             doc.Save(file);
             return file;
-        }
-
-        /// <summary>
-        /// A self-signed RSA certificate with its key, as the base64 PFX the setting holds. Under Mono
-        /// a fresh key now and then loads back without its private key (as 016 loads it): then another is made.
-        /// </summary>
-        private static byte[] MakePfx(string password)
-        {
-            byte[] bytes;
-            do bytes = MakeOnePfx(password);
-            while (!new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes, password).HasPrivateKey);
-            return bytes;
-        }
-
-        private static byte[] MakeOnePfx(string password)
-        {
-            var rsa = new RSACryptoServiceProvider(2048);
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 2, 9, 0, 1 },
-                IssuerName = "CN=lorratia-api-tests",
-                SubjectName = "CN=lorratia-api-tests",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(30),
-                SubjectPublicKey = rsa,
-                Hash = "SHA256",
-            };
-            var pfx = new Mono.Security.X509.PKCS12 { Password = password };
-            pfx.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
-            pfx.AddPkcs8ShroudedKeyBag(rsa);
-            return pfx.GetBytes();
         }
     }
 }

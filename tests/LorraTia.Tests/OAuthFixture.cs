@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Linq;
-using System.Security.Cryptography;
 using LorraTia.Common;
 using LorraTia.SelfHostAPIService;
 using System.Xml.Linq;
@@ -46,7 +45,7 @@ namespace LorraTia.Tests
             listener.Start();
             BaseAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string config = WriteConfig("oauthbaseaddress", BaseAddress, "SigningCertificate", Convert.ToBase64String(MakePfx(CertPassword)));
+            string config = WriteConfig("oauthbaseaddress", BaseAddress, "SigningCertificate", Convert.ToBase64String(SigningCertificate.MakePfx(CertPassword, "lorratia-oauth-tests")));
             domain = AppDomain.CreateDomain("oauth-service", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             service = (ServiceHost)domain.CreateInstanceAndUnwrap(typeof(ServiceHost).Assembly.FullName, typeof(ServiceHost).FullName);
             service.Start();
@@ -96,37 +95,6 @@ namespace LorraTia.Tests
                 settings.Elements("add").Single(e => (string)e.Attribute("key") == keyValues[i]).SetAttributeValue("value", keyValues[i + 1]);
             doc.Save(file);
             return file;
-        }
-
-        /// <summary>
-        /// A self-signed RSA certificate with its key, as the base64 PFX the setting holds. Under Mono
-        /// a fresh key now and then loads back without its private key (as 016 loads it): then another is made.
-        /// </summary>
-        private static byte[] MakePfx(string password)
-        {
-            byte[] bytes;
-            do bytes = MakeOnePfx(password);
-            while (!new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes, password).HasPrivateKey);
-            return bytes;
-        }
-
-        private static byte[] MakeOnePfx(string password)
-        {
-            var rsa = new RSACryptoServiceProvider(2048);
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 1, 6, 0, 8 },
-                IssuerName = "CN=lorratia-oauth-tests",
-                SubjectName = "CN=lorratia-oauth-tests",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(30),
-                SubjectPublicKey = rsa,
-                Hash = "SHA256",
-            };
-            var pfx = new Mono.Security.X509.PKCS12 { Password = password };
-            pfx.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
-            pfx.AddPkcs8ShroudedKeyBag(rsa);
-            return pfx.GetBytes();
         }
     }
 }
