@@ -11,14 +11,10 @@ namespace LorraTia.Domain.TimeTicket.Model
         public TimeTicketModel timeTicket;
         public ExtraFields extraFields;
 
-        /// <summary>
-        /// The locals here hide the fields of the same name, so both fields stay null after
-        /// construction.
-        /// </summary>
         public TimeTicketViewModel()
         {
-            TimeTicketModel timeTicket = new TimeTicketModel();
-            ExtraFields extraFields = new ExtraFields();
+            timeTicket = new TimeTicketModel();
+            extraFields = new ExtraFields();
             extraFields.timeKeeperRate = 0.00m;
         }
     }
