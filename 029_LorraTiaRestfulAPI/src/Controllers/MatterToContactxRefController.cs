@@ -287,7 +287,7 @@ namespace LorraTia.RestfulAPI.Controllers
         /// <returns></returns>
         [Route("~/api/matterToContactxRefs/v{version:regex(1|2)}")]
         [HttpPost]
-        public Common.Models.JSResponse<MatterToContactxRefModel> Post([FromBody]MatterToContactxRefModel matterToContactxRefModel)
+        public Common.Models.JSResponse<MatterToContactxRefModel> Post([FromBody]MatterToContactxRefInsertUpdateModel matterToContactxRefModel)
         {
             Common.Models.JSResponse<MatterToContactxRefModel> jsResponse = new Common.Models.JSResponse<MatterToContactxRefModel>();
             UserViewModel vm = new UserViewModel();
@@ -309,9 +309,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
 
                 log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.Message, logLevelOfLogger = vm.logLevel, message = "Call to get one MatterToContactxRef Start", username = vm.user.webUserID });
-                // The incoming model is cast to the insert/update type before saving. If that cast
-                // fails at run time, the exception is reported through the catch as a 500.
-                MatterToContactxRefModel matter = domain.SaveMatterToContactxRef(vm, (MatterToContactxRefInsertUpdateModel)matterToContactxRefModel, jsResponse);
+                MatterToContactxRefModel matter = domain.SaveMatterToContactxRef(vm, matterToContactxRefModel, jsResponse);
                 // The domain call also receives jsResponse, so it can add errors of its own before
                 // this point. Those errors remain in the response even when a record comes back.
                 jsResponse.success = true;
