@@ -16,8 +16,6 @@ namespace LorraTia.Domain.TimeTicket.Service
         // return a view model for each table record
         public List<TimeTicketViewModel> GetTimeTicketViewModel(UserViewModel uvm)
         {
-            // The list methods leave extraFields unset, so callers must not read it from these
-            // results.
             List<TimeTicketModel> timeTicketModels = manageTimeTickets.GetTimeTickets(uvm);
 
             List<TimeTicketViewModel> timeTicketViewModels = new List<TimeTicketViewModel>();
