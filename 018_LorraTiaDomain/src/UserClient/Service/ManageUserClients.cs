@@ -226,6 +226,7 @@ namespace LorraTia.Domain.UserClient.Service
             }
 
             var delete = UserClientModelMap.mapDelete(uid);
+            delete.paramList[0].Type = System.Data.DbType.Int64; // the key, typed as the read above types it
             var commonSqlProcessing = new LorraTia.DataAccessLayer.Commands.Common(connectionInfo);
 
 
