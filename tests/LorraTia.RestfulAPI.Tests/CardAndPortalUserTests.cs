@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using Xunit;
+
+namespace LorraTia.RestfulAPI.Tests
+{
+    /// <summary>A card kept on file for a client; a portal user deleted, who then can't sign in.</summary>
+    public partial class ApiTests
+    {
+        [Fact]
+        public void Card_FirstPrimary_SecondSecondary_SameAgainUpdated()
+        {
+            string Card(string type, string number, int year, string token) =>
+                "{\"clientNumber\":\"C2\",\"accountType\":\"" + type + "\",\"accountNumber\":\"" + number + "\",\"expMonth\":11,\"expYear\":" + year +
+                ",\"cardHolderName\":\"Bob Brown\",\"ccProcessor\":6,\"apxAccountNumber\":\"" + token + "\",\"apxPayerId\":\"P2\"}";
+            var (first, body) = Send(HttpMethod.Post, "/api/addcreditcard/v1", Card("V", "4242", 2031, "tok-42"));
+            var (second, _) = Send(HttpMethod.Post, "/api/addcreditcard/v1", Card("M", "5454", 2030, "tok-54"));
+            var (again, _) = Send(HttpMethod.Post, "/api/addcreditcard/v1", Card("V", "4242", 2033, "tok-43"));
+
+            Assert.True(first == HttpStatusCode.OK, body.ToString());
+            Assert.Equal(HttpStatusCode.OK, second);
+            Assert.Equal(HttpStatusCode.OK, again);
+            Assert.Equal(new[] { "V 4242 P 11/2033 Bob Brown tok-43", "M 5454 S 11/2030 Bob Brown tok-54" }, Rows(
+                "SELECT account_type || ' ' || account_number || ' ' || primary_or_secondary || ' ' || expiration_month || '/' || expiration_year || ' ' || cardholder_name || ' ' || apx_account_number" +
+                " FROM firm1.ccinfo WHERE client_number = 'C2' ORDER BY unique_identifier"));
+        }
+
+        [Fact]
+        public void PortalUser_Deleted_IsGoneAndCantSignIn()
+        {
+            var (_, user) = Send(HttpMethod.Post, "/api/userClients/v1",
+                "{\"contactUid\":\"AA00102\",\"firstName\":\"Bob\",\"lastName\":\"Brown\",\"email\":\"bob@client.example\",\"webPassword\":\"Portal-Pass-2\",\"accessLevel\":\"CLIENT\"}");
+            long pk = (long)user["model"]["pk"];
+            bool signedInBefore = PortalSignIn("bob@client.example", "Portal-Pass-2") != null;
+
+            var req = new HttpRequestMessage(HttpMethod.Delete, fx.ApiAddress + "/api/userClients/v1/" + pk);
+            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token("professionalservicesapiclient", "<professional-services-api-client-secret>")); // the only client the route lets through
+            HttpResponseMessage r = Http.SendAsync(req).Result;
+
+            Assert.True(signedInBefore);
+            Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+            Assert.Empty(Rows("SELECT email FROM firm1.lawportalusers WHERE pk = @pk", pk));
+            Assert.Null(PortalSignIn("bob@client.example", "Portal-Pass-2"));
+        }
+
+        /// <summary>A portal user's sign-in at the OAuth service, as the client portal makes it: the access token, or null when refused.</summary>
+        private string PortalSignIn(string email, string password)
+        {
+            var form = new Dictionary<string, string>
+            {
+                ["grant_type"] = "password", ["client_id"] = ApiFixture.Client, ["client_secret"] = ApiFixture.Secret,
+                ["scope"] = "openid LorraTiaScope", ["username"] = email, ["password"] = password, ["acr_values"] = ApiFixture.AcrValues,
+            };
+            string body = Http.PostAsync(fx.OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+            return (string)JObject.Parse(body)["access_token"];
+        }
+
+        private static List<string> Rows(string sql, long pk = 0)
+        {
+            var rows = new List<string>();
+            using (var conn = new NpgsqlConnection(ApiFixture.Server + "Database=" + ApiFixture.Db))
+            {
+                conn.Open();
+                var cmd = new NpgsqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("pk", (int)pk);
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read()) rows.Add(reader.GetString(0));
+            }
+            return rows;
+        }
+    }
+}
