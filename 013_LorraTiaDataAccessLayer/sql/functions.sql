@@ -80,3 +80,97 @@ BEGIN
         USING clientnumber, matternumber;
 END
 $$;
+
+-- A matter's billing activity: its bills (billing_detail, by amount and in all, as 025
+-- GetUnpaidInvoices reckons an invoice), its receipts (cash_receipts) and the balance, for each
+-- accounting matter (matters) within the user's matter restriction and ethical wall (sWhere, on
+-- law3 as MATTERS). A blank matter or client number (sent as ' ') means all. Called by 018
+-- ManageMatterBillingActivity through Commands.Common.QueryAbacusSP:
+-- CALL ...(:MatterNumber, :ClientNumber, :sWhere, 'result'); fetch all in "result".
+CREATE OR REPLACE PROCEDURE sp_webapi_mba(matternumber text, clientnumber text, swhere text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+    OPEN result FOR EXECUTE
+        'SELECT m.client_number, m.matter_number, MATTERS.matter, COALESCE(b.fees_billed, 0) AS fees_billed,
+                COALESCE(b.hard_costs_billed, 0) AS hard_costs_billed, COALESCE(b.soft_costs_billed, 0) AS soft_costs_billed,
+                COALESCE(b.taxes_billed, 0) AS taxes_billed, COALESCE(b.late_charges_billed, 0) AS late_charges_billed,
+                COALESCE(b.retainer_billed, 0) AS retainer_billed, COALESCE(b.misc_billed, 0) AS misc_billed,
+                COALESCE(b.billed, 0) AS billed, COALESCE(r.receipts, 0) AS receipts,
+                COALESCE(b.billed, 0) - COALESCE(r.receipts, 0) AS balance, b.last_bill_date, r.last_receipt_date
+           FROM matters m JOIN law3 MATTERS ON MATTERS.casenum = m.matter_number
+           LEFT JOIN (SELECT matter_number, SUM(fees_billed) AS fees_billed, SUM(hard_costs_billed) AS hard_costs_billed,
+                             SUM(soft_costs_billed) AS soft_costs_billed, SUM(taxes_billed) AS taxes_billed,
+                             SUM(late_charges_billed) AS late_charges_billed, SUM(retainer_billed) AS retainer_billed,
+                             SUM(misc_debits_billed - misc_credits_billed) AS misc_billed,
+                             SUM(fees_billed + misc_debits_billed - misc_credits_billed + hard_costs_billed + soft_costs_billed
+                                 + taxes_billed + late_charges_billed + retainer_billed) AS billed, MAX(date_of_bill) AS last_bill_date
+                        FROM billing_detail GROUP BY matter_number) b ON b.matter_number = m.matter_number
+           LEFT JOIN (SELECT matter_number, SUM(amount) AS receipts, MAX(date) AS last_receipt_date
+                        FROM cash_receipts GROUP BY matter_number) r ON r.matter_number = m.matter_number
+          WHERE ($1 IS NULL OR m.matter_number = $1) AND ($2 IS NULL OR m.client_number = $2)'
+        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
+        || ' ORDER BY m.client_number, m.matter_number'
+        USING NULLIF(btrim(matternumber), ''), NULLIF(btrim(clientnumber), '');
+END
+$$;
+
+-- The client's unpaid invoices on a matter (unpaid_invoice; what each still owes, as
+-- arinsyncwithunpaidinv adds it up) with their age in days, within the user's matter restriction
+-- and ethical wall (sWhere, on law3 as MATTERS). A blank client or matter number means all.
+-- Called by 018 ManageMatterBillingActivity through Commands.Common.QueryAbacusSP:
+-- CALL ...(:ClientNumber, :MatterNumber, :sWhere, 'result'); fetch all in "result".
+CREATE OR REPLACE PROCEDURE sp_webapi_araging(clientnumber text, matternumber text, swhere text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+    OPEN result FOR EXECUTE
+        'SELECT u.client_number, u.matter_number, MATTERS.matter, u.invoice_number, u.bill_date,
+                current_date - u.bill_date AS age,
+                u.fees_unpaid + u.hard_costs_unpaid + u.soft_costs_unpaid + u.taxes_unpaid + u.late_charges_unpaid
+                + u.retainer_unpaid + u.scheduled_flat_fee_unpaid AS unpaid
+           FROM unpaid_invoice u JOIN law3 MATTERS ON MATTERS.casenum = u.matter_number
+          WHERE ($1 IS NULL OR u.client_number = $1) AND ($2 IS NULL OR u.matter_number = $2)'
+        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
+        || ' ORDER BY u.client_number, u.matter_number, u.bill_date, u.invoice_number'
+        USING NULLIF(btrim(clientnumber), ''), NULLIF(btrim(matternumber), '');
+END
+$$;
+
+-- A matter's billed time tickets (billing status B; a new ticket is U, unbilled), of a time keeper,
+-- dated from/to (days, both included), within the user's matter restriction and ethical wall
+-- (sWhere, on law3 as MATTERS). A blank argument means all. Called by 018
+-- ManageMatterBillingActivity through Commands.Common.QueryAbacusSP:
+-- CALL ...(:sWhere, :FromDate, :ToDate, :Timekeeper, :MatterNumber, 'result'); fetch all in "result".
+CREATE OR REPLACE PROCEDURE sp_webapi_billedtimetickets(swhere text, fromdate text, todate text, timekeeper text, matternumber text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+    OPEN result FOR EXECUTE
+        'SELECT t.unique_identifier, t.ticket_number, t.date, t.timekeeper, t.client_number, t.matter_number, MATTERS.matter,
+                t.hours, t.nonbillable_hours, t.type, t.task_code, t.activity_code, t.billing_status, t.invoice_number,
+                t.flat_rate_amount, t.text
+           FROM time_tickets t JOIN law3 MATTERS ON MATTERS.casenum = t.matter_number
+          WHERE t.billing_status = ''B'' AND ($1 IS NULL OR t.date >= $1) AND ($2 IS NULL OR t.date < $2 + 1)
+            AND ($3 IS NULL OR t.timekeeper = $3) AND ($4 IS NULL OR t.matter_number = $4)'
+        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
+        || ' ORDER BY t.date, t.ticket_number'
+        USING NULLIF(btrim(fromdate), '')::date, NULLIF(btrim(todate), '')::date, NULLIF(btrim(timekeeper), ''), NULLIF(btrim(matternumber), '');
+END
+$$;
+
+-- A matter's time tickets not billed (any billing status but B; a new ticket is U), otherwise as
+-- the billed ones above. Called the same way:
+-- CALL ...(:sWhere, :FromDate, :ToDate, :Timekeeper, :MatterNumber, 'result'); fetch all in "result".
+CREATE OR REPLACE PROCEDURE sp_webapi_unbilledtimetickets(swhere text, fromdate text, todate text, timekeeper text, matternumber text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+    OPEN result FOR EXECUTE
+        'SELECT t.unique_identifier, t.ticket_number, t.date, t.timekeeper, t.client_number, t.matter_number, MATTERS.matter,
+                t.hours, t.nonbillable_hours, t.type, t.task_code, t.activity_code, t.billing_status, t.invoice_number,
+                t.flat_rate_amount, t.text
+           FROM time_tickets t JOIN law3 MATTERS ON MATTERS.casenum = t.matter_number
+          WHERE t.billing_status <> ''B'' AND ($1 IS NULL OR t.date >= $1) AND ($2 IS NULL OR t.date < $2 + 1)
+            AND ($3 IS NULL OR t.timekeeper = $3) AND ($4 IS NULL OR t.matter_number = $4)'
+        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
+        || ' ORDER BY t.date, t.ticket_number'
+        USING NULLIF(btrim(fromdate), '')::date, NULLIF(btrim(todate), '')::date, NULLIF(btrim(timekeeper), ''), NULLIF(btrim(matternumber), '');
+END
+$$;

@@ -63,8 +63,8 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             // get the restriction for the matters
             string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
 
-            // Parameters are bound by name, so the order of these additions does not have to match
-            // the procedure's declaration order.
+            // The CALL passes the parameters by position, so these additions follow the procedure's
+            // declaration order (sp_webapi_mba: matter, client, sWhere).
             sqlParams.Add(new SqlParams { paramName = "MatterNumber", paramValue = MatterNum });
             sqlParams.Add(new SqlParams { paramName = "ClientNumber", paramValue = ClientNum });
             sqlParams.Add(new SqlParams { paramName = "sWhere", paramValue = restrictions });
