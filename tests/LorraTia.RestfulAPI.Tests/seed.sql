@@ -36,3 +36,18 @@ INSERT INTO lawextra (filedesc, display, filename, filealias, tabtext) VALUES ('
 INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VALUES ('_INTAKE', 'PK', 'N', 10, 1), ('_INTAKE', 'ID', 'C', 20, 2),
     ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
     ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);
+-- Billing activity of M2 (client C2): bills 201 (415.00) and 202 (250.00), 300.00 received on 201,
+-- 365.00 unpaid; time tickets billed (B, on those bills) and not billed (U), one of another time
+-- keeper. The tickets have no number yet (0), so the next ticket number stays 2.
+INSERT INTO matters (matter_number, client_number, abacusid, assigned_timekeeper) VALUES ('M2', 'C2', 'AA00302', 'JD');
+INSERT INTO billing_detail (invoice_number, matter_number, date_of_bill, fees_billed, soft_costs_billed) VALUES (201, 'M2', '2026-10-31', 400, 15), (202, 'M2', '2026-11-30', 250, 0);
+INSERT INTO cash_receipts (matter_number, invoice_number, date, amount) VALUES ('M2', 201, '2026-11-20', 300);
+INSERT INTO unpaid_invoice (invoice_number, matter_number, client_number, bill_date, fees_unpaid, soft_costs_unpaid) VALUES (201, 'M2', 'C2', '2026-10-31', 100, 15), (202, 'M2', 'C2', '2026-11-30', 250, 0);
+INSERT INTO time_tickets (timekeeper, date, hours, type, billing_status, invoice_number, client_number, matter_number, text) VALUES
+    ('JD', '2026-10-15', 2.0, 'BL', 'B', 201, 'C2', 'M2', 'Inventory of the estate'), ('JD', '2026-11-20', 1.0, 'BL', 'B', 202, 'C2', 'M2', 'Petition filed'),
+    ('JD', '2026-12-03', 0.5, 'BL', 'U', 0, 'C2', 'M2', 'Call with the executor'), ('JD', '2027-01-12', 1.25, 'BL', 'U', 0, 'C2', 'M2', 'Appraisal reviewed'),
+    ('RK', '2026-12-08', 0.75, 'BL', 'U', 0, 'C2', 'M2', 'Letter to the heirs');
+-- The local on-premise install's API login (LawPersist RestProvSettings, as 024 keeps it): lopi /
+-- Lopi-Pass-1 (bcrypt), matters granted; the billing activity routes serve that client only.
+INSERT INTO lawpersist (name, operator, json) VALUES ('RestProvSettings', 'ADM',
+    '{"enable":true,"login":"lopi","pwd":"$2a$04$fIVJaeX8rpL0L1y7/DUG/u48rBWIm4VocVgFM5wOUAqlsCaWZwq.q","email":"it@firm.example","loginAttemptCount":0,"ag_matters":true,"pk":1}');
