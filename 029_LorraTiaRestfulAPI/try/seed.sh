@@ -2,7 +2,7 @@
 # Makes a company database for a try of the REST API service (029) with the OAuth service (016):
 # lt_try (schema firm1) from 013's sql/ files, with one user (jdoe / try-pass, customer id
 # CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper, one matter's
-# billing, a custom table (Intake) and the document folder. PostgreSQL must be running (bash test.sh --start-db).
+# billing and time tickets, a custom table (Intake) and the document folder. PostgreSQL must be running (bash test.sh --start-db).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
 DB=${TRY_DB:-lt_try}
@@ -31,6 +31,10 @@ INSERT INTO billing_detail (invoice_number, matter_number, date_of_bill, fees_bi
 INSERT INTO cash_receipts (matter_number, invoice_number, date, amount) VALUES ('M1', 101, '2026-12-05', 200);
 INSERT INTO unpaid_invoice (invoice_number, matter_number, client_number, bill_date, fees_unpaid, hard_costs_unpaid) VALUES (101, 'M1', 'C1', '2026-11-30', 300, 20);
 INSERT INTO post_client_payments (payment_date, invoice_number, client_number, matter_number, description, fees_paid) VALUES ('2026-12-10', 101, 'C1', 'M1', 'Pymt via Client Portal', 50);
+-- M1's time tickets: one billed on bill 101 (billing status B), two not billed yet (U).
+INSERT INTO time_tickets (ticket_number, timekeeper, date, hours, type, billing_status, invoice_number, client_number, matter_number, text) VALUES
+    (1, 'JD', '2026-11-10', 2.0, 'BL', 'B', 101, 'C1', 'M1', 'Complaint drafted'), (2, 'JD', '2026-12-01', 1.5, 'BL', 'U', 0, 'C1', 'M1', 'Deposition prepared'),
+    (3, 'JD', '2027-01-08', 0.5, 'BL', 'U', 0, 'C1', 'M1', 'Call with opposing counsel');
 -- A custom table "Intake" (alias _INTAKE) with its dictionary rows: the standard columns and one of the firm's.
 CREATE TABLE lawx01 (pk bigserial PRIMARY KEY, id varchar(20) NOT NULL DEFAULT '', u_id1 varchar(10) NOT NULL DEFAULT '', casenum varchar(20) NOT NULL DEFAULT '',
     u_id3 varchar(10) NOT NULL DEFAULT '', operator varchar(10) NOT NULL DEFAULT '', entry timestamp, userscreen text NOT NULL DEFAULT '', referral varchar(40) NOT NULL DEFAULT '');
