@@ -24,7 +24,7 @@ namespace LorraTia.RestfulAPI.Tests
             Assert.True(first == HttpStatusCode.OK, body.ToString());
             Assert.Equal(HttpStatusCode.OK, second);
             Assert.Equal(HttpStatusCode.OK, again);
-            Assert.Equal(new[] { "V 4242 P 11/2033 Bob Brown tok-43", "M 5454 S 11/2030 Bob Brown tok-54" }, Rows(
+            Assert.Equal(new[] { "V 4242 P 11/2033 Bob Brown tok-43", "M 5454 S 11/2030 Bob Brown tok-54" }, DbRows(
                 "SELECT account_type || ' ' || account_number || ' ' || primary_or_secondary || ' ' || expiration_month || '/' || expiration_year || ' ' || cardholder_name || ' ' || apx_account_number" +
                 " FROM firm1.ccinfo WHERE client_number = 'C2' ORDER BY unique_identifier"));
         }
@@ -43,7 +43,7 @@ namespace LorraTia.RestfulAPI.Tests
 
             Assert.True(signedInBefore);
             Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
-            Assert.Empty(Rows("SELECT email FROM firm1.lawportalusers WHERE pk = @pk", pk));
+            Assert.Empty(DbRows("SELECT email FROM firm1.lawportalusers WHERE pk = @pk", pk));
             Assert.Null(PortalSignIn("bob@client.example", "Portal-Pass-2"));
         }
 
@@ -59,7 +59,7 @@ namespace LorraTia.RestfulAPI.Tests
             return (string)JObject.Parse(body)["access_token"];
         }
 
-        private static List<string> Rows(string sql, long pk = 0)
+        private static List<string> DbRows(string sql, long pk = 0)
         {
             var rows = new List<string>();
             using (var conn = new NpgsqlConnection(ApiFixture.Server + "Database=" + ApiFixture.Db))
