@@ -52,7 +52,7 @@ namespace LorraTia.DataAccessLayer.Common
                     }
                     else
                     {
-                        autoMapColumns += table.CurrentTable.DBTableAlias + ".[" + tableField.DBFieldName + "] as [" + tablePrefix + tableField.FieldName + "], ";
+                        autoMapColumns += table.CurrentTable.DBTableAlias + ".[" + tableField.DBFieldName + "] as \"" + tablePrefix + tableField.FieldName + "\", ";
                     }
                 }
             }
