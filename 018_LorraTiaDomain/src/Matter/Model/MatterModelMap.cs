@@ -186,7 +186,7 @@ namespace LorraTia.Domain.Matter.Model
         public static void MapMatterDefaults(UserViewModel uvm, MatterModel vm)
         {
             vm.uid = string.IsNullOrWhiteSpace(vm.uid) ? "" : vm.uid;
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 3);
             vm.opened = !vm.opened.HasValue ? DateTime.Now.Date : vm.opened;
             vm.entry = !vm.entry.HasValue ? DateTime.Now.Date : vm.entry;
             // Only users of type UserClient create shared records. All other users get false.
@@ -204,7 +204,7 @@ namespace LorraTia.Domain.Matter.Model
         public static void MapMatterDefaults(UserViewModel uvm, MatterModel vm, MatterModel old, bool isPatch)
         {
 
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 3);
 
             if (!isPatch)
             {

@@ -167,7 +167,7 @@ namespace LorraTia.Domain.Matter.Model
             vm.uid = String.IsNullOrWhiteSpace(vm.uid) ? "" : vm.uid;
             // The time stamp is refreshed on every insert and acts as the record's version, taken
             // in database time via the company offset.
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 3);
             // Defaults use the server's local date with no time part.
             vm.opened = vm.opened == null ? DateTime.Now.Date : vm.opened;
             vm.entry = vm.entry == null ? DateTime.Now.Date : vm.entry;
@@ -191,7 +191,7 @@ namespace LorraTia.Domain.Matter.Model
         {
             // The time stamp is refreshed for both PUT and PATCH. For PATCH nothing else is
             // defaulted, so unsent fields stay null.
-            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 1);
+            vm.timeStamp = DateUtils.GetCurrentTimestamp_DBTime(uvm.userCompany.TimeZoneOffset_DbToUTC, 3);
 
             // if its a put , set the values to existing ones if the request did not have them
             if (!isPatch)
