@@ -2,7 +2,7 @@
 # Makes a company database for a try of the REST API service (029) with the OAuth service (016):
 # lt_try (schema firm1) from 013's sql/ files, with one user (jdoe / try-pass, customer id
 # CUST-042, host name firm.example) and a few contacts, matters, codes and a time keeper, one matter's
-# billing and time tickets, a custom table (Intake) and the document folder. PostgreSQL must be running (bash test.sh --start-db).
+# billing and time tickets, an event, the on-premise API login, a custom table (Intake) and the document folder. PostgreSQL must be running (bash test.sh --start-db).
 set -euo pipefail
 cd "$(dirname "$0")/../.."
 DB=${TRY_DB:-lt_try}
@@ -43,6 +43,13 @@ INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VA
     ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
     ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);
 INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{"CDOCSROOTDIR":"C:\\Abacus\\Docs\\","CDOCSROOTDIRUNC":"\\\\docshost.example\\Abacus\\Docs\\"}');
+-- An event, a link type (WITNESS), an activity code with a level-1 rate, and the local on-premise install's
+-- API login (lawpersist RestProvSettings: lopi / try-pass), the only client the billing activity routes serve.
+INSERT INTO law2 (u_id, what, casenum, id, who, abwhen, type) VALUES ('AA00201', 'Hearing', 'M1', 'C1', 'JD', '2026-12-20', 'A');
+INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA13', 'WITNESS', 'Witness', 'ATTACHTYPE');
+INSERT INTO activity_codes (activity_code, description, rate_1, rate_type_1) VALUES ('RES', 'Research', 175, 'H');
+INSERT INTO lawpersist (name, operator, json) SELECT 'RestProvSettings', 'ADM', json_build_object('enable', true, 'login', 'lopi',
+    'pwd', crypt('try-pass', gen_salt('bf', 6)), 'email', 'it@firm.example', 'loginAttemptCount', 0, 'ag_matters', true, 'pk', 1)::text;
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA10', '', 'None', 'WHERE'), ('AA11', '', 'None', 'DOC_TYPE'), ('AA12', '', 'None', 'DOC_STATUS');
 SQL
 } | $PSQL -d "$DB"
