@@ -135,42 +135,38 @@ BEGIN
 END
 $$;
 
--- A matter's billed time tickets (billing status B; a new ticket is U, unbilled), of a time keeper,
--- dated from/to (days, both included), within the user's matter restriction and ethical wall
--- (sWhere, on law3 as MATTERS). A blank argument means all. Called by 018
--- ManageMatterBillingActivity through Commands.Common.QueryAbacusSP:
+-- A matter's time tickets, billed (billing status B) or not (any other; a new ticket is U), of a time
+-- keeper, dated from/to (days, both included), within the user's matter restriction and ethical wall
+-- (sWhere, on law3 as MATTERS). A blank argument means all. Opened by the two procedures below.
+CREATE OR REPLACE PROCEDURE webapi_timetickets(billed boolean, swhere text, fromdate text, todate text, timekeeper text, matternumber text, INOUT result refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+    OPEN result FOR EXECUTE
+        'SELECT t.unique_identifier, t.ticket_number, t.date, t.timekeeper, t.client_number, t.matter_number, MATTERS.matter,
+                t.hours, t.nonbillable_hours, t.type, t.task_code, t.activity_code, t.billing_status, t.invoice_number,
+                t.flat_rate_amount, t.text
+           FROM time_tickets t JOIN law3 MATTERS ON MATTERS.casenum = t.matter_number
+          WHERE (t.billing_status = ''B'') = $5 AND ($1 IS NULL OR t.date >= $1) AND ($2 IS NULL OR t.date < $2 + 1)
+            AND ($3 IS NULL OR t.timekeeper = $3) AND ($4 IS NULL OR t.matter_number = $4)'
+        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
+        || ' ORDER BY t.date, t.ticket_number'
+        USING NULLIF(btrim(fromdate), '')::date, NULLIF(btrim(todate), '')::date, NULLIF(btrim(timekeeper), ''), NULLIF(btrim(matternumber), ''), billed;
+END
+$$;
+
+-- The billed and the not billed time tickets. Called by 018 ManageMatterBillingActivity through
+-- Commands.Common.QueryAbacusSP:
 -- CALL ...(:sWhere, :FromDate, :ToDate, :Timekeeper, :MatterNumber, 'result'); fetch all in "result".
 CREATE OR REPLACE PROCEDURE sp_webapi_billedtimetickets(swhere text, fromdate text, todate text, timekeeper text, matternumber text, INOUT result refcursor)
 LANGUAGE plpgsql AS $$
 BEGIN
-    OPEN result FOR EXECUTE
-        'SELECT t.unique_identifier, t.ticket_number, t.date, t.timekeeper, t.client_number, t.matter_number, MATTERS.matter,
-                t.hours, t.nonbillable_hours, t.type, t.task_code, t.activity_code, t.billing_status, t.invoice_number,
-                t.flat_rate_amount, t.text
-           FROM time_tickets t JOIN law3 MATTERS ON MATTERS.casenum = t.matter_number
-          WHERE t.billing_status = ''B'' AND ($1 IS NULL OR t.date >= $1) AND ($2 IS NULL OR t.date < $2 + 1)
-            AND ($3 IS NULL OR t.timekeeper = $3) AND ($4 IS NULL OR t.matter_number = $4)'
-        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
-        || ' ORDER BY t.date, t.ticket_number'
-        USING NULLIF(btrim(fromdate), '')::date, NULLIF(btrim(todate), '')::date, NULLIF(btrim(timekeeper), ''), NULLIF(btrim(matternumber), '');
+    CALL webapi_timetickets(true, swhere, fromdate, todate, timekeeper, matternumber, result);
 END
 $$;
 
--- A matter's time tickets not billed (any billing status but B; a new ticket is U), otherwise as
--- the billed ones above. Called the same way:
--- CALL ...(:sWhere, :FromDate, :ToDate, :Timekeeper, :MatterNumber, 'result'); fetch all in "result".
 CREATE OR REPLACE PROCEDURE sp_webapi_unbilledtimetickets(swhere text, fromdate text, todate text, timekeeper text, matternumber text, INOUT result refcursor)
 LANGUAGE plpgsql AS $$
 BEGIN
-    OPEN result FOR EXECUTE
-        'SELECT t.unique_identifier, t.ticket_number, t.date, t.timekeeper, t.client_number, t.matter_number, MATTERS.matter,
-                t.hours, t.nonbillable_hours, t.type, t.task_code, t.activity_code, t.billing_status, t.invoice_number,
-                t.flat_rate_amount, t.text
-           FROM time_tickets t JOIN law3 MATTERS ON MATTERS.casenum = t.matter_number
-          WHERE t.billing_status <> ''B'' AND ($1 IS NULL OR t.date >= $1) AND ($2 IS NULL OR t.date < $2 + 1)
-            AND ($3 IS NULL OR t.timekeeper = $3) AND ($4 IS NULL OR t.matter_number = $4)'
-        || CASE WHEN btrim(COALESCE(swhere, '')) <> '' THEN ' AND ' || swhere ELSE '' END
-        || ' ORDER BY t.date, t.ticket_number'
-        USING NULLIF(btrim(fromdate), '')::date, NULLIF(btrim(todate), '')::date, NULLIF(btrim(timekeeper), ''), NULLIF(btrim(matternumber), '');
+    CALL webapi_timetickets(false, swhere, fromdate, todate, timekeeper, matternumber, result);
 END
 $$;
