@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LorraTia.Common.Models;
 
 namespace LorraTia.Common
@@ -19,7 +21,8 @@ namespace LorraTia.Common
         public static string DisableLogging { get; set; } = "";
 
         // The levels' own names: LogLevel's aliases share their values, so the enum's text may be an alias.
-        private static readonly string[] LevelNames = { "ALL", "LOGIN", "SQL", "DEBUG", "INFO", "WARN", "ERROR", "FATAL", "OFF" };
+        private static readonly Dictionary<LogLevel, string> LevelNames = new[] { "ALL", "LOGIN", "SQL", "DEBUG", "INFO", "WARN", "ERROR", "FATAL", "OFF" }
+            .ToDictionary(n => (LogLevel)Enum.Parse(typeof(LogLevel), n));
 
         private Logger() { }
 
@@ -39,7 +42,7 @@ namespace LorraTia.Common
                 return;
 
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} [{3}] {4}{5}",
-                DateTime.Now, LogInitials, Array.Find(LevelNames, n => Enum.Parse(typeof(LogLevel), n).Equals(value.logLevelOfMsg)) ?? value.logLevelOfMsg.ToString(), value.username, value.message,
+                DateTime.Now, LogInitials, LevelNames.TryGetValue(value.logLevelOfMsg, out string name) ? name : value.logLevelOfMsg.ToString(), value.username, value.message,
                 value.ex == null ? "" : Environment.NewLine + value.ex);
             try
             {
