@@ -105,15 +105,15 @@ namespace LorraTia.RestfulAPI.Tests
         /// <summary>A token from the OAuth service for the seeded user (password grant), fetched once.</summary>
         public string Token() => token ?? (token = Token(Client, Secret));
 
-        /// <summary>A token for the seeded user through another client of the OAuth service.</summary>
-        public string Token(string client, string secret)
+        /// <summary>A token through another client of the OAuth service, for the seeded user or another; null when refused.</summary>
+        public string Token(string client, string secret, string user = User, string password = Password)
         {
             using (var http = new HttpClient())
             {
                 var form = new Dictionary<string, string>
                 {
                     ["grant_type"] = "password", ["client_id"] = client, ["client_secret"] = secret,
-                    ["scope"] = "openid LorraTiaScope", ["username"] = User, ["password"] = Password, ["acr_values"] = AcrValues,
+                    ["scope"] = "openid LorraTiaScope", ["username"] = user, ["password"] = password, ["acr_values"] = AcrValues,
                 };
                 string body = http.PostAsync(OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
                 return (string)JObject.Parse(body)["access_token"];

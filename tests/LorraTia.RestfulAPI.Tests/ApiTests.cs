@@ -16,10 +16,10 @@ namespace LorraTia.RestfulAPI.Tests
 
         public ApiTests(ApiFixture fx) { this.fx = fx; }
 
-        private (HttpStatusCode, JToken) Send(HttpMethod method, string path, string json = null, bool auth = true)
+        private (HttpStatusCode, JToken) Send(HttpMethod method, string path, string json = null, bool auth = true, string token = null)
         {
             var req = new HttpRequestMessage(method, fx.ApiAddress + path);
-            if (auth) req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token());
+            if (auth) req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token ?? fx.Token());
             req.Headers.Add("APISessionId", "test-session-1"); // client-portal users are held to one session
             if (json != null) req.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             HttpResponseMessage r = Http.SendAsync(req).Result;
@@ -149,13 +149,10 @@ namespace LorraTia.RestfulAPI.Tests
         [Fact]
         public void Delta_OfMatters_ListsTheDeletedOne()
         {
-            var req = new HttpRequestMessage(HttpMethod.Get, fx.ApiAddress + "/api/deltas/v1/matters/2026-01-01/2026-12-31");
-            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token("mobileclient", "<mobile-client-secret>")); // deltas serve the mobile app
-            HttpResponseMessage r = Http.SendAsync(req).Result;
-            string body = r.Content.ReadAsStringAsync().Result;
+            var (status, body) = Send(HttpMethod.Get, "/api/deltas/v1/matters/2026-01-01/2026-12-31", token: fx.Token("mobileclient", "<mobile-client-secret>")); // deltas serve the mobile app
 
-            Assert.True(r.StatusCode == HttpStatusCode.OK, body);
-            Assert.Equal(new[] { "AA00399" }, JObject.Parse(body)["model"]["deleted"].Select(d => (string)d));
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
+            Assert.Equal(new[] { "AA00399" }, body["model"]["deleted"].Select(d => (string)d));
         }
 
         [Fact]

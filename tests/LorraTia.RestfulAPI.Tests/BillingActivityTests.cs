@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,25 +13,16 @@ namespace LorraTia.RestfulAPI.Tests
         /// <summary>The rows a read answers, as the client portal's user (default) or with another token.</summary>
         private JToken Rows(string path, string token = null)
         {
-            var req = new HttpRequestMessage(HttpMethod.Get, fx.ApiAddress + path);
-            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token ?? fx.Token());
-            req.Headers.Add("APISessionId", "test-session-1");
-            HttpResponseMessage r = Http.SendAsync(req).Result;
-            string body = r.Content.ReadAsStringAsync().Result;
-            Assert.True(r.StatusCode == HttpStatusCode.OK, path + ": " + body);
-            return JObject.Parse(body)["model"];
+            var (status, body) = Send(HttpMethod.Get, path, token: token);
+            Assert.True(status == HttpStatusCode.OK, path + ": " + body);
+            return body["model"];
         }
 
         [Fact]
         public void BillingActivity_AndReceivables_OfAMatter()
         {
             // The billing activity routes serve the local on-premise install's client only (its login in seed.sql).
-            var form = new Dictionary<string, string>
-            {
-                ["grant_type"] = "password", ["client_id"] = "localonpreminstallotxapiclient", ["client_secret"] = "<local-on-premise-ixtevex-relay-api-client-secret>",
-                ["scope"] = "openid LorraTiaScope", ["username"] = "lopi", ["password"] = "Lopi-Pass-1", ["acr_values"] = ApiFixture.AcrValues,
-            };
-            string token = (string)JObject.Parse(Http.PostAsync(fx.OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result)["access_token"];
+            string token = fx.Token("localonpreminstallotxapiclient", "<local-on-premise-ixtevex-relay-api-client-secret>", "lopi", "Lopi-Pass-1");
             JToken Lopi(string path) => Rows(path, token);
             JToken all = Lopi("/api/mba/v1"), m2 = Lopi("/api/mba/v1/matter/M2/client/C2"), ar = Lopi("/api/ar/v1/matter/M2/client/C2");
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using Newtonsoft.Json.Linq;
 using Npgsql;
 using Xunit;
 
@@ -35,28 +33,15 @@ namespace LorraTia.RestfulAPI.Tests
             var (_, user) = Send(HttpMethod.Post, "/api/userClients/v1",
                 "{\"contactUid\":\"AA00102\",\"firstName\":\"Bob\",\"lastName\":\"Brown\",\"email\":\"bob@client.example\",\"webPassword\":\"Portal-Pass-2\",\"accessLevel\":\"CLIENT\"}");
             long pk = (long)user["model"]["pk"];
-            bool signedInBefore = PortalSignIn("bob@client.example", "Portal-Pass-2") != null;
+            bool signedInBefore = fx.Token(ApiFixture.Client, ApiFixture.Secret, "bob@client.example", "Portal-Pass-2") != null;
 
-            var req = new HttpRequestMessage(HttpMethod.Delete, fx.ApiAddress + "/api/userClients/v1/" + pk);
-            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", fx.Token("professionalservicesapiclient", "<professional-services-api-client-secret>")); // the only client the route lets through
-            HttpResponseMessage r = Http.SendAsync(req).Result;
+            var (status, body) = Send(HttpMethod.Delete, "/api/userClients/v1/" + pk,
+                token: fx.Token("professionalservicesapiclient", "<professional-services-api-client-secret>")); // the only client the route lets through
 
             Assert.True(signedInBefore);
-            Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+            Assert.True(status == HttpStatusCode.OK, body.ToString());
             Assert.Empty(DbRows("SELECT email FROM firm1.lawportalusers WHERE pk = @pk", pk));
-            Assert.Null(PortalSignIn("bob@client.example", "Portal-Pass-2"));
-        }
-
-        /// <summary>A portal user's sign-in at the OAuth service, as the client portal makes it: the access token, or null when refused.</summary>
-        private string PortalSignIn(string email, string password)
-        {
-            var form = new Dictionary<string, string>
-            {
-                ["grant_type"] = "password", ["client_id"] = ApiFixture.Client, ["client_secret"] = ApiFixture.Secret,
-                ["scope"] = "openid LorraTiaScope", ["username"] = email, ["password"] = password, ["acr_values"] = ApiFixture.AcrValues,
-            };
-            string body = Http.PostAsync(fx.OAuthAddress + "/connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-            return (string)JObject.Parse(body)["access_token"];
+            Assert.Null(fx.Token(ApiFixture.Client, ApiFixture.Secret, "bob@client.example", "Portal-Pass-2"));
         }
 
         private static List<string> DbRows(string sql, long pk = 0)

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,14 +12,7 @@ namespace LorraTia.RestfulAPI.Tests
         public void Link_Added_KeepsTheDescriptionSent_OrGetsTheLawCodesText()
         {
             string token = fx.Token("mobileclient", "<mobile-client-secret>"); // links are added by the mobile, PS and case-status apps
-            (HttpStatusCode, JObject) As(HttpMethod method, string path, string json = null)
-            {
-                var req = new HttpRequestMessage(method, fx.ApiAddress + path);
-                req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                if (json != null) req.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-                HttpResponseMessage r = Http.SendAsync(req).Result;
-                return (r.StatusCode, JObject.Parse(r.Content.ReadAsStringAsync().Result));
-            }
+            (HttpStatusCode, JToken) As(HttpMethod method, string path, string json = null) => Send(method, path, json, token: token);
 
             var (status, sent) = As(HttpMethod.Post, "/api/matterToContactxRefs/v1", "{\"matteruid\":\"AA00302\",\"contactuid\":\"AA00102\",\"type\":\"WITNESS\",\"description\":\"Saw the signing\"}");
             var (plainStatus, plain) = As(HttpMethod.Post, "/api/matterToContactxRefs/v1", "{\"matteruid\":\"AA00303\",\"contactuid\":\"AA00102\",\"type\":\"WITNESS\"}");

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -21,14 +20,9 @@ namespace LorraTia.RestfulAPI.Tests
             string token = mobile ? fx.Token("mobileclient", "<mobile-client-secret>") : fx.Token();
             JToken Rows(HttpMethod method, string path, string json = null)
             {
-                var req = new HttpRequestMessage(method, fx.ApiAddress + "/api/" + path);
-                req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                req.Headers.Add("APISessionId", "test-session-1");
-                if (json != null) req.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-                HttpResponseMessage r = Http.SendAsync(req).Result;
-                string body = r.Content.ReadAsStringAsync().Result;
-                Assert.True(r.StatusCode == HttpStatusCode.OK, path + ": " + body);
-                JToken model = JObject.Parse(body)["model"];
+                var (status, body) = Send(method, "/api/" + path, json, token: token);
+                Assert.True(status == HttpStatusCode.OK, path + ": " + body);
+                JToken model = body["model"];
                 return model is JArray ? model : new JArray(model);
             }
             string[] Values(JToken rows, string key = "uid") => rows.Select(m => (string)m[key]).OrderBy(s => s).ToArray();
