@@ -131,6 +131,18 @@ namespace LorraTia.DataAccessAPI.Tests
         }
 
         [Fact]
+        public void RelayedQuery_WithANullParameter_GivesTheSameRowsAsDirect()
+        {
+            // 018 sends null on purpose (GetMBA's matter and client, GetUnBilledTimeTickets' blank dates); 013 runs it as blank, meaning all.
+            const string sql = "SELECT id, last FROM law1 WHERE id <> '' AND (TRIM(:id) = '' OR id = :id) ORDER BY id";
+
+            var relayed = fx.Relay.Query(RelayFixture.Relayed, sql, ":id", null);
+
+            Assert.Equal(2, relayed.Count);
+            Assert.Equal(JsonConvert.SerializeObject(fx.Relay.Query(RelayFixture.Direct, sql, ":id", null)), JsonConvert.SerializeObject(relayed));
+        }
+
+        [Fact]
         public void ChangedSql_IsRefusedByTheHashCheck()
         {
             var call = new SqlAndParams { connectionInfo = new ConnectionInfo("tester", "1", "Test Co", RelayFixture.Relayed, 30, RelayFixture.Schema), sql = "SELECT 1" };

@@ -145,7 +145,7 @@ namespace LorraTia.DataAccessLayer.Common
             {
                 foreach (var p in sqlAndParams.sqlParams)
                 {
-                    p.paramValue = iseDashes.AddDashes( p.paramValue.ToString(), saltCombo);
+                    p.paramValue = iseDashes.AddDashes( p.paramValue?.ToString(), saltCombo);
                 }   
             }
 
