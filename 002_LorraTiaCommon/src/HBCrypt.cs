@@ -36,7 +36,7 @@ public class HBCrypt {
  {
      if (String.IsNullOrEmpty(sSource) == false && String.IsNullOrEmpty(sKey) == false)
      {
-         byte[] source = Convert.FromBase64String(sSource);
+         byte[] source = Enumerable.Range(0, sSource.Length / 2).Select(x => Convert.ToByte(sSource.Substring(x * 2, 2), 16)).ToArray();
          byte[] key = Encoding.Default.GetBytes(sKey);
          byte[] result = new byte[source.Length + 8];
          nxs_decrypt(source, key, result);

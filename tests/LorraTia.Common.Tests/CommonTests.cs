@@ -26,7 +26,7 @@ namespace LorraTia.Common.Tests
 
             string b64 = HBCrypt.HB_CryptBase64("conn=host", "obs");
             Assert.Equal("conn=host", HBCrypt.HB_DecryptBase64(b64, "obs"));
-            Assert.Equal("conn=host", HBCrypt.HB_DecryptHex(b64, "obs"));
+            Assert.Equal("conn=host", HBCrypt.HB_DecryptHex(HBCrypt.HB_CryptHex("conn=host", "obs"), "obs"));
             Assert.Equal(string.Empty, HBCrypt.HB_CryptBase64("", "obs"));
         }
 
