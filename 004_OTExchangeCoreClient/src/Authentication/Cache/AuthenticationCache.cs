@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using OTExchange.Common.ServiceModel.Authentication;
 using OTExchange.Core.Client.Relay.Factory;
@@ -13,6 +14,7 @@ namespace OTExchange.Core.Client.Authentication.Cache
     public class AuthenticationCache : Dictionary<int, IAuthClient>, IAuthenticationCache
     {
         private readonly object SyncRoot = new object();
+        private readonly SemaphoreSlim AuthGate = new SemaphoreSlim(1, 1);
         readonly Func<IAuthClient> authClientFactory;
 
         public AuthenticationCache(Func<IAuthClient> authClientFactory)
@@ -24,20 +26,35 @@ namespace OTExchange.Core.Client.Authentication.Cache
         {
             var clientHash = authRequest.license.GetHashCode();
 
-            // Only creation is locked. The read and the authentication run outside the lock, so
-            // two callers may both authenticate the same client.
+            // Creation and the read are locked. Authentication is serialised by a separate gate,
+            // so only one caller authenticates a given client.
+            IAuthClient ret;
             lock (SyncRoot)
-            if (!ContainsKey(clientHash))
             {
-                var authClient = authClientFactory.Invoke();
-                // Initialize runs before the client is published to the dictionary.
-                authClient.Initialize(authRequest);
-                Add(clientHash, authClient);
+                if (!ContainsKey(clientHash))
+                {
+                    var authClient = authClientFactory.Invoke();
+                    // Initialize runs before the client is published to the dictionary.
+                    authClient.Initialize(authRequest);
+                    Add(clientHash, authClient);
+                }
+
+                ret = this[clientHash];
             }
 
-            var ret = this[clientHash];
             if (!ret.IsAuthenticated)
-                await ret.AuthenticateAsync();
+            {
+                await AuthGate.WaitAsync();
+                try
+                {
+                    if (!ret.IsAuthenticated)
+                        await ret.AuthenticateAsync();
+                }
+                finally
+                {
+                    AuthGate.Release();
+                }
+            }
             return ret;
         }
     }
