@@ -4,6 +4,7 @@ namespace OTExchange.Core.Client.Http
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
@@ -426,14 +427,14 @@ namespace OTExchange.Core.Client.Http
 
                 // Only properties whose type is public and whose placeholder appears in the
                 // template are substituted. Every occurrence of the placeholder is replaced. A
-                // null property value throws here, since ToString is called on it.
+                // null property value is substituted as an empty string.
                 if (property.PropertyType.IsPublic && uri.Contains(parameter))
                 {
                     var value = property.GetValue(request);
-                    // EscapeUriString leaves reserved characters such as '/', '?', '&' and '#'
-                    // unescaped, so a value containing them changes the path or query shape of the
+                    // EscapeDataString also escapes reserved characters such as '/', '?', '&' and '#',
+                    // so a value containing them keeps the path and query shape of the
                     // address.
-                    uri = uri.Replace(parameter, Uri.EscapeUriString(value.ToString()));
+                    uri = uri.Replace(parameter, Uri.EscapeDataString(Convert.ToString(value)));
                 }
             }
 
@@ -442,8 +443,9 @@ namespace OTExchange.Core.Client.Http
 
         /// <summary>
         /// This turns a raw reply body into TResponse. The listed scalar types are parsed with
-        /// Convert under the current culture, so a body such as "3.5" or a date depends on the
-        /// machine's locale. Quoted JSON strings keep their quotes when TResponse is string. Any
+        /// Convert; double, decimal and DateTime use the invariant culture, so a body such as
+        /// "3.5" does not depend on the machine's locale. A quoted JSON string is unquoted when
+        /// TResponse is string. Any
         /// other type is read as JSON.
         /// </summary>
         protected virtual TResponse ConvertResponse<TResponse>(string response)
@@ -452,6 +454,10 @@ namespace OTExchange.Core.Client.Http
 
             if (type == typeof(string))
             {
+                if (response != null && response.StartsWith("\""))
+                {
+                    return (TResponse)(object)JsonConvert.DeserializeObject<string>(response);
+                }
                 return (TResponse)(object)response;
             }
             if (type == typeof(long))
@@ -482,11 +488,11 @@ namespace OTExchange.Core.Client.Http
             }
             if (type == typeof(double))
             {
-                return (TResponse)(object)Convert.ToDouble(response);
+                return (TResponse)(object)Convert.ToDouble(response, CultureInfo.InvariantCulture);
             }
             if (type == typeof(decimal))
             {
-                return (TResponse)(object)Convert.ToDecimal(response);
+                return (TResponse)(object)Convert.ToDecimal(response, CultureInfo.InvariantCulture);
             }
             if (type == typeof(bool))
             {
@@ -502,7 +508,7 @@ namespace OTExchange.Core.Client.Http
             }
             if (type == typeof(DateTime))
             {
-                return (TResponse)(object)Convert.ToDateTime(response);
+                return (TResponse)(object)Convert.ToDateTime(response, CultureInfo.InvariantCulture);
             }
 
             // An empty body gives the default value of TResponse here instead of throwing.
