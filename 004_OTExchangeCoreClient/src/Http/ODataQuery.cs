@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
@@ -80,16 +81,16 @@ namespace OTExchange.Core.Client.Http
                         builder.Append(((bool) node.Value) ? "true" : "false");
                         break;
                     case TypeCode.String:
-                        // The string is quoted but embedded quotes are not doubled.
-                        builder.Append("'" + node.Value + "'");
+                        // The string is quoted and embedded quotes are doubled.
+                        builder.Append("'" + node.Value.ToString().Replace("'", "''") + "'");
                         break;
                     // Any value with TypeCode.Object is rejected, including Guid and most structs
                     // and classes.
                     case TypeCode.Object:
                         throw new NotSupportedException($"The constant for '{node.Value}' is not supported");
                     default:
-                        // Other primitives use the StringBuilder's own formatting for that type.
-                        builder.Append(node.Value);
+                        // Other primitives are written with invariant culture formatting.
+                        builder.Append(Convert.ToString(node.Value, CultureInfo.InvariantCulture));
                         break;
                 }
             }
@@ -99,9 +100,9 @@ namespace OTExchange.Core.Client.Http
 
         protected override Expression VisitMember(MemberExpression node)
         {
-            // Only members declared directly on T become property names. Anything else is
+            // Only members accessed on the lambda parameter become property names. Anything else is
             // evaluated now and written as a constant.
-            if (node.Member.DeclaringType != typeof (T))
+            if (!(node.Expression is ParameterExpression))
             {
                 // Closure value.
                 var member = Expression.Lambda<Func<object>>(Expression.Convert(node, typeof (object))).Compile();
@@ -124,11 +125,19 @@ namespace OTExchange.Core.Client.Http
                 {
                     case "EndsWith":
                     case "StartsWith":
-                        builder.Append(node.Method.Name.ToLower());
+                        builder.Append(node.Method.Name.ToLower() + "(");
+                        Visit(node.Object);
+                        builder.Append(", ");
+                        Visit(node.Arguments[0]);
+                        builder.Append(")");
                         break;
                     case "Contains":
-                        // The arguments are written with Expression.ToString, not visited.
-                        builder.Append($"substringof('{node.Arguments[0]}', {node.Object})");
+                        // The argument and the target are visited like any other operand.
+                        builder.Append("substringof(");
+                        Visit(node.Arguments[0]);
+                        builder.Append(", ");
+                        Visit(node.Object);
+                        builder.Append(")");
                         break;
                     default:
                         throw new NotSupportedException("The method '" + node.Method.Name + "' is not supported");
