@@ -265,8 +265,11 @@ namespace Microsoft.ServiceBus.Messaging
         public QueueClient CreateQueueClient(string path)
         {
             var queue = queues.GetOrAdd(address.GetLeftPart(UriPartial.Authority) + "/" + path, k => new BlockingCollection<BrokeredMessage>());
-            return new QueueClient(queue);
+            return new QueueClient(queue) { MessagingFactory = this };
         }
+
+        /// <summary>This process's queues hold no connection, so closing has nothing to release.</summary>
+        public void Close() { }
     }
 
     public class QueueClient
@@ -276,6 +279,8 @@ namespace Microsoft.ServiceBus.Messaging
         internal QueueClient(BlockingCollection<BrokeredMessage> queue) { this.queue = queue; }
 
         public bool IsClosed { get; private set; }
+
+        public MessagingFactory MessagingFactory { get; internal set; }
 
         public Task SendAsync(BrokeredMessage message)
         {

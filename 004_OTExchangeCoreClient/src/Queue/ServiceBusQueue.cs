@@ -26,6 +26,8 @@ namespace OTExchange.Core.Client.Queue {
         private readonly int retryTimeout = 30000;
         private readonly object sync =
             new object();
+        private readonly SemaphoreSlim clientLock =
+            new SemaphoreSlim(1, 1);
 
         private readonly Func<ICancellationTokenSource> cancellationTokenSourceFactory;
         private readonly ILog logger;
@@ -74,8 +76,13 @@ namespace OTExchange.Core.Client.Queue {
         public async Task SendAsync(BrokeredMessage message)
         {
             // Creates the client lazily, and creates it again after it has been closed.
-            if(queueClient?.IsClosed ?? true) await CreateNewQueueClientAsync();
-            await queueClient.SendAsync(message);
+            await clientLock.WaitAsync();
+            try {
+                if(queueClient?.IsClosed ?? true) await CreateNewQueueClientAsync();
+                await queueClient.SendAsync(message);
+            } finally {
+                clientLock.Release();
+            }
             
             if(logger.IsTraceEnabled) logger.Trace("ServiceBus Queue - Message Sent: " + message.Label);
             
@@ -133,11 +140,15 @@ namespace OTExchange.Core.Client.Queue {
 
         private void CloseQueueClient()
         {
+            clientLock.Wait();
             try {
                 if((!queueClient?.IsClosed) ?? false)
                     queueClient?.Close();
+                queueClient?.MessagingFactory.Close();
             } catch(UnauthorizedAccessException) {
                 // do nothing
+            } finally {
+                clientLock.Release();
             }
         }
 
@@ -277,9 +288,11 @@ namespace OTExchange.Core.Client.Queue {
 
         private bool TryCreateNewQueueClient()
         {
+            clientLock.Wait();
             try
             {
-                CreateNewQueueClientAsync().GetAwaiter().GetResult();                                    
+                if(queueClient?.IsClosed ?? true)
+                    CreateNewQueueClientAsync().GetAwaiter().GetResult();                                    
             }
             catch(Exception ex)
             {
@@ -289,6 +302,10 @@ namespace OTExchange.Core.Client.Queue {
                 }
                 
                 return false;
+            }
+            finally
+            {
+                clientLock.Release();
             }
             
             if(logger.IsTraceEnabled)
