@@ -18,8 +18,8 @@ namespace OTExchange.Core.Client.Relay.Factory {
     /// </summary>
     public class HttpRelayClientFactory : IHttpRelayClientFactory {
         /// <summary>
-        /// Static, so all factory instances share it; Dictionary is not thread-safe, and concurrent
-        /// first calls may both miss and make the second Add throw.
+        /// Static, so all factory instances share it; Dictionary is not thread-safe, so every
+        /// access is made under a lock on it.
         /// </summary>
         private static Dictionary<int, IHttpRelayClient> cache = new Dictionary<int, IHttpRelayClient>();
 
@@ -39,7 +39,10 @@ namespace OTExchange.Core.Client.Relay.Factory {
             // Keyed by hash code only, so two licences with equal hashes share one client.
             var key = authRequest.license.GetHashCode();
 
-            if(!cache.ContainsKey(key))
+            bool cached;
+            lock(cache) { cached = cache.ContainsKey(key); }
+
+            if(!cached)
             {
                 var authClient =
                     await authCache.GetClientAsync(authRequest);
@@ -52,10 +55,14 @@ namespace OTExchange.Core.Client.Relay.Factory {
                 var client = clientFactory();
                 client.Initialize(resources);
 
-                cache.Add(key, client);
+                lock(cache)
+                {
+                    if(!cache.ContainsKey(key))
+                        cache.Add(key, client);
+                }
             }
 
-            return cache[key];
+            lock(cache) { return cache[key]; }
         }
         
     }
