@@ -116,12 +116,12 @@ namespace TeltaLix
         }
         // 2. An event that is located on an appointment calendar (that is, the user is the organizer of the event).
         //    The organizer adds at least two attendees to the event. 
-        else if (appointment.Attendees.Count() > 1)
+        else if ((appointment.Attendees?.Count() ?? 0) > 1)
         {
           isMeeting = true;
         }
         // 3. An appointment without attendees.
-        else if (appointment.Attendees.Count() == 0)
+        else if ((appointment.Attendees?.Count() ?? 0) == 0)
         {
           isMeeting = false;
         }
