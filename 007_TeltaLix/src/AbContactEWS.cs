@@ -49,9 +49,9 @@ namespace TeltaLix
 
     internal override string Body
     {
-      // Body is assumed present here; the setter stores null for blank text instead of an empty
+      // Body may be absent here; the setter stores null for blank text instead of an empty
       // body.
-      get => contact.Body.Text ?? string.Empty;
+      get => contact.Body?.Text ?? string.Empty;
       set => contact.Body = string.IsNullOrWhiteSpace(value) ? null : new MessageBody(BodyType.Text, value);
     }
     internal override string CompanyName
