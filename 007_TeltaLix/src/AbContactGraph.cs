@@ -254,6 +254,7 @@ class AbContactGraph : AbContact {
 
     internal override string GetPMCategory(List<string> PMCategories) {
         var cats = contact.Categories;
+        if (cats == null) return "";
         // Categories match after trimming, but the untrimmed stored value is returned. Empty
         // string means none of the PM categories is set.
         var pmcats = cats.Where(c => PMCategories.Contains(c.Trim()));
@@ -386,7 +387,8 @@ class AbContactGraph : AbContact {
             {AbPhoneNumberKey.HomeFax,       epHomeFaxDef},
             {AbPhoneNumberKey.AssistantPhone,epAssistantPhoneDef},
             {AbPhoneNumberKey.Pager,         epPagerDef},
-            {AbPhoneNumberKey.OtherFax,      epPrimaryFaxDef}
+            {AbPhoneNumberKey.OtherFax,      epPrimaryFaxDef},
+            {AbPhoneNumberKey.OtherTelephone, epOtherPhoneDef}
         };
         string? phone_type = null;
         if (bimap.ContainsKey(key)) {
