@@ -185,13 +185,17 @@ namespace TeltaLix
                 // or offset also counts as a change.
                 if (!SetFlagIfChanged(DueDate?.ToString("o"), value?.ToString("o"))) return;
 
-                // A null value still creates the DueDateTime object and stores a null date string
-                // in it; it is not set back to null.
+                // A null value removes the DueDateTime object altogether.
+                if (value == null)
+                {
+                    _task.DueDateTime = null;
+                    return;
+                }
                 if (_task.DueDateTime == null) _task.DueDateTime = new DateTimeTimeZone();
 
-                _task.DueDateTime.DateTime = value?.ToString("o");
-                // The local zone's display name is stored alongside the date.
-                _task.DueDateTime.TimeZone = TimeZoneInfo.Local.ToString();
+                _task.DueDateTime.DateTime = ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fffffff");
+                // The local zone's identifier is stored alongside the date.
+                _task.DueDateTime.TimeZone = TimeZoneInfo.Local.Id;
             }
         }
 
