@@ -513,7 +513,7 @@ namespace TeltaLix
 
                 // A note with no matter before it is set off by " - ". DecodeSubject looks for
                 // this dash to split name from note.
-                cRetVal += ((cRetVal.Length == 0 ? "" : (cMatter.Length == 0 ? " - " : " ")));
+                cRetVal += ((cRetVal.Length == 0 ? "" : (cMatter.Trim().Length == 0 ? " - " : " ")));
                 nMax = cRetVal.Length;
                 aOffsets[4] = nMax;
                 // With lUseCRLF, only the note's first line goes into the subject, provided it
@@ -577,7 +577,7 @@ namespace TeltaLix
             }
 
             // WHAT code detection...
-            if (cWork.StartsWith("("))
+            if (cWork.StartsWith("(") && cWork.IndexOf(")") > -1)
             {
                 nAt = cWork.IndexOf(")");
                 cWhat = cWork.Substring(1, nAt - 1).ToUpper();
@@ -614,7 +614,7 @@ namespace TeltaLix
                     nMatter = cWork.Substring(nComma + 1).IndexOf("(");
                     if (nMatter > -1)
                     {
-                        nMatter = nMatter + nComma;
+                        nMatter = nMatter + nComma + 1;
                     }
                 }
 
