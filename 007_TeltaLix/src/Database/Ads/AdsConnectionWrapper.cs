@@ -135,7 +135,7 @@ namespace TeltaLix.Database.Ads
                 else
                 {
                     // Raw values without names get generated unique names
-                    adsParamsArray[i] = new AdsParameter($"@p{i}", parameters[i]);
+                    adsParamsArray[i] = new AdsParameter($"@p{i}", parameters[i] ?? DBNull.Value);
                 }
             }
             return adsParamsArray;
