@@ -381,7 +381,7 @@ public class AdsDbProvider : IDbProvider
 
         var paramOp = new AdsParameter("operator", (user ?? string.Empty).ToUpper().Trim());
         var paramAddr = new AdsParameter("emailaddr", (emailaddr ?? string.Empty).ToLower().Trim());
-        var paramTable = new AdsParameter("table", (table ?? string.Empty).ToLower().Trim());
+        var paramTable = new AdsParameter("table", (LawGraphTable(table) ?? string.Empty).ToLower().Trim());
         var paramUid = new AdsParameter("uid", (uid ?? string.Empty).Trim());
         var parameters = new AdsParameter[] 
         { 
@@ -436,7 +436,7 @@ public class AdsDbProvider : IDbProvider
 
         var paramOp = new AdsParameter("operator", (user ?? string.Empty).ToUpper().Trim());
         var paramAddr = new AdsParameter("emailaddr", (emailaddr ?? string.Empty).ToLower().Trim());
-        var paramTable = new AdsParameter("table", (table ?? string.Empty).ToLower().Trim());
+        var paramTable = new AdsParameter("table", (LawGraphTable(table) ?? string.Empty).ToLower().Trim());
         var paramUid = new AdsParameter("exid", (exid ?? string.Empty).Trim());
         var parameters = new AdsParameter[]
         {
@@ -489,7 +489,7 @@ public class AdsDbProvider : IDbProvider
             result = 0;
             foreach (string uid in uidList)
             {
-                var paramTable = new AdsParameter("table", (table ?? string.Empty).ToLower().Trim());
+                var paramTable = new AdsParameter("table", (LawGraphTable(table) ?? string.Empty).ToLower().Trim());
                 var paramUser = new AdsParameter("operator", (user ?? string.Empty).ToUpper().Trim());
                 var paramMailAddr = new AdsParameter("emailaddr", (emailaddr ?? string.Empty).ToLower().Trim());
                 var paramUid = new AdsParameter("uid", (uid ?? string.Empty).Trim());
@@ -579,6 +579,17 @@ public class AdsDbProvider : IDbProvider
     private void LogLine(string line)
     {
         _log?.Invoke(line);
+    }
+
+    private static string LawGraphTable(string table)
+    {
+        switch ((table ?? string.Empty).ToLower().Trim())
+        {
+            case "contact": return "law1";
+            case "event":
+            case "todo": return "law2";
+            default: return table;
+        }
     }
 
     #endregion
