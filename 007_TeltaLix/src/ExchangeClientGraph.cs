@@ -228,7 +228,7 @@ namespace TeltaLix
                         {
                             dynamic resp = JsonConvert.DeserializeObject(body);
                             LogLine("body: " + body, Logger.Severity.Verbose);
-                            System.IO.File.WriteAllText(@"c:\temp\ESbody.txt", body);
+                            try { System.IO.File.WriteAllText(@"c:\temp\ESbody.txt", body); } catch (Exception) { }
                             if (resp.error.code == "InvalidAuthenticationToken")
                             {
                                 if (((string)resp.error.message).ToLower().Contains("expired"))
@@ -501,7 +501,7 @@ namespace TeltaLix
             AbChangeCollection abc = changes == null ? null: new AbChangeCollectionGraph(changes.OdataDeltaLink, changes.OdataNextLink,
                   (from c in changes.Value
                   let extendedChangeType = c.AdditionalData.TryGetValue("@removed", out var v) ? "deleted" : ""
-                  let found = FindContactsById(c.Id)
+                  let found = extendedChangeType == "deleted" ? new AbContactGraph(c) : FindContactsById(c.Id)
                   select new AbItemChangeGraph(string.IsNullOrEmpty(extendedChangeType) ? AbChangeType.Update : AbChangeType.Delete, found)).ToList());
 
             return abc;
@@ -531,13 +531,13 @@ namespace TeltaLix
                     {
                         if (cSyncState.StartsWith("NT:"))
                         {
-                            // The placeholders in this string are literal text, not interpolated;
-                            // the actual window is also set through QueryParameters below.
-                            deltaUrl = cSyncState.Substring(3) + "&startdatetime={start_datetime}&enddatetime={end_datetime}";
+                            // The window goes into the link itself: the QueryParameters below
+                            // are not applied to a raw URL.
+                            deltaUrl = cSyncState.Substring(3) + $"&startdatetime={start_datetime}&enddatetime={end_datetime}";
                         }
                         else if (cSyncState.StartsWith("DT:"))
                         {
-                            deltaUrl = cSyncState.Substring(3) + "&startdatetime={start_datetime}&enddatetime={end_datetime}";
+                            deltaUrl = cSyncState.Substring(3) + $"&startdatetime={start_datetime}&enddatetime={end_datetime}";
                         }
                     }
 
@@ -730,11 +730,11 @@ namespace TeltaLix
                 }
                 if ((custID != null) && (custID.Length > 0))
                 {
-                    // With both values given, the server filter joins them with "or", but the
-                    // local filter is replaced by the customer-ID test, so only customer-ID
-                    // matches survive the pass below.
+                    // With both values given, the server filter joins them with "or", and the
+                    // local filter keeps contacts matching either test in the pass below.
                     filter += (filter.Length == 0 ? "" : " or ") + "singleValueExtendedProperties/Any(ep:ep/id eq 'String 0x3a4a' and ep/value eq '" + custID.Replace("'", "''") + "')";
-                    filterContacts = contact => contact.SingleValueExtendedProperties.Any(ep => ep.Id == "String 0x3a4a" && ep.Value == custID);
+                    var mileageFilter = filterContacts;
+                    filterContacts = contact => (mileageFilter != null && mileageFilter(contact)) || contact.SingleValueExtendedProperties.Any(ep => ep.Id == "String 0x3a4a" && ep.Value == custID);
                 }
 
                 // With neither value given, no query is made and null is returned.
