@@ -72,9 +72,12 @@ namespace TeltaLix
                     disableCustomer = true;
                     LogLine("Configuration doesn't match database, cannot run. Disabling ExchangeSync.");
                     // Clears the Enabled flag in the customer database as well, so the mismatch
-                    // shows on that side too.
-                    int nrows = AdsPGHelper.ExecuteNonQuery(m_ads.dbFTCon, CommandType.Text,
-                        "update lawsysini set value = '0' where section = 'SyncExch365' and key = 'Enabled'");
+                    // shows on that side too, unless another configuration's server id is stored there.
+                    if (string.IsNullOrWhiteSpace(srvrs[0]) || srvrs[0] == PMConfigGUID)
+                    {
+                        int nrows = AdsPGHelper.ExecuteNonQuery(m_ads.dbFTCon, CommandType.Text,
+                            "update lawsysini set value = '0' where section = 'SyncExch365' and key = 'Enabled'");
+                    }
                     ok = false;
                 }
 

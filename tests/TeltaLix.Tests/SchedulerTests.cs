@@ -15,7 +15,7 @@ namespace TeltaLix.Tests
                 w.Register();
                 w.Pass();
                 Assert.False(w.Registered());
-                Assert.Equal("0", w.Scalar("select value from lawsysini where key = 'Enabled'"));
+                Assert.Equal("1", w.Scalar("select value from lawsysini where key = 'Enabled'"));
             }
         }
 
