@@ -546,6 +546,7 @@ namespace TeltaLix
                                     (cfg.lPurgeOFFCal ? " or upper(status) = 'OFF'" : "") +
                                     ") and time_stamp <= :TSEnd and upper(time) <> 'TODO')";
 
+                        paramsList = new List<NpgsqlParameter>();
                         parmNext = new NpgsqlParameter();
                         parmNext.ParameterName = "TSStart";
                         // Done-deletion progress is kept in its own stamp. When none exists yet,
