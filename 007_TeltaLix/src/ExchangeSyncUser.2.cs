@@ -153,7 +153,7 @@ namespace TeltaLix
                 }
 
                 // prepended Note?
-                if (n[4] > -1 && cSubject2.Substring(0, n[4]) != cSubject.Substring(0, n[4]) && ((!string.IsNullOrEmpty(cWhat2) && !string.IsNullOrWhiteSpace(cDefWhat)) || (!string.IsNullOrEmpty(cWho2) && !string.IsNullOrWhiteSpace(cDefWho))))
+                if (n[4] > -1 && cSubject.Length >= n[4] && cSubject2.Substring(0, n[4]) != cSubject.Substring(0, n[4]) && ((!string.IsNullOrEmpty(cWhat2) && !string.IsNullOrWhiteSpace(cDefWhat)) || (!string.IsNullOrEmpty(cWho2) && !string.IsNullOrWhiteSpace(cDefWho))))
                 {
 
                     cSubject = cSubject2.Substring(0, n[4]) + cSubject;
@@ -404,9 +404,8 @@ namespace TeltaLix
                     {
                         LawCodes codec = codecs.Where(x => x.CodeType.ToUpper().Trim() == cCodeType.ToUpper().Trim() && x.Code.ToUpper().Trim() == item.AbGroup.ToUpper().Trim()).FirstOrDefault();
 
-                        // Each group row resets the expression, so only the last group's clause is
-                        // kept, not an OR of them all.
-                        cEWExpression = " (";
+                        // Each group row adds its own clause, joined to the earlier ones with OR.
+                        cEWExpression += (cEWExpression.Length > 0 ? " OR" : "") + " (";
 
                         if (codec != null)
                         {
@@ -427,7 +426,8 @@ namespace TeltaLix
                         cEWExpression += ") ";
                     }
 
-                    ews.cEWExpression = cEWExpression;
+                    // Bracketed whole, so an "and" the callers put on either side binds to every group.
+                    ews.cEWExpression = cEWExpression.Length > 0 ? " (" + cEWExpression + ") " : cEWExpression;
                 }
                 catch (Exception e)
                 {
@@ -456,7 +456,7 @@ namespace TeltaLix
 
         /// <summary>
         /// With the wall enabled, a blank matter id passes. Any other id passes only when the law3
-        /// row exists.
+        /// row exists and matches the user's wall expression.
         /// </summary>
         private bool isEWOK(string U_Id3)
         {
@@ -466,7 +466,7 @@ namespace TeltaLix
             {
                 Parameters p = new Parameters();
                 p.parameter.Add(new Parameters.Parameter() { parameterName = "u_id", parameterValue = U_Id3 });
-                LawMatters stru3 = postgresDML.Query<LawMatters>("Select * from law3 where u_id = @u_id;", p).FirstOrDefault();
+                LawMatters stru3 = postgresDML.Query<LawMatters>("Select * from law3 where u_id = @u_id and " + ews.cEWExpression + ";", p).FirstOrDefault();
 
                 lRet = String.IsNullOrWhiteSpace(U_Id3) || stru3 != null;
 
