@@ -116,8 +116,8 @@ namespace TeltaLix
                     names_rdr = null;
 
                     // The filter is ANDed with the stored query expression. Records come back
-                    // ordered by time_stamp, so progress saved per record only ever moves forward.
-                    string name_qry = "(" + (bNameQryChg ? "" : "(time_stamp > :TSStart) and ") + "time_stamp <= :TSEnd)" + (NameQryExpr == "" ? "" : " and (" + NameQryExpr + ")");
+                    // ordered by time_stamp, then pk, so progress saved per record only ever moves forward.
+                    string name_qry = "(" + (bNameQryChg ? "" : "((time_stamp > :TSStart) or (time_stamp = :TSStart and pk > :PKStart)) and ") + "time_stamp <= :TSEnd)" + (NameQryExpr == "" ? "" : " and (" + NameQryExpr + ")");
                     List<NpgsqlParameter> names_data = new List<NpgsqlParameter>();
 
                     if (!bNameQryChg)
@@ -125,6 +125,11 @@ namespace TeltaLix
                         auparam = new NpgsqlParameter();
                         auparam.ParameterName = "TSStart";  // last time_stamp used for namesqry
                         auparam.Value = last_ts;
+                        names_data.Add(auparam);
+
+                        auparam = new NpgsqlParameter();
+                        auparam.ParameterName = "PKStart";  // last pk processed at that time_stamp
+                        auparam.Value = last_pk;
                         names_data.Add(auparam);
                     }
 
