@@ -239,11 +239,11 @@ namespace TeltaLix
                                             // saved, so on later passes it takes the match-by-U_ID
                                             // branch instead of name matching.
                                             item.SetCustomerID(l.U_Id);
-                                            // This sets GivenName, not Surname, to "*"; the
+                                            // This sets Surname to "*"; the
                                             // contact is saved right after this with that value.
                                             if (sLast.Length == 0) //If name only has a first name, Abacus is okay with that.
                                             {
-                                                item.GivenName = sLast = "*";
+                                                item.Surname = sLast = "*";
                                             }
 
                                             // Mileage stores the Name's Time_Stamp on the contact;
@@ -270,10 +270,9 @@ namespace TeltaLix
                                             // U_ID.
                                             if (fdRes != null && fdRes.Count() == 0) //Name Matched dup detection; Outlook-contact's U_ID not found in Outlook-Contact.BillingInformation
                                             {
-                                                // The matched U_ID is stored in Mileage and the
-                                                // contact saved; the shown code does not set the
-                                                // customer ID here.
-                                                item.Mileage = UID;
+                                                // The matched U_ID is stored as the contact's
+                                                // customer ID and the contact saved.
+                                                item.SetCustomerID(UID);
                                                 exchangeClient.ContactSaveOrUpdate(item, AbConflictResolutionMode.AlwaysOverwrite, false, true);
                                                 bContactSynced = true;
                                             }
