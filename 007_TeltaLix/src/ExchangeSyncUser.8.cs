@@ -340,9 +340,10 @@ namespace TeltaLix
                                 cResult = "(!) " + (lCreateTaskItem ? "Error adding ToDo to Exchange." : "Error saving ToDo to Exchange.") + (syncError ? " Property error." : "");
                                 LogLine("  " + (cLogEntry + ":").PadRight(50) + cResult + cNoteLine);
                                 // A failure that is not a property error is thrown before the
-                                // progress marker moves. The record is then retried on the next
-                                // incremental run.
+                                // progress marker moves, and the marker is held there for the rest
+                                // of this run. The record is then retried on the next incremental run.
                                 if (!syncError) {
+                                    syncStatus.IgnoreFurtherLastTaskProcessed = true;
                                     throw new Exception(cResult + " " + cLogEntry);
                                 }
                                 // A property error still advances the marker, so a record that
@@ -391,6 +392,7 @@ namespace TeltaLix
                             (cfg.lPurgeOFFCal ? " or upper(status) = 'OFF'" : "") +
                             ") and time_stamp <= :TSEnd and upper(time) = 'TODO')";
 
+                        parameterCollection = new List<NpgsqlParameter>();
                         npgsqlParam = new NpgsqlParameter();
                         npgsqlParam.ParameterName = "TSStart";
                         npgsqlParam.Value = bDoDoneStartFresh ? cTSStart : syncStatus.TasksDoneLastTSProcessed;
