@@ -202,7 +202,7 @@ namespace TeltaLix
                             if ((cfg.lPrvtEvents || !isPrivate) && !string.IsNullOrWhiteSpace(taskItem.Subject) && taskItem.DueDate != null)
                             {
                                 //A short first line of the body is kept as the 'where' and stripped from the note.
-                                encodedTitleWentDate = ConvertUtfToAds(taskItem.Body.ToString()).Trim();
+                                encodedTitleWentDate = ConvertUtfToAds(taskItem.Body?.ToString() ?? "").Trim();
                                 nStart = encodedTitleWentDate.IndexOf("\r\n");
                                 if (nStart == -1)
                                 {
@@ -497,12 +497,12 @@ namespace TeltaLix
                                         userfield2 = lawevent.CaseNum;
                                         userfield3 = lawevent.U_Id3;
                                         if (lawevent.Note != null && (nStart = lawevent.Note.IndexOf(" ***")) > -1) {     //Supp Records
-                                            suppRecords = tmpnote.EndsWith("\r\n\r\n") ? "" : "\r\n" + lawevent.Note.Substring(nStart).Trim();
+                                            suppRecords = (tmpnote.EndsWith("\r\n\r\n") ? "" : "\r\n") + lawevent.Note.Substring(nStart).Trim();
                                         }
                                     }
                                     bool bNullCode1=false;
                                     bool bNullCode3=false;
-                                    if (bAdded) {
+                                    if (bAdded || bExists) {
                                         bNullCode1 = bNullCode3 = false;
                                         if (plaintiff.Length > 0) {
                                             lawnames = new LawNames();
@@ -671,7 +671,7 @@ namespace TeltaLix
                    || lawevent.U_Id3.Trim() != matterUId.Trim()
                    || lawevent.CaseNum.Trim() != matterCaseNum.Trim()
                    || (DateTime.Compare(TaskItem.DueDate ?? DateTime.MinValue, DateTime.Now) >= 0 && Convert.ToDateTime(lawevent.AbWhen).ToString("yyyyMMdd") != TaskItem.DueDate?.ToString("yyyyMMdd"))
-                   || (cfg.lBillEvents && BillPending && lawevent.BillStatus.Trim().Length > 0)
+                   || (cfg.lBillEvents && BillPending && lawevent.BillStatus.Trim().Length == 0)
                    || pm.ap2EveTime(lawevent.Time) != "TODO"
                    || lawevent.Duration != 0
                    || pm.PartialNotes(lawevent, true).Replace("\r\n", "").Trim() != Note.Replace("\r\n", "").Trim()
