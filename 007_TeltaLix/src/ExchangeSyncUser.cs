@@ -106,7 +106,7 @@ namespace TeltaLix
                 // Converts the stored two-letter year and lowercase month tokens to .NET format:
                 // for example "mm/dd/yy" becomes "MM/dd/yyyy".
                 cDateFormat = lawsys.DateFormat.Replace("yy", "yyyy").Replace("mm", "MM");
-                var cTimeZone = lawsys.TimeZone.Trim();
+                var cTimeZone = lawsys.TimeZone?.Trim();
                 // Falls back to the machine's local zone when the stored zone is blank or not
                 // recognised by Windows.
                 timeZoneInfo = TimeZoneInfo.Local;
@@ -196,10 +196,9 @@ namespace TeltaLix
                     // Full sync runs (any of the three last-processed stamps blank) log at
                     // LogActivity 1 or 2; incremental runs log only at 2.
                     bWantLogFile = (needFullSync && logLevel <= OLSync_OneWay) || (!needFullSync && logLevel == OLSync_OneWay);
-                    // A logger already exists only when LogActivity is 2, so this replaces that
-                    // one. When LogActivity is 1, no logger is created here even if a log file is
-                    // wanted.
-                    if (bWantLogFile && logger != null) logger = new CustomLogger(LogName, BaseLogPath);
+                    // A logger already exists only when LogActivity is 2, so that one is kept.
+                    // When LogActivity is 1, a logger is created here if a log file is wanted.
+                    if (bWantLogFile && logger == null) logger = new CustomLogger(LogName, BaseLogPath);
 
                     var cToken = "";
                     try
