@@ -328,8 +328,8 @@ namespace TeltaLix
                 {
                     parms = parms + ":" + parm.parameterName + ", ";
                 }
-                parms += "'result'";
             }
+            parms += "'result'";
             return parms;
         }
 
@@ -402,7 +402,7 @@ namespace TeltaLix
                         cmd.Connection = conn;
                         cmd.CommandText = cTableName;
                         cmd.CommandType = CommandType.TableDirect;
-                        resultData = cmd.ExecuteReader();
+                        resultData = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                     }
                 }
 
