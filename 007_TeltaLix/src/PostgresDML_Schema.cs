@@ -137,13 +137,13 @@ namespace TeltaLix
                 fields = fields.Substring(0, fields.LastIndexOf(','));
                 values = values.Substring(0, values.LastIndexOf(','));
 
-                // UPDATE table SET (columnY) = ('') WHERE columnX = 123
+                // UPDATE table SET (columnY) = ROW('') WHERE columnX = 123
                 parameterCollection = new Parameters();
                 parameterCollection.parameter.Add(new Parameters.Parameter { parameterName = "pk", parameterValue = pk });
 
-                // Uses the row-constructor form, e.g. SET (name, flag) = (' ', False). The values
+                // Uses the row-constructor form, e.g. SET (name, flag) = ROW(' ', False). The values
                 // are inlined as literals in the SQL text.
-                query = "Update " + tableName + " SET (" + fields + ") = (" + values + ") where pk = @pk";
+                query = "Update " + tableName + " SET (" + fields + ") = ROW(" + values + ") where pk = @pk";
                 var updateres = postgresDML.ExecuteNonQuery(query, parameterCollection);
                 if (updateres > 0)
                     return true;
