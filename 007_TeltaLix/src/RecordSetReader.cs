@@ -135,8 +135,17 @@ namespace TeltaLix
                     // a batch boundary are neither repeated nor skipped. Example: if a batch ended
                     // at (5, pk 40), the next one takes value 5 with pk 41 and up, then every row
                     // above 5.
-                    strWhere += $@"( ({this.OrderColumn} = :lastBatchValue and pk > {lastPK}) or ({this.OrderColumn} > :lastBatchValue) )";
-                    parameters.parameter.Add(new Parameters.Parameter() { parameterName = "lastBatchValue", parameterValue = lastSortedValue });
+                    // Ascending order puts NULLs last, so after a NULL only NULL rows with a higher
+                    // pk remain, and after a value the NULL rows still follow.
+                    if (lastSortedValue == null || lastSortedValue is DBNull)
+                    {
+                        strWhere += $@"( {this.OrderColumn} is null and pk > {lastPK} )";
+                    }
+                    else
+                    {
+                        strWhere += $@"( ({this.OrderColumn} = :lastBatchValue and pk > {lastPK}) or ({this.OrderColumn} > :lastBatchValue) or ({this.OrderColumn} is null) )";
+                        parameters.parameter.Add(new Parameters.Parameter() { parameterName = "lastBatchValue", parameterValue = lastSortedValue });
+                    }
                 }
             }
             //Where strWhere
