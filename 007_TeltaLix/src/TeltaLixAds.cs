@@ -87,12 +87,14 @@ namespace TeltaLix
                 var errorMsg = AdsErrorMsg(ex, "TeltaLixAds.Connect()");
                 LogLine(errorMsg);
                 WriteTextFile(pathLocation, ESlogfile, errorMsg);
+                Disconnect();
             }
             catch (System.Exception ex)
             {
                 var errorMsg = $"Error in TeltaLixAds.Connect():\r\n{ex.Message}\r\nTarget: {ex.TargetSite}\r\nSource: {ex.Source}\r\nStack: {ex.StackTrace}";
                 LogLine(errorMsg);
                 WriteTextFile(pathLocation, ESlogfile, errorMsg);
+                Disconnect();
             }
 
             // Runs only when a connection object exists, so lawgraphHasTimeStamp is refreshed on
