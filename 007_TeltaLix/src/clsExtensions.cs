@@ -65,10 +65,9 @@ namespace TeltaLix
             appointment = a;
         }
         /// <summary>
-        /// An auto-property not tied to the wrapped appointment, so its value is held only on this
-        /// wrapper.
+        /// Forwards to the Sensitivity of the wrapped appointment.
         /// </summary>
-        internal override AbSensitivity Sensitivity { get; set; }
+        internal override AbSensitivity Sensitivity { get => (AbSensitivity)appointment.Sensitivity; set => appointment.Sensitivity = (Sensitivity)value; }
 
         internal override bool IsMeeting { get => appointment.IsMeeting; }
         /// <summary>
@@ -93,7 +92,7 @@ namespace TeltaLix
         /// Reading gives "" when there is no body text. Writing blank or whitespace clears the
         /// body, and any other value is stored as plain text.
         /// </summary>
-        internal override string Body { get => appointment.Body.Text ?? string.Empty; set => appointment.Body = string.IsNullOrWhiteSpace(value) ? null : new MessageBody(BodyType.Text, value); }
+        internal override string Body { get => appointment.Body?.Text ?? string.Empty; set => appointment.Body = string.IsNullOrWhiteSpace(value) ? null : new MessageBody(BodyType.Text, value); }
         internal override AbImportance Importance { get => (AbImportance)appointment.Importance; set => appointment.Importance = (Importance)value; }
 
         internal override int ReminderMinutesBeforeStart { get => appointment.ReminderMinutesBeforeStart; set => appointment.ReminderMinutesBeforeStart = value; }
