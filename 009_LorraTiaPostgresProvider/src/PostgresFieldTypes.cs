@@ -413,7 +413,7 @@ namespace LorraTia.PostgresProvider
                     {
                         DataType = "pg_lsn",
                         Description = "PostgreSQL\u00A0Log Sequence Number",
-                        SystemDbType = NpgsqlDbType.LSeg,
+                        SystemDbType = NpgsqlDbType.Unknown,
                         NullSupport = "",
                         NullDefault = ""
                     }
