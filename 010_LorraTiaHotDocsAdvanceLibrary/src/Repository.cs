@@ -177,7 +177,7 @@ namespace LorraTia.HotDocsAdvance.Library
                                 // Path.GetFileName strips any folder part from that name. For
                                 // example, "C:\pkgs\" plus "a.hdpkg" gives "C:\pkgs\a.hdpkg".
                                 if (string.IsNullOrWhiteSpace(Path.GetFileName(filePath)))
-                                    filePath = Path.Combine(filePath, Path.GetFileName(content.Headers.ContentDisposition.FileName));
+                                    filePath = Path.Combine(filePath, Path.GetFileName(content.Headers.ContentDisposition.FileName.Trim('"')));
                                 try
                                 {
                                     // FileMode.Create overwrites an existing file. FileShare.None
