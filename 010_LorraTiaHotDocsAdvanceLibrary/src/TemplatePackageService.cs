@@ -133,11 +133,15 @@ namespace LorraTia.HotDocsAdvance.Library
                 //Get all the Files & Directories
                 DirectoryInfo di = new DirectoryInfo(extractDir);
                 // Files left from an earlier upload are cleared, because ExtractToDirectory throws
-                // IOException when a target file already exists. Only top-level files are removed,
-                // so a package holding subfolders that already exist here can still fail.
+                // IOException when a target file already exists. Top-level files and subfolders
+                // are both removed.
                 foreach (FileInfo fi in di.EnumerateFiles())
                 {
                     fi.Delete();
+                }
+                foreach (DirectoryInfo sub in di.EnumerateDirectories())
+                {
+                    sub.Delete(true);
                 }
 
                 // Extraction is needed only to read VariableManifest.json. The full zip bytes are
