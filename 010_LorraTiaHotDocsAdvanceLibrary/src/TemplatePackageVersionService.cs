@@ -81,12 +81,12 @@ namespace LorraTia.HotDocsAdvance.Library
 
                 // Must rename them twice in order to get around using a hardcoded file type extension and still have Windows allow you to open the file!  
 
-                foreach (FileInfo fi in di.EnumerateFiles())
+                foreach (FileInfo fi in di.GetFiles())
                 {
                     // Each file is renamed before it is deleted and the loop waits until it is
                     // really gone, so that ExtractToDirectory below does not collide with a file
-                    // whose delete is still pending. Renaming inside the enumeration changes the
-                    // directory while it is being walked.
+                    // whose delete is still pending. The file list is taken before any rename,
+                    // so renamed files are not walked again.
                     fi.Rename(fi.Name + ".x");
                     temp.Add(fi);
                 }
