@@ -63,8 +63,18 @@ namespace LorraTia.HotDocsAdvance.Library
 
 		public async Task EditAsync(UserEdit entity, string token, IRepositoryCRUD repository, Settings settings, ILog log = null)
 		{
+			var xEdit = Newtonsoft.Json.JsonConvert.DeserializeObject<UserEditDto>(Newtonsoft.Json.JsonConvert.SerializeObject(entity));
+			if (entity.Roles != null)
+			{
+				int i = 0;
+				xEdit.roles = new string[entity.Roles.Length];
+				foreach (var role in entity.Roles)
+				{
+					xEdit.roles[i++] = RepoEnumMappings.MapHotDocsValue(role);
+				}
+			}
 			var uriToSend = UriUtil.CombineUri(settings.RestApiUrl, "Users", entity.Id.ToString());
-			await repository.EditAsync<UserEdit>(entity, uriToSend, settings, token, log);
+			await repository.EditAsync<UserEditDto>(xEdit, uriToSend, settings, token, log);
 		}
 	}
 }
