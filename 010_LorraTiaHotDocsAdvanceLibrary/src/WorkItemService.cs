@@ -47,9 +47,9 @@ namespace LorraTia.HotDocsAdvance.Library
 
                 foreach (var item in documentIds)
                 {
-                    // DownloadDocumentToDisk is not awaited, so the disk save may still be
-                    // running, or may fail unseen, while the bytes are downloaded.
-                    assemblyServiceRepo.DownloadDocumentToDisk(item.documentId, item.fileName, workItemId, filepath, token, repositoryService, settings, log);
+                    // DownloadDocumentToDisk is awaited so the disk save finishes, and any failure
+                    // is seen, before the bytes are downloaded.
+                    await assemblyServiceRepo.DownloadDocumentToDisk(item.documentId, item.fileName, workItemId, filepath, token, repositoryService, settings, log);
                     byte[] file = await assemblyServiceRepo.DownloadDocumentToByteArray(item.documentId, workItemId, token, repositoryService, settings, log);
                     docListByte.Add(file);
                 }
@@ -94,10 +94,9 @@ namespace LorraTia.HotDocsAdvance.Library
 
                 foreach (var item in documentIds)
                 {
-                    // A filename passed in is used for every document, so a work item with several
-                    // documents gives them all the same name; when it is blank the server's names
-                    // are used.
-                    string fileUrl = string.IsNullOrWhiteSpace(filename) ? item.fileName : filename;
+                    // A filename passed in is used for the first document only, the one callers
+                    // open and stamp; the others, or all when it is blank, keep the server's names.
+                    string fileUrl = string.IsNullOrWhiteSpace(filename) || docListStr.Count > 0 ? item.fileName : filename;
                     
                     docListStr.Add(await assemblyServiceRepo.DownloadDocumentToDisk(item.documentId, fileUrl, workItemId, filepath, token, repositoryService, settings, log));
                 }
@@ -233,10 +232,10 @@ namespace LorraTia.HotDocsAdvance.Library
                 }
                 string authToken = await AuthorizationService.GetTokenIfNotFound(settings, log);
 
-                // When no answers are given, a fixed sample answer set is sent in their place.
+                // When no answers are given, an empty answer set is sent in their place.
                 if (string.IsNullOrWhiteSpace(entity.AnswerXml))
                 {
-                    string AnswerXml = "<AnswerSet title=\"\" version=\"1.1\" useMangledNames=\"false\"><Answer name=\"Employee First Name\"><TextValue>Bob</TextValue></Answer><Answer name=\"Employee Last Name\"><TextValue>Smith</TextValue></Answer></AnswerSet>";
+                    string AnswerXml = "<AnswerSet title=\"\" version=\"1.1\" useMangledNames=\"false\"></AnswerSet>";
                     entity.AnswerXml = AnswerXml;
                 }
 
