@@ -1,12 +1,15 @@
 using LantaDor.APXN.Interfaces;
 using LantaDor.APXN.Models.Onboarding;
 using System;
+using System.Runtime.InteropServices;
 
 namespace LantaDor.APXN.Objects.Onboarding
 {
     /// <summary>
     /// Page-side callback object; the trust account page calls TrustAccount and the form closes.
     /// </summary>
+    [ComVisible(true)]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
     public class TrustAccountScripting : IScriptingObject
     {
         public TrustAccountResponse TrustAccountObj { get; set; }
