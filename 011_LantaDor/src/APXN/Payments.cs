@@ -284,12 +284,19 @@ namespace LantaDor.APXN
             catch (Exception ex)
             {
                 var response = ExceptionHelper.HandleException(ex);
-                // This assumes the handled exception text is JSON with a "Message" field. If it is
-                // not, the parse throws out of this catch block and reaches the COM caller.
-                var message = JObject.Parse(response)["Message"].ToString();
-                if (message == "Transaction was already processed.")
+                // This expects the handled exception text to be JSON with a "Message" field. If it
+                // is not, the method returns false.
+                try
                 {
-                    return true;
+                    var message = JObject.Parse(response)["Message"].ToString();
+                    if (message == "Transaction was already processed.")
+                    {
+                        return true;
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
                 }
             }
 
