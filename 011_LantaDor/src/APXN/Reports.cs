@@ -35,7 +35,7 @@ namespace LantaDor.APXN
 
                 // The report arrives as a base64 string in item.data; deserializing it to byte[]
                 // decodes that base64.
-                data = JsonConvert.DeserializeObject<byte[]>(JObject.Parse(response)["item"]["data"].ToString());
+                data = JObject.Parse(response)["item"]["data"].ToObject<byte[]>();
             }
             catch (Exception ex)
             {
@@ -73,7 +73,7 @@ namespace LantaDor.APXN
 
                 var response = ApiHelper.GetWebResponse(request);
 
-                data = JsonConvert.DeserializeObject<byte[]>(JObject.Parse(response)["item"]["data"].ToString());
+                data = JObject.Parse(response)["item"]["data"].ToObject<byte[]>();
             }
             catch (Exception ex)
             {
