@@ -45,7 +45,7 @@ namespace LantaDor.Helpers
                         if (apxError != null)
                             return JsonConvert.SerializeObject(apxError);
                         else
-                            return CreateErrorResponse(we, reader.ReadToEnd(), displayMessage);
+                            return CreateErrorResponse(we, displayMessage, reader.ReadToEnd());
                     }
                     catch (Exception)
                     {
