@@ -361,13 +361,13 @@ namespace LorraTia.DBMigration.BL
                                 else
                                 {
                                     string preResize = val.ToString();
-                                    // chopLen is len minus the .NET length, and that many
-                                    // characters are then removed from the end. For example, with
-                                    // len 12 and a 10-char string, chopLen is 2 and 8 chars
-                                    // remain. If len is smaller than the string length, chopLen is
-                                    // negative and Substring asks for more characters than the
-                                    // string has.
-                                    int chopLen = len - val.ToString().Length;
+                                    // chopLen is how far len exceeds the column's maximum length,
+                                    // and that many characters are then removed from the end. For
+                                    // example, with len 12 and a column length of 10, chopLen is 2.
+                                    // Columns without a length, and values within it, are left as
+                                    // they are; chopLen never exceeds the string length.
+                                    int maxLen = Convert.ToInt32(mapOfFields.PGColumnData.maximum_length);
+                                    int chopLen = maxLen > 0 ? Math.Min(Math.Max(0, len - maxLen), val.ToString().Length) : 0;
                                     val = val.ToString().Substring(0, val.ToString().Length - chopLen);
                                     
                                     log.Write($"Field Resize. DB len:{len}; obj Len: {val.ToString().Length}; chop: {chopLen}; new value: '{val.ToString()}'; old:'{preResize}' " );
