@@ -34,7 +34,7 @@ namespace LorraTia.DBMigration.BL
         {
             if (!String.IsNullOrEmpty(sSource) && !String.IsNullOrEmpty(sKey))
             {
-                var baData = Convert.FromBase64String(sSource);
+                var baData = Enumerable.Range(0, sSource.Length / 2).Select(i => Convert.ToByte(sSource.Substring(i * 2, 2), 16)).ToArray();
                 var baKey = Encoding.Default.GetBytes(sKey);
                 var baDeCryptData = new byte[baData.Length + 0x8];
                 nxs_decrypt(baData, baKey, baDeCryptData);
