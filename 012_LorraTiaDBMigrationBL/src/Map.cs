@@ -1107,7 +1107,7 @@ namespace LorraTia.DBMigration.BL
                     // A blank "value" is returned unchanged before application and name are
                     // examined, so those two are only cast when there is something to encode.
                     if (String.IsNullOrWhiteSpace(
-                            ((string) value1).Trim().ToUpper()))
+                            Convert.ToString(value1).Trim().ToUpper()))
                     {
                         return fieldValue;
                     }
@@ -1810,7 +1810,7 @@ namespace LorraTia.DBMigration.BL
                     if (strSQL.Length > intEndPos)
                     {
 
-                        strSQL = left + "'" + strStrValue + "'" + strSQL.Substring( intEndPos, strSQL.Length - intEndPos - 2 );
+                        strSQL = left + "'" + strStrValue + "'" + strSQL.Substring( intEndPos + 2, strSQL.Length - intEndPos - 2 );
 
                     }
                     else
