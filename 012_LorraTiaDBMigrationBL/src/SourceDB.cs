@@ -75,7 +75,11 @@ namespace LorraTia.DBMigration.BL
                         pkValues = pkValues + ToSqlLiteral(item2.Value) + ",";
                     }
                 }
-                // An empty page leaves the list empty, which produces "IN ()".
+                // An empty page leaves the list empty, so the empty page is returned as is.
+                if (records.Count == 0)
+                {
+                    return records;
+                }
                 pkValues = pkValues.TrimEnd(',');
                 records = adsQuery.ExecuteReader($"select * from [{ tableName.Trim()}] where {compareByFields} IN ({pkValues})");
             }
