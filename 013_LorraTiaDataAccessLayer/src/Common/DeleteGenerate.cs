@@ -49,10 +49,12 @@ namespace LorraTia.DataAccessLayer.Common
                 foreach (var sisterTable in distinctSisterTables)
                 {
                     // Does fk exist in modelMap??  If so push it into view
-                    if (!modelMap.ContainsKey(sisterTable.fk_fieldname))
+                    bool addedFk = !modelMap.ContainsKey(sisterTable.fk_fieldname);
+                    if (addedFk)
                         modelMap.Add( sisterTable.fk_fieldname, sisterTable.fk_fieldname);
                     
-                    if (!modelMap.ContainsKey(sisterTable.pk_fieldname))
+                    bool addedPk = !modelMap.ContainsKey(sisterTable.pk_fieldname);
+                    if (addedPk)
                         modelMap.Add(sisterTable.pk_fieldname, sisterTable.pk_fieldname);
 
                     var sisterTableProperties = new TableProperties();
@@ -73,10 +75,10 @@ namespace LorraTia.DataAccessLayer.Common
 
                     retVal.Add(deleteStmt_wSisterTable);
 
-                    if (modelMap.ContainsKey(sisterTable.fk_fieldname))
+                    if (addedFk && modelMap.ContainsKey(sisterTable.fk_fieldname))
                         modelMap.Remove(sisterTable.fk_fieldname);
                     
-                    if (modelMap.ContainsKey(sisterTable.pk_fieldname))
+                    if (addedPk && modelMap.ContainsKey(sisterTable.pk_fieldname))
                         modelMap.Remove(sisterTable.pk_fieldname);
                 }
             }
