@@ -114,10 +114,12 @@ namespace LorraTia.DataAccessLayer.Common
 
 
           //add new model to modelMap...key, value
+          bool fkAdded = !modelMap.ContainsKey(t.fk_fieldName);
           if (!modelMap.ContainsKey(t.fk_fieldName))
             modelMap.Add(t.fk_fieldName, t.fk_fieldName);
-          // The fk and pk names are added to modelMap for the inner call and removed again below,
-          // so the caller's map ends as it began, unless it already held those names.
+          // The fk and pk names are added to modelMap for the inner call when missing and removed
+          // again below, so the caller's map ends as it began.
+          bool pkAdded = !modelMap.ContainsKey(t.pk_fieldName);
           if (!modelMap.ContainsKey(t.pk_fieldName))
             modelMap.Add(t.pk_fieldName, t.pk_fieldName);
 
@@ -139,9 +141,9 @@ namespace LorraTia.DataAccessLayer.Common
           res.PkName = t.pk_fieldName;
           res.IsMain = false;
           result.Add(res);
-          if (modelMap.ContainsKey(t.fk_fieldName))
+          if (fkAdded && modelMap.ContainsKey(t.fk_fieldName))
             modelMap.Remove(t.fk_fieldName);
-          if (modelMap.ContainsKey(t.pk_fieldName))
+          if (pkAdded && modelMap.ContainsKey(t.pk_fieldName))
             modelMap.Remove(t.pk_fieldName);
         }
       }
@@ -171,7 +173,7 @@ namespace LorraTia.DataAccessLayer.Common
 
       // vm must enumerate as key/value pairs, such as a Dictionary or JObject; each item is cast
       // to KeyValuePair below.
-      foreach (dynamic fld in vm as dynamic)
+      foreach (dynamic fld in (vm is JObject jo ? (object)jo.ToObject<Dictionary<string, object>>() : vm) as dynamic)
       {
         KeyValuePair<string, dynamic> f = fld;
         string fldName = f.Key;
