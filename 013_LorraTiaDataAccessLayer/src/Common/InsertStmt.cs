@@ -32,7 +32,7 @@ namespace LorraTia.DataAccessLayer.Common
         // Semicolons are stripped from the placeholder list only, and the stored Values is changed
         // as well.
         this.Values = this.Values.Replace(";", "");
-        insertStmt = insertStmt + "VALUES ( " + this.Values + " ) ";
+        insertStmt = insertStmt + " VALUES ( " + this.Values + " ) ";
       }
       // Brackets are removed from the whole statement, e.g. "[name]" becomes "name".
       insertStmt = insertStmt.Replace("[", "");
