@@ -247,10 +247,10 @@ namespace LorraTia.DataAccessLayer.Common
 
                                 if (ObjectUtils.IsDate(x.filterValue) && ObjectUtils.IsDate(x.filterValue2))
                                 {
-                                    // BETWEEN compares the raw column with no UPPER and no
+                                    // BETWEEN compares the raw column with no UPPER, inside the
                                     // optional parentheses. Both bounds must look like dates, and
                                     // they are bound as DateTime values.
-                                    mod += leftTable + "." + keyVal + " " + x.operation + " " + _paramName + " AND " + _paramName2 + "";
+                                    mod += firstParen + leftTable + "." + keyVal + " " + x.operation + " " + _paramName + " AND " + _paramName2 + secondParen;
 
                                     bool isValid = DateTime.TryParse(x.filterValue.ToString(), out dateTime);
                                     bool isValid2 = DateTime.TryParse(x.filterValue2.ToString(), out dateTime2);
@@ -356,8 +356,8 @@ namespace LorraTia.DataAccessLayer.Common
 
         /// <summary>
         /// Older complex-filter builder. Unlike processFilter, it writes each connector before its
-        /// clause and does not rename repeated parameter names. A field filtered twice therefore
-        /// adds two parameters with the same name.
+        /// clause. Like processFilter, it renames repeated parameter names, so a field filtered
+        /// twice gets distinct parameters.
         /// </summary>
         private static string processComplexFilter(List<complexFilter> complexFilters, SelectStmt SQL,
             Dictionary<string, string> modelMap, TableProperties currentTable)
@@ -367,6 +367,7 @@ namespace LorraTia.DataAccessLayer.Common
 
             var mod = " ";
             var leftTable = currentTable.DBTableAlias;
+            int paramCounter = 1;
 
             if (!string.IsNullOrWhiteSpace(SQL.Where)) mod += " AND ";
             mod += "(";
@@ -374,13 +375,15 @@ namespace LorraTia.DataAccessLayer.Common
             {
                 // The first filter's connector lands directly after "(". Callers rely on it being
                 // empty, or the group starts with AND or OR.
-                if (!string.IsNullOrWhiteSpace(mod) && mod != "  AND ") mod += NormalizeConnector(x.connector);
+                if (!string.IsNullOrWhiteSpace(mod) && mod != "  AND ") mod += " " + NormalizeConnector(x.connector) + " ";
                 if (modelMap.ContainsKey(x.fieldName))
                     if (pagingHelperUtils.ValidComplexFilterOperations(x.operation))
                     {
                         var keyVal = modelMap[x.fieldName];
                         var _paramName = ":filter_" + x.fieldName;
                         var _paramName2 = ":filter_" + x.fieldName + "2";
+                        if (SQL.paramList.Any(p => p.paramName == _paramName)) _paramName = string.Format(":filter{0}_{1}", paramCounter++, x.fieldName);
+                        if (SQL.paramList.Any(p => p.paramName == _paramName2)) _paramName2 = string.Format(":filter{0}_{1}2", paramCounter, x.fieldName);
                         var firstParen = x.openParen ? "(" : "";
                         var secondParen = x.closeParen ? ")" : "";
                         switch (x.operation.ToUpper())
@@ -413,7 +416,7 @@ namespace LorraTia.DataAccessLayer.Common
                                 break;
                             case "NOTLIKE":
                                 mod += firstParen + "UPPER(" + leftTable + "." + keyVal + ") NOT LIKE " + _paramName + secondParen;
-                                SQL.paramList.Add(new SqlParams { paramName = _paramName, paramValue = "%" + x.filterValue.ToString() + "%" });
+                                SQL.paramList.Add(new SqlParams { paramName = _paramName, paramValue = "%" + x.filterValue.ToString().ToUpper() + "%" });
                                 break;
                             default:
                                 mod += firstParen + "UPPER(" + leftTable + "." + keyVal + ") " + x.operation + " " + _paramName +
