@@ -103,6 +103,12 @@ namespace LorraTia.DataAccessLayer.Common
             return name?.Replace("]", "]]");
         }
 
+        //Keeps only ASCII letters, digits and underscores so the name is a plain parameter token
+        private static string ParamNamePart(string name)
+        {
+            return new string((name ?? "").Where(ch => (ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z') || (ch >= '0' && ch <= '9') || ch == '_').ToArray());
+        }
+
         public static void ValidateUserDefinedFields(List<string> fieldsToCheck)
         {
             foreach (var s in fieldsToCheck)
@@ -302,8 +308,9 @@ namespace LorraTia.DataAccessLayer.Common
                     if (pagingHelperUtils.ValidComplexFilterOperations(cf.operation))
                     {
                         //Sets param name 
-                        string _paramName = ":filter_" + cf.fieldName;
-                        string _paramName2 = ":filter_" + cf.fieldName + "2";
+                        string paramField = ParamNamePart(cf.fieldName);
+                        string _paramName = ":filter_" + paramField;
+                        string _paramName2 = ":filter_" + paramField + "2";
 
                         var c = from x_ in SQL.paramList
                                 where x_.paramName == _paramName
@@ -316,12 +323,12 @@ namespace LorraTia.DataAccessLayer.Common
                         // set the param name for base filtering
                         if (c.Count() > 0)
                         {
-                            _paramName = string.Format(":filter{0}_{1}", x, cf.fieldName);
+                            _paramName = string.Format(":filter{0}_{1}", x, paramField);
                             x++;
                         }
                         if (c2.Count() > 0)
                         {
-                            _paramName2 = string.Format(":filter{0}_{1}2", x, cf.fieldName);
+                            _paramName2 = string.Format(":filter{0}_{1}2", x, paramField);
                         }
 
                         string DBFieldName = field.DBFieldName;
