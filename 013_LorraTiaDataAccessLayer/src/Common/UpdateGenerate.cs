@@ -133,10 +133,12 @@ namespace LorraTia.DataAccessLayer.Common
                     else
                         modS_new[sister_table.fk_fieldname] = uidValue;
 
-                    // The fk and pk are added to the caller's modelMap only while the nested call
-                    // runs and are removed after it, so the map comes back without them.
-                    if (!modelMap.ContainsKey(sister_table.fk_fieldname)) modelMap.Add(sister_table.fk_fieldname, sister_table.fk_fieldname);
-                    if (!modelMap.ContainsKey(sister_table.pk_fieldname)) modelMap.Add(sister_table.pk_fieldname, sister_table.pk_fieldname);
+                    // The fk and pk are added to the caller's modelMap, when missing, only while the
+                    // nested call runs and are removed after it, so the map comes back as it was.
+                    bool addedFk = !modelMap.ContainsKey(sister_table.fk_fieldname);
+                    if (addedFk) modelMap.Add(sister_table.fk_fieldname, sister_table.fk_fieldname);
+                    bool addedPk = !modelMap.ContainsKey(sister_table.pk_fieldname);
+                    if (addedPk) modelMap.Add(sister_table.pk_fieldname, sister_table.pk_fieldname);
 
                     var stackedTable = new TableProperties();
                     stackedTable.DBTableAlias = sister_table.table_name;
@@ -146,10 +148,14 @@ namespace LorraTia.DataAccessLayer.Common
                     // lacks.
                     stackedTable.canHaveSisterTables = true;
 
-                    // A count of 1 means only the fk, so there is nothing to set. This returns at
-                    // once, so later companion tables are not processed and this table's fk and pk
-                    // stay added to modelMap.
-                    if (modS_new.Count() <= 1) return stacked;
+                    // A count of 1 means only the fk, so there is nothing to set. This table's fk
+                    // and pk are removed from modelMap and the next companion table is processed.
+                    if (modS_new.Count() <= 1)
+                    {
+                        if (addedFk) modelMap.Remove(sister_table.fk_fieldname);
+                        if (addedPk) modelMap.Remove(sister_table.pk_fieldname);
+                        continue;
+                    }
 
 
                     UpdateStmt stackedUpdateS = mapPatchUpdate(modS_new, modelMap, stackedTable, connectionInfo, uidValue, sister_table.fk_fieldname);
@@ -163,8 +169,8 @@ namespace LorraTia.DataAccessLayer.Common
 
                     stacked.Add(NewUpdatestmt_wSisterTables);
 
-                    if (modelMap.ContainsKey(sister_table.fk_fieldname)) modelMap.Remove(sister_table.fk_fieldname);
-                    if (modelMap.ContainsKey(sister_table.pk_fieldname)) modelMap.Remove(sister_table.pk_fieldname);
+                    if (addedFk) modelMap.Remove(sister_table.fk_fieldname);
+                    if (addedPk) modelMap.Remove(sister_table.pk_fieldname);
                 }
             }
 
