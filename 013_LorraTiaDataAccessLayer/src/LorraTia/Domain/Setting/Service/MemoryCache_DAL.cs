@@ -33,6 +33,7 @@ namespace LorraTia.Domain.Setting.Service
         private const int purgeTimeInterval = 120;
         //called by getConnectionInfoByWebUserID
         private Dictionary<string, SavedItem<ConnectionInfo>> connectionInfoByWebUserId = new Dictionary<string, SavedItem<ConnectionInfo>>();
+        private readonly object cacheLock = new object();
 
         MemoryCache_DAL()
         {
@@ -57,6 +58,7 @@ namespace LorraTia.Domain.Setting.Service
             // The key is "ConnectionInfoByWebUserId|" + user + "|" + company, so one user holds a
             // separate entry for each company. Passing resetCache as true always rebuilds and
             // overwrites the entry.
+            lock (cacheLock)
             if (connectionInfoByWebUserId == null || !connectionInfoByWebUserId.ContainsKey("ConnectionInfoByWebUserId|" + webUserID + "|" + companyId) || resetCache)
             {
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.VERBOSE, message = "ConnectionInfoByWebUserId being pulled from DB" });
@@ -88,6 +90,7 @@ namespace LorraTia.Domain.Setting.Service
             string webUserID = uvm.webUserId;
             string companyId = uvm.companyId;
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.VERBOSE, message = "getConnectionInfoByWebUserId_updateConnx called from MemoryCache_DAL", username = webUserID });
+            lock (cacheLock)
             if (connectionInfoByWebUserId == null || !connectionInfoByWebUserId.ContainsKey("ConnectionInfoByWebUserId|" + webUserID + "|" + companyId))
             {
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.VERBOSE, message = "Error: getConnectionInfoByWebUserId_updateConnx: UVM record not found in memory cache." });
@@ -109,8 +112,8 @@ namespace LorraTia.Domain.Setting.Service
             // One timestamp is used for both the interval check and every expiry comparison, so an
             // item counts as expired only when it is strictly older than this moment.
             DateTime rightNow = System.DateTime.Now;
-            int compare = DateTime.Compare(rightNow, purgeVariablesDate);
-            if (compare > 0)
+            lock (cacheLock)
+            if (DateTime.Compare(rightNow, purgeVariablesDate) > 0)
             {
                 // ToArray takes a copy of the expired entries first, because removing keys while
                 // enumerating the dictionary itself would throw.
