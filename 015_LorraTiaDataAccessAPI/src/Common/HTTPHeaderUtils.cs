@@ -51,7 +51,7 @@ namespace LorraTia.DataAccessAPI.Common
                 // The response type asked of the backend mirrors the incoming body type, e.g. an
                 // application/json request asks for application/json back.
                 client.DefaultRequestHeaders.Accept.Add(
-                    new MediaTypeWithQualityHeaderValue(requestContentType.ToString()));
+                    new MediaTypeWithQualityHeaderValue(requestContentType.MediaType));
             }
 
             // Always returns true.
@@ -78,7 +78,7 @@ namespace LorraTia.DataAccessAPI.Common
             if (requestContentType != null)
             {
                 client.DefaultRequestHeaders.Accept.Add(
-                    new MediaTypeWithQualityHeaderValue(requestContentType.ToString()));
+                    new MediaTypeWithQualityHeaderValue(requestContentType.MediaType));
             }
             return true;
         }
