@@ -61,8 +61,8 @@ namespace LorraTia.OAuth
 
             bool oauthRequiresSsl;
             
-            // bool.TryParse accepts "true" or "false" in any case. Any other value leaves
-            // oauthRequiresSsl false, so RequireSsl is off and only the log line records the
+            // bool.TryParse accepts "true" or "false" in any case. Any other value sets
+            // oauthRequiresSsl true, so RequireSsl stays on and the log line records the
             // problem.
             if (bool.TryParse(store.GetSetting("oauthrequiredssl"), out oauthRequiresSsl))
             {
@@ -75,6 +75,7 @@ namespace LorraTia.OAuth
             }
             else
             {
+                oauthRequiresSsl = true;
                 log.Log(new LogValue
                 {
                     logLevelOfMsg = LogLevel.Info,
