@@ -20,8 +20,8 @@ namespace LorraTia.AdvantageProvider
         }
 
         /// <summary>
-        /// Unlike QueryDB, this method has no try/finally. The reader is closed only on success,
-        /// and the command and connection are never disposed here.
+        /// Unlike QueryDB, this method has no catch block. The reader is closed only on success,
+        /// and the command and connection are disposed in a finally block.
         /// </summary>
         public List<Dictionary<string, object>> ExecuteReader(string sql)
         {
@@ -30,30 +30,38 @@ namespace LorraTia.AdvantageProvider
             AdsConnection conn = new AdsConnection(connInfo.connectionString);
             AdsCommand cmd = new AdsCommand(sql, conn);
 
-            conn.Open();
-            cmd.CommandText = sql;
-            AdsDataReader reader = cmd.ExecuteReader();
-            while (reader.Read())
+            try
             {
-                Dictionary<string, object> theRow = new Dictionary<string, object>();
-                for (int i = 0; i < reader.FieldCount; i++)
+                conn.Open();
+                cmd.CommandText = sql;
+                AdsDataReader reader = cmd.ExecuteReader();
+                while (reader.Read())
                 {
-                    // Only this assignment affects the result; duplicate column names keep the
-                    // last value.
-                    theRow[reader.GetName(i)] = reader.GetValue(i);
-                    var col_name = reader.GetName(i);
-                    var col_val = reader.GetValue(i);
-                    var col_type = reader.GetFieldType(i);
-                    var col_sqltype = reader.GetDataTypeName(i);
-                    var col_size = reader.GetDataLength(i);
+                    Dictionary<string, object> theRow = new Dictionary<string, object>();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        // Only this assignment affects the result; duplicate column names keep the
+                        // last value.
+                        theRow[reader.GetName(i)] = reader.GetValue(i);
+                        var col_name = reader.GetName(i);
+                        var col_val = reader.GetValue(i);
+                        var col_type = reader.GetFieldType(i);
+                        var col_sqltype = reader.GetDataTypeName(i);
+                        var col_size = reader.GetDataLength(i);
 
+                    }
+
+                    TheResults.Add(theRow);
                 }
-
-                TheResults.Add(theRow);
+                // If Read or GetValue throws, this line is skipped and the exception surfaces
+                // unwrapped.
+                reader.Close();
             }
-            // If Read or GetValue throws, this line is skipped and the exception surfaces
-            // unwrapped.
-            reader.Close();
+            finally
+            {
+                cmd.Dispose();
+                conn.Dispose();
+            }
             return TheResults;
         }
 
