@@ -37,7 +37,13 @@ namespace LorraTia.Domain.AbacusEmail.Service
             SendGridInfo sendGrid = new SendGridInfo(store.GetSetting("sg_sp"), Convert.ToInt32(store.GetSetting("sg_spp")), store.GetSetting("sg_dms"),
                 store.GetSetting("sg_muid"), store.GetSetting("sg_mup"));
             string errMsg = "";
-            MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, sendGrid, out errMsg, email.emailFrom);
+            bool sentEmail = MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, sendGrid, out errMsg, email.emailFrom);
+            if (!sentEmail)
+            {
+                jsr.success = false;
+                jsr.error.Add("Email Send Error", new List<string>() { "Failed to send email. " + errMsg });
+                return false;
+            }
             jsr.success = true;
             return true;
         }
@@ -57,7 +63,13 @@ namespace LorraTia.Domain.AbacusEmail.Service
             //add a timestamp as blank space, its not used but will prevent the postfix partial encryption from happening
             email.emailBody = email.emailBody + ";ts=" +System.Web.HttpUtility.UrlEncode(DateTime.UtcNow.ToString("s").AddBlankSpaces());
             email.emailBody += "/";
-            MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, sendGrid, out errMsg,email.emailFrom);
+            bool sentEmail = MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, sendGrid, out errMsg,email.emailFrom);
+            if (!sentEmail)
+            {
+                jsr.success = false;
+                jsr.error.Add("Email Send Error", new List<string>() { "Failed to send email. " + errMsg });
+                return false;
+            }
             jsr.success = true;
             return true;
         }
