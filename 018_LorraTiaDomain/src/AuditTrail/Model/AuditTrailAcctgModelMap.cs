@@ -350,6 +350,7 @@ namespace LorraTia.Domain.AuditTrail.Model
             }
             // The whole calc-field clause is wrapped in parentheses so that its ORs don't bind to
             // the caller's WHERE.
+            resultFilter = System.Text.RegularExpressions.Regex.Replace(resultFilter, @"\s+(AND|OR)\s*$", " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (!string.IsNullOrEmpty(resultFilter))
                 resultFilter = " (" + resultFilter + ") ";
             //Return created where clause with proper parameters associated to stmt2.
