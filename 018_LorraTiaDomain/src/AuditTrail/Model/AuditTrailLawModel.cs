@@ -359,6 +359,10 @@ namespace LorraTia.Domain.AuditTrail.Model
                 paging.complexFilters.Remove(cf);
             }
 
+            Where = Where.TrimEnd();
+            if (Where.EndsWith(" AND")) Where = Where.Substring(0, Where.Length - 4);
+            else if (Where.EndsWith(" OR")) Where = Where.Substring(0, Where.Length - 3);
+
             if (!string.IsNullOrEmpty(Where)) Where = " (" + Where + ") ";
 
             sqlParams.Where = Where;
