@@ -48,7 +48,7 @@ namespace LorraTia.Domain.Common.Service
             stmt.From = " system.columns ";
             stmt.Where = " parent = :tableName ";
             stmt.paramList = new List<SqlParams>();
-            stmt.paramList.Add(new SqlParams { paramName = ":tableName", paramValue = tableName });
+            stmt.paramList.Add(new SqlParams { paramName = ":tableName", paramValue = tableName.Trim('[', ']') });
 
             RunSQLQuery runSQL = new RunSQLQuery();
             List<Dictionary<string, string>> res = runSQL.GetAll(stmt, conInfo, stmt.paramList);
@@ -84,6 +84,7 @@ namespace LorraTia.Domain.Common.Service
             ConnectionInfo conInfo = manageUserViewModels.getUserConnectionInfo(uvm);
 
             Dictionary<string, string> existingValues = GetAllById(uvm, tableProperties.DBTableName, DB_PKFieldName, PKFieldValue);
+            if (existingValues == null) { return false; }
             modelMap.Add(DB_PKFieldName.Replace(" ", ""), DB_PKFieldName);
             model.Add(DB_PKFieldName.Replace(" ", ""), PKFieldValue);
             foreach (KeyValuePair<string, string> kvp in existingValues) {
