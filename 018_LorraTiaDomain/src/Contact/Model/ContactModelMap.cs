@@ -328,6 +328,7 @@ namespace LorraTia.Domain.Contact.Model
             var contactTableAlias = currentTable.DBTableAlias;
 
             var removeFilters = new List<complexFilter>();
+            string pendingConnector = null;
 
             // Only filters on the calculated name fields and the UTC timestamp are handled here.
             // All other filters stay in paging for the generic builder.
@@ -342,6 +343,11 @@ namespace LorraTia.Domain.Contact.Model
                     string filterValue = cf.operation.ToUpper() == "LIKE" ? "%" + cf.filterValue.ToString() + "%" : cf.filterValue.ToString();
                     string operation = " " + cf.operation + " ";
                     var paramName = ":filter_" + cf.fieldName;
+
+                    // A timestamp condition before it is joined with its own connector, another
+                    // combined-name condition with OR.
+                    if (!String.IsNullOrWhiteSpace(wherePart)) wherePart += " " + (String.IsNullOrWhiteSpace(pendingConnector) ? "OR" : pendingConnector) + " ";
+                    pendingConnector = null;
 
                     // Builds "FIRST LAST" from the two columns, separated by a single space. The
                     // user text only ever reaches the query as a bound parameter.
@@ -360,8 +366,10 @@ namespace LorraTia.Domain.Contact.Model
 
 
                     // Joins this condition to the first/last one with OR, so a row that matches
-                    // either combined-name form passes.
-                    if (!String.IsNullOrEmpty(wherePart)) wherePart += " OR ";
+                    // either combined-name form passes. After a timestamp condition its connector
+                    // is used.
+                    if (!String.IsNullOrWhiteSpace(wherePart)) wherePart += " " + (String.IsNullOrWhiteSpace(pendingConnector) ? "OR" : pendingConnector) + " ";
+                    pendingConnector = null;
 
                     // Both the "LAST, FIRST" and "LAST,FIRST" spellings are checked against the
                     // same parameter. This lets "SMITH, JOHN" and "SMITH,JOHN" both find the same
@@ -379,6 +387,7 @@ namespace LorraTia.Domain.Contact.Model
                 {
                     if (pagingHelperUtils.ValidComplexFilterOperations(cf.operation))
                     {
+                        if (!String.IsNullOrWhiteSpace(wherePart)) wherePart += " " + (String.IsNullOrWhiteSpace(pendingConnector) ? "AND" : pendingConnector) + " ";
 
                         // This is the number of minutes between database time and UTC for the
                         // user's company.
@@ -460,10 +469,9 @@ namespace LorraTia.Domain.Contact.Model
                         }
 
 
-                        // Appends the filter's own connector, so the next timestamp filter is
+                        // Keeps the filter's own connector, so the next timestamp filter is
                         // joined with AND or OR as the caller asked.
-                        if (!String.IsNullOrWhiteSpace(wherePart) && wherePart != "  AND ")
-                            wherePart += " " + connectorSql(cf.connector) + " ";
+                        pendingConnector = connectorSql(cf.connector);
                     }
 
                 }
