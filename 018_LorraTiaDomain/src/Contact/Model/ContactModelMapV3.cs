@@ -324,6 +324,9 @@ namespace LorraTia.Domain.Contact.Model
                     // ":filter_calcFirstNameLastName".
                     string paramName = $":filter_{filter.fieldName}";
 
+                    if (!string.IsNullOrWhiteSpace(where) && !where.TrimEnd().EndsWith(" AND") && !where.TrimEnd().EndsWith(" OR"))
+                        where += " OR ";
+
                     where += $"UPPER({tableName}.[{ContactModelMapToLorraTiaDB["firstname"]}]) + ' ' + UPPER({tableName}.[{ContactModelMapToLorraTiaDB["lastname"]}])  {filter.operation} {paramName}";
                     SQL.paramList.Add(new SqlParams { paramName = paramName, paramValue = filterValue.ToUpper() });
 
@@ -337,7 +340,7 @@ namespace LorraTia.Domain.Contact.Model
                     string paramName = $":filter_{filter.fieldName}";
 
                     // Joins this condition to an earlier full-name condition with OR.
-                    if (!string.IsNullOrEmpty(where))
+                    if (!string.IsNullOrWhiteSpace(where) && !where.TrimEnd().EndsWith(" AND") && !where.TrimEnd().EndsWith(" OR"))
                         where += " OR ";
 
                     where += $"UPPER({tableName}.[{ContactModelMapToLorraTiaDB["lastname"]}]) + ', ' + UPPER({tableName}.[{ContactModelMapToLorraTiaDB["firstname"]}]) {filter.operation} {paramName} OR ";
@@ -358,6 +361,9 @@ namespace LorraTia.Domain.Contact.Model
                         // into UTC. With an offset of 300, 10:00 becomes 05:00.
                         int offsetInMinutes = uvm.userCompany.TimeZoneOffset_DbToUTC;
 
+                        if (!string.IsNullOrWhiteSpace(where) && !where.TrimEnd().EndsWith(" AND") && !where.TrimEnd().EndsWith(" OR"))
+                            where += " AND ";
+
                         // The timestamp column must be mapped, otherwise no condition can be built
                         // and the call throws.
                         if (!ContactModelMapToLorraTiaDB.ContainsKey("timeStamp"))
@@ -376,11 +382,12 @@ namespace LorraTia.Domain.Contact.Model
                         //since this is still incoming as a datetime format String
                         if (!DateTime.TryParse(filterValue.ToString(), out dt))
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
                         //Can NOT support seconds filter fields, because we are using the 
                         //setting the current filter to be the UTC equivalent TimeStamp
-                        dt = dt.AddMinutes(0 - offsetInMinutes);
+                        if (dt != DateTime.MinValue)
+                            dt = dt.AddMinutes(0 - offsetInMinutes);
                         // The filter value becomes epoch seconds, matching how time_stamp is
                         // stored.
                         filter.filterValue = DateUtils.GetTimestampSec(dt);
@@ -393,11 +400,12 @@ namespace LorraTia.Domain.Contact.Model
                                 DateTime dt2;
                                 if (!DateTime.TryParse(filterValue2.ToString(), out dt2))
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
                                 //Timestamp stored in UTC time, frontend sends date timestamps in User's time zone
                                 //so convert the date to UTC using the passed offset
-                                dt2 = dt2.AddMinutes(0 - offsetInMinutes);
+                                if (dt2 != DateTime.MinValue)
+                                    dt2 = dt2.AddMinutes(0 - offsetInMinutes);
                                 filter.filterValue2 = DateUtils.GetTimestampSec(dt2);
 
                                 where += $"{tableName}.[{tsField}] >= {paramName} AND {tableName}.[{tsField}] <= {paramName2}";
@@ -440,6 +448,11 @@ namespace LorraTia.Domain.Contact.Model
             {
                 paging.complexFilters.Remove(filter);
             }
+            // A connector after the last calculated-field condition has nothing to join.
+            string trimmedWhere = where.TrimEnd();
+            if (trimmedWhere.EndsWith(" AND") || trimmedWhere.EndsWith(" OR"))
+                where = trimmedWhere.Substring(0, trimmedWhere.LastIndexOf(' '));
+
             // The whole calculated-field condition is parenthesized so the caller can join it to
             // other conditions with AND.
             if (!string.IsNullOrEmpty(where))
