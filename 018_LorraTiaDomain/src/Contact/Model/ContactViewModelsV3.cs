@@ -276,7 +276,7 @@ namespace LorraTia.Domain.Contact.Model
 
         public ContactViewModel()
         {
-            var contactModel = new ContactModel();
+            contact = new ContactModel();
         }
     }
 }
