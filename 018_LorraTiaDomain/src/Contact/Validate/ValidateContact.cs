@@ -112,9 +112,9 @@ namespace LorraTia.Domain.Contact.Validate
         {
             if (string.IsNullOrWhiteSpace(contactName))
             {
-                // This sets the shared class field. Any later check that calls error.Add with the
-                // field now uses "contactName" instead of "clientNum" for this instance.
-                field = "contactName";
+                // This uses a local key, so later checks that call error.Add with the class field
+                // still use "clientNum".
+                string field = "contactName";
                 jsResponse.success = false;
                 message = "Contact Validation Error. Contact Name is required and was not supplied. ";
                 jsResponse.error.Add(field, new List<string> { message });
@@ -431,8 +431,7 @@ namespace LorraTia.Domain.Contact.Validate
         Logger log = Logger.Instance;
         /// <summary>
         /// These fields are shared state. field is used as the error key by the client-number
-        /// checks and can be changed by ContactNameSupplied, so an instance should serve only one
-        /// validation run.
+        /// checks, so an instance should serve only one validation run.
         /// </summary>
         string field = "clientNum";
         string message = "";
