@@ -94,8 +94,13 @@ namespace LorraTia.Domain.CustomTable.Model
             Dictionary<string, string> DBCustomTableModelMapToLorraTiaDB = ObjectUtils.DeepCopy(customTableModelMapToLorraTiaDB);
             foreach (var item in vm)
             {
-                DBCustomTableModelMapToLorraTiaDB.Add(item.Key, item.Key);
+                if (!DBCustomTableModelMapToLorraTiaDB.ContainsKey(item.Key))
+                {
+                    DBCustomTableModelMapToLorraTiaDB.Add(item.Key, item.Key);
+                }
             }
+            // The record is the one of the route's pk; a PK in the body is not written.
+            DBCustomTableModelMapToLorraTiaDB.Remove("PK");
 
             return UpdateGenerate.mapPatchUpdate(vm, DBCustomTableModelMapToLorraTiaDB, tpMatter, connectionInfo, vm.pk, "pk");
         }
