@@ -34,8 +34,8 @@ namespace LorraTia.Domain.CustomTable.Validate
                 string contactUidInDb = oldModel["ID".ToLower()].Trim();
                 string matterUidInDb = oldModel["CASENUM".ToLower()].Trim();
 
-                string contactUidInForm = (properties.ContainsKey("ID")) ? properties["ID"].Trim() : null;
-                string matterUidInForm = (properties.ContainsKey("CASENUM")) ? properties["CASENUM"].Trim() : null;
+                string contactUidInForm = (properties.ContainsKey("ID")) ? properties["ID"]?.Trim() : null;
+                string matterUidInForm = (properties.ContainsKey("CASENUM")) ? properties["CASENUM"]?.Trim() : null;
 
                 // A submitted value wins even when blank, so clearing the contact in the form
                 // overrides the stored one.
@@ -62,8 +62,8 @@ namespace LorraTia.Domain.CustomTable.Validate
             if (tableName.Trim().Substring(0, 1) == "_")
             {
 
-                string contactUidInForm = (properties.ContainsKey("ID")) ? properties["ID"].Trim() : null;
-                string matterUidInForm = (properties.ContainsKey("CASENUM")) ? properties["CASENUM"].Trim() : null;
+                string contactUidInForm = (properties.ContainsKey("ID")) ? properties["ID"]?.Trim() : null;
+                string matterUidInForm = (properties.ContainsKey("CASENUM")) ? properties["CASENUM"]?.Trim() : null;
 
                 if (!ValidateContactOrMatterMustExist<T>(uvm, contactUidInForm, matterUidInForm, jsResponse))
                     isValidated = false;
