@@ -472,10 +472,14 @@ namespace LorraTia.Domain.Delta.Service
                             string tkprAfterTrim = tkprAfter.Replace("Timekeeper:", "").Trim();
                             if (tkprBeforeTrim != tkprAfterTrim)
                             {
-                                // The value added is the previous timekeeper, which is the
-                                // operator, not the ticket uid. A null after field throws on
-                                // Split.
-                                lstChangedOwnerTimeTickettIds.Add(tkprBeforeTrim);
+                                // The value added is the ticket uid, taken from the
+                                // "Unique Identifier:" line of the before field. A null after
+                                // field throws on Split.
+                                var uniqueIdentifier = Array.Find(dataArrayTkpr, element => element.StartsWith("Unique Identifier:", StringComparison.Ordinal));
+                                if (!string.IsNullOrWhiteSpace(uniqueIdentifier))
+                                {
+                                    lstChangedOwnerTimeTickettIds.Add(uniqueIdentifier.Replace("Unique Identifier:", "").Trim());
+                                }
                             }
                         }
                     }
