@@ -153,8 +153,12 @@ namespace LorraTia.Domain.Delta.Service
             pg.complexFilters = new List<complexFilter>();
             pg.complexFilters.Add(new complexFilter { fieldName = "tableName", operation = "=", filterValue = dBTableName, openParen = false, closeParen = false, caseSensitive = false, connector = "AND" });
             pg.complexFilters.Add(new complexFilter { fieldName = "action", operation = "=", filterValue = "U", openParen = false, closeParen = false, caseSensitive = false, connector = "AND" });
-            // Last() throws on an empty list. A restriction that never names an aliased field
-            // fails here before any audit query runs.
+            // A restriction that never names an aliased field cannot change what the user
+            // receives, so no audit query runs.
+            if (restrictionfields.Count == 0)
+            {
+                return uidsList;
+            }
             string lastfield = restrictionfields.Last();
             string connector = "OR";
             foreach (string field in restrictionfields)
@@ -168,12 +172,12 @@ namespace LorraTia.Domain.Delta.Service
                 }
 
                 // "c.[state]" becomes "state". Both the old-value ("o_") and new-value ("n_") keys
-                // are then searched, grouped in parentheses.
+                // are then searched, all fields grouped in one set of parentheses.
                 string pimsField = field.Replace(tableAlias, "");
                 pimsField = pimsField.Replace("[", "");
                 pimsField = pimsField.Replace("]", "");
-                pg.complexFilters.Add(new complexFilter { fieldName = "data", operation = "like", filterValue = "o_" + pimsField, openParen = true, closeParen = false, caseSensitive = false, connector = "OR" });
-                pg.complexFilters.Add(new complexFilter { fieldName = "data", operation = "like", filterValue = "n_" + pimsField, openParen = false, closeParen = true, caseSensitive = false, connector = connector});
+                pg.complexFilters.Add(new complexFilter { fieldName = "data", operation = "like", filterValue = "o_" + pimsField, openParen = field == restrictionfields.First(), closeParen = false, caseSensitive = false, connector = "OR" });
+                pg.complexFilters.Add(new complexFilter { fieldName = "data", operation = "like", filterValue = "n_" + pimsField, openParen = false, closeParen = connector == null, caseSensitive = false, connector = connector});
             }
             // The DateTime values use the current culture's ToString format, so the query layer
             // must parse that same format.
