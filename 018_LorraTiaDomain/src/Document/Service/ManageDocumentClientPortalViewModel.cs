@@ -89,27 +89,26 @@ left JOIN law3 matter on matter.CaseNum = doc.caseNum
             string whereStmt = manageQueryRestriction.GetConvertedSQL(uvm, TableProperties.DBTableAlias);
             if (!string.IsNullOrWhiteSpace(whereStmt))
             {
-                // The converted restriction is appended with surrounding spaces so it cannot run
-                // into whatever text Where already holds.
-                selectStmt.Where += " " + whereStmt + " ";
+                // The converted restriction is placed inside the subselect below, next to the
+                // joins it may reference.
 
                 // Restrictions can reference joined tables, so they are wrapped in a pk IN
                 // subselect that carries its own joins. The outer query then keeps one row per
                 // document even when a restriction join multiplies rows.
-                string pkSubSelect = " AND pk IN ( Select pk from " + selectStmt.From;
+                string pkSubSelect = " pk IN ( Select pk from " + selectStmt.From;
                 foreach (KeyValuePair<string, string> join in TableProperties.joins)
                 {
-                    // A join is added to the subselect only when its key appears in the WHERE text
-                    // and the join is not already in the base FROM. The match is a plain substring
+                    // A join is added to the subselect only when its key appears in the restriction
+                    // text and the join is not already in the base FROM. The match is a plain substring
                     // test, so any occurrence of the key text counts.
-                    if (selectStmt.Where.Contains(join.Key) && !selectStmt.From.Contains(TableProperties.joins[join.Key]))
+                    if (whereStmt.Contains(join.Key) && !selectStmt.From.Contains(TableProperties.joins[join.Key]))
                     {
                         // Joins are appended in the iteration order of TableProperties.joins, and
                         // a later join may depend on an alias introduced by an earlier one.
                         pkSubSelect += TableProperties.joins[join.Key]; // order matters
                     }
                 }
-                pkSubSelect += " )";
+                pkSubSelect += " WHERE " + whereStmt + " )";
                 selectStmt.Where += pkSubSelect;
             }
 
