@@ -61,8 +61,8 @@ namespace LorraTia.Domain.Document.Service
             string fullPathSubstitude = Document_GetAbacusPathConversion(uvm);
             foreach (DocumentModel item in documents)
             {
-                item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude);
-                item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude);
+                item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
+                item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
             }
 
             //Calculate totalRecordCount and add to Paging
