@@ -158,10 +158,9 @@ namespace LorraTia.Domain.Document.Validate
             {
                 // A name is taken only when no file with it exists on disk and no other document
                 // of the matter already stores that path. A null matter is passed as "" so the
-                // lookup always gets a string. When a candidate is rejected, ValidateDocFileName
-                // also writes a docFileName error into jsResponse and sets success to false, even
-                // though a free name is found later.
-                check = File.Exists(newFileName) || !this.ValidateDocFileName(uvm, newFileName, matterUid ?? "", null, jsResponse);
+                // lookup always gets a string. ValidateDocFileName writes into a separate response
+                // here, so a rejected candidate leaves no docFileName error in jsResponse.
+                check = File.Exists(newFileName) || !this.ValidateDocFileName(uvm, newFileName, matterUid ?? "", null, new JSResponse<T>());
                 if (!check)
                 {
                     break;
