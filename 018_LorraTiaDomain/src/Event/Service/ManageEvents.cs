@@ -42,9 +42,9 @@ namespace LorraTia.Domain.Event.Service
         {
             ConnectionInfo dbInfo = manageUserViewModels.getUserConnectionInfo(uvm);
 
-			// The ?. guards only eventRestrictionSQL; a null restrictions object still throws on
-			// the ethical-wall argument.
-			string LimitingWhereRestrictionsSQL = DomainCommon.CombineRestrictions( uvm, uvm.restrictions?.eventRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL );
+			// The ?. guards both restriction arguments, so a null restrictions object passes null
+			// for each.
+			string LimitingWhereRestrictionsSQL = DomainCommon.CombineRestrictions( uvm, uvm.restrictions?.eventRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL );
 
 			SelectStmt getStmt = EventModelMap.mapEventModelToDB(uvm, LimitingWhereRestrictionsSQL, paging);
 			LorraTia.DataAccessLayer.Query.Common sqlqc;
