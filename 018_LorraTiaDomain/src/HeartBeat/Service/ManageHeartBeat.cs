@@ -227,14 +227,12 @@ namespace LorraTia.Domain.HeartBeat.Service
         private void FindUserClient(HeartBeatModel hb, string webUserID, WebUserCompany webUserCompany, JSResponse<HeartBeatModel> jsr)
         {
             ManageUserViewModels mvm = new ManageUserViewModels();
-            // The company ID, not the host name, is what gets passed as the host name.
-            string hostName = webUserCompany == null ? null : webUserCompany.companyID;
-            // This call sits outside the try, so a lookup failure here is not caught or reported
-            // in jsr.
-            UserViewModel uvm = mvm.GetUserViewModelByWebUserId(webUserID, hostName, true, webUserCompany);
+            string hostName = webUserCompany == null ? null : webUserCompany.companyHostName;
+            UserViewModel uvm = null;
          
             try
             {
+                uvm = mvm.GetUserViewModelByWebUserId(webUserID, hostName, true, webUserCompany);
                 
                 IManageUserClients mcc = new ManageUserClients();
                 UserClientModel userClient = mcc.GetUserClientByLogin(uvm);
@@ -270,7 +268,7 @@ namespace LorraTia.Domain.HeartBeat.Service
                 log.Log(new LogValue
                 {
                     logLevelOfMsg = LogLevel.CRITICAL,
-                    logLevelOfLogger = uvm.logLevel,
+                    logLevelOfLogger = uvm != null ? uvm.logLevel : new LogValue().logLevelOfLogger,
                     message = "Check HeartBeat Failure",
                     ex = ex,
                     username = "Unknown"
