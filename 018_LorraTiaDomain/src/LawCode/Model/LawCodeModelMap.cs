@@ -266,6 +266,7 @@ namespace LorraTia.Domain.LawCode.Model
             // Matched filters are removed after the loop, because removing them while iterating
             // would break the foreach.
             List<complexFilter> removeList = new List<complexFilter>();
+            string pendingConnector = null;
 
             foreach (complexFilter filter in paging.complexFilters)
             {
@@ -273,14 +274,17 @@ namespace LorraTia.Domain.LawCode.Model
                 {
                     if (pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                     {
+                        if (!string.IsNullOrWhiteSpace(where) && where != "  AND ")
+                            where += " " + pendingConnector + " ";
+
                         int TimeZoneOffset = uvm.userCompany.TimeZoneOffset_DbToUTC;
                         if (!LawCodeModelMapToLorraTiaDB.ContainsKey("timeStamp"))
                         {
                             throw new ArgumentException("Time Stamp not found in Entity. ");
                         }
                         string dbFieldName = LawCodeModelMapToLorraTiaDB["timeStamp"];
-                        string param1 = ":filter_" + filter.fieldName;
-                        string param2 = ":filter_" + filter.fieldName + "2";
+                        string param1 = ":filter_" + filter.fieldName + "_" + removeList.Count;
+                        string param2 = ":filter_" + filter.fieldName + "2_" + removeList.Count;
 
                         object field1 = filter.filterValue;
                         object field2 = filter.filterValue2;
@@ -337,10 +341,9 @@ namespace LorraTia.Domain.LawCode.Model
                                 break;
                         }
 
-                        // The connector is added after every matched filter, including the last
-                        // one. An empty connector leaves no keyword.
-                        if (!string.IsNullOrWhiteSpace(where) && where != "  AND ")
-                            where += " " + validConnector(filter.connector) + " ";
+                        // The connector is written before the next matched filter, so the last
+                        // one adds none. An empty connector leaves no keyword.
+                        pendingConnector = validConnector(filter.connector);
                     }
                 }
             }
