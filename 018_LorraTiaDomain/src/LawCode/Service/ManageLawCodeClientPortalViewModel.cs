@@ -111,8 +111,8 @@ namespace LorraTia.Domain.LawCode.Service
                         operation = "=",
                         filterValue = codeType,
                         openParen = true,
-                        closeParen = false,
-                        connector = "OR",
+                        closeParen = codeTypes.Count == 1,
+                        connector = codeTypes.Count == 1 ? "" : "OR",
                         caseSensitive = false
                     };
                 }
