@@ -222,12 +222,12 @@ namespace LorraTia.Domain.LawDict.Service
                         where UPPER(dbf_alias) = UPPER('" + tableName.Replace("'", "''") + @"')
                         and field_Name = 'USERSCREEN' ";
 
-            // For NAMES, rows named LCL and US1 to US4 are also counted. The ORs are not
-            // parenthesised, so these names match on any table.
+            // For NAMES, rows named LCL and US1 to US4 are also counted. The added group repeats
+            // the table condition, so these names match only on the NAMES table.
             if(tableName.ToUpper() == "NAMES")
             {
-                where += @" OR field_Name = 'LCL' OR field_Name = 'US1' OR field_Name = 'US2' 
-                OR field_Name = 'US3' OR field_Name = 'US4' ";
+                where += @" OR (UPPER(dbf_alias) = 'NAMES' AND (field_Name = 'LCL' OR field_Name = 'US1' OR field_Name = 'US2' 
+                OR field_Name = 'US3' OR field_Name = 'US4')) ";
             }
 
             // A name starting with an underscore gives 0 as the limit, so every field of that
