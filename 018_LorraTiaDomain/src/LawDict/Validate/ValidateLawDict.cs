@@ -418,13 +418,13 @@ namespace LorraTia.Domain.LawDict.Validate
                 // the rule tag, and elements 1 and 2 name the city/state field and the state
                 // field. A rule with fewer than three arguments throws IndexOutOfRangeException.
                 string[] finalfValid = zipCode.Split(',');
-                string cityState = finalfValid[1].Trim().ToUpper();
-                string stateAbbr = finalfValid[2].Trim().ToUpper();
-                // The named city/state and state fields must be in the same submission, and the
-                // lookup is case-sensitive against the submitted keys after ToUpper. If they are
-                // absent the lookup throws, and if their values are null Trim throws.
-                string cityStateValue = modelValues[cityState].Trim();
-                string stateAbbrValue = modelValues[stateAbbr].Trim();
+                string cityState = finalfValid[1].Trim().Split('.').Last().ToUpper();
+                string stateAbbr = finalfValid[2].Trim().Split('.').Last().ToUpper();
+                // The named city/state and state fields must be in the same submission. The table
+                // prefix is dropped and the lookup ignores case against the submitted keys. If they
+                // are absent the lookup throws, and if their values are null Trim throws.
+                string cityStateValue = modelValues.First(x => String.Equals(x.Key, cityState, StringComparison.OrdinalIgnoreCase)).Value.Trim();
+                string stateAbbrValue = modelValues.First(x => String.Equals(x.Key, stateAbbr, StringComparison.OrdinalIgnoreCase)).Value.Trim();
 
                 if (!validateZip.ZipMatchesCityState(uvm, zipString, fValue, cityStateValue, stateAbbrValue, jsResponse))
                 {
