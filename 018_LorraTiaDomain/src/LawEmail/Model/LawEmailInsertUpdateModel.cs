@@ -49,6 +49,7 @@ namespace LorraTia.Domain.LawEmail.Model
             this.duration = lawEmailModel.duration;
             this.cc = lawEmailModel.cc;
             this.bcc = lawEmailModel.bcc;
+            this.body = lawEmailModel.body;
             this.privateAccessOperator = lawEmailModel.privateAccessOperator;
             this.isPrivateAccess = lawEmailModel.isPrivateAccess;
             this.calcWhenDateTimeUTC = lawEmailModel.calcWhenDateTimeUTC;
