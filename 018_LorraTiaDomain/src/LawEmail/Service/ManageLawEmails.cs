@@ -75,9 +75,9 @@ namespace LorraTia.Domain.LawEmail.Service
 
 
             // The filter runs in memory after every permitted record is loaded, and compares
-            // without regard to case. A record with a null caseNum makes ToUpper throw.
+            // without regard to case. A record with a null caseNum is skipped.
             List<LawEmailModel> newList2 = (from e in newList
-                                            where e.caseNum.ToUpper() == caseNum.ToUpper()
+                                            where e.caseNum != null && e.caseNum.ToUpper() == caseNum.ToUpper()
                                             select e).ToList();
 
             processCalcFields(uvm, newList2);
@@ -98,7 +98,7 @@ namespace LorraTia.Domain.LawEmail.Service
 
             // Same in-memory, case-insensitive match as by case number, here on contactNum.
             List<LawEmailModel> newList2 = (from e in newList
-                                            where e.contactNum.ToUpper() == contactNum.ToUpper()
+                                            where e.contactNum != null && e.contactNum.ToUpper() == contactNum.ToUpper()
                                             select e).ToList();
 
             processCalcFields(uvm, newList2);
