@@ -105,7 +105,7 @@ namespace LorraTia.Domain.LawNote.Model
                     ewAccess = dict[fieldMap["ewAccess"]]
                 };
                 // calcTimeticket_uid is set only for rows that carry that extra key.
-                if(dict.ContainsKey("calcTimeticket_uid"))                
+                if(dict.ContainsKey("calctimeticket_uid"))                
                     dbModel.calcTimeticket_uid = dict["calctimeticket_uid"];
 
                 returnModels.Add(dbModel);
@@ -504,6 +504,10 @@ namespace LorraTia.Domain.LawNote.Model
 
             // The whole calc clause is wrapped in parentheses so its OR connectors stay grouped
             // when it is ANDed onto the main where.
+            if (where.EndsWith(" AND "))
+                where = where.Substring(0, where.Length - 5);
+            else if (where.EndsWith(" OR "))
+                where = where.Substring(0, where.Length - 4);
             if (!string.IsNullOrEmpty(where))
                 where = " (" + where + ") ";
             
