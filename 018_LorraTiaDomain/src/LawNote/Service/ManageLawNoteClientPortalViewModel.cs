@@ -215,6 +215,13 @@ namespace LorraTia.Domain.LawNote.Service
 
             this.processCalcField(uvm, results);
 
+            if (paging != null)
+            {
+                SelectGenerateWithPaging.GetRecordCount(stmt);
+                int recCount = q.ScalarQueryAbacusDB<int>(stmt.GetSQL(), stmt.paramList);
+                paging.totalRecordCount = recCount;
+            }
+
             return results;
         }
 
