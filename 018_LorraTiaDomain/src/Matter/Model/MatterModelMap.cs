@@ -346,14 +346,14 @@ namespace LorraTia.Domain.Matter.Model
                         bool isConvertable_field1 = DateTime.TryParse(value.ToString(), out converttoDt);
                         if (!isConvertable_field1)
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
 
                         // The filter value is entered in the user's local time, so subtracting the
                         // company's DB-to-UTC offset in minutes moves it onto the stored clock.
                         // With an offset of 120, 10:00 becomes 08:00 before it is turned into a
                         // seconds timestamp.
-                        converttoDt = converttoDt.AddMinutes(-(userOffsetHrMin));
+                        converttoDt = isConvertable_field1 ? converttoDt.AddMinutes(-(userOffsetHrMin)) : converttoDt;
                         complexFilter.filterValue = DateUtils.GetTimestampSec(converttoDt);
 
                         // The adjusted value was written back into complexFilter.filterValue
@@ -366,10 +366,10 @@ namespace LorraTia.Domain.Matter.Model
                                 bool isConvertable_field2 = DateTime.TryParse(value2.ToString(), out converttoDt);
                                 if (!isConvertable_field2)
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
-                                converttoDt = converttoDt.AddMinutes(-(userOffsetHrMin));
+                                converttoDt = isConvertable_field2 ? converttoDt.AddMinutes(-(userOffsetHrMin)) : converttoDt;
                                 complexFilter.filterValue2 = DateUtils.GetTimestampSec(converttoDt);
 
                                 where += tableAlias + ".[" + field + "] >= " + paramName + " AND " + tableAlias + ".[" + field + "] <= " + paramName2 + "";
@@ -406,7 +406,7 @@ namespace LorraTia.Domain.Matter.Model
                         }
                         // The connector is appended after each clause and only AND or OR are
                         // allowed, so any other text becomes a blank joiner. The connector on the
-                        // last handled filter is left trailing in the string.
+                        // last handled filter is removed after the loop.
                         if (!string.IsNullOrWhiteSpace(where) && where != "  AND ")
                         {
                             string connector = (complexFilter.connector ?? "").Trim().ToUpper();
@@ -423,6 +423,9 @@ namespace LorraTia.Domain.Matter.Model
                 paging.complexFilters.Remove(item);
             }
             // outer parenthesis 
+            where = where.TrimEnd();
+            if (where.EndsWith(" AND")) where = where.Substring(0, where.Length - 4);
+            else if (where.EndsWith(" OR")) where = where.Substring(0, where.Length - 3);
             if (!string.IsNullOrEmpty(where))
                 where = " (" + where + ") ";
 
