@@ -312,11 +312,11 @@ namespace LorraTia.Domain.Matter.Model
                         }
 
                         string timestampDB = MatterModelMapToLorraTiaDB[nameof(MatterModel.timeStamp)];
-                        // Parameter names come from the filter's field name, e.g.
-                        // ":filter_calcTimeStampUTC" and ":filter_calcTimeStampUTC2" for the upper
+                        // Parameter names come from the filter's field name and position, e.g.
+                        // ":filter_calcTimeStampUTC_0" and ":filter_calcTimeStampUTC_0_2" for the upper
                         // bound of BETWEEN.
-                        string paramName = ":filter_" + cf.fieldName;
-                        string paramName2 = ":filter_" + cf.fieldName + "2";
+                        string paramName = ":filter_" + cf.fieldName + "_" + filterPurge.Count;
+                        string paramName2 = paramName + "_2";
                         object fieldValue = cf.filterValue, fieldValue2 = cf.filterValue2;
                         DateTime dt1, dt2;
 
@@ -333,7 +333,8 @@ namespace LorraTia.Domain.Matter.Model
                         // DB-to-UTC offset in minutes to get database time. With an offset of 300,
                         // 15:00 UTC becomes 10:00, and that value is then turned into the
                         // seconds-based time stamp format stored in the column.
-                        dt1 = dt1.AddMinutes(0 - UTC);
+                        if (isDateVar)
+                            dt1 = dt1.AddMinutes(0 - UTC);
                         cf.filterValue = DateUtils.GetTimestampSec(dt1);
 
                         switch (cf.operation.ToUpper())
@@ -345,7 +346,8 @@ namespace LorraTia.Domain.Matter.Model
                                     calcFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
                                 }
 
-                                dt2 = dt2.AddMinutes(0 - UTC);
+                                if (isDateVar2)
+                                    dt2 = dt2.AddMinutes(0 - UTC);
                                 cf.filterValue2 = DateUtils.GetTimestampSec(dt2);
 
                                 // Only the alias and the mapped column name go into the text. Both
@@ -402,6 +404,12 @@ namespace LorraTia.Domain.Matter.Model
             {
                 paging.complexFilters.Remove(item);
             }
+
+            string trimmedFilter = calcFilter.TrimEnd();
+            if (trimmedFilter.EndsWith(" AND", StringComparison.OrdinalIgnoreCase))
+                calcFilter = trimmedFilter.Substring(0, trimmedFilter.Length - 4);
+            else if (trimmedFilter.EndsWith(" OR", StringComparison.OrdinalIgnoreCase))
+                calcFilter = trimmedFilter.Substring(0, trimmedFilter.Length - 3);
 
             // The combined text is wrapped in parentheses so its ANDs and ORs stay grouped when
             // SQL joins it with the rest of the WHERE.
