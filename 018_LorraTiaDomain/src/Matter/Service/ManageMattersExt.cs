@@ -27,7 +27,7 @@ namespace LorraTia.Domain.Matter.Service
 
             // Matter and ethical-wall restrictions are combined into one expression before the
             // statement is built, so both limit the list.
-            string matterRestrictionXSQL = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string matterRestrictionXSQL = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             SelectStmt selectStmt = MatterExtModelMap.mapMatterExtModelToDB(matterRestrictionXSQL, paging);
 
@@ -65,7 +65,7 @@ namespace LorraTia.Domain.Matter.Service
         {
             ConnectionInfo ci = manageUserViewModels.getUserConnectionInfo(uvm);
 
-            string matterRestrictionXSQL = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string matterRestrictionXSQL = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             SelectStmt selectStmt = MatterExtModelMap.mapMatterExtModelToDB(matterRestrictionXSQL, null);
 
