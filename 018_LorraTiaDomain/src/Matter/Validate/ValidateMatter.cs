@@ -201,11 +201,10 @@ namespace LorraTia.Domain.Matter.Validate
             // same limit.
             const int CASE_NUM_LENGTH_IN_CHARACTERS = 15;
             // Working example: "ABC" gives a segment of 3, while a 20-character number gives a
-            // segment of 15. If caseNum is null, this line throws before the blank check below
-            // runs.
-            int segmentLength = model.caseNum.Length < CASE_NUM_LENGTH_IN_CHARACTERS ? model.caseNum.Length : CASE_NUM_LENGTH_IN_CHARACTERS;
-            string originalCaseNum = model.caseNum.Substring(0, segmentLength); //first 15-chars
-            string incrementingCaseNum = model.caseNum.Substring(0, segmentLength);// first 15-chars
+            // segment of 15. A null caseNum is treated as blank and rejected by the check below.
+            int segmentLength = (model.caseNum ?? "").Length < CASE_NUM_LENGTH_IN_CHARACTERS ? (model.caseNum ?? "").Length : CASE_NUM_LENGTH_IN_CHARACTERS;
+            string originalCaseNum = (model.caseNum ?? "").Substring(0, segmentLength); //first 15-chars
+            string incrementingCaseNum = (model.caseNum ?? "").Substring(0, segmentLength);// first 15-chars
 
             IManageMatterClientPortalViewModel matterClientPortal = new ManageMatterClientPortalViewModel();
             if (string.IsNullOrWhiteSpace(originalCaseNum))
@@ -247,12 +246,11 @@ namespace LorraTia.Domain.Matter.Validate
                     else
                         segmentLength = CASE_NUM_LENGTH_IN_CHARACTERS - incrementor.ToString().Length - 1 ; //make room for decimal point
                 }
-                // The suffix style comes from the "AutoIncrementValidator" setting. If it matches
-                // neither value, the candidate never changes, and the loop keeps querying the same
-                // number for as long as it is taken.
+                // The suffix style comes from the "AutoIncrementValidator" setting. Any value other
+                // than "ALAutoInc" uses the decimal suffix.
                 if (store.GetSetting("AutoIncrementValidator") == "ALAutoInc")
                     incrementingCaseNum = ZalsaLixConvertedFunctions.AutoIncrementingIdentifierEx(incrementingCaseNum.Substring(0, segmentLength));
-                else if (store.GetSetting("AutoIncrementValidator") == "DecimalValidator")
+                else
                     incrementingCaseNum = originalCaseNum.Substring(0,segmentLength).Trim() + "." + incrementor;
                 incrementor++;
             }
