@@ -19,13 +19,13 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
         private Contact.Service.IManageContacts manageContacts = new Contact.Service.ManageContacts();
 
         /// <summary>
-        /// Returns every link with no uid filter and no restriction clause, unlike the lookup by
-        /// uid.
+        /// Returns every link with no uid filter, under the user's restriction clause like the
+        /// lookup by uid.
         /// </summary>
         public List<MatterToContactxRefModel> GetMatterToContactxRefs(User.Model.UserViewModel uvm)
         {
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
-            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB("");
+            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
             // This Select(e => e).ToList() builds a new list from the mapped items, so callers get
@@ -55,7 +55,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
         }
 
         /// <summary>
-        /// Filters on matteruid in SQL, but no restriction clause is added, unlike the lookup by
+        /// Filters on matteruid in SQL and adds the user's restriction clause, like the lookup by
         /// uid.
         /// </summary>
         public List<MatterToContactxRefModel> GetMatterToContactxRefsByMatterUID(User.Model.UserViewModel uvm, string matteruid)
@@ -64,7 +64,8 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
 
             var mapi = MatterToContactxRefModelMap.MatterToContactxRefModelMapToLorraTiaDB;
             var sqlParameters = new List<SqlParams> { new SqlParams { paramName = mapi["matteruid"], paramValue = matteruid, operation = @"=", openParen = true, closeParen = true, CaseSensitive = true } };
-            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, "");
+            string whereClause = Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty);
+            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, whereClause);
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, sqlParameters);
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
