@@ -54,8 +54,8 @@ namespace LorraTia.Domain.MatterToContactxRef.Validate {
             // Runs after the existence checks, so an empty uid can report both "does not exist"
             // and "must be supplied".
             if (!ValidateContactAndMatterMustExist(uvm, model.contactuid, model.matteruid, jsResponse)) passedValidation = false;
-            // A null model.type throws a NullReferenceException inside this check instead of
-            // returning false.
+            // A null model.type is not treated as Bill-To by this check; the law code check
+            // reports it.
             if (!ValidateChangesToBILLTO(uvm, model, jsResponse)) passedValidation = false;
 
             return passedValidation;
@@ -67,7 +67,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Validate {
         public bool ValidateChangesToBILLTO<T>(UserViewModel uvm, MatterToContactxRefModel model, JSResponse<T> jsResponse) {
             string errorKey = "xref";
             // Case and surrounding spaces are ignored, so " billto " is refused as well.
-            if (model.type.ToUpper().Trim() == "BILLTO") {
+            if ((model.type ?? "").ToUpper().Trim() == "BILLTO") {
                 jsResponse.success = false;
                 message = "Matter To Contact Cross-Reference Validation Error. Access denied to Bill-To record. ";
                 // Both failures use the key "xref", so the later error replaces the earlier text
