@@ -150,8 +150,8 @@ namespace LorraTia.Domain.Setting.Model
 
         public static DeleteStmt mapDelete(object uid)
         {
-            // The delete is keyed on "uid", unlike the pk used by update and insert.
-            return DeleteGenerate.mapDelete(lawSysModelMapToLorraTiaDB, currentTable, uid, "uid");
+            // The delete is keyed on "pk", like update and insert.
+            return DeleteGenerate.mapDelete(lawSysModelMapToLorraTiaDB, currentTable, uid, "pk");
         }
 
         #endregion
