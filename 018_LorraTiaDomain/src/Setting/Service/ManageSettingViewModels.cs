@@ -67,9 +67,9 @@ namespace LorraTia.Domain.Setting.Service
             // Get Setting From Setting VM
             SettingViewModel settingViewModel = GetSettingViewModel(uvm);
 
-            // Reflection on settingsSystemSetup assumes it was filled, which only happens when the
-            // firm has accounting access.
-            PropertyInfo prop = settingViewModel.settingsSystemSetup.GetType().GetProperty(settingName);
+            // settingsSystemSetup is only filled when the firm has accounting access; otherwise
+            // reflection on it is skipped.
+            PropertyInfo prop = settingViewModel.settingsSystemSetup?.GetType().GetProperty(settingName);
 
             if (prop != null)
             {
@@ -107,7 +107,7 @@ namespace LorraTia.Domain.Setting.Service
                 var Id = GetSetting(uvm, setting.settingName, setting.application, setting.section);
 
                 // Found means some value exists, in user options or the firm-wide settings; the
-                // update path then relies on a user option row being present.
+                // update path creates a user option row when none is present.
                 if (Id != "Setting Not Found")
                 {
                     IManageUserOption manageUserOption = new ManageUserOption();
@@ -121,6 +121,11 @@ namespace LorraTia.Domain.Setting.Service
                         origSetting =
                             manageUserOption.GetUserOptionByAppSettingAndSection(uvm, setting.application,
                                 setting.settingName, setting.section);
+                        if (origSetting == null)
+                        {
+                            manageUserOption.SaveUserOption(uvm, setting, jsr);
+                            continue;
+                        }
                         setting.uid = origSetting.uid;
                     }
 
