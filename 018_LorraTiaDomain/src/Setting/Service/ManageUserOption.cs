@@ -229,10 +229,11 @@ namespace LorraTia.Domain.Setting.Service
             var uomm = this.GetUserOptionByUid(uvm, uid);
             UserOptionModelMap.MapUserOptionDefaults(uvm, model);
 
-            if (uomm == null)
+            if (uomm == null || uomm.appOperator != uvm.user.appOperator)
             {
                 throw new ArgumentException("UserOption Update failed validation.  No UserOption was found with the supplied ID.  You may not have permission to update this item.");
             }
+            model.uid = uomm.uid;
 
             IValidateUserOption validate = new ValidateUserOption();
             if (!validate.UserOptionNameSupplied(uvm, model.settingName, jsr) || !validate.UserOptionValueSupplied(uvm, model.settingValue, jsr))
@@ -263,7 +264,7 @@ namespace LorraTia.Domain.Setting.Service
             UserOptionModel userOptionModel;
 
             userOptionModel = this.GetUserOptionByUid(uvm, uid);
-            if (userOptionModel == null)
+            if (userOptionModel == null || userOptionModel.appOperator != uvm.user.appOperator)
             {
                 throw new ArgumentException("UserOption Delete failed validation.  No UserOption was found with the supplied ID.  You may not have permission to delete this item.");
             }
