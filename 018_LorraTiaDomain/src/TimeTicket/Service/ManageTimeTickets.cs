@@ -33,10 +33,8 @@ namespace LorraTia.Domain.TimeTicket.Service
             var connectionInfo = manageUserViewModels.getUserConnectionInfo(uvm);
 
             // Joins the user's matter restriction and ethical-wall restriction into one filter for
-            // the query. The second argument guards against null restrictions with ?. but the
-            // third does not, so a user with no restrictions object throws a
-            // NullReferenceException here.
-            var CombinedRestrictionSQLStatements =  DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            // the query. Both arguments guard against null restrictions with ?.
+            var CombinedRestrictionSQLStatements =  DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             var baseQueryWMatter = TimeTicketModelMap.mapTimeTicketModelToDB(null, CombinedRestrictionSQLStatements);
             // Adds calcTimeStampLocal: the last-modified time, or the creation time if the row was
@@ -119,7 +117,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             {
                 new SqlParams { paramName = TimeTicketMapToDB["uid"], paramValue = uid, operation = "=", openParen = true, closeParen = true, CaseSensitive = true  }
             };
-            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL); 
+            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL); 
             var baseQueryWMatter = TimeTicketModelMap.mapTimeTicketModelToDB(paramList, restriction); 
             baseQueryWMatter.Select += ", COALESCE(UTCModifiedDate, UTCCreatedDate) + \r\n" +
                "               CAST(\r\n" +
