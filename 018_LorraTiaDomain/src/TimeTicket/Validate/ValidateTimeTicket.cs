@@ -129,7 +129,7 @@ namespace LorraTia.Domain.TimeTicket.Validate
 
             Matter.Service.IManageMattersExt mext = new Matter.Service.ManageMattersExt();
             // When the update leaves out matterNum, this lookup runs with null. That gives a null
-            // flag, so the task code below gets cleared even if the stored matter is task-billed.
+            // flag, and the task code below is then left as sent.
             Boolean? taskBillingEnabled = mext.GetMattersExtByUid(uvm, model.matterNum)?.taskBasedBilling;
 
             //Matter validation
@@ -162,7 +162,7 @@ namespace LorraTia.Domain.TimeTicket.Validate
                     if (!validateTimeTicketCategory.TimeTicketCategorySuppliedAndExists<T>(uvm, model.taskCode, jsResponse))
                         result = false;
             }
-            else
+            else if (model.matterNum != null)
             {
                 // This clears the task code even when the update did not include one.
                 model.taskCode = ""; // taskCode is an empty string when taskBillingEnabled is false.
