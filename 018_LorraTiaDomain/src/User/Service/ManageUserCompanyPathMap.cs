@@ -112,9 +112,9 @@ namespace LorraTia.Domain.User.Service
                     if (Int32.TryParse(items[3], out tmpConnxTimeout))
                         webUserCompany.connectionTimeout = (tmpConnxTimeout <= 0 ? GetGlobalTimeout() : tmpConnxTimeout) ;                    
 
-                    // Every line, including ones for other hosts, must carry the fifth field, so
+                    // Every line, including ones for other hosts, must carry the timeout field, so
                     // one short line anywhere before the match aborts the whole lookup.
-                    if (items.Count() <= 4)
+                    if (items.Count() < 4)
                     {
                         log.Log(new global::LorraTia.Common.Models.LogValue()
                         {
@@ -128,7 +128,7 @@ namespace LorraTia.Domain.User.Service
                     {
                         // Only the flag "1" marks a PostgreSQL entry, which then requires fields 5
                         // to 8.
-                        if (items[4] == "1")
+                        if (items.Count() > 4 && items[4] == "1")
                         {
                             webUserCompany.ispostgres = true;
                             webUserCompany.dbname = items[5];
