@@ -355,7 +355,7 @@ namespace LorraTia.Domain.User.Service
                 log.Log(new LogValue()
                 {
                     logLevelOfMsg = LogLevel.API_INFO
-                    , message = "GetUserViewModelByWebUserId: LOPI: lawPersistModel.json " + lawPersistModel.json
+                    , message = "GetUserViewModelByWebUserId: LOPI: lawPersistModel.json loaded"
                     , username = webUserId
                 });
 
