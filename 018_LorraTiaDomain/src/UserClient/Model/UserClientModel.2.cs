@@ -139,8 +139,8 @@ namespace LorraTia.Domain.UserClient.Model
 				dynamic curJson = JsonConvert.SerializeObject(currentTable);
 				log.Log(new LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.DEBUG, message = string.Format("UserClientModelMap.mapUpdate: ***vm {0} ***userClientModelMapToLorraTiaDB {1} ***currentTable {2} ***uid {3} uid ", vmJson, dbJson, curJson, vm.pk) });
 			}
-			// Unlike the overload above, this update is keyed on uid, not pk.
-			return UpdateGenerate.mapPatchUpdate(vm, useMap, currentTable, connectionInfo, vm.uid, "uid");
+			// Like the overload above, this update is keyed on pk.
+			return UpdateGenerate.mapPatchUpdate(vm, useMap, currentTable, connectionInfo, vm.pk, "pk");
 		}
 
 		/// <summary>
