@@ -44,7 +44,6 @@ namespace LorraTia.Domain.UserClient.Model
                     (DomainCommon.CreateField(new[]  { 
                                                         "contactUid",
                                                         "pk" ,
-                                                        "webPassword",
                                                         "firstName",
                                                         "lastName",
                                                         "email",
