@@ -121,6 +121,7 @@ namespace LorraTia.Domain.Zip.Service
             }
 
             Validate.IValidateZip validation = new Validate.ValidateZip();
+            model.pk = origVM.pk;
             UpdateStmt updateStmt = ZipModelMap.mapUpdate(model, origVM);
             DataAccessLayer.Commands.Common common = new DataAccessLayer.Commands.Common(conn);
 
