@@ -74,7 +74,7 @@ namespace ModuleA.HotDocs
             // IsHotDocsForm marks the file as generated so later handling can recognise it.
             infoType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, properties, new object[] { propName, false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeBoolean, val2 });
             // Now close the document and release the COM objects
-            doc.Close();
+            doc.Close(Word.WdSaveOptions.wdSaveChanges);
             // Word must quit before Process.Start opens the file for the user, or the document
             // would still be held by the hidden instance.
             applicationObject.Quit();
@@ -236,8 +236,7 @@ namespace ModuleA.HotDocs
         }
 
         /// <summary>
-        /// Counts name matches between host fields and template variables; a host field repeated by
-        /// name, or duplicate variable names, add extra matches and can hide a missing variable.
+        /// Counts distinct name matches between host fields with a value and template variables.
         /// </summary>
         bool IsInterviewRequired(List<WorkItemVariable> variableList, HDIntResponseGetFieldValues HDIntResponseGetFieldValues)
         {
@@ -248,7 +247,7 @@ namespace ModuleA.HotDocs
             {
                 foreach (var variable in variableList)
                 {
-                    if (retDataItem.Name == variable.Name)
+                    if (retDataItem.Name == variable.Name && !string.IsNullOrEmpty(retDataItem.Value) && !matchedVariableList.Contains(variable.Name))
                     {
                         matchedVariableList.Add(variable.Name);
                     }
