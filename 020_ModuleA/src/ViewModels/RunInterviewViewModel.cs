@@ -263,9 +263,9 @@ namespace ModuleA.ViewModels
                             }
                             log.Write($"{BusyMsg}" + $"  Retry attempt: {i}");
 
-                            // Thread.Sleep blocks the calling thread, so the UI does not repaint
-                            // during the wait.
-                            System.Threading.Thread.Sleep(delayInMS); // increasing delay in case server is just busy
+                            // Task.Delay does not block the calling thread, so the UI keeps
+                            // repainting during the wait.
+                            await System.Threading.Tasks.Task.Delay(delayInMS); // increasing delay in case server is just busy
 
                             // Doubling stops once the delay reaches 16000 ms, which keeps every
                             // later wait at 16 seconds.
@@ -299,7 +299,7 @@ namespace ModuleA.ViewModels
                     ref missing, ref missing, ref missing);
 
                 // Marking the document unsaved makes Word write the new custom properties when
-                // Close is called with default arguments.
+                // Close is called with wdSaveChanges.
                 _openDoc.Saved = false;
 
                 object properties;
@@ -314,7 +314,8 @@ namespace ModuleA.ViewModels
                 object[] oArgs2 = { "IsHotDocsForm", false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeBoolean, true };
                 _word_docType.InvokeMember("Add", BindingFlags.InvokeMethod, null, properties, oArgs2);
 
-                ((Microsoft.Office.Interop.Word._Document)_openDoc).Close(ref missing, ref missing, ref missing);
+                object saveChanges = Microsoft.Office.Interop.Word.WdSaveOptions.wdSaveChanges;
+                ((Microsoft.Office.Interop.Word._Document)_openDoc).Close(ref saveChanges, ref missing, ref missing);
                 ((Microsoft.Office.Interop.Word._Application)app).Quit(ref missing, ref missing, ref missing);
 
                 // Opens the file with its associated application, normally Word, through the
