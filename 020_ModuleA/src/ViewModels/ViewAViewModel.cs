@@ -327,9 +327,7 @@ namespace ModuleA.ViewModels
                         if (!installerResult.success)
                         {
                             methodResult.message += "HD Author Installation has Failed.  ";
-                            // Iterating a string yields chars, each converted to string here, so
-                            // this appends the installer message one character at a time and the
-                            // result is the whole message.
+                            // The installer message is a list of strings, appended one after another.
                             foreach (string s in installerResult.message)
                             {
                                 methodResult.message += s;
@@ -830,9 +828,9 @@ namespace ModuleA.ViewModels
             {
                 TemplatePackages = new List<TemplateFavoriteModel>()
             };
-            // The stored list is built from Favorites, which is the filtered view; while a search
-            // is active, favorites hidden by the filter are not saved.
-            foreach (ITemplatePackageModel f in Favorites)
+            // The stored list is built from FavoritesOrig, the full list, so favorites hidden by
+            // an active search are still saved.
+            foreach (ITemplatePackageModel f in FavoritesOrig)
             {
                 model.TemplatePackages.Add(new TemplateFavoriteModel() {TemplatePackageId = f.Id});
             }
@@ -993,12 +991,13 @@ namespace ModuleA.ViewModels
                 log.Write("Show Matter Screen.");
                 IsBusy = true; BusyMsg = "Please select a Matter.";
 
+                try
+                {
                 await Task.Run(() =>
                      {
                          // PickMatter blocks until the user chooses a matter, so it runs on a
                          // worker thread to keep the window responsive; if it throws,
-                         // matterScreenIsActive stays true, because there is no try block
-                         // resetting it.
+                         // the finally block below resets matterScreenIsActive.
                          HDIntResponsePickMatter result = _stdCommService.PickMatter();
                          log.Write("Selected Matter: " + result.matter.matter + " " + result.matter.casenum + " " + result.matter.uid);
 
@@ -1014,8 +1013,18 @@ namespace ModuleA.ViewModels
                          IsBusy = false;
                          return;
                      });
-
-                matterScreenIsActive = false;
+                }
+                catch (Exception ex)
+                {
+                    var message = ex.Message + ((ex.InnerException?.Message != null) ? ("  " + ex.InnerException?.Message) : "");
+                    log.Write("Unable to select a matter.  " + message);
+                    MessageBox.Show("Unable to select a matter.  " + message);
+                }
+                finally
+                {
+                    IsBusy = false;
+                    matterScreenIsActive = false;
+                }
             }
         }
         
