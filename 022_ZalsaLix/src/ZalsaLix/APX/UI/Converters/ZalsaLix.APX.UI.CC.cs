@@ -22,7 +22,7 @@ namespace ZalsaLix.APX.UI.Converters
 
             // Parameter is matched case-insensitively, so "date" and "Date" both select date
             // formatting; any other value yields an empty string.
-            string paramString = parameter.ToString().ToUpper();
+            string paramString = (parameter ?? string.Empty).ToString().ToUpper();
 
             try
             {
