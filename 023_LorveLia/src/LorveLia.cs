@@ -96,7 +96,7 @@ namespace LorveLia
             : base(factory, serviceProvider, "AddIn", "ThisAddIn")
         {
             Startup += new System.EventHandler(LorveLia_Startup);
-            OLInspectors = null;
+            _OLInspectors = null;
             Globals.Factory = factory;
         }
 
@@ -106,7 +106,7 @@ namespace LorveLia
         protected override void Initialize()
         {
             base.Initialize();
-            Application = GetHostItem<global::Microsoft.Office.Interop.Outlook.Application>(typeof(global::Microsoft.Office.Interop.Outlook.Application), "Application");
+            _Application = GetHostItem<global::Microsoft.Office.Interop.Outlook.Application>(typeof(global::Microsoft.Office.Interop.Outlook.Application), "Application");
             Globals.LorveLia = this;
             global::System.Windows.Forms.Application.EnableVisualStyles();
             InitializeCachedData();
@@ -246,13 +246,13 @@ namespace LorveLia
             AbacusMO.StartInfo.UseShellExecute = false;
             AbacusMO.StartInfo.FileName = directPath + "\\AbacusMO.exe";
 
-            OLInspectors = Application.Inspectors;
-            OlInspector = Application.ActiveInspector();
+            _OLInspectors = Application.Inspectors;
+            _OlInspector = Application.ActiveInspector();
 
             nameSpace = Application.Session;
             Microsoft.Win32.RegistryKey objKey;
             Microsoft.Office.Interop.Outlook.MAPIFolder currFolder = nameSpace.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail);
-            itemEvents = currFolder.Items;
+            _itemEvents = currFolder.Items;
             itemEvents.GetFirst();
             Trace.WriteLine(AbacusMO.StartInfo.FileName);
             bool cancel = false;
@@ -276,9 +276,9 @@ namespace LorveLia
 
         private void LorveLia_ItemSend(Microsoft.Office.Interop.Outlook.MailItem Item, ref bool Cancel)
         {
-            OLItem = Item;
+            _OLItem = Item;
             Item.Save();
-            itemEvents = Item.SaveSentMessageFolder.Items;
+            _itemEvents = Item.SaveSentMessageFolder.Items;
             CallAbacusMO("SEND", Item, ref Cancel);
             if (AbacusMO.ExitCode == 0)
             {
@@ -299,7 +299,7 @@ namespace LorveLia
                 NewLateBinding.LateSet(objItem, null, "item", new object[] { item }, null, null);
                 Microsoft.Office.Interop.Outlook.Recipient recipient = nameSpace.CreateRecipient(Conversions.ToString(NewLateBinding.LateGet(objItem, null, "SenderEmailAddress", new object[] { }, null, null, null)));
                 Microsoft.Office.Interop.Outlook.ExchangeUser user = recipient.AddressEntry.GetExchangeUser();
-                returnValue = user.PrimarySmtpAddress;
+                returnValue = user != null ? user.PrimarySmtpAddress : item.SenderEmailAddress;
             }
             else
             {
@@ -412,15 +412,15 @@ namespace LorveLia
         private void OLInspectors_NewInspector(Outlook.Inspector Inspector)
         {
             if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(Inspector.CurrentItem, null, "Class", new object[] { }, null, null, null), Microsoft.Office.Interop.Outlook.OlObjectClass.olAppointment, false))
-                apptItem = ((Microsoft.Office.Interop.Outlook.AppointmentItem)(Inspector.CurrentItem));
+                _apptItem = ((Microsoft.Office.Interop.Outlook.AppointmentItem)(Inspector.CurrentItem));
             else if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(Inspector.CurrentItem, null, "Class", new object[] { }, null, null, null), Microsoft.Office.Interop.Outlook.OlObjectClass.olContact, false))
-                contactItem = ((Microsoft.Office.Interop.Outlook.ContactItem)(Inspector.CurrentItem));
+                _contactItem = ((Microsoft.Office.Interop.Outlook.ContactItem)(Inspector.CurrentItem));
             else if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(Inspector.CurrentItem, null, "Class", new object[] { }, null, null, null), Microsoft.Office.Interop.Outlook.OlObjectClass.olTask, false))
-                taskItem = ((Microsoft.Office.Interop.Outlook.TaskItem)(Inspector.CurrentItem));
+                _taskItem = ((Microsoft.Office.Interop.Outlook.TaskItem)(Inspector.CurrentItem));
             else
             {
-                OlInspector = Inspector;
-                OLItem = (Microsoft.Office.Interop.Outlook.MailItem)OlInspector.CurrentItem;
+                _OlInspector = Inspector;
+                _OLItem = (Microsoft.Office.Interop.Outlook.MailItem)OlInspector.CurrentItem;
             }
         }
 
