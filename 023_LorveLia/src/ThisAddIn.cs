@@ -570,7 +570,9 @@ namespace LorveLia
             for (nEntryIDCtr = 0; nEntryIDCtr <= Information.UBound(aEntryIDCollection, 1); nEntryIDCtr++)
             {
                 oNameSpace = Application.GetNamespace("MAPI");
-                oItem = (MailItem)oNameSpace.GetItemFromID(aEntryIDCollection[nEntryIDCtr], Type.Missing);
+                oItem = oNameSpace.GetItemFromID(aEntryIDCollection[nEntryIDCtr], Type.Missing) as MailItem;
+                if (oItem == null)
+                    continue;
                 cMileage = oItem.Mileage;
                 // Only Mileage values whose first character is "0" or "1" are cleared, together
                 // with BillingInformation, and the item is saved. An empty Mileage matches neither
@@ -789,15 +791,20 @@ namespace LorveLia
             else
             {
                 OlInspector = Inspector;
-                OLItem = (Microsoft.Office.Interop.Outlook.MailItem)OlInspector.CurrentItem;
+                OLItem = OlInspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem;
             }
         }
 
         private void OlInspector_Close()
         {
             // Releases the COM reference to the mail item when its inspector closes.
-            Marshal.ReleaseComObject(OLItem);
-            Marshal.FinalReleaseComObject(OLItem);
+            var oClosedItem = OLItem;
+            OLItem = null;
+            if (oClosedItem != null)
+            {
+                Marshal.ReleaseComObject(oClosedItem);
+                Marshal.FinalReleaseComObject(oClosedItem);
+            }
         }
 
         /// <summary>
@@ -991,12 +998,16 @@ namespace LorveLia
 
         private void Application_ItemSend(object Item, ref bool Cancel)
         {
-            LorveLia_ItemSend((Microsoft.Office.Interop.Outlook.MailItem)Item, ref Cancel);
+            var oMailItem = Item as Microsoft.Office.Interop.Outlook.MailItem;
+            if (oMailItem != null)
+                LorveLia_ItemSend(oMailItem, ref Cancel);
         }
 
         private void itemEvents_ItemAdd(object Item)
         {
-            LorveLia_ItemAdd((Microsoft.Office.Interop.Outlook.MailItem)Item);
+            var oMailItem = Item as Microsoft.Office.Interop.Outlook.MailItem;
+            if (oMailItem != null)
+                LorveLia_ItemAdd(oMailItem);
         }
     }
 }
