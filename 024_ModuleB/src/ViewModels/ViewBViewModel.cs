@@ -290,6 +290,7 @@ namespace ModuleB.ViewModels
             }
             catch (Exception e)
             {
+                IsBusy = false;
                 MessageBox.Show(e.Message + (e.InnerException != null ? e.InnerException.Message : ""));
             }
         }
