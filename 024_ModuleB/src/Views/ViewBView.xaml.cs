@@ -32,6 +32,7 @@ namespace ModuleB.Views
             WatermarkPasswordBox watermarkTextBox = sender as WatermarkPasswordBox;
             if (watermarkTextBox != null)
             {
+                viewmodel = (ViewBViewModel)DataContext;
                 viewmodel.RestApiSettingsModel.pwd = watermarkTextBox.Password;
             }
         }
