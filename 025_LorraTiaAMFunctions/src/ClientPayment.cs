@@ -167,6 +167,7 @@ namespace LorraTia.AMFunctions
             decimal percent = 1;
             int rowCount = 0;
             bool isValid = false;
+            bool insertFailed = false;
             string resAttorney = "";
 
             AMClass amClass = new AMClass(sendGridInfo);
@@ -206,6 +207,7 @@ namespace LorraTia.AMFunctions
                                 taxesPaid = decimal.Parse(row.fields["TAXES_UNPAID"].Val);
                                 lateChargesPaid = decimal.Parse(row.fields["LATE_CHARGES_UNPAID"].Val);
                                 decimal pbalancePaid = 0;
+                                percent = 1;
                                 // The retainer is left out of the outstanding balance. It is
                                 // settled only after the ordered buckets, from whatever money is
                                 // left over.
@@ -664,7 +666,7 @@ namespace LorraTia.AMFunctions
                                 // skipped. Later invoices are still tried, and the control file is
                                 // still updated below.
                                 if (!dal.InsertRecordAsObjects(sqlStmt, valuesPairs, out msg, "unique_identifier"))
-                                { break; }
+                                { insertFailed = true; break; }
                             }
                         }
                     }
@@ -672,6 +674,11 @@ namespace LorraTia.AMFunctions
                 //update the financial control file
                 if (UpdateFinancialControlFile(controlNo, out msg))
                     isValid = true;
+                if (insertFailed)
+                {
+                    msg = "Error happened in inserting client payment";
+                    isValid = false;
+                }
             }
             catch (Exception ex)
             {
