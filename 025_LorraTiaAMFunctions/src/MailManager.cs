@@ -106,6 +106,9 @@ namespace LorraTia.AMFunctions
 
                 MailMessage msg = null;
 
+                //  Email will not be sent if subject contains new line and carriage return
+                subject = subject.Replace('\r', ' ');
+                subject = subject.Replace('\n', ' ');
                 msg = new MailMessage(sender, toAddress, subject, body);
 
                 msg.IsBodyHtml = isBodyHtml;
