@@ -51,15 +51,16 @@ namespace LorraTia.ExternalAPIRepo
         /// <returns></returns>
         public async Task<HttpStatusCode> DeleteAsync(string requestUri, Settings settings, ILog log = null)
         {
-            var reluctantComment = await HttpDeleteAsync(requestUri, settings, log);
+            HttpStatusCode statusCode = default(HttpStatusCode);
+            var reluctantComment = await HttpDeleteAsync(requestUri, settings, log, s => statusCode = s);
 
             log?.Write($"DEL Result " + reluctantComment);
 
             // Parses the body only so that a reply which is not a JSON string throws; the value
             // itself is thrown away.
             JsonConvert.DeserializeObject<string>(reluctantComment);
-            // Always returns default(HttpStatusCode), which is 0, never the real status.
-            return default(HttpStatusCode);
+            // Returns the status code of the last response received.
+            return statusCode;
         }
 
         /// <summary>
@@ -327,7 +328,7 @@ namespace LorraTia.ExternalAPIRepo
         /// </summary>
         /// <param name="url"></param>
         /// <returns></returns>
-        private static async Task<string> HttpDeleteAsync(string url, Settings settings, ILog log = null)
+        private static async Task<string> HttpDeleteAsync(string url, Settings settings, ILog log = null, Action<HttpStatusCode> onStatus = null)
         {
 
             using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient())
@@ -343,6 +344,7 @@ namespace LorraTia.ExternalAPIRepo
                     log?.Write("DEL " + url);
 
                     HttpResponseMessage result = await httpClient.DeleteAsync(url);
+                    onStatus?.Invoke(result.StatusCode);
 
                     log?.Write($"SUCCESS {result.IsSuccessStatusCode}");
 
