@@ -25,7 +25,7 @@ namespace NavigationApp.Infrastructure.Converters
             var _expanded = (value[0] as TreeViewItem).IsExpanded;
 
             if (_expanded == true)
-                MessageBox.Show(_name + "expanded");
+                System.Diagnostics.Debug.WriteLine(_name + "expanded");
 
             // ToUpper makes the match case-insensitive, so "favorites" and "Favorites" both match.
             if (_name.ToUpper() == "FAVORITES")
