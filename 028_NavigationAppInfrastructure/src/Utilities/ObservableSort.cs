@@ -19,7 +19,9 @@ namespace NavigationApp.Infrastructure.Utilities
 
             for (int i = 0; i < sortableList.Count; i++)
             {
-                collection.Move(collection.IndexOf(sortableList[i]), i);
+                int j = i;
+                while (!EqualityComparer<T>.Default.Equals(collection[j], sortableList[i])) j++;
+                collection.Move(j, i);
             }
         }
 
