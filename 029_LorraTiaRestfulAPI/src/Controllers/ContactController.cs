@@ -789,12 +789,12 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 returnResponse.success = true;
                 returnResponse.model = c;
-                // A false result goes out as a 500 under "apiError". The catch then adds
-                // "apiError" again to the same dictionary, which throws inside the catch itself.
+                // A false result goes out as a 500 under "nullError". The catch then adds
+                // "apiError" to the same dictionary.
                 if (!c)
                 {
                     returnResponse.success = false;
-                    returnResponse.error.Add("apiError", new List<string> { "Execution Returned False. There may not be a Contact with that ID." });
+                    returnResponse.error.Add("nullError", new List<string> { "Execution Returned False. There may not be a Contact with that ID." });
                     log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, logLevelOfLogger = user.logLevel, message = "Execution Returned False. There may not be a Contact with that ID.", username = user.user.webUserID });
                     returnResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError() { { "message", returnResponse } }));
