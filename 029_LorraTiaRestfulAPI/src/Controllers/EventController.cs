@@ -858,7 +858,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (!model)
                 {
                     response.success = false;
-                    response.error.Add("apiError", new List<String>() { "Execution Returned False. There may not be an Event with that ID." });
+                    response.error.Add("nullError", new List<String>() { "Execution Returned False. There may not be an Event with that ID." });
                     log.Log(new LogValue { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "Execution Returned False. There may not be an Event with that ID.", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
@@ -904,9 +904,8 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Should always be added inside of the controller method and include a check for UserViewModel.
                 ClaimsPrincipal claims = User as ClaimsPrincipal;
 
-                // This checks Update rights on the Matter domain and records a "W_MATTER" stat,
-                // not the Event domain used by the other write actions.
-                if (!this.manageDomain.InitializeDomain(ref user, claims, Request, AuthDomain.Matter, AuthLevel.Update, new List<String>() { App.CP.ClientId, App.M.ClientId }, new StatModel { type = "U", optionId = "W_MATTER" }, response))
+                // This checks Insert rights on the Event domain, as Post does, and records a "W_MATTER" stat.
+                if (!this.manageDomain.InitializeDomain(ref user, claims, Request, AuthDomain.Event, AuthLevel.Insert, new List<String>() { App.CP.ClientId, App.M.ClientId }, new StatModel { type = "U", optionId = "W_MATTER" }, response))
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<String>() { "Controller failed to Initialize." });
@@ -973,9 +972,9 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Should always be added inside of the controller method and include a check for UserViewModel.
                 ClaimsPrincipal claims = User as ClaimsPrincipal;
 
-                // Rights are checked against the Matter domain while the stat is recorded as
+                // Rights are checked against the Event domain and the stat is recorded as
                 // "W_EVENT".
-                if (!this.manageDomain.InitializeDomain(ref user, claims, Request, AuthDomain.Matter, AuthLevel.Update, new List<String>() { App.CP.ClientId, App.M.ClientId }, new StatModel { type = "U", optionId = "W_EVENT" }, response))
+                if (!this.manageDomain.InitializeDomain(ref user, claims, Request, AuthDomain.Event, AuthLevel.Update, new List<String>() { App.CP.ClientId, App.M.ClientId }, new StatModel { type = "U", optionId = "W_EVENT" }, response))
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<String>() { "Controller failed to Initialize." });
