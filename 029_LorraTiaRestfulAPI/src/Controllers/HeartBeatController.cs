@@ -67,6 +67,10 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, message = "HeartBeatController Get Request Success", username = requestorName });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 jsResponse.success = false;
@@ -107,6 +111,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
 
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, message = "HeartBeatController Get Request Success", username = username });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
