@@ -137,9 +137,6 @@ namespace LorraTia.RestfulAPI.Controllers
                 jsResponse.success = false;
                 List<string> errList = new List<string>();
                 errList.Add("Failed to Retrieve Data");
-                errList.Add(ex.Message);
-                if (ex.InnerException != null)
-                    errList.Add(ex.InnerException.Message);
 
                 jsResponse.error.Add("apiError", errList);
                 log.Log(new LogValue
