@@ -895,6 +895,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = uvm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 rv.success = false;
