@@ -687,7 +687,8 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add("Failed to Delete Data");
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
-                rtn.error.Add("apiError", details);
+                if (rtn.error.ContainsKey("apiError")) rtn.error["apiError"].AddRange(details);
+                else rtn.error.Add("apiError", details);
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteDelete Get Request Failure", ex = ex, username = oAS.user.webUserID });
                 rtn.paging = null;
 
