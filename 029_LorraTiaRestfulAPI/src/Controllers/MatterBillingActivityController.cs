@@ -148,6 +148,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 // The error list always starts with a fixed summary, then the exception message,
@@ -278,6 +282,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 // The error key is "apiError" with a fixed summary first, the same as every other
@@ -402,6 +410,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 jsResponse.success = false;
@@ -522,6 +534,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     message = "GetLastClientPaymentByClientNumAndMatterNum Get Request Success",
                     username = vm.user.webUserID
                 });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
@@ -655,6 +671,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 jsResponse.success = false;
@@ -765,6 +785,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 jsResponse.success = false;
@@ -869,6 +893,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     message = "AddCreditCard Insert Request Success",
                     username = vm.user.webUserID
                 });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
@@ -978,6 +1006,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     username = vm.user.webUserID
                 });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 jsResponse.success = false;
@@ -1084,6 +1116,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     message = "GetNewToken Get Request Success",
                     username = vm.user.webUserID
                 });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
@@ -1192,6 +1228,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     message = "AddCreditCardPayment Insert Request Success",
                     username = vm.user.webUserID
                 });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
