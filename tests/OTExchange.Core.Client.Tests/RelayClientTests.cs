@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,6 +17,7 @@ using OTExchange.Core.Client.Authentication;
 using OTExchange.Core.Client.Authentication.Cache;
 using OTExchange.Core.Client.Authentication.Exceptions;
 using OTExchange.Core.Client.Azure;
+using OTExchange.Core.Client.Http;
 using OTExchange.Core.Client.Kernel;
 using OTExchange.Core.Client.Queue;
 using OTExchange.Core.Client.Tcp;
@@ -204,6 +206,34 @@ namespace OTExchange.Core.Client.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        private class Party { public int Id { get; set; } }
+
+        private class Person : Party
+        {
+            public string Name { get; set; }
+            public decimal Rate { get; set; }
+        }
+
+        [Fact]
+        public void ODataFilterWritesOperandsLiteralsAndInheritedProperties()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string part = "ane";
+                var query = new ODataQuery<Person>()
+                    .Where(p => p.Id == 7 && p.Name == "O'Brien")
+                    .Where(p => p.Name.StartsWith("Sm") || p.Name.Contains(part))
+                    .Where(p => p.Rate > 3.5m);
+                Assert.Equal("$filter=((Id eq 7) and (Name eq 'O''Brien')) and (startswith(Name, 'Sm') or substringof('ane', Name)) and (Rate gt 3.5)", query.ToString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }
