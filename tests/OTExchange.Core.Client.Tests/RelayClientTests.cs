@@ -10,6 +10,7 @@ using System.Threading;
 using ixtevex.service.model;
 using Microsoft.ServiceBus.Messaging;
 using OTExchange.Common.ServiceModel.Authentication;
+using OTExchange.Common.ServiceModel.Http.Requests;
 using OTExchange.Common.ServiceModel.Transport;
 using OTExchange.Common.ServiceModel.Transport.ToClient;
 using OTExchange.Common.ServiceModel.Transport.ToService;
@@ -234,6 +235,49 @@ namespace OTExchange.Core.Client.Tests
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>Sent to the reply server below (App.config routes otx-reply.example there).</summary>
+        [RequestRoute("http://otx-reply.example/reply/{name}")]
+        private class ReplyRequest<T> : IGet<T>
+        {
+            public string Name { get; set; }
+        }
+
+        [Fact]
+        public void HttpServiceEscapesRouteValuesAndReadsRepliesWhateverTheCulture()
+        {
+            var paths = new List<string>();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:5214/");
+            server.Start();
+            var serving = new Thread(() =>
+            {
+                while (server.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = server.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                    lock (paths) paths.Add(context.Request.RawUrl);
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(context.Request.RawUrl.EndsWith("/text") ? "\"He said \\\"hi\\\"\"" : "3.5");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true };
+            serving.Start();
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var http = new HttpService();
+                Assert.Equal(3.5, http.GetAsync(new ReplyRequest<double> { Name = "a/b?c" }).GetAwaiter().GetResult());
+                Assert.Equal("He said \"hi\"", http.GetAsync(new ReplyRequest<string> { Name = "text" }).GetAwaiter().GetResult());
+                lock (paths) Assert.Equal(new[] { "/reply/a%2Fb%3Fc", "/reply/text" }, paths);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                server.Close();
             }
         }
     }
