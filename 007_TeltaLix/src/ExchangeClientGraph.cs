@@ -804,7 +804,8 @@ namespace TeltaLix
                     filter += (filter.Length == 0 ? "" : " or ") + "singleValueExtendedProperties/Any(ep:ep/id eq 'String {00062008-0000-0000-C000-000000000046} Id 0x8535' and ep/value eq '" + billingInformation.Replace("'", "''") + "')";
                     // The local test compares the property id with exact case against a lowercase
                     // GUID in this string.
-                    filterAppointments = ev => ev.SingleValueExtendedProperties.Any(ep => ep.Id == "String {00062008-0000-0000-c000-000000000046} Id 0x8535" && ep.Value == billingInformation);
+                    var mileageFilter = filterAppointments;
+                    filterAppointments = ev => (mileageFilter != null && mileageFilter(ev)) || ev.SingleValueExtendedProperties.Any(ep => ep.Id == "String {00062008-0000-0000-c000-000000000046} Id 0x8535" && ep.Value == billingInformation);
                 }
 
                 if (filter.Length == 0)
