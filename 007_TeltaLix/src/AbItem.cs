@@ -54,9 +54,8 @@ namespace TeltaLix
             set { task.DueDate = value; }
         }
         public override string Body {
-            // A null body text reads as empty string, though a null Body object itself is not
-            // guarded.
-            get { return (task.Body.Text ?? string.Empty); }
+            // A null body, or a null body text, reads as empty string.
+            get { return (task.Body?.Text ?? string.Empty); }
             // Blank or whitespace-only input clears the body instead of saving whitespace.
             // Non-blank input is stored as plain text.
             set { task.Body = String.IsNullOrWhiteSpace(value) ? null! : new MessageBody(Microsoft.Exchange.WebServices.Data.BodyType.Text, value); }
