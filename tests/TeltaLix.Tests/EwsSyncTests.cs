@@ -92,6 +92,24 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
+        public void EventSubjectsWithParenthesesAreDecoded()
+        {
+            using (var w = NewWorld())
+            {
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
+                Pass(w);
+                var svc = w.Ews();
+                new Appointment(svc) { Subject = "(Lunch with the clerk", Start = DateTime.Parse(Day).AddHours(12), End = DateTime.Parse(Day).AddHours(13) }.Save(SendInvitationsMode.SendToNone);
+                new Appointment(svc) { Subject = "JD: (MEETING) Smith (Jr), Anna (M100) Review the lease", Start = DateTime.Parse(Day).AddHours(14), End = DateTime.Parse(Day).AddHours(15) }.Save(SendInvitationsMode.SendToNone);
+                Pass(w);
+                // An unclosed "(" is plain text; a "(" in the last name does not hide the matter
+                // (not in the database, so name and matter go into the note line by line).
+                Assert.Equal(1L, w.Scalar("select count(*) from law2 where note = '(Lunch with the clerk'"));
+                Assert.Equal("Smith (Jr), Anna\r\nM100\r\nReview the lease", w.Scalar("select note from law2 where note ilike '%the lease%'"));
+            }
+        }
+
+        [Fact]
         public void ContactDeletedInDatabaseIsDeletedFromMailbox()
         {
             using (var w = NewWorld())
