@@ -123,6 +123,19 @@ namespace TeltaLix.Tests
             }
         }
 
+        [Fact]
+        public void TokenWithoutExpiryIsCheckedWithTheServerAndRenewed()
+        {
+            using (var w = new SyncWorld())
+            using (w.UseGraph(staleNoExpiry: true))
+            {
+                w.Register();
+                w.Sql("insert into law1(u_id, last, first, time_stamp) values ('AA00001', 'Smith', 'Anna', '20260101000000')");
+                Pass(w);
+                Assert.Single(w.Graph("GET", "/me/contacts", token: NewToken(w))["value"]);
+            }
+        }
+
         static string NewToken(SyncWorld w) =>
             (string)Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(w.MailRoot, "graph", "accounts.json")))[0]["accessToken"];
     }

@@ -108,8 +108,9 @@ namespace TeltaLix.Tests
         /// <summary>
         /// The user's settings for a Microsoft 365 mailbox over Graph, served by a Graph stand-in
         /// started for this customer; the OAuth2 tokens are stored encrypted as the setup does.
+        /// With staleNoExpiry the stored access token carries no expiry and the server refuses it.
         /// </summary>
-        public GraphServer.Server UseGraph(bool expired = false)
+        public GraphServer.Server UseGraph(bool expired = false, bool staleNoExpiry = false)
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
@@ -124,7 +125,7 @@ namespace TeltaLix.Tests
             GraphUrl = $"http://127.0.0.1:{port}/v1.0";
             Properties.Settings.Default["GraphBaseUrl"] = GraphUrl;
             Properties.Settings.Default["LoginUrl"] = $"http://127.0.0.1:{port}/common/oauth2/v2.0/token";
-            var tokens = new OAuth2TokenInfo { access_token = "at-1", refresh_token = "rt-1", token_type = "Bearer", expires_in = 3600, expiry = expired ? DateTime.Now.AddHours(-1) : DateTime.Now.AddHours(1) };
+            var tokens = new OAuth2TokenInfo { access_token = staleNoExpiry ? "at-0" : "at-1", refresh_token = "rt-1", token_type = "Bearer", expires_in = 3600, expiry = staleNoExpiry ? (DateTime?)null : expired ? DateTime.Now.AddHours(-1) : DateTime.Now.AddHours(1) };
             var cfg = BaseCfg();
             cfg.nServerType = 3;
             cfg.cExchApi = "graph";
