@@ -70,6 +70,24 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
+        public void EthicalWallPassesMattersOfEveryGroupOfTheUserAndNoOthers()
+        {
+            using (var w = NewWorld())
+            {
+                w.Sql("update lawews set enabled = true;"
+                    + "insert into lawcodes(u_id, code, codetype) values ('C1', 'LIT', 'WHO'), ('C2', 'TAX', 'WHO');"
+                    + "insert into lawgroup(u_id, who, abgroup) values ('1', 'JDOE', 'LIT'), ('2', 'JDOE', 'TAX');"
+                    + "insert into law3(u_id, matter, ewaxs) values ('M1', 'Lit matter', 'G1'), ('M2', 'Tax matter', 'G2'), ('M3', 'Walled matter', 'G9')");
+                w.Sql("insert into law2(u_id, u_id3, who, what, abwhen, time, duration, note, ewaxs, time_stamp) values ('AA00002', 'M1', 'JD', 'MEETING', @day, ' 600', 1, 'Lit hearing', '<>', '20260101000000'), ('AA00003', 'M2', 'JD', 'MEETING', @day, ' 800', 1, 'Tax review', '<>', '20260101000000'), ('AA00004', 'M3', 'JD', 'MEETING', @day, ' 900', 1, 'Walled talk', '<>', '20260101000000')", ("day", DateTime.Parse(Day)));
+                Pass(w);
+                var subjects = w.Items(WellKnownFolderName.Calendar).Items.Select(i => i.Subject).ToList();
+                Assert.Contains(subjects, s => s.Contains("Lit hearing"));
+                Assert.Contains(subjects, s => s.Contains("Tax review"));
+                Assert.DoesNotContain(subjects, s => s.Contains("Walled talk"));
+            }
+        }
+
+        [Fact]
         public void ItemsMadeInMailboxAppearInDatabase()
         {
             using (var w = NewWorld())
