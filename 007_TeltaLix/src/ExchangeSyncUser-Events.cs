@@ -88,7 +88,7 @@ namespace TeltaLix
                     cmdAuditTrail = ads.dbCon.CreateCommand();
                     cmdAuditTrail.CommandType = CommandType.Text;
                     strFilter = "(" + (ews.lEnabled ? ews.cEWExpression + " and " : "") +
-                            (bEventsInitialRun ? "" : "time_stamp > :TSStart and ") +
+                            (bEventsInitialRun ? "" : "((time_stamp > :TSStart) or (time_stamp = :TSStart and pk > :PKStart)) and ") +
                             "time_stamp <= :TSEnd and upper(time) <> 'TODO')" +
                             (EventQryExpr == "" ? "" : " and (" + EventQryExpr + ")");
 
@@ -98,6 +98,10 @@ namespace TeltaLix
                         parmNext = new NpgsqlParameter();
                         parmNext.ParameterName = "TSStart";
                         parmNext.Value = strTSApptLastRun;
+                        paramsList.Add(parmNext);
+                        parmNext = new NpgsqlParameter();
+                        parmNext.ParameterName = "PKStart";
+                        parmNext.Value = lPKApptLastRun;
                         paramsList.Add(parmNext);
                     }
                     parmNext = new NpgsqlParameter();
