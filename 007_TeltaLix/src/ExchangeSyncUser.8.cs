@@ -90,7 +90,7 @@ namespace TeltaLix
 
                     cQuery = "(" +
                                 (ews.lEnabled ? ews.cEWExpression + " and " : "") +
-                                (bTasksStartFresh ? "" : "time_stamp > :TSStart and ") +
+                                (bTasksStartFresh ? "" : "((time_stamp > :TSStart) or (time_stamp = :TSStart and pk > :PKStart)) and ") +
                                 "time_stamp <= :TSEnd and upper(time) = 'TODO')" +
                                 (ToDoQryExpr == "" ? "" : " and (" + ToDoQryExpr + ")");
 
@@ -103,6 +103,10 @@ namespace TeltaLix
                         npgsqlParam = new NpgsqlParameter();
                         npgsqlParam.ParameterName = "TSStart";
                         npgsqlParam.Value = cTSStart;
+                        parameterCollection.Add(npgsqlParam);
+                        npgsqlParam = new NpgsqlParameter();
+                        npgsqlParam.ParameterName = "PKStart";
+                        npgsqlParam.Value = syncStatus.TasksLastPKProcessed;
                         parameterCollection.Add(npgsqlParam);
                     }
 
