@@ -70,6 +70,26 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
+        public void PassStoppedInsideAStampResumesWithTheRestOfThatStamp()
+        {
+            using (var w = NewWorld())
+            {
+                // Two names and two events share a stamp; the checkpoint of a pass that stopped after the first of each.
+                w.Sql("insert into law1(u_id, last, first, time_stamp) values ('AA00001', 'Smith', 'Anna', '20260101000000'), ('AA00002', 'Jones', 'Bob', '20260101000000')");
+                w.Sql("insert into law2(u_id, who, what, abwhen, time, duration, note, time_stamp) values ('AA00003', 'JD', 'MEETING', @day, ' 600', 1, 'Review the file', '20260101000000'), ('AA00004', 'JD', 'MEETING', @day, ' 800', 1, 'Sign the papers', '20260101000000')", ("day", DateTime.Parse(Day)));
+                w.Sql("insert into lawpersist(name, operator, json) values ('SyncExch365Status', 'JDOE', @j)", ("j", Newtonsoft.Json.JsonConvert.SerializeObject(new
+                {
+                    ContactsLastTSProcessed = "20260101000000", ContactsLastPKProcessed = w.Scalar("select pk from law1 where u_id = 'AA00001'"),
+                    CalendarsLastTSProcessed = "20260101000000", CalendarsLastPKProcessed = w.Scalar("select pk from law2 where u_id = 'AA00003'"),
+                    TasksLastTSProcessed = "20260101000000"
+                })));
+                Pass(w);
+                Assert.Equal("Jones", w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().Single().Surname);
+                Assert.Contains("Sign the papers", w.Items(WellKnownFolderName.Calendar).Items.Single().Subject);
+            }
+        }
+
+        [Fact]
         public void EthicalWallPassesMattersOfEveryGroupOfTheUserAndNoOthers()
         {
             using (var w = NewWorld())
