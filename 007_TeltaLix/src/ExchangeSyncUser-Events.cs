@@ -505,7 +505,10 @@ namespace TeltaLix
                                     {
                                         // This throw is caught by the per-record handler below.
                                         // That handler logs it and saves the error, then the loop
-                                        // moves on. The progress stamp is not set for this record.
+                                        // moves on. The progress stamp is not set for this record
+                                        // and is held for the rest of this run, so the record is
+                                        // retried on the next run.
+                                        syncStatus.IgnoreFurtherLastCalendarProcessed = true;
                                         throw new System.Exception(strApptResult + " " + strApptProg);
                                     }
                                     else
