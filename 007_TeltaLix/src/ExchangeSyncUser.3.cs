@@ -398,9 +398,11 @@ namespace TeltaLix
                                     // With bUpdatedItem set, the failure was a property error. It
                                     // is logged and progress moves on. Any other save failure
                                     // throws to the per-record catch, which records the error but
-                                    // does not advance progress for this record.
+                                    // does not advance progress for this record; progress is held
+                                    // for the rest of this run, so the record is retried next run.
                                     if (!bUpdatedItem)
                                     {
+                                        syncStatus.IgnoreFurtherLastContactProcessed = true;
                                         throw new Exception(cRes + " " + cMsg);
                                     }
                                     syncStatus.SetLastContactProcessed(names_rdr.FieldGet<string>("Time_Stamp"), names_rdr.FieldGet<int>("pk"));
