@@ -80,7 +80,7 @@ namespace TeltaLix {
       else if(bReturn = lawevent.CaseNum.Trim() != cNewEventsCaseID.Trim()) ;
       else if(bReturn = Convert.ToDateTime(lawevent.AbWhen).ToString("yyyyMMdd") != AppointmentItem.Start.ToString("yyyyMMdd")) ;
       else if(bReturn = (AppointmentItem.Location == null) || lawevent.AbWhere.ToUpper().Trim() != AppointmentItem.Location.ToUpper().Trim()) ;
-      else if( bReturn = (( cfg.lBillEvents && BillPending && lawevent.BillStatus.Trim().Length > 0 ))) ;
+      else if( bReturn = (( cfg.lBillEvents && BillPending && lawevent.BillStatus.Trim().Length == 0 ))) ;
       else {
         // All-day events have no time or duration to compare, so only an empty, zero or
         // "T"-prefixed time and a duration of 0 or nr_ (24) count as unchanged.
