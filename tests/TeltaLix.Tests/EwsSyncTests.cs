@@ -148,6 +148,22 @@ namespace TeltaLix.Tests
         }
 
         [Fact]
+        public void ContactWithOnlyAFirstNameKeepsItInMailbox()
+        {
+            using (var w = new SyncWorld())
+            {
+                w.UseEws(adjust: cfg => cfg.lSyncBlankLast = true);
+                w.Register();
+                w.Sql("insert into law1(u_id, id, last, first, time_stamp) values ('AA00009', 'ADAMS', 'Adams', 'Ann', '20260101000000')");
+                Pass(w);
+                new Contact(w.Ews()) { GivenName = "Bob" }.Save();
+                Pass(w);
+                Assert.Equal(1L, w.Scalar("select count(*) from law1 where first = 'Bob'"));
+                Assert.Equal("Bob", w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().Single(c => c.Surname != "Adams").GivenName);
+            }
+        }
+
+        [Fact]
         public void ContactDeletedInDatabaseIsDeletedFromMailbox()
         {
             using (var w = NewWorld())
