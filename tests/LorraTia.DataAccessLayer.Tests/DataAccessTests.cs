@@ -40,6 +40,22 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void ProcessPagingJoinsFiltersWithTheirConnector()
+        {
+            var paging = new Paging
+            {
+                sortField = "lastname",
+                complexFilters = new List<complexFilter> {
+                    new complexFilter { fieldName = "contactClass", operation = "=", filterValue = "cli" },
+                    new complexFilter { fieldName = "lastname", operation = "NOTLIKE", filterValue = "dam", connector = "AND" } }
+            };
+            SelectStmt sql = SelectGenerateWithPaging.mapSelect(contactMap, TableMap.GetTableMap("Contact"), "last", null);
+            SelectGenerateWithPaging.ProcessPaging(sql, contactMap, TableMap.GetTableMap("Contact"), null, paging);
+
+            Assert.Equal(new[] { "Brown", "Davis" }, new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Select(r => r["last"]));
+        }
+
+        [Fact]
         public void UnknownFilterFieldIsRefused()
         {
             var paging = new Paging { complexFilters = new List<complexFilter> { new complexFilter { fieldName = "nosuch", operation = "=", filterValue = "x" } } };
