@@ -56,6 +56,22 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void ProcessPagingKeepsBothValuesOfAFieldFilteredTwice()
+        {
+            var paging = new Paging
+            {
+                sortField = "lastname",
+                complexFilters = new List<complexFilter> {
+                    new complexFilter { fieldName = "lastname", operation = ">=", filterValue = "b" },
+                    new complexFilter { fieldName = "lastname", operation = "<", filterValue = "c", connector = "AND" } }
+            };
+            SelectStmt sql = SelectGenerateWithPaging.mapSelect(contactMap, TableMap.GetTableMap("Contact"), "last", null);
+            SelectGenerateWithPaging.ProcessPaging(sql, contactMap, TableMap.GetTableMap("Contact"), null, paging);
+
+            Assert.Equal("Brown", new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Single()["last"]);
+        }
+
+        [Fact]
         public void UnknownFilterFieldIsRefused()
         {
             var paging = new Paging { complexFilters = new List<complexFilter> { new complexFilter { fieldName = "nosuch", operation = "=", filterValue = "x" } } };
