@@ -97,6 +97,25 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void PatchUpdateReachesALaterSisterTable()
+        {
+            CompanyDb.Scalar(@"CREATE TABLE lawx (pk bigserial PRIMARY KEY, name varchar(20));
+                CREATE TABLE lawx_ab1 (pk_ab1 bigserial PRIMARY KEY, fk_ab1 bigint, docket varchar(20));
+                CREATE TABLE lawx_ab2 (pk_ab2 bigserial PRIMARY KEY, fk_ab2 bigint, court varchar(20));
+                INSERT INTO lawx (name) VALUES ('X'); INSERT INTO lawx_ab1 (fk_ab1) VALUES (1); INSERT INTO lawx_ab2 (fk_ab2) VALUES (1);");
+            var map = new Dictionary<string, string> { { "pk", "pk" }, { "name", "name" }, { "court", "court" } };
+            var vm = new Dictionary<string, object> { { "pk", 1L }, { "name", "Y" }, { "court", "Kings" } };
+            var lawx = new TableProperties { DBTableName = "lawx", DBTableAlias = "lawx", canHaveSisterTables = true };
+
+            var list = new List<UpdateStmt_wSisterTables> { new UpdateStmt_wSisterTables
+                { tableProperties = lawx, updateStmt = UpdateGenerate.mapPatchUpdate(vm, map, lawx, ci, 1L, "pk"), PkName = "pk", IsMain = true } };
+            list.AddRange(UpdateGenerate.mapPatchUpdate_SisterTables(vm, map, lawx, ci, 1L, "pk"));
+
+            Assert.True(new Commands.Common(ci).UpdateAbacusDBwParams_Sis(list));
+            Assert.Equal("Kings", CompanyDb.Scalar("SELECT court FROM lawx_ab2 WHERE fk_ab2 = 1"));
+        }
+
+        [Fact]
         public void EventInsertGetsRecordNumberFromProcedure()
         {
             var map = new Dictionary<string, string> { { "uid", "u_id" }, { "what", "what" }, { "when", "abwhen" } };
