@@ -941,7 +941,7 @@ namespace LorraTia.RestfulAPI.Controllers {
                 // gets HTTP 500, not 404.
                 if (results ==false) {
                     response.success = false;
-                    response.error.Add("apiError", new List<string> { "Execution Returned False. There may not be a Matter with that ID." });
+                    response.error.Add("nullError", new List<string> { "Execution Returned False. There may not be a Matter with that ID." });
                     log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Execution Returned False. There may not be a Matter with that ID.", username = user.user.webUserID });
 
                     response.paging = null;
@@ -1772,7 +1772,7 @@ namespace LorraTia.RestfulAPI.Controllers {
                 // 500, not 404.
                 if (results ==false) {
                     response.success = false;
-                    response.error.Add("apiError", new List<string> { "Execution Returned False. There may not be a Matter with that ID." });
+                    response.error.Add("nullError", new List<string> { "Execution Returned False. There may not be a Matter with that ID." });
                     log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = user.logLevel, message = "Execution Returned False. There may not be a Matter with that ID.", username = user.user.webUserID });
 
                     response.paging = null;
