@@ -451,11 +451,11 @@ namespace LorraTia.RestfulAPI.Controllers
 
 
                 // A false result becomes a 500 rather than a 404. The error is stored under
-                // "apiError", the same key the catch below uses.
+                // "nullError"; the catch below then adds "apiError".
                 if (!matterDelete)
                 {
                     jsResponse.success = false;
-                    jsResponse.error.Add("apiError", new List<string> { "Execution Returned False. There may not be a Note with that ID." });
+                    jsResponse.error.Add("nullError", new List<string> { "Execution Returned False. There may not be a Note with that ID." });
                     log.Log(new Common.Models.LogValue() { logLevelOfMsg = LogLevel.Message, logLevelOfLogger = vm.logLevel, message = "Execution Returned False. There may not be a Contact/Matter association with that ID.", username = vm.user.webUserID });
                     jsResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, new HttpError { { "message", jsResponse } }));
