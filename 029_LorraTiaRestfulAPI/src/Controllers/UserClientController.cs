@@ -511,7 +511,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (!UserClientDetail)
                 {
                     jsReturnObj.success = false;
-                    jsReturnObj.error.Add("apiError", new List<string> { "Execution Returned False. There may not be a UserClient with that ID." });
+                    jsReturnObj.error.Add("nullError", new List<string> { "Execution Returned False. There may not be a UserClient with that ID." });
                     this.log.Log(new LogValue
                     {
                         logLevelOfMsg = LogLevel.DEBUG,
