@@ -324,9 +324,9 @@ namespace LorraTia.Domain.Matter.Model
                         if (!isDateVar)
                         {
                             // When the text is not a date, a comparison of two different string
-                            // literals is written into the condition, carrying the message in the
+                            // literals is ANDed onto the condition, carrying the message in the
                             // query text. dt1 is then left at DateTime.MinValue.
-                            calcFilter += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            calcFilter += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
 
                         // The filter value arrives in UTC and is shifted back by the company's
@@ -343,7 +343,7 @@ namespace LorraTia.Domain.Matter.Model
                                 bool isDateVar2 = DateTime.TryParse(fieldValue2.ToString(), out dt2);
                                 if (!isDateVar2)
                                 {
-                                    calcFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    calcFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
                                 if (isDateVar2)
