@@ -331,11 +331,10 @@ namespace LorraTia.Domain.Matter.Model
                         }
                         var field = matterModelMapToLorraTiaDB["timeStamp"];
 
-                        // The parameter names come from the field name, so a second
-                        // calcTimeStampUTC filter in the same request would produce the same
-                        // names.
-                        var paramName = ":filter_" + complexFilter.fieldName;
-                        var paramName2 = ":filter_" + complexFilter.fieldName + "2";
+                        // The parameter names come from the field name and position, so a
+                        // second calcTimeStampUTC filter in the same request gets names of its own.
+                        var paramName = ":filter_" + complexFilter.fieldName + "_" + toRemove.Count;
+                        var paramName2 = paramName + "_2";
                         var value = complexFilter.filterValue;
                         var value2 = complexFilter.filterValue2;
 
