@@ -374,8 +374,8 @@ namespace LorraTia.Domain.LawNote.Model
 
                         fieldName = lawNoteModelMapToLorraTiaDB["timeStamp"];
 
-                        var paramName = ":filter_" + filter.fieldName;
-                        var paramName_2 = ":filter_" + filter.fieldName + "2";
+                        var paramName = ":filter_" + filter.fieldName + "_" + filterToRemove.Count;
+                        var paramName_2 = paramName + "_2";
                         var filterValue = filter.filterValue;
                         var filterValue2 = filter.filterValue2;
                         DateTime dateTime;
@@ -384,12 +384,13 @@ namespace LorraTia.Domain.LawNote.Model
                         var validCheck = DateTime.TryParse(filterValue.ToString(), out dateTime);
                         if (!validCheck)
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
                         // TimeZoneOffset_DbToUTC is in minutes, so subtracting it moves a UTC
                         // filter value into database time. With an offset of 300, a filter of
                         // 15:00 becomes 10:00.
-                        dateTime = dateTime.AddMinutes(-timeZoneOffset);
+                        if (validCheck)
+                            dateTime = dateTime.AddMinutes(-timeZoneOffset);
                         // This overwrites the caller's filter object with the timestamp-seconds
                         // form, which is the value later bound to the parameter.
                         filter.filterValue = DateUtils.GetTimestampSec(dateTime);
@@ -401,9 +402,10 @@ namespace LorraTia.Domain.LawNote.Model
                                 var validCheck2 = DateTime.TryParse(filterValue2.ToString(), out dateTime2);
                                 if (!validCheck2)
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
-                                dateTime2 = dateTime2.AddMinutes(-timeZoneOffset);
+                                if (validCheck2)
+                                    dateTime2 = dateTime2.AddMinutes(-timeZoneOffset);
                                 filter.filterValue2 = DateUtils.GetTimestampSec(dateTime2);
                                 where = where + tableAlias + ".[" + fieldName + "]" + " >= " + paramName + " AND " + tableAlias + ".[" + fieldName + "]" + " <= " + paramName_2;
                                 result.paramList.Add(new SqlParams() { paramName = paramName, paramValue = filter.filterValue });
@@ -446,17 +448,18 @@ namespace LorraTia.Domain.LawNote.Model
 
                         fieldName = lawNoteModelMapToLorraTiaDB["when"];
 
-                        var paramName = ":filter_" + filter.fieldName;
-                        var paramName_2 = ":filter_" + filter.fieldName + "2";
+                        var paramName = ":filter_" + filter.fieldName + "_" + filterToRemove.Count;
+                        var paramName_2 = paramName + "_2";
                         var filterValue = filter.filterValue;
                         var filterValue2 = filter.filterValue2;
                         DateTime dateTime;
                         var validCheck = DateTime.TryParse(filterValue.ToString(), out dateTime);
                         if (!validCheck)
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
-                        dateTime = dateTime.AddMinutes(-timeZoneOffset);
+                        if (validCheck)
+                            dateTime = dateTime.AddMinutes(-timeZoneOffset);
                         // For the when filter, the shifted DateTime itself is bound, not the
                         // timestamp-seconds form used for timeStamp.
                         filter.filterValue = dateTime;
@@ -468,9 +471,10 @@ namespace LorraTia.Domain.LawNote.Model
                                 var validCheck2 = DateTime.TryParse(filterValue2.ToString(), out dateTime2);
                                 if (!validCheck2)
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
-                                dateTime2 = dateTime2.AddMinutes(-timeZoneOffset);
+                                if (validCheck2)
+                                    dateTime2 = dateTime2.AddMinutes(-timeZoneOffset);
                                 filter.filterValue2 = dateTime2;
                                 where = where + tableAlias + ".[" + fieldName + "]" + " >= " + paramName + " AND " + tableAlias + ".[" + fieldName + "]" + " <= " + paramName_2;
                                 result.paramList.Add(new SqlParams() { paramName = paramName, paramValue = filter.filterValue });
