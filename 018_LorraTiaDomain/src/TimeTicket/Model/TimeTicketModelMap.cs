@@ -314,7 +314,7 @@ namespace LorraTia.Domain.TimeTicket.Model
                         // DateTime.MinValue, which is still bound below.
                         if (!isValid)
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
 
                         // The parsed date replaces the filter's value, so later use of this filter
@@ -330,7 +330,7 @@ namespace LorraTia.Domain.TimeTicket.Model
                                 isValid = DateTime.TryParse(filterValue2.ToString(), out userDate2);
                                 if (!isValid)
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
                                 filter.filterValue2 = userDate2;
 
@@ -356,8 +356,8 @@ namespace LorraTia.Domain.TimeTicket.Model
                                 break;
                         }
 
-                        // A connector is added after every handled filter, so the last condition
-                        // can end with a trailing AND or OR.
+                        // A connector is added after every handled filter; the one after the
+                        // last condition is removed below.
                         if (!string.IsNullOrWhiteSpace(where) && where != " " + " AND ")
                         {
                             string connector = (filter.connector ?? "").Trim().ToUpper();
@@ -382,6 +382,9 @@ namespace LorraTia.Domain.TimeTicket.Model
             }
 
             //  Wrap conditions
+            where = where.TrimEnd();
+            if (where.EndsWith(" AND")) where = where.Substring(0, where.Length - 4);
+            else if (where.EndsWith(" OR")) where = where.Substring(0, where.Length - 3);
             if (!string.IsNullOrEmpty(where))
                 where = " (" + where + ") ";
 
