@@ -70,7 +70,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             {
                 new SqlParams { paramName = TimeTicketMapToDB["matterNum"], paramValue = matterNum, operation = "=", openParen = true, closeParen = true, CaseSensitive = true  }
             };
-            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL); 
+            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL); 
             var baseQueryWMatter = TimeTicketModelMap.mapTimeTicketModelToDB(paramList, restriction);
             baseQueryWMatter.Select += ", COALESCE(UTCModifiedDate, UTCCreatedDate) + \r\n" +
                "               CAST(\r\n" +
@@ -93,7 +93,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             {
                 new SqlParams { paramName = TimeTicketMapToDB["clientNum"], paramValue = clientNum, operation = "=", openParen = true, closeParen = true, CaseSensitive = true  }
             };
-            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restriction = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
             var baseQueryWMatter = TimeTicketModelMap.mapTimeTicketModelToDB(paramList, restriction); 
 
             baseQueryWMatter.Select += ", COALESCE(UTCModifiedDate, UTCCreatedDate) + \r\n" +
