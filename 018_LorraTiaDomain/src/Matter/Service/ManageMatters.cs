@@ -38,7 +38,7 @@ namespace LorraTia.Domain.Matter.Service
             // one filter that every read below applies.
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(uvm, filterCriteria, paging);
@@ -96,7 +96,7 @@ namespace LorraTia.Domain.Matter.Service
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(uvm, filterCriteria, paging);
@@ -128,7 +128,7 @@ namespace LorraTia.Domain.Matter.Service
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(uvm, filterCriteria, paging);
@@ -153,7 +153,7 @@ namespace LorraTia.Domain.Matter.Service
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(uvm, filterCriteria, null);
@@ -176,7 +176,7 @@ namespace LorraTia.Domain.Matter.Service
             };
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(paramlist, filterCriteria);
@@ -215,7 +215,7 @@ namespace LorraTia.Domain.Matter.Service
             };
             string filterCriteria = DomainCommon.CombineRestrictions
                 (uvm, uvm.restrictions?.matterRestrictionSQL
-                    , uvm.restrictions.ethicalWallMatterRestrictionSQL
+                    , uvm.restrictions?.ethicalWallMatterRestrictionSQL
                     );
 
             SelectStmt select = MatterModelMap.mapMatterModelToDB(paramlist, filterCriteria);
