@@ -80,7 +80,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
         public List<MatterToContactxRefModel> GetMatterToContactxRefsByMatterUIDs(User.Model.UserViewModel uvm, List<Matter.Model.MatterModel> matters)
         {
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
-            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB("");
+            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
@@ -96,7 +96,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
         public List<MatterToContactxRefModel> GetMatterToContactxRefsByContactUIDs(User.Model.UserViewModel uvm, List<Contact.Model.ContactModel> matters)
         {
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
-            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB("");
+            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
@@ -111,7 +111,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
 
             var mapi = MatterToContactxRefModelMap.MatterToContactxRefModelMapToLorraTiaDB;
             var sqlParameters = new List<SqlParams> { new SqlParams { paramName = mapi["contactuid"], paramValue = contactuid, operation = @"=", openParen = true, closeParen = true, CaseSensitive = true } };
-            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, "");
+            var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, sqlParameters);
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
