@@ -34,6 +34,19 @@ namespace LorraTia.Domain.Tests
         }
 
         [Fact]
+        public void ZipUpdateIsKeyedOnThePkGiven()
+        {
+            var uvm = CompanyDb.User();
+            var zips = new ManageZips();
+            ZipModel saved = zips.SaveZip(uvm, new ZipModel { zipCode = "01970", city = "Salem", state = "MA" }, new JSResponse<ZipModel>());
+
+            // The model sent carries no pk of its own.
+            zips.SaveZip(uvm, saved.pk, new ZipModel { zipCode = "01970", city = "Salem Willows", state = "MA" }, new JSResponse<ZipModel>());
+
+            Assert.Equal("Salem Willows", zips.GetZipByPK(uvm, saved.pk).city);
+        }
+
+        [Fact]
         public void UnknownZipIsRefused()
         {
             var jsr = new JSResponse<ZipModel>();
