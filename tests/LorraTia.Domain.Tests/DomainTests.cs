@@ -81,6 +81,17 @@ namespace LorraTia.Domain.Tests
 
             Assert.Equal(new[] { "M1", "M3" }, matters);
         }
+
+        [Fact]
+        public void MatterListTakesATimeStampFilter()
+        {
+            var paging = new Paging { pageNum = 1, recordsPerPage = 10, sortField = "caseNum", sortFieldAsc = "ASC",
+                complexFilters = new List<complexFilter> { new complexFilter { fieldName = "calcTimeStampUTC", operation = "<", filterValue = "2100-01-01", connector = "AND" } } };
+
+            var page = new ManageMatterClientPortalViewModel().GetMatterClientPortalViewModel(CompanyDb.User(), paging, new JSResponse<List<Dictionary<string, string>>>());
+
+            Assert.Equal(new[] { "M1", "M2", "M3" }, page.Select(r => r["caseNum"]));
+        }
     
 
         [Fact]
