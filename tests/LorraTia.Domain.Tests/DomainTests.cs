@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using LorraTia.Common.Models;
 using LorraTia.Common.Models.UserInfo;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.Contact.Service;
+using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Matter.Service;
+using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.Zip.Model;
 using LorraTia.Domain.Zip.Service;
 using LorraTia.Domain.Zip.Validate;
@@ -91,6 +95,17 @@ namespace LorraTia.Domain.Tests
             var page = new ManageMatterClientPortalViewModel().GetMatterClientPortalViewModel(CompanyDb.User(), paging, new JSResponse<List<Dictionary<string, string>>>());
 
             Assert.Equal(new[] { "M1", "M2", "M3" }, page.Select(r => r["caseNum"]));
+        }
+
+        [Fact]
+        public void TakenCaseNumberBecomesTheNextFreeOneWithoutTheIncrementSetting()
+        {
+            var matter = new MatterModel { caseNum = "M1" };
+
+            var check = Task.Run(() => new ValidateMatter().CaseNumSuppliedAndForcedToBeUnique(CompanyDb.User(), matter, new JSResponse<MatterModel>()));
+
+            Assert.True(check.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("M1.1", matter.caseNum);
         }
     
 
