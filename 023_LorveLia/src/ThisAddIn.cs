@@ -524,7 +524,7 @@ namespace LorveLia
                 NewLateBinding.LateSet(oOLItem, null, "item", new object[] { item }, null, null);
                 olkRecipient = olkNameSpace.CreateRecipient(Conversions.ToString(NewLateBinding.LateGet(oOLItem, null, "SenderEmailAddress", new object[] { }, null, null, null)));
                 oExUser = olkRecipient.AddressEntry.GetExchangeUser();
-                cSmtpAddress = oExUser.PrimarySmtpAddress;
+                cSmtpAddress = oExUser != null ? oExUser.PrimarySmtpAddress : item.SenderEmailAddress;
             }
             else
             {
