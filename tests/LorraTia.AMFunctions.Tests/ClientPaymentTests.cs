@@ -38,7 +38,9 @@ namespace LorraTia.AMFunctions.Tests
                     INSERT INTO unpaid_invoice (invoice_number, matter_number, client_number, bill_date, fees_unpaid, hard_costs_unpaid, timekeeper_1, unpaid_amount_1) VALUES
                       (101, 'M1', 'C1', '2026-01-05', 100, 50, 'AT', 100),
                       (201, 'M2', 'C1', '2026-01-05', 100, 0, 'AT', 100),
-                      (202, 'M2', 'C1', '2026-02-05', 300, 0, 'AT', 300);", conn).ExecuteNonQuery();
+                      (202, 'M2', 'C1', '2026-02-05', 300, 0, 'AT', 300),
+                      (301, 'M3', 'C1', '2026-01-05', 100, 0, 'AT', 100),
+                      (302, 'M3', 'C1', '2026-02-05', 100, 0, 'AT', 100);", conn).ExecuteNonQuery();
             }
         }
 
@@ -85,6 +87,18 @@ namespace LorraTia.AMFunctions.Tests
             var row = AccountingDb.Rows("SELECT hard_costs_paid, fees_paid, fee_dist_atty_1, fee_amount_1, cc_surcharge, control_number FROM post_client_payments WHERE invoice_number = 101")[0];
             Assert.Equal(new object[] { 50m, 70m, "AT", 70m, 2.5m, next }, row);
             Assert.Equal(next, AccountingDb.Rows("SELECT last_client_payment_control_number_used FROM financial_control_file")[0][0]);
+        }
+
+        [Fact]
+        public void InvoicePaidInFullAfterAPartlyPaidOneGivesItsTimekeeperTheWholeFee()
+        {
+            string msg;
+            Assert.True(Payment("M3", 200, new List<Invoice> { new Invoice(301, new DateTime(2026, 1, 5), null, null, 100, 50),
+                                                            new Invoice(302, new DateTime(2026, 2, 5), null, null, 100, 150) }).Insert(out msg));
+
+            var rows = AccountingDb.Rows("SELECT invoice_number, fees_paid, fee_amount_1 FROM post_client_payments WHERE matter_number = 'M3' ORDER BY invoice_number");
+            Assert.Equal(new object[] { 301, 50m, 50m }, rows[0]);
+            Assert.Equal(new object[] { 302, 100m, 100m }, rows[1]);
         }
 
         [Fact]
