@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using System.Linq;
+using NavigationApp.Infrastructure.Utilities;
 using Prism.Regions;
 using Xunit;
 
@@ -26,6 +28,14 @@ namespace NavigationApp.Infrastructure.Tests
 
             manager.Regions[RegionNames.ContentRegion].Remove(page);
             Assert.Empty(manager.Regions[RegionNames.TabRegion].Views);
+        }
+
+        [Fact]
+        public void SortIComparable_SortsACollectionWithEqualItems()
+        {
+            var numbers = new ObservableCollection<int> { 3, 1, 1, 2 };
+            numbers.SortIComparable((a, b) => a.CompareTo(b));
+            Assert.Equal(new[] { 1, 1, 2, 3 }, numbers);
         }
     }
 }
