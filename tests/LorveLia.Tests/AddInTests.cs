@@ -125,6 +125,14 @@ namespace LorveLia.Tests
         }
 
         [Fact]
+        public void MailWindowOpenAtStartupClosesWithoutError()
+        {
+            var window = app.Inspectors.Open(app.CreateItem(OlItemType.olMailItem));
+            StartAddIn();
+            Assert.Null(Record.Exception(() => window.Close()));
+        }
+
+        [Fact]
         public void IncomingMailLosesItsMileageAndBilling()
         {
             StartAddIn();
