@@ -62,6 +62,22 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
         }
 
         [Fact]
+        public async Task UploadTwice_PackageWithSubfolder()
+        {
+            var s = srv.NewSettings();
+            var zip = TestServer.MakePackage(s.Dir_Base, "Memo", "Client Name");
+            using (var za = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+            using (var w = new StreamWriter(za.CreateEntry("Images/logo.txt").Open())) w.Write("logo");
+            // The second upload extracts into the same temp folder, which still holds Images/ from the first.
+            for (int i = 0; i < 2; i++)
+            {
+                var id = Guid.NewGuid();
+                await TemplatePackageService.AddAsync(id, zip, "Memo", new TemplatePackageRepo(), s);
+                Assert.Equal(id, (await TemplatePackageService.GetAsync(id, new TemplatePackageRepo(), s)).Id);
+            }
+        }
+
+        [Fact]
         public async Task VersionContentAndVariables()
         {
             var s = srv.NewSettings();
