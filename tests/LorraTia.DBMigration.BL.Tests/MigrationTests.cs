@@ -122,6 +122,13 @@ namespace LorraTia.DBMigration.BL.Tests
         }
 
         [Fact]
+        public void LawQuery_date_literal_before_more_conditions_is_converted()
+        {
+            string sql = Map.ConvertXsqlToSql("law3->opened >= CTOD('1994-05-22') .AND. law3->active = .T.");
+            Assert.Equal("LAW3.OPENED>='1994-05-22' AND LAW3.ACTIVE=TRUE", sql);
+        }
+
+        [Fact]
         public void Settings_lawsysini_arrive_and_new_rows_follow_the_highest_key()
         {
             var rows = MigrationFixture.Query(Db, "SELECT pk, trim(section) AS s, trim(value) AS v FROM data01.lawsysini ORDER BY pk");
