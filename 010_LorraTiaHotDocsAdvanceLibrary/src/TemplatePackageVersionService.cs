@@ -94,6 +94,11 @@ namespace LorraTia.HotDocsAdvance.Library
                 {
                     DeleteFileWithDeletionCheck(fi);
                 }
+                // Subfolders left from an earlier download would make the extraction collide too.
+                foreach (DirectoryInfo sub in di.GetDirectories())
+                {
+                    sub.Delete(true);
+                }
                 System.IO.Compression.ZipFile.ExtractToDirectory(filePath, extractDir);
 
                 foreach (FileInfo fi in di.EnumerateFiles())
