@@ -78,6 +78,24 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
         }
 
         [Fact]
+        public async Task VersionContentTwice_PackageWithSubfolder()
+        {
+            var s = srv.NewSettings();
+            var zip = TestServer.MakePackage(s.Dir_Base, "Memo", "Client Name");
+            using (var za = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+            using (var w = new StreamWriter(za.CreateEntry("Images/logo.txt").Open())) w.Write("logo");
+            var id = Guid.NewGuid();
+            await TemplatePackageService.AddAsync(id, zip, "Memo", new TemplatePackageRepo(), s);
+            var pkg = await TemplatePackageService.GetAsync(id, new TemplatePackageRepo(), s);
+            // As each fill of the template does: the second download unpacks into the folder of the first.
+            for (int i = 0; i < 2; i++)
+            {
+                var dir = await TemplatePackageVersionService.GetContentFilesAsync(pkg.liveTemplatePackageVersionId, new TemplatePackageVersionRepo(), s);
+                Assert.Equal("logo", File.ReadAllText(Path.Combine(dir, "Images", "logo.txt")));
+            }
+        }
+
+        [Fact]
         public async Task VersionContentAndVariables()
         {
             var s = srv.NewSettings();
