@@ -203,7 +203,7 @@ namespace LorraTia.Common
                     str5 = res.Substring(left, right - left);
                     if (res.Length > right)
                     {
-                        res = str1 + "'" + str5 + "'" + res.Substring(right, res.Length - right - 2);
+                        res = str1 + "'" + str5 + "'" + res.Substring(right + 2, res.Length - right - 2);
                     }
                     else
                     {

@@ -15,6 +15,7 @@ namespace LorraTia.Common.Tests
             Assert.Equal("LAW3.STATUS='OPEN' AND LAW3.TYPE<>'X'", sql);
             Assert.Equal("MATTERS.ACTIVE=TRUE OR MATTERS.CLOSED=FALSE", xSQLUtilities.ConvertXsqlToSql("matters->active = .T. .or. matters->closed = .F."));
             Assert.StartsWith("INVALID", xSQLUtilities.ConvertXsqlToSql("FILE(\"x\") .and. lisdir(a)"));
+            Assert.Equal("LAW3.OPENED>='1994-05-22' AND LAW3.STATUS='OPEN'", xSQLUtilities.ConvertXsqlToSql("law3->opened >= CTOD('1994-05-22') .and. law3->status == \"OPEN\""));
         }
 
         [Fact]
