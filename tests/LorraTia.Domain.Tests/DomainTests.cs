@@ -73,6 +73,22 @@ namespace LorraTia.Domain.Tests
             Assert.Equal(3, paging.totalRecordCount);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ContactListTakesACombinedNameAndATimestampFilterInEitherOrder(bool nameFirst)
+        {
+            var name = new complexFilter { fieldName = "calcFirstNameLastName", operation = "LIKE", filterValue = "ann", connector = "AND" };
+            var stamp = new complexFilter { fieldName = "calcTimeStampUTC", operation = "<", filterValue = "2100-01-01", connector = "AND" };
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, sortField = "lastname", sortFieldAsc = "ASC",
+                complexFilters = nameFirst ? new List<complexFilter> { name, stamp } : new List<complexFilter> { stamp, name } };
+
+            List<Dictionary<string, string>> page = new ManageContactClientPortalViewModel()
+                .GetContactClientPortalViewModelwMultiTablePaging(CompanyDb.User(), paging, new JSResponse<List<Dictionary<string, string>>>());
+
+            Assert.Equal(new[] { "Adams" }, page.Select(r => r["lastname"]));
+        }
+
         [Fact]
         public void EthicalWallHidesMattersWalledFromTheUser()
         {
