@@ -89,6 +89,19 @@ namespace LorraTia.Domain.Tests
             Assert.Equal(new[] { "Adams" }, page.Select(r => r["lastname"]));
         }
 
+        [Theory]
+        [InlineData("not a date", "2100-01-01")]
+        [InlineData("2000-01-01", "not a date")]
+        public void ContactUidsV3FindNothingForATimestampThatIsNoDate(string from, string to)
+        {
+            var uvm = CompanyDb.User();
+            uvm.userCompany.TimeZoneOffset_DbToUTC = 300;
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, sortField = "lastname", sortFieldAsc = "ASC", complexFilters = new List<complexFilter>
+                { new complexFilter { fieldName = "calcTimeStampUTC", operation = "BETWEEN", filterValue = from, filterValue2 = to, connector = "AND" } } };
+
+            Assert.Empty(new ManageContactClientPortalViewModelV3().GeContactUidsV3(uvm, paging, new JSResponse<List<Dictionary<string, string>>>()));
+        }
+
         [Fact]
         public void EthicalWallHidesMattersWalledFromTheUser()
         {
