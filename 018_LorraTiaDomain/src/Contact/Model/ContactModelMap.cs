@@ -415,14 +415,14 @@ namespace LorraTia.Domain.Contact.Model
                         //If they do not convert to date return invalid filter
                         if (!worked)
                         {
-                            wherePart += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            wherePart += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
 
                         }
 
                         // Filter dates arrive in UTC and the column holds database time, so the
                         // offset is subtracted. With an offset of 300, a filter of 12:00 becomes
                         // 07:00 before it is turned into a timestamp.
-                        tempDate = tempDate.AddMinutes(-timeOffset);
+                        if (worked) tempDate = tempDate.AddMinutes(-timeOffset);
 
                         // This overwrites the caller's filter value with the converted timestamp.
                         // The original value is kept in fv1 only for the parsing above.
@@ -438,12 +438,12 @@ namespace LorraTia.Domain.Contact.Model
                                 //If they do not convert to date return invalid filter
                                 if (!worked)
                                 {
-                                    wherePart += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    wherePart += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
 
                                 }
 
 
-                                tempDate = tempDate.AddMinutes(-timeOffset);
+                                if (worked) tempDate = tempDate.AddMinutes(-timeOffset);
                                 cf.filterValue2 = DateUtils.GetTimestampSec(tempDate);
 
                                 // No brackets are put around the column name here, unlike the LIKE
