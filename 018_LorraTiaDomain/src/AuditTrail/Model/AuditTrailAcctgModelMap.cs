@@ -279,7 +279,7 @@ namespace LorraTia.Domain.AuditTrail.Model
                         // query returns no rows instead of throwing.
                         if (!valid)
                         {
-                            resultFilter += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            resultFilter += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
                         if (dataHandlerFlag == "ALTimeStamp")
                         {
@@ -297,12 +297,12 @@ namespace LorraTia.Domain.AuditTrail.Model
                                 bool valid2 = DateTime.TryParse(filterValue2Obj.ToString(), out filterValue2DateTime);
                                 if (!valid2)
                                 {
-                                    resultFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    resultFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
                                 // Only the upper bound is moved by the offset. For example, offset
                                 // 300 turns an upper bound of 15:00 into 10:00.
-                                filterValue2DateTime = filterValue2DateTime.AddMinutes(-converterOffset);
+                                if (valid2) filterValue2DateTime = filterValue2DateTime.AddMinutes(-converterOffset);
                                 if (dataHandlerFlag == "ALTimeStamp")
                                 {
                                     complexFilter.filterValue2 = DateUtils.GetTimestampSec(filterValue2DateTime);
