@@ -280,10 +280,10 @@ namespace LorraTia.Domain.AuditTrail.Model
                         var success = DateTime.TryParse(filterValueOrig.ToString(), out calcDateTime);
                         if (!success)
                         {
-                            Where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            Where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
 
-                        calcDateTime = calcDateTime.AddMinutes(-1 * userTZOffsetDbToUTC);
+                        if (success) calcDateTime = calcDateTime.AddMinutes(-1 * userTZOffsetDbToUTC);
 
                         if (mapFieldStyle == "ALTimeStamp")
                         {
@@ -301,10 +301,10 @@ namespace LorraTia.Domain.AuditTrail.Model
                                 var success2 = DateTime.TryParse(filterValueOrig2.ToString(), out calcDateTime2);
                                 if (!success2)
                                 {
-                                    Where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    Where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
-                                calcDateTime2 = calcDateTime2.AddMinutes(-1 * userTZOffsetDbToUTC);
+                                if (success2) calcDateTime2 = calcDateTime2.AddMinutes(-1 * userTZOffsetDbToUTC);
 
                                 if (mapFieldStyle == "ALTimeStamp")
                                 {
