@@ -296,12 +296,12 @@ namespace LorraTia.Domain.LawCode.Model
                         // predicate then keeps the result empty.
                         if (!parseT1)
                         {
-                            where += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                            where += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
 
                         // Shifts UTC back to DB time. For example, an offset of 60 turns 12:00 UTC
                         // into 11:00 DB time before it is converted to seconds.
-                        parseDate = parseDate.AddMinutes(-TimeZoneOffset);
+                        if (parseT1) parseDate = parseDate.AddMinutes(-TimeZoneOffset);
                         // Writes back into the caller's filter object, replacing the date text
                         // with a seconds value.
                         filter.filterValue = DateUtils.GetTimestampSec(parseDate);
@@ -312,10 +312,10 @@ namespace LorraTia.Domain.LawCode.Model
                                 bool parseT2 = DateTime.TryParse(field2.ToString(), out parseDate);
                                 if (!parseT2)
                                 {
-                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                    where += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
-                                parseDate = parseDate.AddMinutes(-TimeZoneOffset);
+                                if (parseT2) parseDate = parseDate.AddMinutes(-TimeZoneOffset);
                                 filter.filterValue2 = DateUtils.GetTimestampSec(parseDate);
 
                                 where += tableAlias + ".[" + dbFieldName + "] >= " + param1 + " AND " + tableAlias + ".[" + dbFieldName + "] <= " + param2;
