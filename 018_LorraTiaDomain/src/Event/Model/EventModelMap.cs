@@ -373,9 +373,9 @@ namespace LorraTia.Domain.Event.Model
 
                             if (!canConvOne)
                             {
-                                calcWhere += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                                calcWhere += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                             }
-                            convFilterOne = convFilterOne.AddMinutes(-timeZoneOffset);
+                            if (canConvOne) convFilterOne = convFilterOne.AddMinutes(-timeZoneOffset);
                             filter.filterValue = DateUtils.GetTimestampSec(convFilterOne);
 
                             switch (filter.operation.ToUpper())
@@ -385,9 +385,9 @@ namespace LorraTia.Domain.Event.Model
                                     bool canConvTwo = DateTime.TryParse(filterTwo.ToString(), out convFilterTwo);
                                     if (!canConvTwo)
                                     {
-                                        calcWhere += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                        calcWhere += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                     }
-                                    convFilterTwo = convFilterTwo.AddMinutes(-timeZoneOffset);
+                                    if (canConvTwo) convFilterTwo = convFilterTwo.AddMinutes(-timeZoneOffset);
                                     filter.filterValue2 = DateUtils.GetTimestampSec(convFilterTwo);
                                     calcWhere += tableAlias + ".[" + tStampFld + "] >= " + pNameOne + " AND " + tableAlias + ".[" + tStampFld + "] <= " + pNameTwo;
                                     rtnStmt.paramList.Add(new SqlParams() { paramName = pNameOne, paramValue = filter.filterValue });
