@@ -371,9 +371,9 @@ namespace LorraTia.Domain.Event.Model
                             var validDate = DateTime.TryParse(filterValue.ToString(), out userDateTime);
                             if (!validDate)
                             {
-                                SQL_cff += " 'Error' = 'First Filter field could not be converted to a valid date' ";
+                                SQL_cff += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                             }
-                            userDateTime = userDateTime.AddMinutes(-tzOffset);
+                            if (validDate) userDateTime = userDateTime.AddMinutes(-tzOffset);
 
 
                             //Regardless of whether its valid DateTime or not we need to overrite the filter with the new timestamp value after timezone processing.
@@ -386,9 +386,9 @@ namespace LorraTia.Domain.Event.Model
                                     var validDate2 = DateTime.TryParse(filterValue2.ToString(), out userDateTime2);
                                     if (!validDate2)
                                     {
-                                        SQL_cff += " 'Error' = 'Second Filter field could not be converted to a valid date' ";
+                                        SQL_cff += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                     }
-                                    userDateTime2 = userDateTime2.AddMinutes(-tzOffset);
+                                    if (validDate2) userDateTime2 = userDateTime2.AddMinutes(-tzOffset);
 
                                     FILTER.filterValue2 = DateUtils.GetTimestampSec(userDateTime2);
 
