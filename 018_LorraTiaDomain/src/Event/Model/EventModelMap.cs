@@ -358,6 +358,7 @@ namespace LorraTia.Domain.Event.Model
                         if (pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                         {
                             int timeZoneOffset = uvm.userCompany.TimeZoneOffset_DbToUTC;
+                            if (!string.IsNullOrWhiteSpace(calcWhere) && !calcWhere.TrimEnd().EndsWith(" AND") && !calcWhere.TrimEnd().EndsWith(" OR")) calcWhere += " AND ";
                             if (!EventModelMapToLorraTiaDB.ContainsKey("timeStamp"))
                             {
                                 throw new ArgumentException("Time Stamp not found in Entity. ");
@@ -427,6 +428,7 @@ namespace LorraTia.Domain.Event.Model
                 paging.complexFilters.Remove(filter);
             }
 
+            calcWhere = System.Text.RegularExpressions.Regex.Replace(calcWhere, @"\s+(AND|OR)\s*$", " ");
             if (!string.IsNullOrEmpty(calcWhere)) { calcWhere = " (" + calcWhere + ") "; }
             rtnStmt.Where = calcWhere;
 
