@@ -354,6 +354,7 @@ namespace LorraTia.Domain.Event.Model
                         {
                             // Convert the UTC filter values to DB time and compare them as timestamps.
                             var tzOffset = uvm.userCompany.TimeZoneOffset_DbToUTC;
+                            if (!String.IsNullOrWhiteSpace(SQL_cff) && !SQL_cff.TrimEnd().EndsWith(" AND", StringComparison.OrdinalIgnoreCase) && !SQL_cff.TrimEnd().EndsWith(" OR", StringComparison.OrdinalIgnoreCase)) SQL_cff += " AND ";
 
                             //Ensure Entity contains field timeStamp
                             if (!eventModelMapToLorraTiaDB.ContainsKey("timeStamp"))
@@ -446,6 +447,7 @@ namespace LorraTia.Domain.Event.Model
             }
 
             
+            SQL_cff = System.Text.RegularExpressions.Regex.Replace(SQL_cff, @"\s+(AND|OR)\s*$", " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (!String.IsNullOrEmpty(SQL_cff))
                 SQL_cff = " (" + SQL_cff + ") ";
             SQL.Where_CFF = SQL_cff;
