@@ -8,6 +8,7 @@ using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
+using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.Zip.Model;
@@ -100,6 +101,16 @@ namespace LorraTia.Domain.Tests
                 { new complexFilter { fieldName = "calcTimeStampUTC", operation = "BETWEEN", filterValue = from, filterValue2 = to, connector = "AND" } } };
 
             Assert.Empty(new ManageContactClientPortalViewModelV3().GeContactUidsV3(uvm, paging, new JSResponse<List<Dictionary<string, string>>>()));
+        }
+
+        [Fact]
+        public void LawCodesTakeALowerAndAnUpperTimestampBound()
+        {
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, sortField = "code", sortFieldAsc = "ASC", complexFilters = new List<complexFilter> {
+                new complexFilter { fieldName = "calcTimeStampUTC", operation = ">=", filterValue = "2026-01-01", connector = "AND" },
+                new complexFilter { fieldName = "calcTimeStampUTC", operation = "<=", filterValue = "2026-12-31", connector = "AND" } } };
+
+            Assert.Equal(new[] { "LIT" }, new ManageLawCodeClientPortalViewModel().GetLawCodeViewModel(CompanyDb.User(), paging).Select(c => c["code"]));
         }
 
         [Fact]
