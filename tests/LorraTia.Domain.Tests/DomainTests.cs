@@ -6,8 +6,10 @@ using LorraTia.Common.Models;
 using LorraTia.Common.Models.UserInfo;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
+using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
+using LorraTia.Domain.Contact.Validate;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
@@ -111,6 +113,16 @@ namespace LorraTia.Domain.Tests
                 new complexFilter { fieldName = "calcTimeStampUTC", operation = "<=", filterValue = "2026-12-31", connector = "AND" } } };
 
             Assert.Equal(new[] { "LIT" }, new ManageLawCodeClientPortalViewModel().GetLawCodeViewModel(CompanyDb.User(), paging).Select(c => c["code"]));
+        }
+
+        [Fact]
+        public void ContactUpdateWithoutNameAndNumberReportsBoth()
+        {
+            var jsr = new JSResponse<ContactModel>();
+
+            Assert.False(new ValidateContact().ValidateContactSave_Update(CompanyDb.User(), new ContactModel { contactClass = "CLI", active = true, firstname = "", lastname = "", contactNum = "" }, jsr));
+            Assert.True(jsr.error.ContainsKey("contactName"));
+            Assert.True(jsr.error.ContainsKey("clientNum"));
         }
 
         [Fact]
