@@ -101,8 +101,8 @@ namespace LorraTia.Domain.Document.Service
             string fullPathSubstitude = Document_GetAbacusPathConversion(uvm);
             foreach (DocumentModel item in documents)
             {
-                item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude);
-                item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude);
+                item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
+                item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
             }
             return documents;
         }
@@ -134,8 +134,8 @@ namespace LorraTia.Domain.Document.Service
                 string fullPathSubstitude = Document_GetAbacusPathConversion(uvm);
                 foreach (DocumentModel item in documents)
                 {
-                    item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude);
-                    item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude);
+                    item.fullPath = Regex.Replace(item.fullPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
+                    item.formPath = Regex.Replace(item.formPath, "{Abacus}" + @"\\", fullPathSubstitude + @"\");
                 }
                 return documents;
             }
