@@ -36,6 +36,8 @@ namespace LorraTia.Domain.Tests
                     INSERT INTO law3 (u_id, casenum, matter, ewaxs) VALUES
                       ('AB00301', 'M1', 'Open to user 7', ' U7 '), ('AB00302', 'M2', 'Walled to group 9', 'G9'),
                       ('AB00303', 'M3', 'Open to all', '<>');
+                    INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{""CDOCSROOTDIRUNC"":""\\\\docs.example\\Abacus\\Docs\\""}');
+                    INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum) VALUES ('AB00901', 'C1', 'Letter.docx', '{Abacus}\Docs\M1\Letter.docx', 'M1');
                     INSERT INTO lawcodes (u_id, code, descript, codetype, time_stamp) VALUES
                       ('AB00701', 'LIT', 'Litigation', 'CASECODE', '20260601120000'), ('AB00702', 'OLD', 'Old code', 'CASECODE', '20190601120000');
                     INSERT INTO lawusers (operator, webuserid, webpword, webenabled, username) VALUES ('ANN', 'ann', @hash, true, 'Ann');", conn)

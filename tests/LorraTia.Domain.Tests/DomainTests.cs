@@ -10,6 +10,7 @@ using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Contact.Validate;
+using LorraTia.Domain.Document.Service;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
@@ -123,6 +124,16 @@ namespace LorraTia.Domain.Tests
             Assert.False(new ValidateContact().ValidateContactSave_Update(CompanyDb.User(), new ContactModel { contactClass = "CLI", active = true, firstname = "", lastname = "", contactNum = "" }, jsr));
             Assert.True(jsr.error.ContainsKey("contactName"));
             Assert.True(jsr.error.ContainsKey("clientNum"));
+        }
+
+        [Fact]
+        public void DocumentPathsKeepTheSeparatorAfterTheShare()
+        {
+            var docs = new ManageDocuments();
+            var uvm = CompanyDb.User();
+
+            Assert.Equal(@"\\docs.example\Abacus\Docs\M1\Letter.docx", docs.GetDocuments(uvm, null).Single().fullPath);
+            Assert.Equal(@"\\docs.example\Abacus\Docs\M1\Letter.docx", docs.GetDocumentsByDocName(uvm, "Letter").Single().fullPath);
         }
 
         [Fact]
