@@ -249,7 +249,7 @@ namespace LorraTia.Domain.Document.Validate
                 // already chosen in the same batch, if it exists on disk, or if the matching
                 // database path is already used in the matter. Both the disk name and the database
                 // name get the same counter, so they stay in step.
-                check = !(!FileInList(newFileName, otherOrgFilename) && !File.Exists(newFileName)) || !this.ValidateDocFileName(uvm, newFileName2, matterUid ?? "", null, jsResponse);
+                check = !(!FileInList(newFileName, otherOrgFilename) && !File.Exists(newFileName)) || !this.ValidateDocFileName(uvm, newFileName2, matterUid ?? "", null, new JSResponse<T>());
                 if (!check)
                 {
                     break;
