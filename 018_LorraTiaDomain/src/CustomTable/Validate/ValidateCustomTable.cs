@@ -19,10 +19,10 @@ namespace LorraTia.Domain.CustomTable.Validate
             bool isValidated = true;
             Dictionary<string, string> properties = new Dictionary<string, string>();
 
-            // Keys are upper-cased so "id" and "ID" both match below. Two keys differing only in
-            // case make Add throw.
+            // Keys are upper-cased so "id" and "ID" both match below. Of two keys differing only
+            // in case, such as the body's PK and the pk set from the route, the later one is kept.
             foreach (var prop in model)
-                properties.Add(prop.Key.ToUpper(), (prop.Value == null) ? null : prop.Value.ToString());
+                properties[prop.Key.ToUpper()] = (prop.Value == null) ? null : prop.Value.ToString();
 
 
             // Only tables whose trimmed name starts with "_" are checked. An empty or all-space
