@@ -170,6 +170,20 @@ namespace LorraTia.RestfulAPI.Tests
         }
 
         [Fact]
+        public void CustomTable_UpdateBodyHoldingThePK_UpdatesThatRow()
+        {
+            var (_, body) = Send(new HttpMethod("PATCH"), "/api/customtable/v1/tablename/Intake", "{\"CASENUM\":\"M1\",\"REFERRAL\":\"web\"}");
+            string pk = (string)body["model"]["pk"];
+
+            var (status, put) = Send(new HttpMethod("PATCH"), "/api/customtable/v1/tablename/Intake/" + pk, "{\"PK\":\"" + pk + "\",\"REFERRAL\":\"fax\"}");
+
+            Assert.True(status == HttpStatusCode.OK, put.ToString());
+            Assert.Equal(pk, (string)put["model"]["pk"]);
+            var (_, list) = Send(HttpMethod.Post, "/api/customtable/v1/tablename/Intake/PAGING", "{\"fieldsToSelect\":[\"PK\",\"REFERRAL\"]}");
+            Assert.Contains("\"referral\":\"fax\"", list.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
         public void DeepHeartbeat_FindsTheShippedSettingAndTheLibrary()
         {
             // The practice program's data folder, where the library check opens its data dictionary
