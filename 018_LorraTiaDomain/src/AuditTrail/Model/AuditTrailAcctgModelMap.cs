@@ -245,6 +245,7 @@ namespace LorraTia.Domain.AuditTrail.Model
                     {
                         string dataHandlerFlag = "";
                         int converterOffset = uvm.userCompany.TimeZoneOffset_DbToUTC;
+                        if (!string.IsNullOrWhiteSpace(resultFilter) && !resultFilter.TrimEnd().EndsWith(" AND", StringComparison.OrdinalIgnoreCase) && !resultFilter.TrimEnd().EndsWith(" OR", StringComparison.OrdinalIgnoreCase)) resultFilter += " AND ";
                         string currentTableFieldAlias = "";
                         // Throws when the map has neither a timeStamp nor an entryDate column, so
                         // there is nothing to compare against.
