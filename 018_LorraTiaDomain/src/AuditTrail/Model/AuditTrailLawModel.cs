@@ -251,6 +251,7 @@ namespace LorraTia.Domain.AuditTrail.Model
                         //calcTimeStampUTC has been replaced with the timeStamp field (this was a calc field but will now
                         //exist in the database so realtime computation of every value is not required for every record returned.
                         int userTZOffsetDbToUTC = uvm.userCompany.TimeZoneOffset_DbToUTC;
+                        if (!string.IsNullOrWhiteSpace(Where) && !Where.TrimEnd().EndsWith(" AND") && !Where.TrimEnd().EndsWith(" OR")) Where += " AND ";
 
                         string fieldToFilter = "";
                         #region CalcTimestampUtc
