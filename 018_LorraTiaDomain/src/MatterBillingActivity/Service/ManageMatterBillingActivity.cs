@@ -37,7 +37,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             sqlParams.Add(new SqlParams { paramName = "MatterNumber", paramValue = null });
             sqlParams.Add(new SqlParams { paramName = "ClientNumber", paramValue = null });
@@ -61,7 +61,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             // The CALL passes the parameters by position, so these additions follow the procedure's
             // declaration order (sp_webapi_mba: matter, client, sWhere).
@@ -87,7 +87,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             sqlParams.Add(new SqlParams { paramName = "ClientNumber", paramValue = ClientNum });
             sqlParams.Add(new SqlParams { paramName = "MatterNumber", paramValue = MatterNum });
@@ -112,7 +112,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             sqlParams.Add(new SqlParams { paramName = "sWhere", paramValue = restrictions });
             // Unlike the unbilled query, blank dates are passed through as-is instead of being
@@ -139,7 +139,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             sqlParams.Add(new SqlParams { paramName = "sWhere", paramValue = restrictions });
             // Blank dates become null so the procedure sees no bound at all rather than an empty
@@ -166,7 +166,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
             List<SqlParams> sqlParams = new List<SqlParams>();
 
             // get the restriction for the matters
-            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions.ethicalWallMatterRestrictionSQL);
+            string restrictions = DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterRestrictionSQL, uvm.restrictions?.ethicalWallMatterRestrictionSQL);
 
             sqlParams.Add(new SqlParams { paramName = "ClientNumber", paramValue = ClientNum });
             sqlParams.Add(new SqlParams { paramName = "MatterNumber", paramValue = MatterNum });
