@@ -24,6 +24,14 @@ namespace LorraTia.DataAccessLayer.Tests
 
         readonly ConnectionInfo ci = CompanyDb.Connection();
 
+        /// <summary>The contacts' last names that a select narrowed by ProcessPaging returns.</summary>
+        IEnumerable<string> LastNamesProcessPaged(Paging paging)
+        {
+            SelectStmt sql = SelectGenerateWithPaging.mapSelect(contactMap, TableMap.GetTableMap("Contact"), "last", null);
+            SelectGenerateWithPaging.ProcessPaging(sql, contactMap, TableMap.GetTableMap("Contact"), null, paging);
+            return new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Select(r => r["last"]);
+        }
+
         [Fact]
         public void PagedSelectWithComplexFilter()
         {
@@ -49,10 +57,7 @@ namespace LorraTia.DataAccessLayer.Tests
                     new complexFilter { fieldName = "contactClass", operation = "=", filterValue = "cli" },
                     new complexFilter { fieldName = "lastname", operation = "NOTLIKE", filterValue = "dam", connector = "AND" } }
             };
-            SelectStmt sql = SelectGenerateWithPaging.mapSelect(contactMap, TableMap.GetTableMap("Contact"), "last", null);
-            SelectGenerateWithPaging.ProcessPaging(sql, contactMap, TableMap.GetTableMap("Contact"), null, paging);
-
-            Assert.Equal(new[] { "Brown", "Davis" }, new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Select(r => r["last"]));
+            Assert.Equal(new[] { "Brown", "Davis" }, LastNamesProcessPaged(paging));
         }
 
         [Fact]
@@ -65,10 +70,7 @@ namespace LorraTia.DataAccessLayer.Tests
                     new complexFilter { fieldName = "lastname", operation = ">=", filterValue = "b" },
                     new complexFilter { fieldName = "lastname", operation = "<", filterValue = "c", connector = "AND" } }
             };
-            SelectStmt sql = SelectGenerateWithPaging.mapSelect(contactMap, TableMap.GetTableMap("Contact"), "last", null);
-            SelectGenerateWithPaging.ProcessPaging(sql, contactMap, TableMap.GetTableMap("Contact"), null, paging);
-
-            Assert.Equal("Brown", new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Single()["last"]);
+            Assert.Equal("Brown", LastNamesProcessPaged(paging).Single());
         }
 
         [Fact]

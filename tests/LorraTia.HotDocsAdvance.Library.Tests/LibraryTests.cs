@@ -20,6 +20,15 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
             return await TemplatePackageService.GetAsync(id, new TemplatePackageRepo(), s);
         }
 
+        /// <summary>A "Memo" package that also holds Images/logo.txt.</summary>
+        static string PackageWithSubfolder(Settings s)
+        {
+            var zip = TestServer.MakePackage(s.Dir_Base, "Memo", "Client Name");
+            using (var za = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+            using (var w = new StreamWriter(za.CreateEntry("Images/logo.txt").Open())) w.Write("logo");
+            return zip;
+        }
+
         [Fact]
         public async Task SignIn_StoresBareToken()
         {
@@ -65,9 +74,7 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
         public async Task UploadTwice_PackageWithSubfolder()
         {
             var s = srv.NewSettings();
-            var zip = TestServer.MakePackage(s.Dir_Base, "Memo", "Client Name");
-            using (var za = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
-            using (var w = new StreamWriter(za.CreateEntry("Images/logo.txt").Open())) w.Write("logo");
+            var zip = PackageWithSubfolder(s);
             // The second upload extracts into the same temp folder, which still holds Images/ from the first.
             for (int i = 0; i < 2; i++)
             {
@@ -81,9 +88,7 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
         public async Task VersionContentTwice_PackageWithSubfolder()
         {
             var s = srv.NewSettings();
-            var zip = TestServer.MakePackage(s.Dir_Base, "Memo", "Client Name");
-            using (var za = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
-            using (var w = new StreamWriter(za.CreateEntry("Images/logo.txt").Open())) w.Write("logo");
+            var zip = PackageWithSubfolder(s);
             var id = Guid.NewGuid();
             await TemplatePackageService.AddAsync(id, zip, "Memo", new TemplatePackageRepo(), s);
             var pkg = await TemplatePackageService.GetAsync(id, new TemplatePackageRepo(), s);
