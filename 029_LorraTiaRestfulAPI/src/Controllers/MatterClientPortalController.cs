@@ -137,6 +137,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 // The success entry is logged only after both result checks have passed.
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -227,6 +231,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.NotFound, message));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -321,6 +329,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -413,6 +425,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -494,6 +510,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.NotFound, message));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -587,6 +607,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
