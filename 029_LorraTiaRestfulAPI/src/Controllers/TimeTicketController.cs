@@ -110,6 +110,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketController Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -191,6 +195,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "GetBilledTimeTickets Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -271,6 +279,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "GetUnbilledTimeTickets Get Request Success", username = userViewModel.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -356,6 +368,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -425,6 +441,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -493,6 +513,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -557,6 +581,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -625,6 +653,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -691,6 +723,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 response.success = false;
@@ -754,6 +790,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -819,6 +859,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = userViewModel.logLevel, message = "TimeTicketControllerById Get Request Success", username = userViewModel.user.webUserID });
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception e)
             {
