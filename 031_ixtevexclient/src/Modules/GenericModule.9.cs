@@ -46,10 +46,10 @@ namespace ixtevex.client.Modules
                 contentBody = contentBody.IncomingRequest.ToString();
                 Dictionary<string, string> hdr = sendRequest.getHeaderValue(this.Context.Request.Headers);
 
-                // The target path is rebuilt from route segments with no escaping. For example,
+                // The target path is rebuilt from route segments, each escaped as one segment. For example,
                 // domain "orders", version "v1" and uid "42" give webApiBaseUrl +
                 // "/api/orders/v1/42".
-                string url = webApiBaseUrl + "/api/" + domain + "/" + version + "/" + uid;
+                string url = webApiBaseUrl + "/api/" + EscapeRouteSegment(domain) + "/" + EscapeRouteSegment(version) + "/" + EscapeRouteSegment(uid);
                 // The Uri constructor throws UriFormatException when the joined string is not an
                 // absolute URI, which the catch turns into a JSON error.
                 Uri uri = new Uri(url);
@@ -104,7 +104,7 @@ namespace ixtevex.client.Modules
                 contentBody = contentBody.IncomingRequest.ToString();
                 Dictionary<string, string> hdr = sendRequest.getHeaderValue(this.Context.Request.Headers);
 
-                string url = webApiBaseUrl + "/api/" + domain + "/" + param1 + "/" + param2 + "/" + param3 + "/" + param4;
+                string url = webApiBaseUrl + "/api/" + EscapeRouteSegment(domain) + "/" + EscapeRouteSegment(param1) + "/" + EscapeRouteSegment(param2) + "/" + EscapeRouteSegment(param3) + "/" + EscapeRouteSegment(param4);
                 Uri uri = new Uri(url);
 
                  
