@@ -45,10 +45,10 @@ namespace ixtevex.client.Modules
                 string contentBody = cont.IncomingRequest.ToString();
 
                 Dictionary<string, string> hdr = sendRequest.getHeaderValue(Context.Request.Headers);
-                // Route values go into the path unescaped, so a part holding '/' or '?' changes
-                // the target address.
-                string url = webApiBaseUrl + "/api/" + domain + "/" + param1 + "/" +
-                    param2 + "/" + param3 + "/" + param4 + "/" + param5 + "/" + param6;
+                // Each route value is escaped as one path segment.
+                string url = webApiBaseUrl + "/api/" + EscapeRouteSegment(domain) + "/" + EscapeRouteSegment(param1) + "/" +
+                    EscapeRouteSegment(param2) + "/" + EscapeRouteSegment(param3) + "/" + EscapeRouteSegment(param4) + "/" +
+                    EscapeRouteSegment(param5) + "/" + EscapeRouteSegment(param6);
 
                 Uri uri = new Uri(url);
                 // Logged before the await, so "End" marks the hand-off, not the response.
