@@ -1,6 +1,6 @@
-// Example program of the REST client library (027_LorraTiaExternalAPIRepo) against the running OAuth
+// Example program of the REST client library (LorraTia.ExternalAPIRepo) against the running OAuth
 // (016) and REST API (029) services: signs in as the case-status app with the try company made by
-// 029_LorraTiaRestfulAPI/try/seed.sh (user jdoe / try-pass), then asks who it is and lists the matters.
+// LorraTia.RestfulAPI/try/seed.sh (user jdoe / try-pass), then asks who it is and lists the matters.
 // Usage: mono RestClient.exe [REST API address] [OAuth address]   (defaults: the README's ports)
 using System;
 using System.Collections.Generic;

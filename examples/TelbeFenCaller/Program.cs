@@ -1,4 +1,4 @@
-// Example caller of 014_TelbeFen through its COM interfaces (IALCrypt, IStmpHelper), as the program
+// Example caller of TelbeFen through its COM interfaces (IALCrypt, IStmpHelper), as the program
 // that loads the library would: a BCrypt hash checked, a text round trip through the AES cipher, and
 // a mail sent to the SMTP stand-in, started first (stubs/SmtpSink).
 //   TelbeFenCaller [smtp host=127.0.0.1] [smtp port=2525]

@@ -1,5 +1,5 @@
 // Stand-in for the embedded-browser runtime entry (assembly CefSharp.Core), written from the calls in
-// 003_NavigationAppMain and 020_ModuleA. The native browser runtime is Windows-only and not here:
+// NavigationApp.Main and ModuleA. The native browser runtime is Windows-only and not here:
 // Initialize only records the settings and that the runtime counts as started.
 namespace CefSharp
 {

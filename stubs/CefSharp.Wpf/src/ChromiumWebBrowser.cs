@@ -1,5 +1,5 @@
 // Stand-in for the embedded-browser WPF control (assembly CefSharp.Wpf), written from the calls in
-// 003_NavigationAppMain and 020_ModuleA (RunInterviewView). Compile-only: the native browser is
+// NavigationApp.Main and ModuleA (RunInterviewView). Compile-only: the native browser is
 // Windows-only, so the control keeps what it is given (address, HTML, bound objects) and shows nothing.
 using System;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 // Stand-in for the embedded-browser interfaces library (assembly CefSharp), written from the calls in
-// 003_NavigationAppMain and 020_ModuleA. The browser runtime is native and Windows-only: these types
+// NavigationApp.Main and ModuleA. The browser runtime is native and Windows-only: these types
 // let the code compile; nothing here renders a page.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the document-assembly (template package / work item) REST service that
-// 010_LorraTiaHotDocsAdvanceLibrary calls. Written from the client's calls only: it keeps workgroups,
+// LorraTia.HotDocsAdvance.Library calls. Written from the client's calls only: it keeps workgroups,
 // template packages and their versions, work items, assembly sessions, documents and users in memory,
 // and assembles a document by its own plain rule: in the package's main .docx every "[Variable Name]"
 // is replaced by that variable's answer from the work item's answer XML.

@@ -1,5 +1,5 @@
 // Stand-in for the word-processor COM interop assembly (Microsoft.Office.Interop.Word), written from the
-// calls in 020_ModuleA (ManageWorkItem, RunInterviewViewModel, WordInterOp): open a .docx, read its
+// calls in ModuleA (ManageWorkItem, RunInterviewViewModel, WordInterOp): open a .docx, read its
 // built-in properties ("Revision Number", "Title", "Last Save Time", "Last Author"), add custom
 // properties (late-bound Add(name, link, type, value)), close with or without saving, quit. The
 // interfaces keep the COM-style signatures ([ComImport], optional ref arguments) the calls need; the

@@ -1,5 +1,5 @@
 // Stand-in for the WPF part of the MVVM/region library (assembly Prism.Wpf), written from the calls made by
-// 003_NavigationAppMain, 020_ModuleA, 024_ModuleB and 028_NavigationAppInfrastructure (and what
+// NavigationApp.Main, ModuleA, ModuleB and NavigationApp.Infrastructure (and what
 // 028's DependentViewRegionBehavior needs): regions that hold views, navigation requests, the
 // AutoWireViewModel attached property and the application start sequence.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the MVVM/modularity core library (assembly Prism), written from the calls made by
-// 003_NavigationAppMain, 020_ModuleA, 024_ModuleB and 028_NavigationAppInfrastructure.
+// NavigationApp.Main, ModuleA, ModuleB and NavigationApp.Infrastructure.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stand-in for the extended WPF controls library (assembly Xceed.Wpf.Toolkit), written from the uses in
-// 020_ModuleA, 024_ModuleB and 030_LorraTiaDBMigration: MessageBox, BusyIndicator, WatermarkPasswordBox,
+// ModuleA, ModuleB and LorraTia.DBMigration: MessageBox, BusyIndicator, WatermarkPasswordBox,
 // Wizard and WizardPage. Compile-only: WPF does not run here.
 using System;
 using System.Windows;
