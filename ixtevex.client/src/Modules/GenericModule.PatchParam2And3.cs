@@ -34,7 +34,7 @@ namespace ixtevex.client.Modules
                 string textContent = Context.Request.Body.AsString();
                 var request = Newtonsoft.Json.Linq.JObject.Parse(textContent);
                 string contentBody = (request["IncomingRequest"]).ToString();
-                var pubkey = sendRequest.getHeaderValue(Context.Request.Headers);
+                var hdr = sendRequest.getHeaderValue(Context.Request.Headers);
 
                 // Segments are joined as they arrive with no encoding, so with domain "case",
                 // param1 "a", param2 "b", param3 "c" the target is webApiBaseUrl +
@@ -45,7 +45,7 @@ namespace ixtevex.client.Modules
                 var requestUrl = new Uri(url);
 
                 log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
-                return await sendRequest.Patch2API(pubkey["Auth1"], pubkey["Sess1"], webApiBaseUrl, requestUrl, contentBody);
+                return await sendRequest.Patch2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, requestUrl, contentBody);
             }
             catch (Exception e) { return new JSResponse<string>().ProcessException(e); }
         }
@@ -66,7 +66,7 @@ namespace ixtevex.client.Modules
                 string textContent = Context.Request.Body.AsString();
                 var request = Newtonsoft.Json.Linq.JObject.Parse(textContent);
                 string contentBody = (request["IncomingRequest"]).ToString();
-                var pubkey = sendRequest.getHeaderValue(Context.Request.Headers);
+                var hdr = sendRequest.getHeaderValue(Context.Request.Headers);
 
 
                 string url = webApiBaseUrl + "/api/" + domain  + "/" + param1 + "/" + param2;
@@ -74,7 +74,7 @@ namespace ixtevex.client.Modules
                 var requestUrl = new Uri(url);
 
                 log.Log(new LorraTia.Common.Models.LogValue() { logLevelOfMsg = LogLevel.DEBUG, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync() + " End Client Module. " + Request.Path });
-                return await sendRequest.Patch2API(pubkey["Auth1"], pubkey["Sess1"], webApiBaseUrl, requestUrl, contentBody);
+                return await sendRequest.Patch2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, requestUrl, contentBody);
             }
             catch (Exception e) { return new JSResponse<string>().ProcessException(e); }
         }

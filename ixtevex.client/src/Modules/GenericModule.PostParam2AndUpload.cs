@@ -99,7 +99,7 @@ namespace ixtevex.client.Modules
                 // The nested IncomingRequest value must be a Base64 string; anything else makes
                 // FromBase64String throw, which the catch turns into an error response instead of
                 // forwarding.
-                byte[] rebin = Convert.FromBase64String(contentBody);
+                byte[] chunkBytes = Convert.FromBase64String(contentBody);
                 log.Log(new LogValue
                 {
                     logLevelOfMsg = LogLevel.Error,
@@ -109,7 +109,7 @@ namespace ixtevex.client.Modules
                 // Chunk position, matter and contact ids travel as request headers, not in the
                 // body; the indexer throws KeyNotFoundException when getHeaderValue returned no
                 // such key, so every chunk call needs all six.
-                return await sendRequest.PostDocument2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, uri, rebin, hdr["docStartPos"],
+                return await sendRequest.PostDocument2API(hdr["Auth1"], hdr["Sess1"], webApiBaseUrl, uri, chunkBytes, hdr["docStartPos"],
                     hdr["docEndPos"], hdr["docMatterUid"], hdr["docContactUid"]);
             }
 

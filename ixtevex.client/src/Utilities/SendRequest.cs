@@ -233,7 +233,7 @@ namespace ixtevex.client.Utilities
         /// Uploads one byte range of a document. The start and end positions, matter and contact
         /// travel as headers from setHeadersforDocument rather than in the body.
         /// </summary>
-        public async Task<string> PostDocument2API(string token, string session, string baseUrl, Uri uri, byte[] ms, string startPos, string endPos, string matter, string contact)
+        public async Task<string> PostDocument2API(string token, string session, string baseUrl, Uri uri, byte[] chunkBytes, string startPos, string endPos, string matter, string contact)
         {
             log.Log(new LogValue { logLevelOfMsg = LogLevel.ERROR, logLevelOfLogger = LogLevel.INFO, message = stringUtils.GetCurrentMethodForAsync(nameof(PostDocument2API)) + " Start API call from within Client Module. " + uri?.ToString() });
 
@@ -247,7 +247,7 @@ namespace ixtevex.client.Utilities
                     // pass values the back end accepts.
                     setHeadersforDocument(client, token, session, baseUrl, startPos,  endPos,  matter, contact);
 
-                    HttpContent bytesContent = new ByteArrayContent(ms);
+                    HttpContent bytesContent = new ByteArrayContent(chunkBytes);
                     formData.Add(bytesContent, "image", "test");
 
                     HttpResponseMessage response = await client.PostAsync(uri, bytesContent);
