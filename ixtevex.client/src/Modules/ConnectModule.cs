@@ -140,9 +140,7 @@ namespace ixtevex.client.Modules
             // Entries are joined with "&" as already-formed form pairs, e.g. ["grant_type=x",
             // "acr_values=a"] becomes "grant_type=x&acr_values=a". Nothing is encoded here, so
             // each entry must arrive in its final form.
-            string contentBody = string.Join("&", urlCreds.ToArray());
-
-            return contentBody;
+            return string.Join("&", urlCreds.ToArray());
         }
 
 

@@ -28,8 +28,7 @@ namespace ixtevex.client.Modules
                 // reported as "RVER01" preceded by "E", i.e. "RVER01" becomes "ERVER01"; names of
                 // 7 or fewer characters are shown whole.
                 version += "Server: " + (Environment.MachineName.Length > 7 ? Environment.MachineName.Substring(Environment.MachineName.Length - 7, 7) : Environment.MachineName) + "; ";
-                var rtnValue = new JSResponse<string> ("Relay is responding! Remote Client is responding!  " + version);
-                return rtnValue;
+                return new JSResponse<string> ("Relay is responding! Remote Client is responding!  " + version);
             }
             else if (arg.param2 == "alapi")
             {
@@ -40,8 +39,7 @@ namespace ixtevex.client.Modules
                 // in an AggregateException and nothing in this method catches it.
                 var apiResult = Task.Run(() => sendRequest.Get2API("", "", webApiBaseUrl, uri)).Result;
 
-                var rtnValue = new JSResponse<string>(apiResult);
-                return rtnValue;
+                return new JSResponse<string>(apiResult);
             }
             else if (arg.param2 == "usernamecheck")
             {
@@ -58,8 +56,7 @@ namespace ixtevex.client.Modules
                 
                 var uri = new Uri(url1);
                 var apiResult = Task.Run(() => sendRequest.Post2API("", "", webApiBaseUrl, uri, contentBody)).Result;
-                var rtnValue = new JSResponse<string>(apiResult);
-                return rtnValue;
+                return new JSResponse<string>(apiResult);
             }
             else
             {
@@ -70,8 +67,7 @@ namespace ixtevex.client.Modules
                 version += string.Format(@"AssemblyVersion: {0}; ", v);
                 version += "Server: " + (Environment.MachineName.Length > 7 ? Environment.MachineName.Substring(Environment.MachineName.Length - 7, 7) : Environment.MachineName) + "; ";
                 string unknown = "Relay is responding! Remote Client is responding!  But system {0} is unknown. {1}";
-                var rtnValue = new JSResponse<string>(string.Format(unknown, arg.param2, version));
-                return rtnValue;
+                return new JSResponse<string>(string.Format(unknown, arg.param2, version));
             }
         }
 

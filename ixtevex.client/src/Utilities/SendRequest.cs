@@ -201,8 +201,7 @@ namespace ixtevex.client.Utilities
             {
                 client.Timeout = TimeSpan.FromMinutes(httpTimeOut);
 
-                var method = "PATCH";
-                var httpVerb = new HttpMethod(method);
+                var httpVerb = new HttpMethod("PATCH");
 
                 HttpContent httpContent = new StringContent(contentBody, Encoding.UTF8, "application/json");
                 HttpRequestMessage httpRequestMessage = new HttpRequestMessage(httpVerb, uri) { Content = httpContent };
