@@ -207,7 +207,7 @@ namespace OTExchange.Core.Client.Http
             });
             // Bodies always include the serialized request JSON on this path, because the
             // three-argument SendAsync forces includeRequestJson to true.
-            return await SendAsync<TResponse>(httpRequest, (IRestRequest) request, contents);
+            return await SendAsync<TResponse>(httpRequest, request, contents);
         }
 
         public async Task<TResponse> PostAsync<TResponse>(IPost<TResponse> request, params IOTXContent[] contents)
@@ -240,7 +240,7 @@ namespace OTExchange.Core.Client.Http
                 message = stringUtils.GetCurrentMethodForAsync() + " Call from within IXTEVEX Core Client. "
                           + $"{httpRequest.Method} {httpRequest.RequestUri}. "
             });
-            return await SendAsync<TResponse>(httpRequest, (IRestRequest) request, contents);
+            return await SendAsync<TResponse>(httpRequest, request, contents);
         }
 
         public async Task<TResponse> PutAsync<TResponse>(IPut<TResponse> request, params IOTXContent[] contents)
@@ -273,7 +273,7 @@ namespace OTExchange.Core.Client.Http
                 message = stringUtils.GetCurrentMethodForAsync() + " Call from within IXTEVEX Core Client. "
                           + $"{httpRequest.Method} {httpRequest.RequestUri}. "
             });
-            return await SendAsync<TResponse>(httpRequest, (IRestRequest) request, contents);
+            return await SendAsync<TResponse>(httpRequest, request, contents);
         }
 
         public async Task<string> SendAsync<TResponse>(HttpRequestMessage httpRequest, IRestRequest request, params IOTXContent[] contents)
