@@ -25,8 +25,7 @@ namespace ixtevex.client.Modules
                 Version v = Assembly.GetExecutingAssembly().GetName().Version;
                 version += string.Format(@"AssemblyVersion: {0}; ", v);
                 // Keeps only the last 7 characters of the machine name, so "WEBSERVER01" is
-                // reported as "RVER01" preceded by "E", i.e. "RVER01" becomes "ERVER01"; names of
-                // 7 or fewer characters are shown whole.
+                // reported as "ERVER01"; names of 7 or fewer characters are shown whole.
                 version += "Server: " + (Environment.MachineName.Length > 7 ? Environment.MachineName.Substring(Environment.MachineName.Length - 7, 7) : Environment.MachineName) + "; ";
                 return new JSResponse<string> ("Relay is responding! Remote Client is responding!  " + version);
             }
