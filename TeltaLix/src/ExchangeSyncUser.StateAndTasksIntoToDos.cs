@@ -88,12 +88,12 @@ namespace TeltaLix
             bool              moreChangesAvailable = false;
             AbTask            taskItem;
             LawEvents         lawevent = new LawEvents();
-            string            decodedTitleCameDate, what, plaintiff;
-            string            last;
-            string            sWho = "";
-            string            sDate = "";
+            string            who, what, lastFirst;
+            string            explicitWho;
+            string            lastName = "";
+            string            firstName = "";
             string            tmpnote = "";
-            string            encodedTitleWentDate;
+            string            bodyText;
             bool              isBillable;
             int               nStart = 0;
             bool              checkPoint = TSStart.Trim().Length > 0;
@@ -106,7 +106,7 @@ namespace TeltaLix
             Parameters      parameters = new Parameters();
             string          caseNum;
             string          eventId, userfield1, userfield2, userfield3;
-            string          dateWithDashes = "";
+            string          abWhere = "";
             string          cmpNote, eventNote;
             string          suppRecords = "";
             string          extraFilter = "";
@@ -181,66 +181,66 @@ namespace TeltaLix
                             _EnhancedDecodeSubject(suuid,
                                                    ConvertUtfToAds(taskItem.Subject),
                                                    ConvertUtfToAds(taskItem.Body),
-                                                   out decodedTitleCameDate,
+                                                   out who,
                                                    out what,
-                                                   out plaintiff,
+                                                   out lastFirst,
                                                    out caseNum,
                                                    out tmpnote,
                                                    out isBillable,
                                                    userName,
                                                    cfg.cToDoWhat,
-                                                   out last);
+                                                   out explicitWho);
 
                             //without a U_ID, fall back to the default who.
-                            if (string.IsNullOrWhiteSpace(suuid) && decodedTitleCameDate.Length == 0 && cfg.cEventWho.Length > 0) {
-                                decodedTitleCameDate = cfg.cEventWho.Trim();
+                            if (string.IsNullOrWhiteSpace(suuid) && who.Length == 0 && cfg.cEventWho.Length > 0) {
+                                who = cfg.cEventWho.Trim();
                             }
 
-                            logPrefix = (string.IsNullOrWhiteSpace(suuid) ? "       " : suuid) + " " + (isPrivate ? "" : (taskItem.DueDate == null ? "no date " : taskItem.DueDate.Value.ToString("yyyyMMdd")) + " " + (string.IsNullOrEmpty(decodedTitleCameDate)?"":decodedTitleCameDate + ": ") + (string.IsNullOrEmpty(what) ? "" : "(" + what + ")"));
+                            logPrefix = (string.IsNullOrWhiteSpace(suuid) ? "       " : suuid) + " " + (isPrivate ? "" : (taskItem.DueDate == null ? "no date " : taskItem.DueDate.Value.ToString("yyyyMMdd")) + " " + (string.IsNullOrEmpty(who)?"":who + ": ") + (string.IsNullOrEmpty(what) ? "" : "(" + what + ")"));
                             msg = "";
 
                             if ((cfg.lPrvtEvents || !isPrivate) && !string.IsNullOrWhiteSpace(taskItem.Subject) && taskItem.DueDate != null)
                             {
                                 //A short first line of the body is kept as the 'where' and stripped from the note.
-                                encodedTitleWentDate = ConvertUtfToAds(taskItem.Body?.ToString() ?? "").Trim();
-                                nStart = encodedTitleWentDate.IndexOf("\r\n");
+                                bodyText = ConvertUtfToAds(taskItem.Body?.ToString() ?? "").Trim();
+                                nStart = bodyText.IndexOf("\r\n");
                                 if (nStart == -1)
                                 {
-                                    dateWithDashes = encodedTitleWentDate.Trim();
+                                    abWhere = bodyText.Trim();
                                 }
                                 else
                                 {
-                                    dateWithDashes = encodedTitleWentDate.Substring(0, nStart).Trim();
+                                    abWhere = bodyText.Substring(0, nStart).Trim();
                                 }
-                                if (dateWithDashes.Length > 0 && dateWithDashes.Length <= 8 && dateWithDashes.IndexOf(" ") == -1)
+                                if (abWhere.Length > 0 && abWhere.Length <= 8 && abWhere.IndexOf(" ") == -1)
                                 {
                                     //Strip that first line out as we will save it as the abwhere
-                                    if (nStart == -1 && !(encodedTitleWentDate.Length < dateWithDashes.Length))
+                                    if (nStart == -1 && !(bodyText.Length < abWhere.Length))
                                     {
-                                        encodedTitleWentDate = encodedTitleWentDate.Substring(dateWithDashes.Length).Trim();
+                                        bodyText = bodyText.Substring(abWhere.Length).Trim();
                                     }
-                                    else if (nStart > -1 && !(encodedTitleWentDate.Length < nStart + 1))
+                                    else if (nStart > -1 && !(bodyText.Length < nStart + 1))
                                     {
-                                        encodedTitleWentDate = encodedTitleWentDate.Substring(nStart + 1).Trim();
+                                        bodyText = bodyText.Substring(nStart + 1).Trim();
                                     }
                                     else
                                     {
-                                        encodedTitleWentDate = "";
+                                        bodyText = "";
                                     }
                                 }
                                 else
                                 {
-                                    dateWithDashes = "";
+                                    abWhere = "";
                                 }
-                                encodedTitleWentDate = RemoveBlanks(encodedTitleWentDate, true, true);
+                                bodyText = RemoveBlanks(bodyText, true, true);
 
                                 //Removes non significant blanks and properly blanks paragraphs
                                 tmpnote = RemoveBlanks(tmpnote, true, true);
-                                if (encodedTitleWentDate.Length > 0 && !tmpnote.Contains(encodedTitleWentDate))
+                                if (bodyText.Length > 0 && !tmpnote.Contains(bodyText))
                                 {
-                                    tmpnote += !(!encodedTitleWentDate.StartsWith("\r\n") && !tmpnote.EndsWith(" ")) ? "" : " " + encodedTitleWentDate;
+                                    tmpnote += !(!bodyText.StartsWith("\r\n") && !tmpnote.EndsWith(" ")) ? "" : " " + bodyText;
                                 }
-                                encodedTitleWentDate = "";
+                                bodyText = "";
                                 parameters = new Parameters();
                                 parameters.parameter.Add(new Parameters.Parameter() { parameterName = "matter", parameterValue = caseNum.Substring(0, Math.Min(75, caseNum.Length)).ToUpper() });
 
@@ -249,19 +249,19 @@ namespace TeltaLix
                                 if (caseNum.Length > 0 && lawmatters == null && !tmpnote.Contains(caseNum)) {
                                     tmpnote = caseNum + (tmpnote.Length == 0 ? "" : " ") + tmpnote;
                                 }
-                                pm.SplitLastFirst(plaintiff, out sWho, out sDate, true);
+                                pm.SplitLastFirst(lastFirst, out lastName, out firstName, true);
                                 parameters = new Parameters();
-                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=sWho.Substring(0,Math.Min(40,sWho.Length)).ToUpper()});
-                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "first",parameterValue=sDate.Substring(0,Math.Min(30,sDate.Length)).ToUpper()});
+                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=lastName.Substring(0,Math.Min(40,lastName.Length)).ToUpper()});
+                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "first",parameterValue=firstName.Substring(0,Math.Min(30,firstName.Length)).ToUpper()});
                                 lawnames = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = trim(upper(@first));", parameters).FirstOrDefault();
                                 if (lawnames == null) {
                                     parameters = new Parameters();
-                                    parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=plaintiff.Substring(0,Math.Min(40,plaintiff.Length)).ToUpper()});
+                                    parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=lastFirst.Substring(0,Math.Min(40,lastFirst.Length)).ToUpper()});
                                     lawnames = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = '';", parameters).FirstOrDefault();
                                 }
 
-                                if (plaintiff.Length > 0 && lawnames == null && !tmpnote.Contains(plaintiff)) {
-                                    tmpnote = plaintiff + (tmpnote.Length == 0 ? "" : " ") + tmpnote;
+                                if (lastFirst.Length > 0 && lawnames == null && !tmpnote.Contains(lastFirst)) {
+                                    tmpnote = lastFirst + (tmpnote.Length == 0 ? "" : " ") + tmpnote;
                                 }
 
                                 if (!string.IsNullOrWhiteSpace(suuid)) {
@@ -269,7 +269,7 @@ namespace TeltaLix
                                     parameters.parameter.Add(new Parameters.Parameter() { parameterName = "u_id", parameterValue = suuid });
                                     lawevent = postgresDML.Query<LawEvents>("Select * from law2 where trim(u_id) = trim(@u_id);", parameters).FirstOrDefault();
                                     if (bFoundByUid = lawevent != null) {
-                                        suppRecords = pm.EncodeSubject(out codes, lawevent.Who, lawevent.What, plaintiff, caseNum, "", out note, cfg.cCalWho, "", true);
+                                        suppRecords = pm.EncodeSubject(out codes, lawevent.Who, lawevent.What, lastFirst, caseNum, "", out note, cfg.cCalWho, "", true);
                                     }
                                     suppRecords = note = "";
                                 }
@@ -315,11 +315,11 @@ namespace TeltaLix
                                             //only the first matching TODO on that day and time is taken.
                                             foreach (LawEvents le in lawEventList) {
                                                 eventNote = pm.PartialNotes(le, true).Replace("\r\n", " ").Replace('\t',' ').Trim().ToUpper();
-                                                if ((last.Trim().ToUpper() == le.Who.Trim().ToUpper() || decodedTitleCameDate.Trim().ToUpper() == le.Who.Trim().ToUpper()) && ((cmpNote.Length > 0 && eventNote.StartsWith(cmpNote)) || (eventNote.Length > 0 && cmpNote.StartsWith(eventNote)))) {
+                                                if ((explicitWho.Trim().ToUpper() == le.Who.Trim().ToUpper() || who.Trim().ToUpper() == le.Who.Trim().ToUpper()) && ((cmpNote.Length > 0 && eventNote.StartsWith(cmpNote)) || (eventNote.Length > 0 && cmpNote.StartsWith(eventNote)))) {
                                                     bFound = true;
                                                     if (le.U_Id.Trim().Length > 0) {
                                                         uniqueID = le.U_Id;
-                                                        decodedTitleCameDate = le.Who.Trim();
+                                                        who = le.Who.Trim();
                                                         lawevent = le;
                                                     }
                                                 }
@@ -350,7 +350,7 @@ namespace TeltaLix
                                             logPrefix = lawevent.U_Id + logPrefix.Substring(7);
                                             bAdded = bExists = !string.IsNullOrWhiteSpace(newUId);
 
-                                            taskItem.Subject = pm.EncodeSubject(out codes, decodedTitleCameDate, what, plaintiff, caseNum, tmpnote, out note, cfg.cCalWho, "", true);
+                                            taskItem.Subject = pm.EncodeSubject(out codes, who, what, lastFirst, caseNum, tmpnote, out note, cfg.cCalWho, "", true);
                                             //remove invalid characters.
                                             taskItem.Body = (string.IsNullOrWhiteSpace(note) ? null : RemoveNonPrintableAsciiExceptLinebreaks(note));
 
@@ -425,8 +425,8 @@ namespace TeltaLix
                                     }
                                 }
 
-                                if (!bAdded && bExists && lawevent.Who.Trim().Length == 0 && decodedTitleCameDate.Length > 0) {
-                                    decodedTitleCameDate = "";
+                                if (!bAdded && bExists && lawevent.Who.Trim().Length == 0 && who.Length > 0) {
+                                    who = "";
                                 }
 
                                 if (!bExists || lawevent == null)
@@ -484,7 +484,7 @@ namespace TeltaLix
                                         nO2ATODOsIgnored++;
                                     }
                                 }
-                                else if (bAdded || (checkPoint ? TaskChanged(taskItem, lawevent, TSStart, decodedTitleCameDate, what, plaintiff, caseNum, tmpnote, isBillable) : String.Compare(taskItem.Mileage?.Substring(0, Math.Min(14,taskItem.Mileage.Length)), lawevent.Time_Stamp) > 0))
+                                else if (bAdded || (checkPoint ? TaskChanged(taskItem, lawevent, TSStart, who, what, lastFirst, caseNum, tmpnote, isBillable) : String.Compare(taskItem.Mileage?.Substring(0, Math.Min(14,taskItem.Mileage.Length)), lawevent.Time_Stamp) > 0))
                                 {
                                     suppRecords = "";
                                     if (bAdded) {
@@ -504,16 +504,16 @@ namespace TeltaLix
                                     bool bNullCode3=false;
                                     if (bAdded || bExists) {
                                         bNullCode1 = bNullCode3 = false;
-                                        if (plaintiff.Length > 0) {
+                                        if (lastFirst.Length > 0) {
                                             lawnames = new LawNames();
                                             parameters = new Parameters();
-                                            pm.SplitLastFirst(plaintiff, out sWho, out sDate, true);
-                                            parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=sWho.Substring(0,Math.Min(40,sWho.Length)).ToUpper()});
-                                            parameters.parameter.Add(new Parameters.Parameter() { parameterName = "first",parameterValue=sDate.Substring(0,Math.Min(30,sDate.Length)).ToUpper()});
+                                            pm.SplitLastFirst(lastFirst, out lastName, out firstName, true);
+                                            parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=lastName.Substring(0,Math.Min(40,lastName.Length)).ToUpper()});
+                                            parameters.parameter.Add(new Parameters.Parameter() { parameterName = "first",parameterValue=firstName.Substring(0,Math.Min(30,firstName.Length)).ToUpper()});
                                             lawnames = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = trim(upper(@first));", parameters).FirstOrDefault();
                                             if (lawnames == null) {
                                                 parameters = new Parameters();
-                                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=plaintiff.Substring(0,Math.Min(40,plaintiff.Length)).ToUpper()});
+                                                parameters.parameter.Add(new Parameters.Parameter() { parameterName = "last",parameterValue=lastFirst.Substring(0,Math.Min(40,lastFirst.Length)).ToUpper()});
                                                 lawnames = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = '';", parameters).FirstOrDefault();
                                             }
                                             if (lawnames != null) {
@@ -546,7 +546,7 @@ namespace TeltaLix
                                             userfield2 = userfield3 = "";
                                         }
                                     }
-                                    lawevent.Who = decodedTitleCameDate;
+                                    lawevent.Who = who;
                                     lawevent.What = what;
                                     lawevent.U_Id1 = userfield1;
                                     lawevent.Id = eventId;
@@ -554,7 +554,7 @@ namespace TeltaLix
                                     lawevent.CaseNum = userfield2;
                                     lawevent.AbWhen = taskItem.DueDate.Value;
                                     if (bAdded) {
-                                        lawevent.AbWhere = dateWithDashes;
+                                        lawevent.AbWhere = abWhere;
                                     }
                                     if (cfg.lBillEvents && isBillable && lawevent.BillStatus.Trim().Length == 0) {
                                         lawevent.BillStatus = "P";
