@@ -351,12 +351,12 @@ namespace TeltaLix
 
                                                 sLinkedU_ID = "";
                                                 string sNewEventClient = null;
-                                                Parameters pm3 = new Parameters();
-                                                pm3.parameter.Add(new Parameters.Parameter() { parameterName = "app", parameterValue = "ES" });
-                                                pm3.parameter.Add(new Parameters.Parameter() { parameterName = "dbf_alias", parameterValue = "E" });
-                                                pm3.parameter.Add(new Parameters.Parameter() { parameterName = "rno", parameterValue = sICalUid });
+                                                Parameters appLinkParams = new Parameters();
+                                                appLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "app", parameterValue = "ES" });
+                                                appLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "dbf_alias", parameterValue = "E" });
+                                                appLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "rno", parameterValue = sICalUid });
 
-                                                List<LawLinks> appLinks = postgresDML.Query<LawLinks>("Select * from lawlinks where trim(app) =trim(@app) and trim(dbf_alias) = trim(@dbf_alias) and trim(rno) = trim(@rno);", pm3);
+                                                List<LawLinks> appLinks = postgresDML.Query<LawLinks>("Select * from lawlinks where trim(app) =trim(@app) and trim(dbf_alias) = trim(@dbf_alias) and trim(rno) = trim(@rno);", appLinkParams);
                                                 LawLinks appLink = null;
                                                 if (appLinks != null) appLink = appLinks.FirstOrDefault();
 
@@ -368,9 +368,9 @@ namespace TeltaLix
                                                 {
                                                     // see if this event is there and use the original
                                                     string eventU_ID = appLink.Id.Substring(0, 7);
-                                                    Parameters pm4 = new Parameters();
-                                                    pm4.parameter.Add(new Parameters.Parameter() { parameterName = "u_id", parameterValue = eventU_ID });
-                                                    var appsLaw2 = postgresDML.Query<LawEvents>("Select * from law2 where trim(u_id) = trim(@u_id);", pm4);
+                                                    Parameters uidParams = new Parameters();
+                                                    uidParams.parameter.Add(new Parameters.Parameter() { parameterName = "u_id", parameterValue = eventU_ID });
+                                                    var appsLaw2 = postgresDML.Query<LawEvents>("Select * from law2 where trim(u_id) = trim(@u_id);", uidParams);
                                                     LawEvents law2Event = appsLaw2.FirstOrDefault();
                                                     if (law2Event != null)
                                                     {
@@ -412,16 +412,16 @@ namespace TeltaLix
 
                                                     // Look for PM events, first event only
                                                     sEventDate = ewAppointment.Start;
-                                                    Parameters pm1 = new Parameters();
-                                                    pm1.parameter.Add(new Parameters.Parameter() { parameterName = "abwhen", parameterValue = sEventDate.Date });
-                                                    pm1.parameter.Add(new Parameters.Parameter() { parameterName = "time", parameterValue = sTime });
-                                                    if (sWhat.Length > 0) pm1.parameter.Add(new Parameters.Parameter() { parameterName = "what", parameterValue = sWhat });
+                                                    Parameters eventParams = new Parameters();
+                                                    eventParams.parameter.Add(new Parameters.Parameter() { parameterName = "abwhen", parameterValue = sEventDate.Date });
+                                                    eventParams.parameter.Add(new Parameters.Parameter() { parameterName = "time", parameterValue = sTime });
+                                                    if (sWhat.Length > 0) eventParams.parameter.Add(new Parameters.Parameter() { parameterName = "what", parameterValue = sWhat });
                                                     sFilter += " where abwhen = @abwhen and time = @time";
                                                     sFilter += (string.IsNullOrWhiteSpace(sWhatFilter) ? "" : " and " + sWhatFilter);
 
                                                     // Candidate events share the exact date and start
                                                     // time, and also what when one was decoded.
-                                                    Law2 = postgresDML.Query<LawEvents>(sFilter + ";", pm1);
+                                                    Law2 = postgresDML.Query<LawEvents>(sFilter + ";", eventParams);
 
                                                     if (!bKeyFound && Law2 != null)
                                                     {
@@ -551,12 +551,12 @@ namespace TeltaLix
                                                         }
 
 
-                                                        Parameters pm2 = new Parameters();
-                                                        pm2.parameter.Add(new Parameters.Parameter() { parameterName = "app", parameterValue = "ES" });
-                                                        pm2.parameter.Add(new Parameters.Parameter() { parameterName = "dbf_alias", parameterValue = "E" });
-                                                        pm2.parameter.Add(new Parameters.Parameter() { parameterName = "rno", parameterValue = sICalUid });
+                                                        Parameters appsLinkParams = new Parameters();
+                                                        appsLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "app", parameterValue = "ES" });
+                                                        appsLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "dbf_alias", parameterValue = "E" });
+                                                        appsLinkParams.parameter.Add(new Parameters.Parameter() { parameterName = "rno", parameterValue = sICalUid });
 
-                                                        var appsLinks = postgresDML.Query<LawLinks>("Select * from lawlinks where trim(app) = trim(@app) and trim(dbf_alias) = trim(@dbf_alias) and trim(rno) = trim(@rno);", pm2);
+                                                        var appsLinks = postgresDML.Query<LawLinks>("Select * from lawlinks where trim(app) = trim(@app) and trim(dbf_alias) = trim(@dbf_alias) and trim(rno) = trim(@rno);", appsLinkParams);
                                                         LawLinks appsLink = null;
                                                         if (appsLinks != null) appsLink = appsLinks.FirstOrDefault();
 
@@ -790,21 +790,21 @@ namespace TeltaLix
                                                     if (sLastName.Length > 0)
                                                     {
                                                         LawNames TLawName = new LawNames();
-                                                        Parameters tqp6 = new Parameters();
+                                                        Parameters nameParams = new Parameters();
 
                                                         pm.SplitLastFirst(sLastName, out sSplitLast, out sSplitFirst, true);
 
                                                         // Name lookups trim their inputs to 40 and 30
                                                         // characters before comparing, and try last plus
                                                         // first before falling back to last name only.
-                                                        tqp6.parameter.Add(new Parameters.Parameter() { parameterName = "last", parameterValue = sSplitLast.Substring(0, Math.Min(40, sSplitLast.Length)).ToUpper() });
-                                                        tqp6.parameter.Add(new Parameters.Parameter() { parameterName = "first", parameterValue = sSplitFirst.Substring(0, Math.Min(30, sSplitFirst.Length)).ToUpper() });
-                                                        TLawName = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = trim(upper(@first));", tqp6).FirstOrDefault();
+                                                        nameParams.parameter.Add(new Parameters.Parameter() { parameterName = "last", parameterValue = sSplitLast.Substring(0, Math.Min(40, sSplitLast.Length)).ToUpper() });
+                                                        nameParams.parameter.Add(new Parameters.Parameter() { parameterName = "first", parameterValue = sSplitFirst.Substring(0, Math.Min(30, sSplitFirst.Length)).ToUpper() });
+                                                        TLawName = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = trim(upper(@first));", nameParams).FirstOrDefault();
                                                         if (TLawName == null)
                                                         {
-                                                            tqp6 = new Parameters();
-                                                            tqp6.parameter.Add(new Parameters.Parameter() { parameterName = "last", parameterValue = sLastName.Substring(0, Math.Min(40, sLastName.Length)).ToUpper() });
-                                                            TLawName = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = '';", tqp6).FirstOrDefault();
+                                                            nameParams = new Parameters();
+                                                            nameParams.parameter.Add(new Parameters.Parameter() { parameterName = "last", parameterValue = sLastName.Substring(0, Math.Min(40, sLastName.Length)).ToUpper() });
+                                                            TLawName = postgresDML.Query<LawNames>("Select * from law1 where trim(upper(last)) = trim(upper(@last)) and trim(upper(first)) = '';", nameParams).FirstOrDefault();
                                                         }
 
                                                         if (TLawName != null)
@@ -829,11 +829,11 @@ namespace TeltaLix
                                                     if (sMatter.Length > 0)
                                                     {
                                                         LawMatters TLawMatters1 = new LawMatters();
-                                                        Parameters tqp4 = new Parameters();
-                                                        tqp4.parameter.Add(new Parameters.Parameter() { parameterName = "matter", parameterValue = sMatter.Substring(0, Math.Min(75, sMatter.Length)).ToUpper() });
+                                                        Parameters matterParams = new Parameters();
+                                                        matterParams.parameter.Add(new Parameters.Parameter() { parameterName = "matter", parameterValue = sMatter.Substring(0, Math.Min(75, sMatter.Length)).ToUpper() });
                                                         // Matter lookup uses the first 75 characters and the
                                                         // extra filter ewFilterClause. The first hit wins.
-                                                        TLawMatters1 = postgresDML.Query<LawMatters>("Select pk, matter, casenum, attorney, casecode, court, opened, closed, entry, operator, axs, u_id, prvtaxs, bill_rec, crtcasenum, time_stamp, ewaxs, cpshare from law3 where trim(upper(matter)) = trim(upper(@matter)) " + ewFilterClause + ";", tqp4).FirstOrDefault();
+                                                        TLawMatters1 = postgresDML.Query<LawMatters>("Select pk, matter, casenum, attorney, casecode, court, opened, closed, entry, operator, axs, u_id, prvtaxs, bill_rec, crtcasenum, time_stamp, ewaxs, cpshare from law3 where trim(upper(matter)) = trim(upper(@matter)) " + ewFilterClause + ";", matterParams).FirstOrDefault();
                                                         if (TLawMatters1 != null)
                                                         {
                                                             sU_ID3 = TLawMatters1.U_Id;
