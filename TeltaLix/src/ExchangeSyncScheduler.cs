@@ -33,7 +33,7 @@ namespace TeltaLix
         {
             // The old set is kept only so that each customer still present keeps its scheduled
             // next run across a reload.
-            Dictionary<string, CustomerConfig> todelete = datadirs;
+            Dictionary<string, CustomerConfig> previous = datadirs;
             datadirs = new Dictionary<string, CustomerConfig>();
             // Both paths point to the 32-bit registry view, so the service reads the same key
             // however it is built.
@@ -59,7 +59,7 @@ namespace TeltaLix
                             string rawvalue = regAbDateInfo.GetValue(s).ToString();
                             Console.WriteLine($"\tValue: {s} - {valueKind}");
 
-                            // Parse the registry value string which is XML 
+                            // Parse the registry value string which is JSON
                             DateTime now = DateTime.Now;
                             Connx config = new Connx();
                             config.DeserializeConnxData(rawvalue);
@@ -76,7 +76,7 @@ namespace TeltaLix
                             string pmDataDir = config.PMDataDir;
 
                             // create the config object
-                            var config2 = new CustomerConfig()
+                            var customer = new CustomerConfig()
                             {
                                 id = s,
                                 interval = interval,
@@ -89,10 +89,10 @@ namespace TeltaLix
                             };
                             // A customer is added before its old next run is copied. Add cannot
                             // throw on a duplicate here, because registry value names are unique.
-                            datadirs.Add(s, config2); // add it to the collection
-                            if (todelete?.ContainsKey(s) == true)
+                            datadirs.Add(s, customer); // add it to the collection
+                            if (previous?.ContainsKey(s) == true)
                             {
-                                config2.nextRun = todelete[s].nextRun;
+                                customer.nextRun = previous[s].nextRun;
                             }
                         }
                         catch(Exception ex)
