@@ -348,7 +348,7 @@ namespace TeltaLix
                 retVal += cBase.Substring(nShift, 1);
                 if (nShift > 0)
                 {
-                    nRem = nRem - ((int)nShift * (int)Math.Pow(62, nMax));
+                    nRem = nRem - (nShift * (int)Math.Pow(62, nMax));
                 }
             }
             return retVal;
@@ -365,7 +365,7 @@ namespace TeltaLix
             nLen = cStr.Length;
             for (i = 0; i < nLen; i++)
             {
-                retVal = retVal + ((int)cBase.IndexOf(cStr.Substring(i, 1)) * (int)Math.Pow(62, nLen - (i + 1)));
+                retVal = retVal + (cBase.IndexOf(cStr.Substring(i, 1)) * (int)Math.Pow(62, nLen - (i + 1)));
             }
             return retVal;
         }
@@ -387,7 +387,7 @@ namespace TeltaLix
                 retVal += cBase.Substring(nShift, 1);
                 if (nShift > 0)
                 {
-                    nRem = nRem - ((int)nShift * (int)Math.Pow(26, nMax));
+                    nRem = nRem - (nShift * (int)Math.Pow(26, nMax));
                 }
             }
             return retVal;
@@ -401,7 +401,7 @@ namespace TeltaLix
             nLen = cStr.Length;
             for (i = 0; i < nLen; i++)
             {
-                retVal = retVal + ((int)cBase.IndexOf(cStr.Substring(i, 1)) * (int)Math.Pow(26, nLen - (i + 1)));
+                retVal = retVal + (cBase.IndexOf(cStr.Substring(i, 1)) * (int)Math.Pow(26, nLen - (i + 1)));
             }
             return retVal;
         }

@@ -13,7 +13,7 @@ namespace TeltaLix
             // Mileage lives in the Common named-property set under id 0x8534; GetMileage must read
             // the same id.
             ExtendedPropertyDefinition pd = new ExtendedPropertyDefinition ( DefaultExtendedPropertySet.Common, 0x8534, MapiPropertyType.String ); //34100
-            appointment.SetExtendedProperty ( pd, ( object ) value );
+            appointment.SetExtendedProperty ( pd, value );
         } //void SetMileage
 
         public static void SetBillingInformation ( this Appointment appointment, string value )
@@ -21,7 +21,7 @@ namespace TeltaLix
             // Billing information uses id 0x8535 in the Common set, read back by
             // GetBillingInformation.
             ExtendedPropertyDefinition pd = new ExtendedPropertyDefinition ( DefaultExtendedPropertySet.Common, 0x8535, MapiPropertyType.String ); //34101
-            appointment.SetExtendedProperty ( pd, ( object ) value );
+            appointment.SetExtendedProperty ( pd, value );
         } //void SetBillingInformation
 
         public static string GetBillingInformation ( this Appointment appointment )
@@ -82,8 +82,8 @@ namespace TeltaLix
         public static void SetCustomerID ( this Contact contact, string value )
         {
             // The getter looks for tag 0x3A4A, so this value must stay in step with GetCustomerID.
-            ExtendedPropertyDefinition pd = new ExtendedPropertyDefinition ( (int)0x3A4A, MapiPropertyType.String );
-            contact.SetExtendedProperty ( pd, ( object ) value );
+            ExtendedPropertyDefinition pd = new ExtendedPropertyDefinition ( 0x3A4A, MapiPropertyType.String );
+            contact.SetExtendedProperty ( pd, value );
         } //void SetCustomerID
 
         public static void LoadExtendedProperties ( this Contact contact )
