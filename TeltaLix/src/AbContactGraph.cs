@@ -67,8 +67,7 @@ class AbContactGraph : AbContact {
         // matter. With several matches, the first one wins.
         var sel = contact.SingleValueExtendedProperties.Where(o => o.Id.ToLower() == ep.ToLower());
         if (sel.Count() == 0) return null;
-        var val = sel.First().Value;
-        return val;
+        return sel.First().Value;
     }
 
     /// <summary>
@@ -147,8 +146,7 @@ class AbContactGraph : AbContact {
     }
     internal override string Mileage {
         get {
-            var retval = getSVExtendedProperty(epMileageDef);
-            return retval;
+            return getSVExtendedProperty(epMileageDef);
         }
         set {
             setSVExtendedProperty(epMileageDef, value);
@@ -185,8 +183,7 @@ class AbContactGraph : AbContact {
         var oldval = setSVExtendedProperty(epCustomerIdDef, value);
     }
     internal override string GetCustomerID() {
-        var retval = getSVExtendedProperty(epCustomerIdDef);
-        return retval;
+        return getSVExtendedProperty(epCustomerIdDef);
     }
 
     /// <summary>

@@ -415,24 +415,21 @@ namespace TeltaLix
         {
             var g = new Microsoft.Graph.Models.Contact();
             g.AdditionalData = new Dictionary<string, object>();
-            var contact = new AbContactGraph(g);
-            return contact;
+            return new AbContactGraph(g);
         }
 
         internal override AbAppointment NewAppointment()
         {
             var g = new Microsoft.Graph.Models.Event();            
 
-            var appointment = new AbAppointmentGraph(g);
-            return appointment;
+            return new AbAppointmentGraph(g);
         }
 
         internal override AbTask NewTask()
         {
             var g = new Microsoft.Graph.Models.TodoTask();
 
-            var task = new AbTaskGraph(g);
-            return task;
+            return new AbTaskGraph(g);
         }
 
 #endregion Methods
@@ -648,8 +645,7 @@ namespace TeltaLix
             // The $expand clause loads only these single-value extended properties with each
             // event. The first two GUID ids hold the mileage and billing values that
             // FindAppointmentsByBillingInfoOrMileage filters on.
-            string str = "SingleValueExtendedProperties($filter=Id eq 'String 0x3a4a'  or Id eq 'Integer 0x36'  or Id eq 'String {00062008-0000-0000-C000-000000000046} Id 0x00008534' or Id eq 'String {00062008-0000-0000-C000-000000000046} Id 0x00008535' or Id eq 'Integer {6ED8DA90-450B-101B-98DA-00AA003F1305} Id 0x26')";
-            return str;
+            return "SingleValueExtendedProperties($filter=Id eq 'String 0x3a4a'  or Id eq 'Integer 0x36'  or Id eq 'String {00062008-0000-0000-C000-000000000046} Id 0x00008534' or Id eq 'String {00062008-0000-0000-C000-000000000046} Id 0x00008535' or Id eq 'Integer {6ED8DA90-450B-101B-98DA-00AA003F1305} Id 0x26')";
         }
 
         static string epContactsExtendedPropertySet()
@@ -704,8 +700,7 @@ namespace TeltaLix
                 }
                 break;  // no exception is thrown
             }
-            var found = contact == null ? null : new AbContactGraph(contact);
-            return found;
+            return contact == null ? null : new AbContactGraph(contact);
         }
 
         internal override AbFindItemsResults FindContactsByCustIdOrMileage(string custID, string mileage, int offset = 0, int pageSize = 0)
@@ -775,8 +770,7 @@ namespace TeltaLix
                 var filteredContacts = items.Value.Where(filterContacts).ToList();
                 items.Value = filteredContacts;
             }
-            var results = items == null ? null : new AbFindItemsResultsGraph(items);
-            return results;
+            return items == null ? null : new AbFindItemsResultsGraph(items);
         }
 
         internal override AbFindItemsResults FindAppointmentsByBillingInfoOrMileage(string billingInformation, string mileage, int offset = 0, int pageSize = 0, bool loadProperties = true)
@@ -844,8 +838,7 @@ namespace TeltaLix
                 var filteredEvents = items.Value.Where(filterAppointments).ToList();
                 items.Value = filteredEvents;
             }
-            var results = items == null ? null : new AbFindItemsResultsGraph(items);
-            return results;
+            return items == null ? null : new AbFindItemsResultsGraph(items);
         }
 
 
@@ -934,8 +927,7 @@ namespace TeltaLix
                 }
                 break;  // no exception is thrown
             }
-            var results = items == null ? null : new AbFindItemsResultsGraph(items);
-            return results;
+            return items == null ? null : new AbFindItemsResultsGraph(items);
         }
 
         internal AbAppointmentGraph FindAppointmentsById(string Id)
@@ -966,8 +958,7 @@ namespace TeltaLix
                 }
                 break;  // no exception is thrown
             }
-            var found = ev == null ? null : new AbAppointmentGraph(ev);
-            return found;
+            return ev == null ? null : new AbAppointmentGraph(ev);
         }
 
         internal override AbFindItemsResults FindAppointmentsByGlobalID(string globalID, int offset = 0, int pageSize = 0, bool loadProperties = true)
@@ -1009,8 +1000,7 @@ namespace TeltaLix
             }
             // The server filter is checked again locally; if several lists share the name, the
             // first match wins, and null is returned when there is none or all attempts failed.
-            string id = tlist==null ? null : tlist.Value.FirstOrDefault(t => t.DisplayName == listName)?.Id;
-            return id;
+            return tlist==null ? null : tlist.Value.FirstOrDefault(t => t.DisplayName == listName)?.Id;
         }
 
         internal override AbTask FindTasksByExID(string id)

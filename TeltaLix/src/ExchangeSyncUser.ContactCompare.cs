@@ -613,8 +613,7 @@ namespace TeltaLix
         {
             int indexedPageItemView = 0;
             int pageSize = 100;
-            AbFindItemsResults cfiResults =exchangeClient.FindContactsByCustIdOrMileage(uid, null, indexedPageItemView, pageSize);
-            return cfiResults;
+            return exchangeClient.FindContactsByCustIdOrMileage(uid, null, indexedPageItemView, pageSize);
         }
         
         /// <summary>
@@ -625,8 +624,7 @@ namespace TeltaLix
         {
             int indexedPageItemView = 0;
             int pageSize = 100;
-            AbFindItemsResults cfiResults = exchangeClient.FindContactsByCustIdOrMileage(null, uid, indexedPageItemView, pageSize);
-            return cfiResults;
+            return exchangeClient.FindContactsByCustIdOrMileage(null, uid, indexedPageItemView, pageSize);
         }
     }
 }

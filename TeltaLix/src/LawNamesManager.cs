@@ -47,8 +47,7 @@ namespace TeltaLix
             GetSpecialFields(ref updatefields, SVHash, PhoneHash);
             // FirstOrDefault gives null when no row has this pk, so callers must handle a missing
             // contact.
-            LawNames retVal = postgresDML.Query<LawNames>("Select " + updatefields + fldList + " from law1 where pk = @pk;", parms).FirstOrDefault();            
-            return retVal;
+            return postgresDML.Query<LawNames>("Select " + updatefields + fldList + " from law1 where pk = @pk;", parms).FirstOrDefault();
        }
         /// <summary>
         /// Only a minimal column set is written here; UpdateFieldsToDefaults then fills the

@@ -344,8 +344,7 @@ namespace TeltaLix
                     processParameters(cmd, parameters);
                     try
                     {
-                        var result = cmd.ExecuteScalar();
-                        return result;
+                        return cmd.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {

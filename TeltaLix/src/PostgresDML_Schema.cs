@@ -217,8 +217,7 @@ namespace TeltaLix
             if(string.IsNullOrWhiteSpace(areacode))
                 areacode = RandomDigits(3);            
 
-            string s = "(" + areacode  + ")" + RandomDigits(3) + "-" + RandomDigits(4);
-            return s;
+            return "(" + areacode  + ")" + RandomDigits(3) + "-" + RandomDigits(4);
         }
 
         /// <summary>

@@ -288,8 +288,7 @@ namespace TeltaLix
                 name = name.ToLower();
                 // Requires a prior successful Read(); before that CurRecord is -1 and indexing
                 // throws.
-                Object lRetValue = Records[CurRecord][name];
-                return lRetValue;
+                return Records[CurRecord][name];
             }
         }
 

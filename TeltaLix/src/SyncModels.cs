@@ -289,8 +289,7 @@ namespace TeltaLix
 
             // Returns a fresh read so database defaults show up. The lawlink passed by ref is not
             // reassigned, unlike in LawNotesManager.Insert.
-            var oRetValue = LawLinksManager.Get(postgresDML, newPk);
-            return oRetValue;
+            return LawLinksManager.Get(postgresDML, newPk);
         }
     }
 

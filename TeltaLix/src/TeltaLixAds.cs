@@ -411,8 +411,7 @@ namespace TeltaLix
                             // Returns the first matching row only. The timestamp stays empty when
                             // the column is absent or the value is null.
                             timestamp = lawgraphHasTimeStamp ? (rdr["time_stamp"]?.ToString() ?? "") : "";
-                            String exid = rdr["exid"].ToString();
-                            return exid;
+                            return rdr["exid"].ToString();
                         }
                     }
                 }
@@ -456,8 +455,7 @@ namespace TeltaLix
                             // Returns the first matching row only. The timestamp stays empty when
                             // the column is absent or the value is null.
                             timestamp = lawgraphHasTimeStamp ? (rdr["time_stamp"]?.ToString() ?? "") : "";
-                            String uid = rdr["u_id"].ToString();
-                            return uid;
+                            return rdr["u_id"].ToString();
                         }
                     }
                 }
