@@ -49,7 +49,7 @@ namespace TeltaLix
 
             // nEventSync 3 turns event sync off even when lEventSync is set. Mode 1 also runs the
             // Exchange to Abacus pass first; mode 2 only logs that the setting is one-way.
-            if (!cfg.lEventSync || cfg.nEventSync == 3)
+            if (!cfg.lEventSync || cfg.nEventSync == OLSync_None)
             {
                 strApptResult = "Disabled";
                 LogLine("\r\n" + strApptProg.PadRight(50) + strApptResult);
@@ -58,7 +58,7 @@ namespace TeltaLix
             {
                 try
                 {
-                    LogLine("\r\n" + strApptProg + "\r\nExchange to Abacus" + (cfg.nEventSync == 2 ? ": Setting is 1-way" : ""));
+                    LogLine("\r\n" + strApptProg + "\r\nExchange to Abacus" + (cfg.nEventSync == OLSync_OneWay ? ": Setting is 1-way" : ""));
 
                     // With no stored stamp the run is a full sync: the query below has no lower
                     // time_stamp bound, and the deletion passes are skipped.
@@ -74,7 +74,7 @@ namespace TeltaLix
                     bNotesLogged = ads.GetSysIniValue("OLSync", "LogEventNotes", "0") == "1";
                     lOrphanLookBackDays = ads.GetSysIniValue("OLSync", "OrphanLookBackDays", 30);
 
-                    if (cfg.nEventSync == 1)
+                    if (cfg.nEventSync == OLSync_TwoWay)
                     {
                         EventDeDupe(exchangeClient, strTSApptLastRun, bNotesLogged);
                         LogLine(string.Format("Synced {0}  Ignored {1}  Added {2}  Deleted {3}",

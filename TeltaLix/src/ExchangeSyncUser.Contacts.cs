@@ -57,7 +57,7 @@ namespace TeltaLix
             int nWasDeletedInAbacus;
 
             cMsg = "Synchronizing Names:";
-            if (!cfg.lNameSync || cfg.nNameSync == 3)
+            if (!cfg.lNameSync || cfg.nNameSync == OLSync_None)
             {
                 cRes = "Disabled";
                 LogLine("\r\n" + cMsg.PadRight(50) + cRes);
@@ -66,7 +66,7 @@ namespace TeltaLix
             {
                 try
                 {
-                    LogLine("\r\n" + cMsg + "\r\n" + "Exchange to Abacus" + (cfg.nNameSync == 2 ? ": Setting is 1-way" : ""));
+                    LogLine("\r\n" + cMsg + "\r\n" + "Exchange to Abacus" + (cfg.nNameSync == OLSync_OneWay ? ": Setting is 1-way" : ""));
 
                     // An empty last stamp means a full sync. The query at 108 then has no lower
                     // time_stamp bound, and the delete pass uses the look-back window.
@@ -95,7 +95,7 @@ namespace TeltaLix
                     bSV_AgeSpouse = (int)irec["AgeSpouse"] > -1 && (int)irec["WorkLabel3"] > -1 && (int)irec["WorkLabel4"] > -1;
                     bSV_DriversLic = (int)irec["DriversLic"] > -1 && (int)irec["WorkLabel2"] > -1 && (int)irec["WorkLabel3"] > -1;
 
-                    if (cfg.nNameSync == 1) {
+                    if (cfg.nNameSync == OLSync_TwoWay) {
                         // Remove Duplicate names already in the Contacts
                         NameDeDupe(exchangeClient, last_ts, ichr, irec, bSV_PreNup, bSV_AgeSpouse, bSV_DriversLic);
 

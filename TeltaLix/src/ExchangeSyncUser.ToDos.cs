@@ -42,7 +42,7 @@ namespace TeltaLix
                 try
                 {
                     // Exchange to Abacus direction
-                    LogLine("\r\n" + cLogEntry + "\r\nExchange to Abacus" + (cfg.nEventSync == 2 ? ": Setting is 1-way" : ""));
+                    LogLine("\r\n" + cLogEntry + "\r\nExchange to Abacus" + (cfg.nEventSync == OLSync_OneWay ? ": Setting is 1-way" : ""));
 
                     // An empty last-processed timestamp means no earlier run. That triggers a full
                     // read and skips both deletion passes below.
@@ -74,7 +74,7 @@ namespace TeltaLix
 
                     // Exchange-to-Abacus handling runs only in two-way mode (nEventSync 1). In
                     // one-way mode only a notice is logged.
-                    if (cfg.nEventSync == 1)
+                    if (cfg.nEventSync == OLSync_TwoWay)
                     {
                         TODODeDupe(exchangeClient, cTSStart, bLogTaskNotes);
 

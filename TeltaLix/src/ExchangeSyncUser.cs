@@ -41,7 +41,7 @@ namespace TeltaLix
         /// Graph is used only for the cloud server type (3) with cExchApi set to "graph", compared
         /// without regard to case. Any other cloud setting falls back to EWS.
         /// </summary>
-        internal bool IsGraph => cfg == null ? false : cfg.nServerType == 3 && !string.IsNullOrEmpty(cfg.cExchApi) && cfg.cExchApi.ToLower() == "graph";
+        internal bool IsGraph => cfg == null ? false : cfg.nServerType == (int)ExchangeClient.ExchangeServerType.Exchange365 && !string.IsNullOrEmpty(cfg.cExchApi) && cfg.cExchApi.ToLower() == "graph";
 
         [System.Runtime.InteropServices.DllImport("kernel32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         public static extern void OutputDebugString(string message);
@@ -223,7 +223,7 @@ namespace TeltaLix
 
                     // Cloud mailboxes authenticate with the OAuth2 tokens. Other server types use
                     // the decrypted stored password and an explicit server address.
-                    if (cfg.nServerType == 3)   //MS Cloud
+                    if (cfg.nServerType == (int)ExchangeClient.ExchangeServerType.Exchange365)   //MS Cloud
                     {
                         if (IsGraph)
                             exEW = new ExchangeClientGraph(cfg.cExchEmail, oauth2, cfg.nServerType);
@@ -286,7 +286,7 @@ namespace TeltaLix
 
                         // A sync mode of 3 matches OLSync_None, so no filter query is loaded for
                         // that direction.
-                        if (cfg.lNameSync && cfg.nNameSync < 3 && (cNameQryID != null) && (cNameQryID != ""))
+                        if (cfg.lNameSync && cfg.nNameSync < OLSync_None && (cNameQryID != null) && (cNameQryID != ""))
                         {
                             dbcmd.CommandText = "select sqlstring from lawquery where upper(dbf_alias) = 'NAMES' and upper(ID) = :NameQryID";
                             parm = new NpgsqlParameter();
@@ -309,7 +309,7 @@ namespace TeltaLix
                             }
                         }
 
-                        if (cfg.lEventSync && cfg.nEventSync < 3 && (cEventQryID != null) && (cEventQryID != ""))
+                        if (cfg.lEventSync && cfg.nEventSync < OLSync_None && (cEventQryID != null) && (cEventQryID != ""))
                         {
                             dbcmd.CommandText = "select sqlstring from lawquery where upper(dbf_alias) = 'EVENTS' and upper(ID) = :EventQryID";
                             parm = new NpgsqlParameter();
@@ -331,7 +331,7 @@ namespace TeltaLix
 
                         // To-do queries are looked up under the EVENTS alias and are gated by the
                         // event sync flag, not by a to-do flag of their own.
-                        if (cfg.lEventSync && cfg.nToDoSync < 3 && (cToDoQryID != null) && (cToDoQryID != ""))
+                        if (cfg.lEventSync && cfg.nToDoSync < OLSync_None && (cToDoQryID != null) && (cToDoQryID != ""))
                         {
                             dbcmd.CommandText = "select sqlstring from lawquery where upper(dbf_alias) = 'EVENTS' and upper(ID) = :ToDoQryID";
                             parm = new NpgsqlParameter();
@@ -354,7 +354,7 @@ namespace TeltaLix
                         LogLine("Email address " + cfg.cExchEmail);
                         LogLine("Lexaro Version " + cVersion);
                         LogLine("Lexaro Exchange Service Version " + versInfo.FileVersion);
-                        if(cfg.nServerType == 3 && !string.IsNullOrEmpty(cfg.cExchApi))
+                        if(cfg.nServerType == (int)ExchangeClient.ExchangeServerType.Exchange365 && !string.IsNullOrEmpty(cfg.cExchApi))
                         {
                             LogLine("Exchange protocol " + cfg.cExchApi);
                         }
@@ -391,17 +391,17 @@ namespace TeltaLix
                         nTotTODOsDeleted = nO2ATODOsDeleted + nA2OTODOsDeleted;
 
                         LogLine("\r\n-------------");
-                        if (cfg.nNameSync < 3)
+                        if (cfg.nNameSync < OLSync_None)
                         {
                             LogLine("\r\nTotals for Names:");
                             LogLine(string.Format("Synced {0}  Ignored {1}  Added {2}  Deleted {3}", nTotNamesSynced, nTotNamesIgnored, nTotNamesAdded, nTotNamesDeleted));
                         }
-                        if (cfg.nEventSync < 3)
+                        if (cfg.nEventSync < OLSync_None)
                         {
                             LogLine("\r\nTotals for Events:");
                             LogLine(string.Format("Synced {0}  Ignored {1}  Added {2}  Deleted {3}", nTotEventsSynced, nTotEventsIgnored, nTotEventsAdded, nTotEventsDeleted));
                         }
-                        if (cfg.nEventSync < 3 && cfg.lSyncToDos)
+                        if (cfg.nEventSync < OLSync_None && cfg.lSyncToDos)
                         {
                             LogLine("\r\nTotals for TODOS:");
                             LogLine(string.Format("Synced {0}  Ignored {1}  Added {2}  Deleted {3}", nTotTODOsSynced, nTotTODOsIgnored, nTotTODOsAdded, nTotTODOsDeleted));
