@@ -240,7 +240,7 @@ namespace TeltaLix
                                         }
 
                                         // Seven spaces stand in for a missing u_id so that the log
-                                        // prefix keeps its column width. Line 408 relies on this
+                                        // prefix keeps its column width. The new-event branch relies on this
                                         // when it splices a new id over the first 7 characters.
                                         string sU_ID = (string.IsNullOrEmpty(ewAppointment.GetBillingInformation()) ? "       " : ewAppointment.GetBillingInformation());
                                         sTemp = " ";
@@ -517,7 +517,7 @@ namespace TeltaLix
 
 
                                                         // This replaces the 7-character placeholder from
-                                                        // line 193 with the new u_id, for the log only.
+                                                        // the u_id above with the new u_id, for the log only.
                                                         sAppDate = TEvent.U_Id + sAppDate.Substring(7);
                                                         bAdded = bAUpdate = !(string.IsNullOrWhiteSpace(sSaveID));
 
@@ -593,8 +593,8 @@ namespace TeltaLix
                                                         if (ewItems != null && ewItems.Count() == 0)
                                                         {
                                                             // The key goes into mileage first. The billing id is
-                                                            // committed on a later pass through the branch at
-                                                            // line 512.
+                                                            // committed on a later pass through the branch that
+                                                            // finds the key in mileage with no billing id.
                                                             ewAppointment.SetMileage(sKey);
                                                             if (bIsCorrectMileStone)
                                                                 exchangeClient.AppointmentSaveOrUpdate(ewAppointment, AbConflictResolutionMode.AlwaysOverwrite, false, true);
@@ -689,7 +689,7 @@ namespace TeltaLix
                                                 // This covers a billing id that was not found with
                                                 // no other explanation. The id is blanked so the
                                                 // next run relinks the item by match. Ids whose
-                                                // event lookup already failed at line 249 are not
+                                                // law2 lookup already failed (bDeleted) are not
                                                 // blanked.
                                                 if (TEvent == null && !bMatched && !bDeleted && !bExchangeWins && !bConflict && !bKeyFound)
                                                 {

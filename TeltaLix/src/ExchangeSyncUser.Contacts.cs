@@ -241,7 +241,7 @@ namespace TeltaLix
                                 }
 
                                 // This check runs only for an existing contact whose Mileage holds
-                                // something other than the U_ID. Line 298 writes the record's
+                                // something other than the U_ID. The save below writes the record's
                                 // Time_Stamp into Mileage, so a 14 character Mileage is taken to
                                 // be that stamp.
                                 if (!bItemIDIsNew && newitem.Id.ToString().Length > 0 && newitem.Mileage != null && !newitem.Mileage.Equals(names_rdr.FieldGet<string>("U_ID")))
@@ -361,7 +361,7 @@ namespace TeltaLix
                                     }
                                 }
 
-                                // This stamp is what line 207 compares against on later runs to
+                                // This stamp is what the Mileage check above compares against on later runs to
                                 // tell whether the contact was changed since.
                                 newitem.Mileage = names_rdr.FieldGet<string>("Time_Stamp");
                                 AbContact sItem = exchangeClient.ContactSaveOrUpdate(newitem, AbConflictResolutionMode.AlwaysOverwrite,
@@ -372,7 +372,7 @@ namespace TeltaLix
                                     if (IsGraph)
                                     {
                                         // Only the Graph client keeps a stored map from U_ID to
-                                        // contact id. Line 440 uses it again when a contact is
+                                        // contact id. The delete pass uses it again when a contact is
                                         // removed.
                                         ads.SaveExchID(pm, "contact", names_rdr.FieldGet<string>("U_ID"), sItem.Id.ToString(), names_rdr.FieldGet<string>("Time_Stamp"));
                                     }
