@@ -30,8 +30,8 @@ namespace LantaDor.Utils
         /// </summary>
         public static string Encrypt(string plainText, string key)
         {
-            var saltStringBytes = Generate256BitsOfRandomEntropy();
-            var ivStringBytes = Generate256BitsOfRandomEntropy();
+            var saltStringBytes = Generate128BitsOfRandomEntropy();
+            var ivStringBytes = Generate128BitsOfRandomEntropy();
             // A null plainText throws here.
             var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
             using (var password = new Rfc2898DeriveBytes(key, saltStringBytes, DerivationIterations))
@@ -111,7 +111,7 @@ namespace LantaDor.Utils
         /// <summary>
         /// Returns 16 random bytes for use as the salt or the IV.
         /// </summary>
-        private static byte[] Generate256BitsOfRandomEntropy()
+        private static byte[] Generate128BitsOfRandomEntropy()
         {
             var randomBytes = new byte[128 / 8];
             using (var rngCsp = new RNGCryptoServiceProvider())
