@@ -113,7 +113,7 @@ namespace LantaDor.Utils
         /// </summary>
         private static byte[] Generate128BitsOfRandomEntropy()
         {
-            var randomBytes = new byte[128 / 8];
+            var randomBytes = new byte[Keysize / 8];
             using (var rngCsp = new RNGCryptoServiceProvider())
             {
                 rngCsp.GetBytes(randomBytes);
