@@ -14,10 +14,10 @@ namespace LantaDor.Common
         /// "error". Output always uses "HttpStatus" and "Message".
         /// </summary>
         [JsonProperty("status")]
-        private int SatusCode2 { set => StatusCode = value; }
+        private int Status { set => StatusCode = value; }
         public string Message { get; set; }
         [JsonProperty("error")]
-        private string Message2 { set => Message = value; }
+        private string Error { set => Message = value; }
         public string DisplayMessage { get; set; } = "";
 
     }
