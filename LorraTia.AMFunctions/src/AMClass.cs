@@ -2319,8 +2319,7 @@ namespace LorraTia.AMFunctions
                 response = myHttp.PostAsync(myReq, body).Result.Content.ReadAsStringAsync().Result;
             }
             APIToken apiToken = JsonConvert.DeserializeObject<APIToken>(response);
-            string accessToken = apiToken.accessToken;
-            return accessToken;
+            return apiToken.accessToken;
         }
 
         /// <summary>
@@ -2330,8 +2329,7 @@ namespace LorraTia.AMFunctions
         public bool SendEmail(AbacusEmail email, SendGridInfo gridInfo, string apiURL = "http://localhost:50231")
         {
             string msg = "";
-            bool emailResult = MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, gridInfo, out msg, email.emailFrom);
-            return emailResult;
+            return MailManager.Instance.SendMail(email.emailSubject, email.emailBody, email.emailTo, email.isHTML, gridInfo, out msg, email.emailFrom);
         }
     }
 }

@@ -234,8 +234,7 @@ namespace LantaDor.APXN
                 ContactEmail = contact.Email
             };
             // The endpoint expects the payload wrapped in a top-level "data" property.
-            var json = JsonConvert.SerializeObject(new {data = requestBody});
-            return json;
+            return JsonConvert.SerializeObject(new {data = requestBody});
         }
     }
 }

@@ -189,8 +189,7 @@ namespace LantaDor.APXN
                 MatterName = matterName
             };
             // Unlike the Payments bodies, this request is sent unwrapped, with no "data" property.
-            var json = JsonConvert.SerializeObject(firm, Formatting.Indented);
-            return json;
+            return JsonConvert.SerializeObject(firm, Formatting.Indented);
         }
     }
 }

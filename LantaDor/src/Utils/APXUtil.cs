@@ -23,9 +23,7 @@ namespace LantaDor.Utils
         /// </summary>
         public static string GetApxUrl()
         {
-            string SiteUrl = System.Configuration.ConfigurationManager.AppSettings["ApxUrl"] ?? "apxtest.example";
-
-            return SiteUrl;
+            return System.Configuration.ConfigurationManager.AppSettings["ApxUrl"] ?? "apxtest.example";
         }
 
         #region  Sync Call Rest
