@@ -168,13 +168,13 @@ namespace PaymentGateway
         }
 
         // Whole amounts go out as JSON integers: the 1.0 models read them into int.
-        private static JToken N(double v) => v == Math.Floor(v) ? new JValue((long)v) : new JValue(v);
+        private static JToken Number(double v) => v == Math.Floor(v) ? new JValue((long)v) : new JValue(v);
 
         private string NextId() => (_next++).ToString(CultureInfo.InvariantCulture);
 
-        private static string S(JObject o, string name) => (string)o?.GetValue(name, StringComparison.OrdinalIgnoreCase) ?? "";
-        private static double D(JObject o, string name) { var t = o?.GetValue(name, StringComparison.OrdinalIgnoreCase); return t == null || t.Type == JTokenType.Null ? 0 : (double)t; }
-        private static bool B(JObject o, string name) { var t = o?.GetValue(name, StringComparison.OrdinalIgnoreCase); return t != null && t.Type == JTokenType.Boolean && (bool)t; }
+        private static string TextOf(JObject o, string name) => (string)o?.GetValue(name, StringComparison.OrdinalIgnoreCase) ?? "";
+        private static double NumberOf(JObject o, string name) { var t = o?.GetValue(name, StringComparison.OrdinalIgnoreCase); return t == null || t.Type == JTokenType.Null ? 0 : (double)t; }
+        private static bool FlagOf(JObject o, string name) { var t = o?.GetValue(name, StringComparison.OrdinalIgnoreCase); return t != null && t.Type == JTokenType.Boolean && (bool)t; }
 
         private static DateTime Date(string text, string what)
         {
@@ -244,11 +244,11 @@ namespace PaymentGateway
             if (m == "POST" && Is(s, "authentication", "token"))
             {
                 var body = req.Json;
-                if (!_applications.Contains(S(body, "ApplicationIdentifier")))
+                if (!_applications.Contains(TextOf(body, "ApplicationIdentifier")))
                     throw new GatewayException(401, "Unknown application identifier.");
-                if (S(body, "CustomerIdentifier") == "")
+                if (TextOf(body, "CustomerIdentifier") == "")
                     throw new GatewayException(400, "CustomerIdentifier is required.");
-                return Item(IssueToken(S(body, "CustomerIdentifier")));
+                return Item(IssueToken(TextOf(body, "CustomerIdentifier")));
             }
             if (m == "GET" && Is(s, "authentication", "RefreshToken"))
             {
@@ -259,16 +259,16 @@ namespace PaymentGateway
             if (m == "POST" && Is(s, "payment", "ProcessPayment"))
             {
                 var body = req.Json;
-                var amount = D(body, "Amount");
+                var amount = NumberOf(body, "Amount");
                 if (amount <= 0) throw new GatewayException(400, "Amount must be greater than zero.");
-                if (S(body, "PayerId") == "" || S(body, "PaymentMethodId") == "") throw new GatewayException(400, "PayerId and PaymentMethodId are required.");
-                var t = NewTxn(amount, S(body, "PaymentMethodId"), S(body, "MerchantProfileId"), "ProcessPayment");
-                t.PayerId = S(body, "PayerId");
+                if (TextOf(body, "PayerId") == "" || TextOf(body, "PaymentMethodId") == "") throw new GatewayException(400, "PayerId and PaymentMethodId are required.");
+                var t = NewTxn(amount, TextOf(body, "PaymentMethodId"), TextOf(body, "MerchantProfileId"), "ProcessPayment");
+                t.PayerId = TextOf(body, "PayerId");
                 return Item(new JObject { ["Transaction"] = V1Transaction(t, amount), ["RequestResult"] = Ok() });
             }
             if (m == "POST" && Is(s, "payment", "VoidPayment"))
             {
-                var t = FindTxn(S(req.Json, "TransactionHistoryId"));
+                var t = FindTxn(TextOf(req.Json, "TransactionHistoryId"));
                 if (!t.Voidable) throw new GatewayException(400, "Transaction " + t.Id + " can not be voided.");
                 t.Status = "Voided";
                 return Item(new JObject { ["Transaction"] = V1Transaction(t, t.Amount), ["RequestResult"] = Ok() });
@@ -276,8 +276,8 @@ namespace PaymentGateway
             if (m == "POST" && Is(s, "payment", "RefundPayment"))
             {
                 var body = req.Json;
-                var t = FindTxn(S(body, "TransactionHistoryId"));
-                var amount = D(body, "Amount");
+                var t = FindTxn(TextOf(body, "TransactionHistoryId"));
+                var amount = NumberOf(body, "Amount");
                 if (!t.Refundable || amount <= 0 || amount > t.Amount - t.Refunded)
                     throw new GatewayException(400, "Transaction " + t.Id + " can not be refunded by " + amount + ".");
                 t.Refunded += amount;
@@ -295,8 +295,8 @@ namespace PaymentGateway
             if (m == "POST" && Is(s, "paynow", "paymentrequest"))
             {
                 var body = req.Json;
-                if (D(body, "Amount") <= 0) throw new GatewayException(400, "Amount must be greater than zero.");
-                var p = NewPayNow(body, "1.0", D(body, "Amount"), S(body, "MerchantProfileId"), req.Prefix);
+                if (NumberOf(body, "Amount") <= 0) throw new GatewayException(400, "Amount must be greater than zero.");
+                var p = NewPayNow(body, "1.0", NumberOf(body, "Amount"), TextOf(body, "MerchantProfileId"), req.Prefix);
                 return Item(new JObject { ["PayNowTokenId"] = p.Id, ["PayNowUrl"] = p.Url, ["Status"] = p.V1Status });
             }
             if (m == "DELETE" && Is(s, "paynow", "paymentrequest"))
@@ -329,13 +329,13 @@ namespace PaymentGateway
             if (m == "POST" && Is(s, "registration", "SaveRegistration"))
             {
                 var body = req.Json;
-                if (S(body, "LegalName") == "" || S(body, "EIN") == "") throw new GatewayException(400, "LegalName and EIN are required.");
+                if (TextOf(body, "LegalName") == "" || TextOf(body, "EIN") == "") throw new GatewayException(400, "LegalName and EIN are required.");
                 var id = NextId();
                 var account = new JObject
                 {
-                    ["AccountId"] = id, ["Approved"] = false, ["EIN"] = S(body, "EIN"), ["AgreeToTerms"] = false,
+                    ["AccountId"] = id, ["Approved"] = false, ["EIN"] = TextOf(body, "EIN"), ["AgreeToTerms"] = false,
                     ["AccountIsReady"] = "false", ["IsSoleProprietor"] = false, ["MerchantProfileId"] = NextId(),
-                    ["MerchantAccountNumber"] = "M" + id, ["TierName"] = S(body, "TierName"), ["Status"] = 1,
+                    ["MerchantAccountNumber"] = "M" + id, ["TierName"] = TextOf(body, "TierName"), ["Status"] = 1,
                     ["AgreementUrl"] = req.Prefix + "/boarding?accountId=" + id, ["Customer"] = req.Customer
                 };
                 _accounts[id] = account;
@@ -348,9 +348,9 @@ namespace PaymentGateway
             {
                 var body = req.Json;
                 var merchants = (body.GetValue("MerchantAccounts", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
-                    .Select(a => S((JObject)a, "MerchantId")).Where(x => x != "").ToList();
-                var name = S(body, "ReportName");
-                var csv = Report(name, merchants, Date(S(body, "StartDate"), "StartDate"), Date(S(body, "EndDate"), "EndDate"), name == "AbacusCB");
+                    .Select(a => TextOf((JObject)a, "MerchantId")).Where(x => x != "").ToList();
+                var name = TextOf(body, "ReportName");
+                var csv = Report(name, merchants, Date(TextOf(body, "StartDate"), "StartDate"), Date(TextOf(body, "EndDate"), "EndDate"), name == "AbacusCB");
                 return new Reply { ContentType = "text/csv", Body = Encoding.UTF8.GetBytes(csv) };
             }
             throw new GatewayException(404, "No such route: " + string.Join("/", s));
@@ -369,8 +369,8 @@ namespace PaymentGateway
             return new JObject
             {
                 ["RequestCode"] = Ok(), ["AVSCode"] = "Y", ["AuthorizationCode"] = "A" + t.Id, ["TransactionHistoryId"] = t.Id,
-                ["GrossAmt"] = N(gross), ["NetAmt"] = N(gross - fee), ["PerTransFee"] = t.Amount > 0 ? 30 : 0, ["Rate"] = 2.9,
-                ["GrossAmtLessNetAmt"] = N(fee), ["TransactionId"] = t.TransactionId, ["CVVResponseCode"] = "M"
+                ["GrossAmt"] = Number(gross), ["NetAmt"] = Number(gross - fee), ["PerTransFee"] = t.Amount > 0 ? 30 : 0, ["Rate"] = 2.9,
+                ["GrossAmtLessNetAmt"] = Number(fee), ["TransactionId"] = t.TransactionId, ["CVVResponseCode"] = "M"
             };
         }
 
@@ -384,7 +384,7 @@ namespace PaymentGateway
                 {
                     ["Amount"] = t.Amount, ["AuthorizationCode"] = "A" + t.Id, ["TransactionId"] = t.Id,
                     ["TimeUtc"] = t.Created.ToUniversalTime().ToString("o"), ["PaymentDate"] = t.Created.ToString("yyyy-MM-dd"),
-                    ["FirmName"] = S(p.Request, "HeaderTitle"), ["AccountName"] = t.AccountName, ["InvoiceNumber"] = S(p.Request, "InvoiceId"),
+                    ["FirmName"] = TextOf(p.Request, "HeaderTitle"), ["AccountName"] = t.AccountName, ["InvoiceNumber"] = TextOf(p.Request, "InvoiceId"),
                     ["PaymentMethodType"] = t.MethodType, ["AccountNumber"] = t.AccountNumber
                 }.ToString(Formatting.None);
             }
@@ -452,7 +452,7 @@ namespace PaymentGateway
             if (m == "GET" && kind == "schedulestatus" && s.Length == 3)
             {
                 var sc = FindSchedule(s[2]);
-                var method = _methods.ContainsKey(sc.PaymentMethodId) ? S(_methods[sc.PaymentMethodId], "Type") + " " + S(_methods[sc.PaymentMethodId], "AccountNumber") : sc.PaymentMethodId;
+                var method = _methods.ContainsKey(sc.PaymentMethodId) ? TextOf(_methods[sc.PaymentMethodId], "Type") + " " + TextOf(_methods[sc.PaymentMethodId], "AccountNumber") : sc.PaymentMethodId;
                 return Item(new JObject
                 {
                     ["PaymentMethod"] = method, ["Description"] = sc.Description, ["PaymentSchedule"] = sc.V1Dto(),
@@ -490,14 +490,14 @@ namespace PaymentGateway
                 list = sc.Pending().Select(d => new JObject
                 {
                     ["ScheduleIdentifier"] = sc.Id, ["ScheduleExternalId"] = sc.ExternalId, ["PaymentMethodId"] = sc.PaymentMethodId,
-                    ["ScheduledPaymentDate"] = d.ToString("yyyy-MM-dd"), ["PaymentDate"] = null, ["PaymentAmount"] = N(sc.PaymentAmount), ["TransactionHistoryId"] = null
+                    ["ScheduledPaymentDate"] = d.ToString("yyyy-MM-dd"), ["PaymentDate"] = null, ["PaymentAmount"] = Number(sc.PaymentAmount), ["TransactionHistoryId"] = null
                 });
             else
                 list = sc.Runs.Where(r => r.Outcome == outcome).Select(r => new JObject
                 {
                     ["ScheduleIdentifier"] = sc.Id, ["ScheduleExternalId"] = sc.ExternalId, ["PaymentMethodId"] = sc.PaymentMethodId,
                     ["ScheduledPaymentDate"] = r.Due.ToString("yyyy-MM-dd"), ["PaymentDate"] = r.On.ToString("yyyy-MM-dd"),
-                    ["PaymentAmount"] = N(sc.PaymentAmount), ["TransactionHistoryId"] = r.TxnId?.ToString()
+                    ["PaymentAmount"] = Number(sc.PaymentAmount), ["TransactionHistoryId"] = r.TxnId?.ToString()
                 });
             return new JObject { ["ScheduledPaymentList"] = new JArray(list), ["RequestResult"] = Ok() };
         }
@@ -514,8 +514,8 @@ namespace PaymentGateway
                 case "POST create_paynow_token":
                 {
                     var body = req.Json;
-                    if (D(body, "amount") <= 0) throw new GatewayException(400, "amount must be greater than zero.");
-                    var p = NewPayNow(body, "2.0", D(body, "amount"), S(body, "merchantId"), req.Prefix);
+                    if (NumberOf(body, "amount") <= 0) throw new GatewayException(400, "amount must be greater than zero.");
+                    var p = NewPayNow(body, "2.0", NumberOf(body, "amount"), TextOf(body, "merchantId"), req.Prefix);
                     return Json(new JObject { ["payNowTokenId"] = p.Id, ["payNowUrl"] = p.Url, ["status"] = p.V2Status, ["expiryDate"] = p.Expires?.ToString("yyyy-MM-dd") });
                 }
                 case "GET get_paynow_status":
@@ -554,14 +554,14 @@ namespace PaymentGateway
                 case "POST process_payment":
                 {
                     var data = (JObject)req.Json["data"] ?? throw new GatewayException(400, "data is required.");
-                    var amount = D(data, "amount");
+                    var amount = NumberOf(data, "amount");
                     if (amount <= 0) throw new GatewayException(400, "amount must be greater than zero.");
                     JObject pm;
-                    if (!_methods.TryGetValue(S(data, "paymentMethodId"), out pm)) throw new GatewayException(400, "Payment method not found.");
-                    var surcharge = Surcharge(pm, amount, B(data, "transferSurcharge"), B(data, "isTrustTransaction"));
-                    var t = NewTxn(amount + surcharge, S(data, "paymentMethodId"), S(pm, "merchantId"), "ProcessPayment");
-                    t.OriginalAmount = amount; t.Surcharge = surcharge; t.TransferSurcharge = B(data, "transferSurcharge");
-                    t.IsTrust = B(data, "isTrustTransaction"); t.Matter = data["entityInfo"] as JObject; t.ExternalId = S(data, "externalId");
+                    if (!_methods.TryGetValue(TextOf(data, "paymentMethodId"), out pm)) throw new GatewayException(400, "Payment method not found.");
+                    var surcharge = Surcharge(pm, amount, FlagOf(data, "transferSurcharge"), FlagOf(data, "isTrustTransaction"));
+                    var t = NewTxn(amount + surcharge, TextOf(data, "paymentMethodId"), TextOf(pm, "merchantId"), "ProcessPayment");
+                    t.OriginalAmount = amount; t.Surcharge = surcharge; t.TransferSurcharge = FlagOf(data, "transferSurcharge");
+                    t.IsTrust = FlagOf(data, "isTrustTransaction"); t.Matter = data["entityInfo"] as JObject; t.ExternalId = TextOf(data, "externalId");
                     return Json(new JObject { ["transaction"] = V2Payment(t) });
                 }
                 case "POST void_transaction":
@@ -601,29 +601,29 @@ namespace PaymentGateway
                     var body = req.Json;
                     foreach (var map in body.GetValue("payerMaps", StringComparison.OrdinalIgnoreCase)?.Children<JObject>() ?? Enumerable.Empty<JObject>())
                         foreach (var p in map.Properties())
-                            _payerMappings[S(body, "customerId") + "/" + p.Name] = (string)p.Value;
+                            _payerMappings[TextOf(body, "customerId") + "/" + p.Name] = (string)p.Value;
                     return Json(new JObject { ["message"] = "Payer mappings saved.", ["count"] = _payerMappings.Count });
                 }
                 case "POST penny_test_url":
                     if (_pennyTested.Contains(merchantId)) throw new GatewayException(400, "Transaction was already processed.");
                     return Json(new JObject { ["paymentMethodUrl"] = req.Prefix + "/PennyTest?merchantId=" + Uri.EscapeDataString(merchantId) });
                 case "GET get_existing_paymentmethods":
-                    return Json(new JObject { ["paymentMethods"] = new JArray(_methods.Values.Where(x => S(x, "payerId") == req.Q("payerId") && S(x, "merchantId") == merchantId)) });
+                    return Json(new JObject { ["paymentMethods"] = new JArray(_methods.Values.Where(x => TextOf(x, "payerId") == req.Q("payerId") && TextOf(x, "merchantId") == merchantId)) });
                 case "POST calculate_surcharge_amount":
                 {
                     var body = req.Json;
                     JObject pm;
-                    if (!_methods.TryGetValue(S(body, "PaymentMethodId"), out pm)) throw new GatewayException(400, "Payment method not found.");
-                    var amount = D(body, "Amount");
-                    var fee = Surcharge(pm, amount, B(body, "TotalSurchargeAmount"), B(body, "IsTrustTransaction"));
+                    if (!_methods.TryGetValue(TextOf(body, "PaymentMethodId"), out pm)) throw new GatewayException(400, "Payment method not found.");
+                    var amount = NumberOf(body, "Amount");
+                    var fee = Surcharge(pm, amount, FlagOf(body, "TotalSurchargeAmount"), FlagOf(body, "IsTrustTransaction"));
                     return Json(new JObject { ["payment"] = new JObject { ["amount"] = amount, ["surchargeFee"] = fee, ["totalAmount"] = amount + fee } });
                 }
                 case "POST save_registration":
                 {
                     var body = req.Json["data"] as JObject ?? throw new GatewayException(400, "data is required.");
-                    var customer = S(body, "applicationCustomerId");
-                    if (customer == "" || S(body, "firmName") == "") throw new GatewayException(400, "applicationCustomerId and firmName are required.");
-                    _merchants[customer] = new JObject { ["applicationCustomerId"] = customer, ["firmName"] = S(body, "firmName"), ["status"] = "Pending", ["merchantId"] = null };
+                    var customer = TextOf(body, "applicationCustomerId");
+                    if (customer == "" || TextOf(body, "firmName") == "") throw new GatewayException(400, "applicationCustomerId and firmName are required.");
+                    _merchants[customer] = new JObject { ["applicationCustomerId"] = customer, ["firmName"] = TextOf(body, "firmName"), ["status"] = "Pending", ["merchantId"] = null };
                     return Json(new JObject { ["boardingUrl"] = req.Prefix + "/boarding?customerId=" + Uri.EscapeDataString(customer) });
                 }
                 case "GET get_trust_account_url":
@@ -665,7 +665,7 @@ namespace PaymentGateway
         }
 
         private static double Surcharge(JObject method, double amount, bool transferSurcharge, bool isTrust)
-            => transferSurcharge && !isTrust && B(method, "IsCreditCard") ? Math.Round(amount * 0.03, 2) : 0;
+            => transferSurcharge && !isTrust && FlagOf(method, "IsCreditCard") ? Math.Round(amount * 0.03, 2) : 0;
 
         private JObject V2Payment(Txn t)
         {
@@ -716,7 +716,7 @@ namespace PaymentGateway
             JObject pm;
             if (paymentMethodId != null && _methods.TryGetValue(paymentMethodId, out pm))
             {
-                t.AccountName = S(pm, "Name"); t.AccountNumber = S(pm, "AccountNumber"); t.MethodType = S(pm, "Type"); t.PayerId = S(pm, "payerId");
+                t.AccountName = TextOf(pm, "Name"); t.AccountNumber = TextOf(pm, "AccountNumber"); t.MethodType = TextOf(pm, "Type"); t.PayerId = TextOf(pm, "payerId");
             }
             _txns[id] = t;
             return t;
@@ -749,7 +749,7 @@ namespace PaymentGateway
         {
             var id = Guid.NewGuid().ToString("N");
             var p = new PayNowRequest { Id = id, Version = version, Request = body, Amount = amount, MerchantId = merchantId, Url = prefix + "/PayNow/" + id };
-            var expiry = S(body, "ExpiryDate");
+            var expiry = TextOf(body, "ExpiryDate");
             if (expiry != "") p.Expires = Date(expiry, "ExpiryDate");
             _payNow[id] = p;
             return p;
@@ -785,15 +785,15 @@ namespace PaymentGateway
             public readonly List<Run> Runs = new List<Run>();
             public readonly List<DateTime> Skipped = new List<DateTime>();
 
-            public string ExternalId => S(Request, "ExternalId");
-            public string PaymentMethodId => S(Request, "PaymentMethodId");
-            public string PayerId => S(Request, "PayerId");
-            public string MerchantProfileId => S(Request, "MerchantProfileId");
-            public string MerchantId => S(Request, "MerchantId");
-            public string Description => S(Request, "Description") != "" ? S(Request, "Description") : S(Request, "MatterNames");
-            public double PaymentAmount => D(Request, "PaymentAmount");
-            public int Count => Type == 0 ? 1 : (int)D(Request, "NumberOfPayments");
-            public DateTime Start => Date(Type == 0 ? S(Request, "PaymentDate") : S(Request, "ScheduleStartDate"), "ScheduleStartDate");
+            public string ExternalId => TextOf(Request, "ExternalId");
+            public string PaymentMethodId => TextOf(Request, "PaymentMethodId");
+            public string PayerId => TextOf(Request, "PayerId");
+            public string MerchantProfileId => TextOf(Request, "MerchantProfileId");
+            public string MerchantId => TextOf(Request, "MerchantId");
+            public string Description => TextOf(Request, "Description") != "" ? TextOf(Request, "Description") : TextOf(Request, "MatterNames");
+            public double PaymentAmount => NumberOf(Request, "PaymentAmount");
+            public int Count => Type == 0 ? 1 : (int)NumberOf(Request, "NumberOfPayments");
+            public DateTime Start => Date(Type == 0 ? TextOf(Request, "PaymentDate") : TextOf(Request, "ScheduleStartDate"), "ScheduleStartDate");
 
             // The due dates: weekly/bi-weekly from the start, monthly/quarterly on the start's day, semi-monthly on the 1st and 15th (or the 15th and the last day).
             public List<DateTime> Dates()
@@ -809,7 +809,7 @@ namespace PaymentGateway
                         case 3: list.Add(start.AddMonths(k)); break;
                         case 4:
                             var month = new DateTime(start.Year, start.Month, 1).AddMonths(k / 2);
-                            var last = B(Request, "IsPayOnLastDayOfMonth");
+                            var last = FlagOf(Request, "IsPayOnLastDayOfMonth");
                             list.Add(k % 2 == 0 ? month.AddDays(last ? 14 : 0) : (last ? month.AddMonths(1).AddDays(-1) : month.AddDays(14)));
                             break;
                         case 5: list.Add(start.AddMonths(3 * k)); break;
@@ -828,13 +828,13 @@ namespace PaymentGateway
                 {
                     ["Identifier"] = Id, ["ExternalId"] = ExternalId, ["ScheduleStartDate"] = dates.First().ToString("yyyy-MM-ddT00:00:00"),
                     ["LastPaymentDate"] = dates.Last().ToString("yyyy-MM-ddT00:00:00"), ["NumberOfPayments"] = Count,
-                    ["TotalAmount"] = N(Type == 0 ? PaymentAmount : D(Request, "TotalAmount")), ["PaymentAmount"] = N(PaymentAmount), ["ScheduleType"] = Type,
-                    ["DayOfWeek"] = (int)D(Request, "DayOfWeek"), ["DayOfMonth"] = (int)D(Request, "DayOfMonth"),
-                    ["IsSemiMonthlyPayOnLastDayOfMonth"] = B(Request, "IsPayOnLastDayOfMonth"), ["Month"] = (int)D(Request, "Month"),
-                    ["PaymentMethodId"] = PaymentMethodId, ["PayerId"] = PayerId, ["MerchantProfileId"] = (int)D(Request, "MerchantProfileId"),
-                    ["MerchantId"] = (int)D(Request, "MerchantId"), ["MatterNames"] = S(Request, "MatterNames"), ["CurrencyCode"] = S(Request, "CurrencyCode"),
-                    ["InvoiceId"] = S(Request, "InvoiceId"), ["EmailAddress"] = S(Request, "EmailAddress"), ["PaymentNotificationUrl"] = S(Request, "PaymentNotificationUrl"),
-                    ["AlertUrl"] = S(Request, "AlertUrl"), ["FirmName"] = S(Request, "FirmName"), ["FirmContactName"] = S(Request, "FirmContactName")
+                    ["TotalAmount"] = Number(Type == 0 ? PaymentAmount : NumberOf(Request, "TotalAmount")), ["PaymentAmount"] = Number(PaymentAmount), ["ScheduleType"] = Type,
+                    ["DayOfWeek"] = (int)NumberOf(Request, "DayOfWeek"), ["DayOfMonth"] = (int)NumberOf(Request, "DayOfMonth"),
+                    ["IsSemiMonthlyPayOnLastDayOfMonth"] = FlagOf(Request, "IsPayOnLastDayOfMonth"), ["Month"] = (int)NumberOf(Request, "Month"),
+                    ["PaymentMethodId"] = PaymentMethodId, ["PayerId"] = PayerId, ["MerchantProfileId"] = (int)NumberOf(Request, "MerchantProfileId"),
+                    ["MerchantId"] = (int)NumberOf(Request, "MerchantId"), ["MatterNames"] = TextOf(Request, "MatterNames"), ["CurrencyCode"] = TextOf(Request, "CurrencyCode"),
+                    ["InvoiceId"] = TextOf(Request, "InvoiceId"), ["EmailAddress"] = TextOf(Request, "EmailAddress"), ["PaymentNotificationUrl"] = TextOf(Request, "PaymentNotificationUrl"),
+                    ["AlertUrl"] = TextOf(Request, "AlertUrl"), ["FirmName"] = TextOf(Request, "FirmName"), ["FirmContactName"] = TextOf(Request, "FirmContactName")
                 };
             }
 
@@ -856,8 +856,8 @@ namespace PaymentGateway
                     ["PaymentScheduleIdentifier"] = Id, ["Status"] = Status, ["StatusName"] = ScheduleStatus.Names[Status], ["NumberOfPayments"] = Count,
                     ["SuccessfulPaymentsCount"] = paid.Count, ["FailedPaymentsCount"] = Runs.Count(r => r.Outcome == "failed"),
                     ["IsPaymentFailing"] = Runs.Any(r => r.Outcome == "failing" && !Runs.Any(x => x.Due == r.Due && x.Outcome != "failing")),
-                    ["TotalAmount"] = N(Type == 0 ? PaymentAmount : D(Request, "TotalAmount")), ["PaymentAmount"] = N(PaymentAmount),
-                    ["TotalAmountPaid"] = N(paid.Count * PaymentAmount), ["FirstPaymentDate"] = Dates().First().ToString("yyyy-MM-dd"),
+                    ["TotalAmount"] = Number(Type == 0 ? PaymentAmount : NumberOf(Request, "TotalAmount")), ["PaymentAmount"] = Number(PaymentAmount),
+                    ["TotalAmountPaid"] = Number(paid.Count * PaymentAmount), ["FirstPaymentDate"] = Dates().First().ToString("yyyy-MM-dd"),
                     ["LastPaymentDate"] = Dates().Last().ToString("yyyy-MM-dd"),
                     ["NextScheduledPaymentDate"] = pending.Count > 0 ? pending[0].ToString("yyyy-MM-dd") : null,
                     ["ScheduleResumptionEndDate"] = ResumedOn?.ToString("yyyy-MM-dd")
@@ -897,8 +897,8 @@ namespace PaymentGateway
             {
                 var t = NewTxn(sc.PaymentAmount, sc.PaymentMethodId, sc.Version == "1.0" ? sc.MerchantProfileId : sc.MerchantId, "RecurringPayment");
                 t.IsRecurring = true; t.Description = sc.Description; t.ScheduleType = new[] { "Single", "Weekly", "BiWeekly", "Monthly", "SemiMonthly", "Quarterly" }[sc.Type];
-                t.IsTrust = B(sc.Request, "isDepositToTrustAccount"); t.ExternalId = sc.ExternalId; t.PayerId = sc.PayerId;
-                t.Matter = new JObject { ["entity"] = S(sc.Request, "payerId"), ["entityId"] = S(sc.Request, "entityId"), ["name"] = S(sc.Request, "entityName") };
+                t.IsTrust = FlagOf(sc.Request, "isDepositToTrustAccount"); t.ExternalId = sc.ExternalId; t.PayerId = sc.PayerId;
+                t.Matter = new JObject { ["entity"] = TextOf(sc.Request, "payerId"), ["entityId"] = TextOf(sc.Request, "entityId"), ["name"] = TextOf(sc.Request, "entityName") };
                 run.TxnId = t.Id;
             }
             sc.Runs.Add(run);
@@ -963,9 +963,9 @@ namespace PaymentGateway
                     if (p.V1Status != "Active") throw new GatewayException(400, "This payment request is " + p.Status + ".");
                     var number = req.F("AccountNumber");
                     var t = NewTxn(p.Amount, null, p.MerchantId, "PayNow");
-                    t.PayNowTokenId = p.Id; t.InvoiceId = S(p.Request, "invoiceId"); t.AccountName = req.F("Name"); t.MethodType = req.F("Type");
+                    t.PayNowTokenId = p.Id; t.InvoiceId = TextOf(p.Request, "invoiceId"); t.AccountName = req.F("Name"); t.MethodType = req.F("Type");
                     t.AccountNumber = number.Length >= 4 ? "****" + number.Substring(number.Length - 4) : number;
-                    t.IsTrust = B(p.Request, "isTrustTransaction"); t.Matter = p.Request["entityInfo"] as JObject; t.PayerId = S(p.Request, "payerId");
+                    t.IsTrust = FlagOf(p.Request, "isTrustTransaction"); t.Matter = p.Request["entityInfo"] as JObject; t.PayerId = TextOf(p.Request, "payerId");
                     p.Status = "PaidSuccessfully"; p.PaidOn = DateTime.Now; p.TxnId = t.Id;
                     return Result("Thank you", new JObject { ["payNowTokenId"] = p.Id, ["transactionId"] = t.TransactionId, ["transactionHistoryId"] = t.Id }, "");
                 }
@@ -1006,7 +1006,7 @@ namespace PaymentGateway
                     JObject item;
                     if (!_scheduleSessions.TryGetValue(all["session"] ?? "", out item)) throw new GatewayException(404, "This page has expired.");
                     if (!post)
-                        return Html("New payment schedule for " + S(item, "entityName"), Form(req.Prefix + "/PaymentSchedule", Hidden(req.Query)
+                        return Html("New payment schedule for " + TextOf(item, "entityName"), Form(req.Prefix + "/PaymentSchedule", Hidden(req.Query)
                             + Field("PaymentMethodId", "Payment method") + Field("PaymentAmount", "Amount") + Field("NumberOfPayments", "Number of payments")
                             + Field("Frequency", "Frequency (0 single, 1 weekly, 2 bi-weekly, 3 monthly, 4 semi-monthly, 5 quarterly)") + Field("ScheduleStartDate", "First payment (yyyy-mm-dd)")
                             + Field("Description", "Description"), "Create"));
