@@ -27,8 +27,8 @@ namespace APX_Service.Repository
 
         public List<PayNowTransaction> GetActivePayNowTransactions(string startDate, string endDate)
         {
-            var qurey = _sql.GetActivePayNowTransactions(startDate, endDate);
-            return _dataProvider.MultipleResultsQuery<PayNowTransaction>(qurey);
+            var query = _sql.GetActivePayNowTransactions(startDate, endDate);
+            return _dataProvider.MultipleResultsQuery<PayNowTransaction>(query);
         }
 
         /// <summary>

@@ -48,10 +48,10 @@ namespace APX_Service.Repository
             // A schedule whose merchant profile matches the operating merchant id becomes a client
             // payment to the operating deposit account; any other profile, including the trust
             // merchant, becomes a trust deposit.
-            var collect = schedule.MerchantProfileId == _apxAuthentication.MerchantId
+            var booking = schedule.MerchantProfileId == _apxAuthentication.MerchantId
                 ? _sql.AddClientPayment(new ClientPayment(recurringPayment, matterInfo, _systemInfo.OperatingDepositAccount){ Description = scheduleType })
                 : _sql.AddTrustDeposit(new TrustDeposit(recurringPayment, matterInfo, _systemInfo.TrustDepositAccount){Description = scheduleType});
-            query.Add(collect);
+            query.Add(booking);
 
             return _dataProvider.ExecuteNonQueryBatch(query);
         }
