@@ -32,22 +32,22 @@ namespace SyvoLio
         {
             try
             {
-                string error = "";
+                string response = "";
 
 
                 var pay = new RecurringPayments();
-                if (pay.GetScheduleStatus(aPXURL, token, scheduleId, ref error))
+                if (pay.GetScheduleStatus(aPXURL, token, scheduleId, ref response))
                 {
                     // SetAmounts runs only when the status call succeeds; otherwise Total and
                     // Received stay 0 and Remaining is 0.
-                    var scheduleStatus = JsonConvert.DeserializeObject<GetPaymentScheduleStatusDto>(error);
+                    var scheduleStatus = JsonConvert.DeserializeObject<GetPaymentScheduleStatusDto>(response);
                     _paymentHistory.SetAmounts(scheduleStatus.Status);
                 }
 
-                if (pay.GetScheduleSuccessfulPayments(aPXURL, token, scheduleId, ref error))
+                if (pay.GetScheduleSuccessfulPayments(aPXURL, token, scheduleId, ref response))
                 {
 
-                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(error);
+                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(response);
                     // Rows are added in fixed order: successful, failed, failing, pending. The
                     // list is never cleared, so calling Initialiaze twice duplicates every row.
                     payments.Payments.ForEach(x =>
@@ -58,9 +58,9 @@ namespace SyvoLio
                     });
                 }
 
-                if (pay.GetScheduleFailedPayments(aPXURL, token, merchantProfileId, scheduleId, ref error))
+                if (pay.GetScheduleFailedPayments(aPXURL, token, merchantProfileId, scheduleId, ref response))
                 {
-                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(error);
+                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(response);
                     payments.Payments.ForEach(x =>
                     {
                         _paymentHistory.Payments.Add(new PaymentStatusDto(x.ScheduledPaymentDate.ToString(), x.PaymentAmount, PaymentStatus.Failed));
@@ -68,18 +68,18 @@ namespace SyvoLio
 
                 }
 
-                if (pay.GetScheduleFailingPayments(aPXURL, token, merchantProfileId, scheduleId, ref error))
+                if (pay.GetScheduleFailingPayments(aPXURL, token, merchantProfileId, scheduleId, ref response))
                 {
-                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(error);
+                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(response);
                     payments.Payments.ForEach(x =>
                     {
                         _paymentHistory.Payments.Add(new PaymentStatusDto(x.ScheduledPaymentDate.ToString(), x.PaymentAmount, PaymentStatus.Failing));
                     });
                 }
 
-                if (pay.GetSchedulePendingPayments(aPXURL, token, merchantProfileId, scheduleId, ref error))
+                if (pay.GetSchedulePendingPayments(aPXURL, token, merchantProfileId, scheduleId, ref response))
                 {
-                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(error);
+                    var payments = JsonConvert.DeserializeObject<GetPaymentsDto>(response);
                     payments.Payments.ForEach(x =>
                     {
                         _paymentHistory.Payments.Add(new PaymentStatusDto(x.ScheduledPaymentDate.ToString(), x.PaymentAmount, PaymentStatus.Pending));

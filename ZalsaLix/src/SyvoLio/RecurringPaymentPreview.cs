@@ -43,10 +43,10 @@ namespace SyvoLio
             {
 
                 var pay = new RecurringPayments();
-                string error = "";
-                if (pay.GetScheduleStatus(aPXURL, token, scheduleId, ref error))
+                string response = "";
+                if (pay.GetScheduleStatus(aPXURL, token, scheduleId, ref response))
                 {
-                    _scheduleStatus = JsonConvert.DeserializeObject<GetPaymentScheduleStatusDto>(error);
+                    _scheduleStatus = JsonConvert.DeserializeObject<GetPaymentScheduleStatusDto>(response);
                     _scheduleStatus.PaymentMethod = paymentMethod;
                     _scheduleStatus.Description = description;
 
@@ -65,12 +65,12 @@ namespace SyvoLio
                 }
                 else
                 {
-                    var errorResp = JsonConvert.DeserializeObject<ErrorResponse>(error);
+                    var errorResp = JsonConvert.DeserializeObject<ErrorResponse>(response);
                     // An empty DisplayMessage falls back to Message; a null DisplayMessage is not
                     // equal to "" and is passed on as it is.
-                    var fError = errorResp.DisplayMessage == "" ? errorResp.Message : errorResp.DisplayMessage;
+                    var failureMessage = errorResp.DisplayMessage == "" ? errorResp.Message : errorResp.DisplayMessage;
 
-                    HandleFailure(fError);
+                    HandleFailure(failureMessage);
 
                     return false;
                 }
