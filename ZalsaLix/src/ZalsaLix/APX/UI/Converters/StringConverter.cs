@@ -45,9 +45,8 @@ namespace ZalsaLix.APX.UI.Converters
 
                 return "";
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                string test = exception.Message;
                 // Any failure, including a non-string non-DateTime value, displays as blank rather
                 // than breaking the binding.
                 return "";
