@@ -176,7 +176,7 @@ namespace LorraTia.AMFunctions
             DataAccessLayer dal = new DataAccessLayer(ConnString, ConnSchema);
             // One CP control number is drawn for the whole payment, not one per invoice.
             int controlNo = amClass.GetNextControlNumber("CP", out msg);
-            string depoistAccount = amClass.GetDefaultOperatingAccount(out msg);
+            string depositAccount = amClass.GetDefaultOperatingAccount(out msg);
             bool bln = false;
             Dictionary<string, object> pkPair = new Dictionary<string, object>();
             sqlStmt = "INSERT INTO  post_client_payments ";
@@ -223,8 +223,8 @@ namespace LorraTia.AMFunctions
 
                                 //save Deposit gl account
                                 DataAccessLayer.SaveField oPymtType1 = new DataAccessLayer.SaveField();
-                                oPymtType1.Type = depoistAccount.GetType();
-                                oPymtType1.Val = depoistAccount;
+                                oPymtType1.Type = depositAccount.GetType();
+                                oPymtType1.Val = depositAccount;
                                 valuesPairs.Add("Deposit GL Account", oPymtType1);
 
                                 //save invoice number
@@ -736,7 +736,7 @@ namespace LorraTia.AMFunctions
                 amClass.SetConnSchemaString(ConnSchema);
                 DataAccessLayer dal = new DataAccessLayer(ConnString, ConnSchema);
                 int controlNo = amClass.GetNextControlNumber("CP", out msg);
-                string depoistAccount = amClass.GetDefaultOperatingAccount(out msg);
+                string depositAccount = amClass.GetDefaultOperatingAccount(out msg);
                 // The responsible attorney is fetched up front here, because slot 1 always carries
                 // it.
                 resAttorney = amClass.GetResponsibleAttorney(MatterNumber, out msg);
@@ -884,8 +884,8 @@ namespace LorraTia.AMFunctions
 
                 //save Deposit gl account
                 DataAccessLayer.SaveField oPymtType1 = new DataAccessLayer.SaveField();
-                oPymtType1.Type = depoistAccount.GetType();
-                oPymtType1.Val = depoistAccount;
+                oPymtType1.Type = depositAccount.GetType();
+                oPymtType1.Val = depositAccount;
                 valuesPairs.Add("Deposit GL Account", oPymtType1);
 
                 //save invoice number
