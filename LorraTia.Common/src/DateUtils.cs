@@ -92,8 +92,7 @@ namespace LorraTia.Common {
                 }
 
 
-                DateTime dateValue = DateTime.ParseExact(timestamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
-                return dateValue;
+                return DateTime.ParseExact(timestamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
             }
             catch (Exception ex) {
                 if (String.IsNullOrWhiteSpace(timestamp)) {
@@ -121,8 +120,7 @@ namespace LorraTia.Common {
                 }
 
 
-                DateTime dateValue = DateTime.ParseExact(timestamp, "yyyyMMddHHmmssfff", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
-                return dateValue;
+                return DateTime.ParseExact(timestamp, "yyyyMMddHHmmssfff", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
             }
             catch (Exception ex) {
                 if (String.IsNullOrWhiteSpace(timestamp)) {
@@ -153,8 +151,7 @@ namespace LorraTia.Common {
                 }
 
 
-                DateTime dateValue = DateTime.ParseExact(timestamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
-                return dateValue;
+                return DateTime.ParseExact(timestamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None);
             }
             catch (Exception ex) {
                 if (String.IsNullOrWhiteSpace(timestamp)) {
@@ -335,8 +332,7 @@ namespace LorraTia.Common {
 
 
         public static TimeZone  getServerTimeZone() {
-            TimeZone localZone = TimeZone.CurrentTimeZone;
-            return localZone;
+            return TimeZone.CurrentTimeZone;
         }
 
 

@@ -206,8 +206,7 @@ private static void nxs_xorcyclic(byte[] cipher, int sourcelen, byte[] key) {
 private static uint nxs_cyclic_sequence(uint input) {
 	uint low = input & 0x0000ffff;
 	uint high = (input >> 16);
-	uint output = ((high * BASE * BASE) & 0x0000ffff) | ((low * BASE * BASE) & 0xffff0000);
-	return output;
+	return ((high * BASE * BASE) & 0x0000ffff) | ((low * BASE * BASE) & 0xffff0000);
 }
 
  private static void nxs_unscramble(byte[] cipher, int cipherlen, byte[] key, int keylen)

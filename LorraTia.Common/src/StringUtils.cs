@@ -207,8 +207,7 @@ namespace LorraTia.Common
 
         public static string SubstringAfter(string s, string after)
         {
-            string afterValue = s.Substring(after.Length);
-            return afterValue;
+            return s.Substring(after.Length);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

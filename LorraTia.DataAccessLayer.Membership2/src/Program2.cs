@@ -113,8 +113,7 @@ namespace LorraTia.DataAccessLayer.Membership2
         public static Zipcode GetOneZipCode(string zip)
         {
             CommandConnx commandConnx = new CommandConnx();
-            Zipcode myZip = commandConnx.GetZip(zip);
-            return myZip;
+            return commandConnx.GetZip(zip);
         }
     }
 }

@@ -16,9 +16,7 @@ namespace LorraTia.DataAccessLayer.Commands
         [HandleProcessCorruptedStateExceptions, SecurityCritical]
         public ConnectionInfo CreateConnection(string webUserId, string companyID, string companyHostName, string connectionString, int timeout, string connectionSchema)
         {
-            ConnectionInfo conn = new ConnectionInfo(webUserId, companyID, companyHostName, connectionString, timeout, connectionSchema, ConnxType.Advantage_DataDictionary);
-            
-            return conn;
+            return new ConnectionInfo(webUserId, companyID, companyHostName, connectionString, timeout, connectionSchema, ConnxType.Advantage_DataDictionary);
         }
     }
 }

@@ -70,8 +70,7 @@ public class ManageDBApplication
                 insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(itotemp.paramName, itotemp.paramValue));
             }
 
-            int result = insertNpgsqlCommand.ExecuteNonQuery();
-            return result;
+            return insertNpgsqlCommand.ExecuteNonQuery();
         }
         catch (Exception ex)
         {

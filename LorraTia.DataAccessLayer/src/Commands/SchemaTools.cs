@@ -67,10 +67,7 @@ namespace LorraTia.DataAccessLayer.Commands
             stmt.paramList.Add(new SqlParams() { paramName = ":tableName", paramValue = tableName });
             stmt.paramList.Add(new SqlParams() { paramName = ":schemaName", paramValue = connectionInfo.connectionSchema });
 
-            List<Dictionary<string, string>> ac;
-            ac = new RunSQLQuery().GetAll(stmt, connectionInfo, stmt.paramList);
-
-            return ac;
+            return new RunSQLQuery().GetAll(stmt, connectionInfo, stmt.paramList);
         }
 
         /// <summary>

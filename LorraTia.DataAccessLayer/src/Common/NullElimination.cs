@@ -13,8 +13,7 @@ namespace LorraTia.DataAccessLayer.Common
     /// </summary>
     public static string GetAllRecords(string table)
     {
-      var where = $" Select * FROM { table}";
-      return where;
+      return $" Select * FROM { table}";
     }
 
     /// <summary>

@@ -22,8 +22,7 @@ namespace LorraTia.DataAccessLayer.Query
             List<Dictionary<string, string>> list = com.QueryAbacusDB(_SQL);
 
             // With no rows returned, this gives null.
-            TimeStampModel tsModel = TimeStampModelMap.mapDBToTimeStampModel(list).FirstOrDefault<TimeStampModel>();
-            return tsModel;
+            return TimeStampModelMap.mapDBToTimeStampModel(list).FirstOrDefault<TimeStampModel>();
         }
        
 
@@ -52,8 +51,7 @@ namespace LorraTia.DataAccessLayer.Query
 
             List<Dictionary<string, string>> list = com.QueryAbacusDB(_SQL);
 
-            TimeStampModel tsModel = TimeStampModelMap.mapDBToTimeStampModel(list).FirstOrDefault<TimeStampModel>();
-            return tsModel;
+            return TimeStampModelMap.mapDBToTimeStampModel(list).FirstOrDefault<TimeStampModel>();
         }
 
 
@@ -74,9 +72,7 @@ namespace LorraTia.DataAccessLayer.Query
             string _SQL = "select time4stamps();";
 
             Query.Common com = new Common(connectionInfo);
-            string datetimestring = com.ScalarQueryAbacusDB<string>(_SQL);
-
-            return datetimestring;
+            return com.ScalarQueryAbacusDB<string>(_SQL);
 
 
         }

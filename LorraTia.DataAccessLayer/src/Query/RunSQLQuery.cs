@@ -16,18 +16,14 @@ namespace LorraTia.DataAccessLayer.Query
         public List<Dictionary<string, string>> GetAll(SelectStmt SQL, ConnectionInfo connectionInfo, ICollection<SqlParams> sqlParams = null)
         {
 
-            List<Dictionary<string, string>> data_dict = new Common(connectionInfo).QueryAbacusDB(SQL.GetSQL(), sqlParams);
-
-            return data_dict;
+            return new Common(connectionInfo).QueryAbacusDB(SQL.GetSQL(), sqlParams);
         }
 
         //Get list of rows from FreeFile SQL
         public List<Dictionary<string, string>> GetAll_FreeFile(SelectStmt SQL, ConnectionInfo connectionInfo, string tablename)
         {
 
-            List<Dictionary<string, string>> data_dict = new Common(connectionInfo).QueryAbacusFreeFile(tablename);
-
-            return data_dict;
+            return new Common(connectionInfo).QueryAbacusFreeFile(tablename);
         }
 
     }

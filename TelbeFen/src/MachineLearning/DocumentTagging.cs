@@ -23,8 +23,7 @@ namespace TelbeFen.MachineLearning
             var fileBytes = GetFileBytes(filePath);
             if (fileBytes == null)
             {
-                string failedToOpenJson = JsonConvert.SerializeObject(new Common.Response { Success = false, Message = "Unable to open file for tagging." });
-                return failedToOpenJson;
+                return JsonConvert.SerializeObject(new Common.Response { Success = false, Message = "Unable to open file for tagging." });
             }
 
             return SendTaggingRequest(url, token, fileBytes);
@@ -54,8 +53,7 @@ namespace TelbeFen.MachineLearning
             catch (Exception ex)
             {
                 Log.RecordError(GetType().Assembly.Location, "Failed to send file for tagging", ex.Message);
-                string failedJson = JsonConvert.SerializeObject(new Common.Response { Success = false, Message = "Failed to send file for tagging." });
-                return failedJson;
+                return JsonConvert.SerializeObject(new Common.Response { Success = false, Message = "Failed to send file for tagging." });
             }
         }
 
