@@ -364,7 +364,7 @@ private static uint nxs_cyclic_sequence(uint input) {
         int k;
 
         if ((buf == null) || len <= 0)
-            return (UInt32)(s2 << 16 | s1);
+            return s2 << 16 | s1;
 
         int offsetIndex = 0;
 
@@ -390,7 +390,7 @@ private static uint nxs_cyclic_sequence(uint input) {
             s1 %= BASE;
             s2 %= BASE;
         }
-        return (UInt32)(s2 << 16 | s1);
+        return s2 << 16 | s1;
     }
     }
 

@@ -93,8 +93,6 @@ namespace LorraTia.DataAccessLayer.Membership2
                 return false;
             }
 
-            CompanyMapPath cmp = (companyMapPath as CompanyMapPath);
-
             // The upsert relies on a unique constraint on companyhostname, and that constraint is
             // exact-match, while the lookup above ignores case. The pk and isactive columns are
             // not set here, so an update keeps the existing values.
@@ -104,10 +102,10 @@ namespace LorraTia.DataAccessLayer.Membership2
                 UPDATE SET companyhostname = EXCLUDED.companyhostname, dbpath = EXCLUDED.dbpath, companyid = EXCLUDED.companyid, connectiontimeout = EXCLUDED.connectiontimeout;";
 
             Parameters parameters = new Parameters();
-            parameters.parameter.Add(new Parameters.Parameter { parameterName = "companyhostname", parameterValue = cmp.companyhostname });
-            parameters.parameter.Add(new Parameters.Parameter { parameterName = "dbpath", parameterValue = cmp.dbpath });
-            parameters.parameter.Add(new Parameters.Parameter { parameterName = "companyid", parameterValue = cmp.companyid });
-            parameters.parameter.Add(new Parameters.Parameter { parameterName = "connectiontimeout", parameterValue = cmp.connectiontimeout });
+            parameters.parameter.Add(new Parameters.Parameter { parameterName = "companyhostname", parameterValue = companyMapPath.companyhostname });
+            parameters.parameter.Add(new Parameters.Parameter { parameterName = "dbpath", parameterValue = companyMapPath.dbpath });
+            parameters.parameter.Add(new Parameters.Parameter { parameterName = "companyid", parameterValue = companyMapPath.companyid });
+            parameters.parameter.Add(new Parameters.Parameter { parameterName = "connectiontimeout", parameterValue = companyMapPath.connectiontimeout });
 
             return postgresDML.NonQuery(sqlString, parameters);
         }
