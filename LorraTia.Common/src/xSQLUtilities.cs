@@ -56,7 +56,7 @@ namespace LorraTia.Common
                     return res;
                 }
 
-                // The dotted logical operators are matched in lower case. Line 53 then upper-cases
+                // The dotted logical operators are matched in lower case. The WHEN rewrite then upper-cases
                 // the whole text, so every later pattern must be written in upper case to match.
                 res = res.Replace("->", ".");
                 res = res.ToLower().Replace(".and.", " AND ");
@@ -184,7 +184,7 @@ namespace LorraTia.Common
                     left = res.IndexOf("AGE(", 0);
                 }
 
-                // Fix Case 01,14
+                // YEAR(, MONTH( and DAY( become DATE_PART calls.
                 res = res.Replace("YEAR(", "DATE_PART('year',");
                 // This must run before MAKEDATE is handled, because that pass looks for these
                 // exact DATE_PART forms.
@@ -432,7 +432,7 @@ namespace LorraTia.Common
                     left = res.ToLower().IndexOf("ap2evetime('", 0);
                 }
 
-                // Fix Case 17
+                // PADR(x,n) becomes x.
                 left = res.ToLower().IndexOf("padr(", 0);
                 while (left > -1)
                 {
@@ -995,7 +995,7 @@ namespace LorraTia.Common
                     }
                     left = res.IndexOf("!", 0);
                 }
-                // Fix Case 06,18 - remove extra ) from between AND
+                // Remove extra ) from between AND
                 parens2 = 0;
                 parens = 0;
                 while (parens2 < res.Length)
@@ -1014,7 +1014,7 @@ namespace LorraTia.Common
                     }
                     parens2++;
                 }
-                // Fix Unbalanced AND - also uses up CPU and a long time to execute - form 95,20
+                // Fix Unbalanced AND - also uses up CPU and a long time to execute
                 while (parens > 0) // shouldn't hit but make sure otherwhise we get 100% CPU loop
                 {
                     res = res + ")";
