@@ -65,9 +65,9 @@ public class ManageDBApplication
             // is not applied here.
             insertNpgsqlCommand.CommandTimeout = 60;
 
-            foreach (SqlParams itotemp in sqlParams)
+            foreach (SqlParams sqlParam in sqlParams)
             {
-                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(itotemp.paramName, itotemp.paramValue));
+                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(sqlParam.paramName, sqlParam.paramValue));
             }
 
             return insertNpgsqlCommand.ExecuteNonQuery();
@@ -101,9 +101,9 @@ public class ManageDBApplication
             insertNpgsqlCommand.CommandText = storedProc;
             insertNpgsqlCommand.CommandTimeout = 60;
 
-            foreach (SqlParams itotemp in sqlParams)
+            foreach (SqlParams sqlParam in sqlParams)
             {
-                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(itotemp.paramName, itotemp.paramValue));
+                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(sqlParam.paramName, sqlParam.paramValue));
             }
 
             int result = insertNpgsqlCommand.ExecuteNonQuery();
@@ -144,9 +144,9 @@ public class ManageDBApplication
 
             insertNpgsqlCommand.CommandTimeout = 60;
 
-            foreach (SqlParams itotemp in sqlParams)
+            foreach (SqlParams sqlParam in sqlParams)
             {
-                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(itotemp.paramName, itotemp.paramValue));
+                insertNpgsqlCommand.Parameters.Add(new NpgsqlParameter(sqlParam.paramName, sqlParam.paramValue));
             }
 
             using (NpgsqlDataAdapter dataAdapter = new NpgsqlDataAdapter(insertNpgsqlCommand))

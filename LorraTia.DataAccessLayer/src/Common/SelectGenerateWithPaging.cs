@@ -36,9 +36,9 @@ namespace LorraTia.DataAccessLayer.Common
                 // Page numbers start at 1, so page 3 with 25 records per page gives LIMIT 25
                 // OFFSET 50. A zero in either value leaves Limit and Offset untouched, and all
                 // rows are returned.
-                var modx = paging.recordsPerPage * (paging.pageNum - 1);
+                var offset = paging.recordsPerPage * (paging.pageNum - 1);
                 SQL.Limit = string.Format(" {0} ", paging.recordsPerPage);
-                SQL.Offset = string.Format(" {0} ", modx);
+                SQL.Offset = string.Format(" {0} ", offset);
             }
             //Create select from model mapping
             foreach (var mm in map)
@@ -52,14 +52,14 @@ namespace LorraTia.DataAccessLayer.Common
             SQL.Select += cl;
             SQL.From = currentTable.DBTableName + " as " + currentTable.DBTableAlias;
 
-            var hadby = false;
+            var joinAdded = false;
             // A join is added only when its dictionary key occurs anywhere in the where text. This
             // is a plain substring test, so the key must be spelled the same way in both places.
             foreach (var j in currentTable.joins)
                 if (where.Contains(j.Key))
                 {
                     SQL.From += currentTable.joins[j.Key];
-                    if (!hadby) hadby = true;
+                    if (!joinAdded) joinAdded = true;
                 }
 
             SQL.Where = where;
@@ -510,9 +510,9 @@ namespace LorraTia.DataAccessLayer.Common
         {
             if (paging != null && paging.recordsPerPage != 0 && paging.pageNum != 0)
             {
-                var modx = paging.recordsPerPage * (paging.pageNum - 1);
+                var offset = paging.recordsPerPage * (paging.pageNum - 1);
                 SQL.Limit = string.Format(" {0} ", paging.recordsPerPage);
-                SQL.Offset = string.Format(" {0} ", modx);
+                SQL.Offset = string.Format(" {0} ", offset);
             }
         }
 
@@ -798,9 +798,9 @@ namespace LorraTia.DataAccessLayer.Common
         {
             if (paging != null && paging.recordsPerPage != 0 && paging.pageNum != 0)
             {
-                var modx = paging.recordsPerPage * (paging.pageNum - 1);
+                var offset = paging.recordsPerPage * (paging.pageNum - 1);
                 SQL.Limit = string.Format(" {0} ", paging.recordsPerPage);
-                SQL.Offset = string.Format(" {0} ", modx);
+                SQL.Offset = string.Format(" {0} ", offset);
             }
         }
 

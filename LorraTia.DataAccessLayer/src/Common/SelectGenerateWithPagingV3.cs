@@ -285,8 +285,8 @@ namespace LorraTia.DataAccessLayer.Common
                     {
                         // Names are compared in the same prefix_FieldName form the select aliases
                         // use, without regard to case.
-                        string filed_name = string.IsNullOrWhiteSpace(t.CurrentTable.fieldPrefix) ? f.FieldName : t.CurrentTable.fieldPrefix + "_" + f.FieldName;
-                        if (filed_name.ToUpper() == cf.fieldName.ToUpper())
+                        string field_name = string.IsNullOrWhiteSpace(t.CurrentTable.fieldPrefix) ? f.FieldName : t.CurrentTable.fieldPrefix + "_" + f.FieldName;
+                        if (field_name.ToUpper() == cf.fieldName.ToUpper())
                         {
                             // The break leaves only the inner loop, so a match in a later table
                             // replaces one found earlier.
