@@ -22,9 +22,9 @@ namespace LorraTia.Common
         public static string RemoveBlankSpaces(string word)
         {
             Logger logger = Logger.Instance;
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
-            string debugcodes = cce.GetSetting("debugcodes");
+            string debugcodes = settings.GetSetting("debugcodes");
             if (debugcodes.Contains("NoLorraTiaDLL")) {
                 logger.Log(new LogValue()
                 {
@@ -41,13 +41,13 @@ namespace LorraTia.Common
                 message = "Attempting to unenc with AbacusComDLL."
             });
 
-            string salt = cce.GetSetting("salt");
-            string decryptMethod = cce.GetSetting("pepper");
+            string salt = settings.GetSetting("salt");
+            string decryptMethod = settings.GetSetting("pepper");
 
             var objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             var args = new object[] { word, salt };
-            var ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            var ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
@@ -55,9 +55,9 @@ namespace LorraTia.Common
         public static string AddBlankSpaces(string word)
         {
             Logger logger = Logger.Instance;
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
-            string debugcodes = cce.GetSetting("debugcodes");
+            string debugcodes = settings.GetSetting("debugcodes");
             if (debugcodes.Contains("NoLorraTiaDLL")) {
                 logger.Log(new LogValue()
                 {
@@ -75,13 +75,13 @@ namespace LorraTia.Common
             });
             
 
-            string salt = cce.GetSetting("salt");
-            string encryptMethod = cce.GetSetting("seasalt");
+            string salt = settings.GetSetting("salt");
+            string encryptMethod = settings.GetSetting("seasalt");
 
             var objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             var args = new object[] { word, salt };
-            var ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            var ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
@@ -94,15 +94,15 @@ namespace LorraTia.Common
                 logLevelOfMsg = LogLevel.INFO,
                 message = "Attempting to unenc with AbacusComDLL."
             });
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
             string salt = "SALT_PLACEHOLDER";
-            string decryptMethod = cce.GetSetting("pepper");
+            string decryptMethod = settings.GetSetting("pepper");
 
             Type objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
-            string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
@@ -115,15 +115,15 @@ namespace LorraTia.Common
                 logLevelOfMsg = LogLevel.INFO,
                 message = "Attempting to unenc with AbacusComDLL."
             });
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
             string salt = ""; // New Unencrypt Call
-            string decryptMethod = cce.GetSetting("pepper");
+            string decryptMethod = settings.GetSetting("pepper");
 
             Type objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
-            string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            string ret_word = (string)objType.InvokeMember(decryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
@@ -131,9 +131,9 @@ namespace LorraTia.Common
         public static string AddBlankSpaces2(string word)
         {
             Logger logger = Logger.Instance;
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
-            string debugcodes = cce.GetSetting("debugcodes");
+            string debugcodes = settings.GetSetting("debugcodes");
             if (debugcodes.Contains("NoLorraTiaDLL")) {
                 logger.Log(new LogValue()
                 {
@@ -150,14 +150,14 @@ namespace LorraTia.Common
                 message = "Attempting to enc with AbacusComDLL."
             });
 
-            string salt = cce.GetSetting("SALT_PLACEHOLDER");
+            string salt = settings.GetSetting("SALT_PLACEHOLDER");
 
-            string encryptMethod = cce.GetSetting("seasalt");
+            string encryptMethod = settings.GetSetting("seasalt");
 
             Type objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
-            string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
@@ -170,16 +170,16 @@ namespace LorraTia.Common
                 logLevelOfMsg = LogLevel.INFO,
                 message = "Attempting to enc with AbacusComDLL."
             });
-            AppSettingsStore cce = AppSettingsStore.Instance;
+            AppSettingsStore settings = AppSettingsStore.Instance;
 
-            string salt = cce.GetSetting(""); // New Encrypt Call
+            string salt = settings.GetSetting(""); // New Encrypt Call
 
-            string encryptMethod = cce.GetSetting("seasalt");
+            string encryptMethod = settings.GetSetting("seasalt");
 
             Type objType = GetAbacusComType();
-            object ss = Activator.CreateInstance(objType);
+            object abacusCom = Activator.CreateInstance(objType);
             object[] args = new object[] { word, salt };
-            string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, ss, args);
+            string ret_word = (string)objType.InvokeMember(encryptMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, null, abacusCom, args);
             ret_word = ret_word.TrimEnd();
             return ret_word;
         }
