@@ -169,26 +169,26 @@ namespace LorraTia.Common {
 
 
         public static String GetTimestampS2M(DateTime value) {
-            double DD = 0f;
-            DD = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
+            double secondsOfDay = 0f;
+            secondsOfDay = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
             //Ver1.09 since we dont use the milliSec, for readability...changed to 0
-            string strDD = DD.ToString("0");
+            string secondsOfDayText = secondsOfDay.ToString("0");
             //Ver1.09 removed addition of milliSec
-            return value.ToString("yyyyMMdd") + DD.ToString("0");
+            return value.ToString("yyyyMMdd") + secondsOfDay.ToString("0");
         }
 
         public static String GetTimestampMS(DateTime value) {
-            double DD = 0f;
-            DD = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
+            double secondsOfDay = 0f;
+            secondsOfDay = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
             //Ver 1.09 since we dont use the milliSec, for readability...changed to 0
-            string strDD = DD.ToString("0");
+            string secondsOfDayText = secondsOfDay.ToString("0");
             return value.ToString("yyyyMMddHHmmssffff");
         }
 
         public static String GetTimestampSec(DateTime value) {
-            double DD = 0f;
-            DD = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
-            string strDD = DD.ToString("0");
+            double secondsOfDay = 0f;
+            secondsOfDay = TimeSpan.Parse(value.TimeOfDay.ToString()).TotalSeconds;
+            string secondsOfDayText = secondsOfDay.ToString("0");
             return value.ToString("yyyyMMddHHmmss");
         }
 
