@@ -12,7 +12,7 @@ CREATE TABLE IF NOT EXISTS membership.companymappath (
     isactive          boolean NOT NULL DEFAULT true
 );
 
--- zipcodes: read by CommandConnx.GetZip / Prog2.
+-- zipcodes: read by CommandConnx.GetZip / ZipCodes.
 CREATE TABLE IF NOT EXISTS membership.zipcodes (
     zipcode character varying(10) PRIMARY KEY,
     city    character varying(60) NOT NULL DEFAULT '',

@@ -100,7 +100,7 @@ namespace LorraTia.DataAccessLayer.Membership2
     /// <summary>
     /// A static wrapper that creates a new CommandConnx, and so a new connection, on every call.
     /// </summary>
-    public class Prog2
+    public class ZipCodes
     {
         public static List<Zipcode> GetZipCodes()
         {

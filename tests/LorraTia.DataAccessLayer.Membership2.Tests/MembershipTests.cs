@@ -62,8 +62,8 @@ namespace LorraTia.DataAccessLayer.Membership2.Tests
         [Fact]
         public void ZipCodeLookUp()
         {
-            Assert.Equal("New York", Prog2.GetOneZipCode("10001").CITY);
-            Assert.Null(Prog2.GetOneZipCode("99999"));
+            Assert.Equal("New York", ZipCodes.GetOneZipCode("10001").CITY);
+            Assert.Null(ZipCodes.GetOneZipCode("99999"));
         }
     }
 }
