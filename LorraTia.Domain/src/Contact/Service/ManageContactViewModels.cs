@@ -104,8 +104,7 @@ namespace LorraTia.Domain.Contact.Service
                                   contact = c
                               };
 
-            List<ContactViewModel> contactViewModels = joinMatters.ToList();
-            return contactViewModels;
+            return joinMatters.ToList();
 
         }
 
@@ -142,8 +141,7 @@ namespace LorraTia.Domain.Contact.Service
                                   contact = c
                               };
 
-            List<ContactViewModel> contactViewModels = joinMatters.ToList();
-            return contactViewModels;
+            return joinMatters.ToList();
         }
 
     }

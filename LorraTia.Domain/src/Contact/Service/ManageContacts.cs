@@ -179,8 +179,7 @@ namespace LorraTia.Domain.Contact.Service
             processCalcField(uvm, contactModel);
             // Wraps a defaulted, unsaved contact in the shape clients send back for insert or
             // update.
-            ContactInsertUpdateModel contactInsertUpdateModel = new ContactInsertUpdateModel(contactModel);
-            return contactInsertUpdateModel;
+            return new ContactInsertUpdateModel(contactModel);
         }
 
 
@@ -392,8 +391,7 @@ namespace LorraTia.Domain.Contact.Service
             }
             DeleteStmt sql = ContactModelMap.mapDelete(uid);
             LorraTia.DataAccessLayer.Commands.Common common = new LorraTia.DataAccessLayer.Commands.Common(ci);
-            bool success = common.DeleteFromAbacusDBwParams(sql.GetSQL(), sql.paramList, currentTable);
-            return success;
+            return common.DeleteFromAbacusDBwParams(sql.GetSQL(), sql.paramList, currentTable);
         }
 
         private string GetConvertedSQL(UserViewModel uvm)

@@ -295,8 +295,7 @@ namespace LorraTia.Domain.Document.Service
         {
             DocumentModel document = new DocumentModel();
             DocumentModelMap.MapDocumentDefaults(uvm, document);
-            DocumentInsertUpdateModel insertUpdateModel = new DocumentInsertUpdateModel(document);
-            return insertUpdateModel;
+            return new DocumentInsertUpdateModel(document);
         }
 
         public DocumentModel SaveDocument(UserViewModel uvm, DocumentInsertUpdateModel insertModel, JSResponse<DocumentModel> jsr)

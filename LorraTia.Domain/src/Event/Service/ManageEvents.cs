@@ -226,8 +226,7 @@ namespace LorraTia.Domain.Event.Service
 			EventModelMap.MapEventDefaults(uvm, defaultEvent);
 			processCalcField(uvm, defaultEvent);
 
-			EventInsertUpdateModel outputEvent = new EventInsertUpdateModel(defaultEvent);
-			return outputEvent;
+			return new EventInsertUpdateModel(defaultEvent);
 		}
 
 		public EventModel SaveEvent(UserViewModel uvm, EventInsertUpdateModel insertModel, LorraTia.Common.Models.JSResponse<EventModel> jsr)

@@ -219,8 +219,7 @@ namespace LorraTia.Domain.LawCode.Service
             DeleteStmt delStatement = LawCodeModelMap.mapDelete(uid);
             //run sql
             LorraTia.DataAccessLayer.Commands.Common cmd = new LorraTia.DataAccessLayer.Commands.Common(ci);
-            bool results = cmd.DeleteFromAbacusDBwParams(delStatement.GetSQL(), delStatement.paramList, LawCodeModelMap.currentTable);
-			return results;
+			return cmd.DeleteFromAbacusDBwParams(delStatement.GetSQL(), delStatement.paramList, LawCodeModelMap.currentTable);
 		}
 
         private void processCalcFields(UserViewModel uvm, List<LawCodeModel> newLawCodeList)

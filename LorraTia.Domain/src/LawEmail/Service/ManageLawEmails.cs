@@ -146,8 +146,7 @@ namespace LorraTia.Domain.LawEmail.Service
             LawEmailModel lemd = new LawEmailModel();
             LawEmailModelMap.MapLawEmailDefaults(uvm, lemd);
             this.processCalcField(uvm, lemd);
-            var ret = new LawEmailInsertUpdateModel(lemd);
-            return ret;
+            return new LawEmailInsertUpdateModel(lemd);
         }
 
         public LawEmailModel SaveLawEmail(UserViewModel uvm, LawEmailInsertUpdateModel insertModel, JSResponse<LawEmailModel> jsr)

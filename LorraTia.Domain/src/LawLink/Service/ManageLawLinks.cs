@@ -25,8 +25,7 @@ namespace LorraTia.Domain.LawLink.Service
             List<LawLinkModel> mapped = LawLinkModelMap.mapDBToLawLinkModel(dbResults);
             // The list query has no where clause, so every row is read and the "BO" filter runs in
             // memory.
-            List<LawLinkModel> filtered = mapped.Where(e => e.app == "BO").ToList();
-            return filtered;
+            return mapped.Where(e => e.app == "BO").ToList();
         }
 
         /// <summary>
@@ -46,8 +45,7 @@ namespace LorraTia.Domain.LawLink.Service
             var selectClause = LawLinkModelMap.mapLawLinkModelToDB(sqlParams);
             var dbResults = new RunSQLQuery().GetAll(selectClause, conn, sqlParams);
             // Only the first row is used if the id matches more than one.
-            LawLinkModel mapped = LawLinkModelMap.mapDBToLawLinkModel(dbResults).FirstOrDefault();
-            return mapped;
+            return LawLinkModelMap.mapDBToLawLinkModel(dbResults).FirstOrDefault();
         }
     }
 }

@@ -170,8 +170,7 @@ namespace LorraTia.Domain.LawNote.Model
                     where += $" ({tempWhere}) ";
             }
 
-            var sqlStmt = SelectGenerate.mapSelect(lawNoteModelMapToLorraTiaDB, currentTable, where, sqlParams);
-            return sqlStmt;
+            return SelectGenerate.mapSelect(lawNoteModelMapToLorraTiaDB, currentTable, where, sqlParams);
         }
 
         /// <summary>

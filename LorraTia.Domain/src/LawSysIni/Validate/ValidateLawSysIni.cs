@@ -25,8 +25,7 @@ namespace LorraTia.Domain.LawSysIni.Validate
         public bool ValidateLawSysIniSave<T>(UserViewModel uvm, LawSysIniModel model, JSResponse<T> jsResponse)
         {
             // No information rules yet, so every model is accepted here.
-            var response = true;
-            return response;
+            return true;
         }
 
         //Contract Based Rules

@@ -169,8 +169,7 @@ namespace LorraTia.Domain.Matter.Service
             // Comparison is case-insensitive substring matching on first or last name, with a null
             // name part treated as empty. An empty search name matches every matter that has at
             // least one linked contact, while matters with no contacts are always dropped.
-            List<MatterViewModel> retList = returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
-            return retList;
+            return returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
         }
 
         public List<MatterViewModel> GetMatterViewModelByNameAndCaseNum(UserViewModel uvm, string name, string caseNum)
@@ -202,8 +201,7 @@ namespace LorraTia.Domain.Matter.Service
 
             // This is the same name filter as the paged search, but applied to the case-number
             // matches, so a matter must satisfy both the case number and the name.
-            List<MatterViewModel> retList = returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
-            return retList;
+            return returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
         }
 
         public List<MatterViewModel> GetMatterViewModelByContactUID(UserViewModel uvm, string contactUID, Paging paging)
@@ -236,8 +234,7 @@ namespace LorraTia.Domain.Matter.Service
             }
 
             // Only exact, case-sensitive matches on the contact uid count.
-            List<MatterViewModel> retList = returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
-            return retList;
+            return returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
         }
     }
 }

@@ -238,8 +238,7 @@ namespace LorraTia.Domain.Matter.Service
             MatterModel newMatter = new MatterModel();
             MatterModelMap.MapMatterDefaults(uvm, newMatter);
             processCalcField(uvm, newMatter);
-            MatterInsertUpdateModel insertUpdateMatter = new MatterInsertUpdateModel(newMatter);
-            return insertUpdateMatter;
+            return new MatterInsertUpdateModel(newMatter);
         }
 
         public MatterModel SaveMatter(UserViewModel uvm,
@@ -540,8 +539,7 @@ namespace LorraTia.Domain.Matter.Service
                 }
             }
             var commands = new DataAccessLayer.Commands.Common(ci);
-            bool r = commands.DeleteAbacusDBwParams_Sis(deleteStmtList);
-            return r;
+            return commands.DeleteAbacusDBwParams_Sis(deleteStmtList);
         }
 
         string GetConvertedSQL(UserViewModel uvm)

@@ -187,8 +187,7 @@ namespace LorraTia.Domain.Matter.Service
 
             // Returns null when no visible matter matches. If several match, only the first is
             // kept.
-            var result = list.Where(v => v.matterNum == matterNum).FirstOrDefault();
-            return result;
+            return list.Where(v => v.matterNum == matterNum).FirstOrDefault();
         }
     }
 }

@@ -424,8 +424,7 @@ namespace LorraTia.Domain.Matter.Service
 
             // The result is read under restrictions, so it is null if the update moved the matter
             // out of the user's view.
-            MatterModel resultUpdMatterModel = GetMatterByUIDV3(uvm, uid);
-            return resultUpdMatterModel;
+            return GetMatterByUIDV3(uvm, uid);
             
         }
 
@@ -606,8 +605,7 @@ namespace LorraTia.Domain.Matter.Service
             LorraTia.DataAccessLayer.Commands.Common commonCommands = new DataAccessLayer.Commands.Common(userConnection);
             // The result is whatever the data layer reports. The method does not read the row
             // again after the delete.
-            bool resultDelete = commonCommands.DeleteFromAbacusDBwParams(deleteStmt.GetSQL(), deleteStmt.paramList, MatterModelMapV3.currentTable);
-            return resultDelete;
+            return commonCommands.DeleteFromAbacusDBwParams(deleteStmt.GetSQL(), deleteStmt.paramList, MatterModelMapV3.currentTable);
         }
 
         /// <summary>

@@ -71,8 +71,7 @@ namespace LorraTia.Domain.MatterBillingActivity.Service {
 
             // The error message comes back as an out parameter but is not examined, so callers only see what the
             // returned object carries.
-            var invoiceByMatter = utils.GetInvoiceByMatter( ClientNum, out strErrMsg);
-            return invoiceByMatter;
+            return utils.GetInvoiceByMatter( ClientNum, out strErrMsg);
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
             // This Select(e => e).ToList() builds a new list from the mapped items, so callers get
             // a separate list instance.
-            var cl = cannedTextModels.Select(e => e).ToList();
-            return cl;
+            return cannedTextModels.Select(e => e).ToList();
         }
 
         #region select methods
@@ -50,8 +49,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var items = new RunSQLQuery().GetAll(selStmt, ci, sqlParameters);
             // When there is no row, FirstOrDefault gives null rather than an exception. Callers
             // treat null as "not found or not permitted".
-            var cannedTextModel = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items).FirstOrDefault();
-            return cannedTextModel;
+            return MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items).FirstOrDefault();
         }
 
         /// <summary>
@@ -68,8 +66,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, whereClause);
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, sqlParameters);
-            var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
-            return cannedTextModels;
+            return MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
         }
 
         /// <summary>
@@ -86,8 +83,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
 
             var matterList = matters.Select(m => m.uid);
-            var result = cannedTextModels.Where(e => matterList.Contains(e.matteruid)).ToList();
-            return result;
+            return cannedTextModels.Where(e => matterList.Contains(e.matteruid)).ToList();
         }
         /// <summary>
         /// Same pattern as the matter version. The list holds contacts despite its name, and
@@ -102,8 +98,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
 
             var contactList = matters.Select(m => m.uid);
-            var result = cannedTextModels.Where(e => contactList.Contains(e.contactuid)).ToList();
-            return result;
+            return cannedTextModels.Where(e => contactList.Contains(e.contactuid)).ToList();
         }
         public List<MatterToContactxRefModel> GetMatterToContactxRefsByContactUID(User.Model.UserViewModel uvm, string contactuid)
         {
@@ -114,8 +109,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(sqlParameters, Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, sqlParameters);
-            var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
-            return cannedTextModels;
+            return MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
         }
         #endregion
 
@@ -261,8 +255,7 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
         public MatterToContactxRefInsertUpdateModel GetInsertUpdateTemplate(User.Model.UserViewModel uvm)
         {
             var model = new MatterToContactxRefModel();
-            var temp = new MatterToContactxRefInsertUpdateModel(model);
-            return temp;
+            return new MatterToContactxRefInsertUpdateModel(model);
         }
 
 

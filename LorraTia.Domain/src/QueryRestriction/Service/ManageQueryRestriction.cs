@@ -65,8 +65,7 @@ namespace LorraTia.Domain.QueryRestriction.Service
             SelectStmt selectStmt = QueryRestrictionModelMap.mapQueryRestrictionModelToDB(sqlParams);
 
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(selectStmt, conn, sqlParams);
-            List<QueryRestrictionModel> model = QueryRestrictionModelMap.mapDBToQueryRestrictionModel(results);
-            return model;
+            return QueryRestrictionModelMap.mapDBToQueryRestrictionModel(results);
         }
 
 

@@ -160,8 +160,7 @@ namespace LorraTia.Domain.Setting.Service
 			DeleteStmt stmt = LawPersistModelMap.mapDelete(uid);
 			DataAccessLayer.Commands.Common common = new DataAccessLayer.Commands.Common(ci);
 
-            bool fncReturn = common.DeleteFromAbacusDBwParams(stmt.GetSQL(), stmt.paramList, LawPersistModelMap.currentTable);
-            return fncReturn;
+            return common.DeleteFromAbacusDBwParams(stmt.GetSQL(), stmt.paramList, LawPersistModelMap.currentTable);
 
         }
 

@@ -27,8 +27,7 @@ namespace LorraTia.Domain.Setting.Service
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(sqlStmt, ci);
 
             List<SystemSetupModel> systemSetupModel = SystemSetupModelMap.mapDBToSystemSetupModel(results);
-            var tmpResults = systemSetupModel.Select(e => e).FirstOrDefault();
-            return tmpResults;
+            return systemSetupModel.Select(e => e).FirstOrDefault();
         }
 
     }

@@ -23,8 +23,7 @@ namespace LorraTia.Domain.Setting.Service
 
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(sqlStmt, ci);
 
-            List<UserGroupModel> userGroupModel = UserGroupModelMap.mapDBToUserGroupModel(results);
-            return userGroupModel;
+            return UserGroupModelMap.mapDBToUserGroupModel(results);
         }
 
         /// <summary>
@@ -47,8 +46,7 @@ namespace LorraTia.Domain.Setting.Service
 
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(sqlStmt, ci, sqlParams);
 
-            List<UserGroupModel> userGroupModel = UserGroupModelMap.mapDBToUserGroupModel(results);
-            return userGroupModel;
+            return UserGroupModelMap.mapDBToUserGroupModel(results);
         }
     }
 }

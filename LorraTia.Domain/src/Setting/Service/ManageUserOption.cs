@@ -39,8 +39,7 @@ namespace LorraTia.Domain.Setting.Service
                 d.calcWebUserID = user == null ? "" : user.webUserID;
             }
 
-            var returnVal = models.Select(e => e).ToList();
-            return returnVal;
+            return models.Select(e => e).ToList();
         }
 
         /// <summary>
@@ -57,8 +56,7 @@ namespace LorraTia.Domain.Setting.Service
 
             SelectStmt select = UserOptionModelMap.mapUserOptionModelToDB(colParams);
             List<Dictionary<string, string>> rows = (new RunSQLQuery().GetAll(select, uci, colParams));
-            List<UserOptionModel> models = UserOptionModelMap.mapDBToUserOptionModel(rows);
-            return models;
+            return UserOptionModelMap.mapDBToUserOptionModel(rows);
         }
 
         /// <summary>
@@ -74,8 +72,7 @@ namespace LorraTia.Domain.Setting.Service
 
             SelectStmt select = UserOptionModelMap.mapUserOptionModelToDB(colParams);
             List<Dictionary<string, string>> rows = (new RunSQLQuery().GetAll(select, uci, colParams));
-            UserOptionModel model = UserOptionModelMap.mapDBToUserOptionModel(rows).FirstOrDefault();
-            return model;
+            return UserOptionModelMap.mapDBToUserOptionModel(rows).FirstOrDefault();
         }
 
         /// <summary>

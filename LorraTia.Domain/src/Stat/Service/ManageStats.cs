@@ -32,8 +32,7 @@ namespace LorraTia.Domain.Stat.Service
             List<Dictionary<string, string>> rtnVal = new RunSQLQuery().GetAll(selectStmt, ci);
             List<StatModel> al = StatModelMap.mapDBToStatModel(rtnVal);
 
-            List<StatModel> qrl = al.Select(e => e).ToList();
-            return qrl;
+            return al.Select(e => e).ToList();
         }
 
 
@@ -75,8 +74,7 @@ namespace LorraTia.Domain.Stat.Service
             List<Dictionary<string, string>> rtnVal = new RunSQLQuery().GetAll(selectStmt, ci, params1);
             // Only the first matching row is used if several share the same key; null when none
             // match.
-            StatModel sm = StatModelMap.mapDBToStatModel(rtnVal).FirstOrDefault();
-            return sm;
+            return StatModelMap.mapDBToStatModel(rtnVal).FirstOrDefault();
         }
 
         public StatModel CreateDefaultStat(UserViewModel uvm)
@@ -204,8 +202,7 @@ namespace LorraTia.Domain.Stat.Service
             // Deletes by user, type and option, which removes every row sharing that key.
             DeleteStmt deleteStmt = StatModelMap.mapDelete(sm.userId, sm.type, sm.optionId);
             DataAccessLayer.Commands.Common common = new DataAccessLayer.Commands.Common(ci);
-            bool success = common.DeleteFromAbacusDBwParams(deleteStmt.GetSQL(), deleteStmt.paramList, StatModelMap.currentTable);
-            return success;
+            return common.DeleteFromAbacusDBwParams(deleteStmt.GetSQL(), deleteStmt.paramList, StatModelMap.currentTable);
         }
 
     }

@@ -82,8 +82,7 @@ namespace LorraTia.Domain.TimeTicket.Service
                                                                         TimeTicketModelMap.TimeTicketModelMapToLorraTiaDB["clientNum"] ?? "",
                                                                         TimeTicketModelMap.TimeTicketModelMapToLorraTiaDB["matterNum"] ?? "",false);
             List<Dictionary<string, string>> dbTimeTickets = new RunSQLQuery().GetAll(baseQueryWMatter, connectionInfo,paramList);
-            List<TimeTicketModel> convertedDBData = TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets);
-            return convertedDBData;
+            return TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets);
         }
         public List<TimeTicketModel> GetTimeTicketByClientNum(UserViewModel uvm, string clientNum)
         {
@@ -106,8 +105,7 @@ namespace LorraTia.Domain.TimeTicket.Service
                                                                         TimeTicketModelMap.TimeTicketModelMapToLorraTiaDB["clientNum"] ?? "",
                                                                         TimeTicketModelMap.TimeTicketModelMapToLorraTiaDB["matterNum"] ?? "",false);
             List<Dictionary<string, string>> dbTimeTickets = new RunSQLQuery().GetAll(baseQueryWMatter, connectionInfo,paramList);
-            List<TimeTicketModel> convertedDBData = TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets);
-            return convertedDBData;
+            return TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets);
         }
         public TimeTicketModel GetTimeTicketByUid(UserViewModel uvm, object uid)
         {
@@ -131,8 +129,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             List<Dictionary<string, string>> dbTimeTickets = new RunSQLQuery().GetAll(baseQueryWMatter, connectionInfo,paramList);
             // A uid that matches no row, or matches a row hidden by the user's restrictions, gives
             // null rather than an exception.
-            TimeTicketModel convertedDBData = TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets).FirstOrDefault();
-            return convertedDBData;
+            return TimeTicketModelMap.mapDBToTimeTicketModel(dbTimeTickets).FirstOrDefault();
         }
 
         public TimeTicketModel CreateDefaultTimeTicket(UserViewModel uvm)
@@ -479,8 +476,7 @@ namespace LorraTia.Domain.TimeTicket.Service
             DataAccessLayer.Common.TableProperties table = DataAccessLayer.Common.TableMap.GetTableMap("Matter");
             QueryRestrictionModel localWoEMatterModel = manageQueryRestriction.GetQueryRestrictionsByIDAndAlias(uvm, uvm?.restrictions?.matterRestrictionID, table.DBTableAlias).FirstOrDefault();
             if (localWoEMatterModel == null) { return ""; }
-            string sqlRestriction = LorraTia.Common.xSQLUtilities.ConvertXsqlToSql(localWoEMatterModel.queryString);
-            return sqlRestriction;
+            return LorraTia.Common.xSQLUtilities.ConvertXsqlToSql(localWoEMatterModel.queryString);
 
         }
     }

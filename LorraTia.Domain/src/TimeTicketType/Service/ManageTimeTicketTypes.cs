@@ -33,8 +33,7 @@ namespace LorraTia.Domain.TimeTicketType.Service
             List<TimeTicketTypeModel> timeTicketTypes = TimeTicketTypeModelMap.getTimeTicketType();
 
             // Exact, case-sensitive match; "bl" finds nothing.
-            TimeTicketTypeModel timeTickeType = timeTicketTypes.Where(e => e.typeCode == uid).FirstOrDefault();
-            return timeTickeType;
+            return timeTicketTypes.Where(e => e.typeCode == uid).FirstOrDefault();
         }
 
     }

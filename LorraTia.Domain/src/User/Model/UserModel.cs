@@ -211,8 +211,7 @@ namespace LorraTia.Domain.User.Model {
         if (sqlParams != null) {
         sqlWhere = WhereGenerate.mapGenerateWhereClause(sqlParams, currentTable);
         }
-      var model = SelectGenerate.mapSelect(abacusMap, currentTable, sqlWhere, sqlParams);
-      return model;
+      return SelectGenerate.mapSelect(abacusMap, currentTable, sqlWhere, sqlParams);
     }
 
     /// <summary>
@@ -222,8 +221,7 @@ namespace LorraTia.Domain.User.Model {
 
       // Patches by the pk property of the dynamic model, using the full map including
       // webRemoteWipe.
-      UpdateStmt updateStmt = UpdateGenerate.mapPatchUpdate(vm, userModelMapToLorraTiaDB, currentTable, connectionInfo, vm.pk, "pk");
-      return updateStmt;
+      return UpdateGenerate.mapPatchUpdate(vm, userModelMapToLorraTiaDB, currentTable, connectionInfo, vm.pk, "pk");
 
     }
   }

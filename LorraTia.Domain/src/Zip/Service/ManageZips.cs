@@ -28,8 +28,7 @@ namespace LorraTia.Domain.Zip.Service
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(selectStmt, conn, null);
             List<ZipModel> model = ZipModelMap.mapDBToZipModel(results);
             // The projection only copies the list.
-            List<ZipModel> tempModel = model.Select(e => e).ToList();
-            return tempModel;
+            return model.Select(e => e).ToList();
         }
 
         public List<ZipModel> GetZipsByCode(UserViewModel uvm, string zipCode)
@@ -51,8 +50,7 @@ namespace LorraTia.Domain.Zip.Service
             SelectStmt selectStmt = ZipModelMap.mapZipModelToDB(sqlParams);
 
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(selectStmt, conn, sqlParams);
-            List<ZipModel> model = ZipModelMap.mapDBToZipModel(results);
-            return model;
+            return ZipModelMap.mapDBToZipModel(results);
         }
 
         public ZipModel GetZipByPK(UserViewModel uvm, object pk)
@@ -74,8 +72,7 @@ namespace LorraTia.Domain.Zip.Service
             List<Dictionary<string, string>> results = new RunSQLQuery().GetAll(selectStmt, conn, sqlParams);
             // Only the first row is used; an empty result gives null, which the save and delete
             // calls treat as not found or not permitted.
-            ZipModel model = ZipModelMap.mapDBToZipModel(results).FirstOrDefault();
-            return model;
+            return ZipModelMap.mapDBToZipModel(results).FirstOrDefault();
         }
 
         public ZipModel CreateDefaultZip(UserViewModel uvm)
