@@ -183,7 +183,7 @@ namespace LorraTia.Domain.CustomTable.Service
             IValidateCustomTable validateCustomTable = new ValidateCustomTable();
             if (!validateCustomTable.ValidateCustomTableSaveInsert(
                 uvm, insertModel,tableProperties.DBTableAlias, jsr) ||
-                (!(bool)validationResults))
+                (!validationResults))
             {
                 // Any failing validator stops the call before an insert statement is built, so
                 // rejected input never reaches the database.
@@ -279,7 +279,7 @@ namespace LorraTia.Domain.CustomTable.Service
 
             if (!validateCustomTable.ValidateCustomTableSaveUpdate(
                 uvm, updateModel, original, tableProperties.DBTableAlias, jsr) ||
-                (!(bool)validationResults))
+                (!validationResults))
             {
                 throw new ArgumentException("Custom table failed update validation. ");
             }

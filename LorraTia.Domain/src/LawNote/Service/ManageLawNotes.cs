@@ -202,7 +202,7 @@ namespace LorraTia.Domain.LawNote.Service
                         
             InsertStmt insertStmt = LawNoteModelMap.mapInsert(LawNote);
             LorraTia.DataAccessLayer.Commands.Common common = new LorraTia.DataAccessLayer.Commands.Common(connectionInfo);
-            string newUID = (string)common.InsertAbacusDBAndSetUid(insertStmt.GetSQL(), insertStmt.paramList, "U_ID4", LawNoteModelMap.currentTable);
+            string newUID = common.InsertAbacusDBAndSetUid(insertStmt.GetSQL(), insertStmt.paramList, "U_ID4", LawNoteModelMap.currentTable);
 
             IManageCommon manageCommon = new ManageCommon();
             // After the insert, columns left null are filled. The note is then reread by uid so
@@ -301,7 +301,7 @@ namespace LorraTia.Domain.LawNote.Service
 
             InsertStmt insertStmt = LawNoteModelMap.mapInsert(vm: dictionary, connectionInfo: connectionInfo);
             LorraTia.DataAccessLayer.Commands.Common common = new LorraTia.DataAccessLayer.Commands.Common(connectionInfo);
-            string newUID = (string)common.InsertAbacusDBAndSetUid(insertStmt.GetSQL(), insertStmt.paramList, "U_ID4", LawNoteModelMap.currentTable);
+            string newUID = common.InsertAbacusDBAndSetUid(insertStmt.GetSQL(), insertStmt.paramList, "U_ID4", LawNoteModelMap.currentTable);
 
             IManageCommon manageCommon = new ManageCommon();
             bool retVal = manageCommon.FillNulls(uvm, LawNoteModelMap.currentTable, LawNoteModelMap.LawNoteModelMapToLorraTiaDB["uid"], newUID);
