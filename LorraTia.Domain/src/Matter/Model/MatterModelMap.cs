@@ -21,11 +21,11 @@ namespace LorraTia.Domain.Matter.Model
         /// </summary>
         public static List<MatterModel> mapDBToMatterModel(List<Dictionary<string, string>> dbFields)
         {
-            List<MatterModel> vmStylialist = new List<MatterModel>();
+            List<MatterModel> matterModels = new List<MatterModel>();
             var MatterModelMapToLorraTiaDB = MatterModelMap.MatterModelMapToLorraTiaDB;
             foreach (var dbField in dbFields)
             {
-                MatterModel lstVMStylia = new MatterModel
+                MatterModel matterModel = new MatterModel
                 {
                     matter = dbField[MatterModelMapToLorraTiaDB["matter"]],
                     caseNum = dbField[MatterModelMapToLorraTiaDB["caseNum"]],
@@ -62,10 +62,10 @@ namespace LorraTia.Domain.Matter.Model
                         ? (DateTime?)userDate1
                                 : null
                 };
-                vmStylialist.Add(lstVMStylia);
+                matterModels.Add(matterModel);
             }
 
-            return vmStylialist;
+            return matterModels;
         }
         #endregion
 
