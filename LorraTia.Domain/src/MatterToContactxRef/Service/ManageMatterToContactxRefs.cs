@@ -27,10 +27,10 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var ci = manageUserViewModels.getUserConnectionInfo(uvm);
             var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
-            var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
+            var matterToContactxRefModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
             // This Select(e => e).ToList() builds a new list from the mapped items, so callers get
             // a separate list instance.
-            return cannedTextModels.Select(e => e).ToList();
+            return matterToContactxRefModels.Select(e => e).ToList();
         }
 
         #region select methods
@@ -80,10 +80,10 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
-            var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
+            var matterToContactxRefModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
 
             var matterList = matters.Select(m => m.uid);
-            return cannedTextModels.Where(e => matterList.Contains(e.matteruid)).ToList();
+            return matterToContactxRefModels.Where(e => matterList.Contains(e.matteruid)).ToList();
         }
         /// <summary>
         /// Same pattern as the matter version. The list holds contacts despite its name, and
@@ -95,10 +95,10 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
             var selStmt = MatterToContactxRefModelMap.mapMatterToContactxRefModelToDB(Domain.Common.DomainCommon.CombineRestrictions(uvm, uvm.restrictions?.matterToContactxRefRestrictionSQL, string.Empty));
 
             var items = new RunSQLQuery().GetAll(selStmt, ci, null);
-            var cannedTextModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
+            var matterToContactxRefModels = MatterToContactxRefModelMap.mapDBToMatterToContactxRefModel(uvm, items);
 
             var contactList = matters.Select(m => m.uid);
-            return cannedTextModels.Where(e => contactList.Contains(e.contactuid)).ToList();
+            return matterToContactxRefModels.Where(e => contactList.Contains(e.contactuid)).ToList();
         }
         public List<MatterToContactxRefModel> GetMatterToContactxRefsByContactUID(User.Model.UserViewModel uvm, string contactuid)
         {
@@ -146,8 +146,8 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
 
             #region validate
             //validate new MatterToContactxRef
-            Validate.IValidateMatterToContactxRef vCannedText = new Validate.ValidateMatterToContactxRef();
-            if (!vCannedText.ValidateMatterToContactxRefSave(uvm, model, jsr))
+            Validate.IValidateMatterToContactxRef validateMatterToContactxRef = new Validate.ValidateMatterToContactxRef();
+            if (!validateMatterToContactxRef.ValidateMatterToContactxRefSave(uvm, model, jsr))
             {
                 // Validation failures throw after the validator has had the chance to write its
                 // messages into jsr.
@@ -197,8 +197,8 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
 
             #region validate
             //validate updatedModel MatterToContactxRef
-            Validate.IValidateMatterToContactxRef vCannedText = new Validate.ValidateMatterToContactxRef();
-            if (!vCannedText.ValidateMatterToContactxRefSave_Update(uvm, updatedModel, originalModel, jsr))
+            Validate.IValidateMatterToContactxRef validateMatterToContactxRef = new Validate.ValidateMatterToContactxRef();
+            if (!validateMatterToContactxRef.ValidateMatterToContactxRefSave_Update(uvm, updatedModel, originalModel, jsr))
             {
                 throw new ArgumentException("MatterToContactxRef failed validation. ");
             }
@@ -233,8 +233,8 @@ namespace LorraTia.Domain.MatterToContactxRef.Service
 
             #region validate
             //validate updatedModel MatterToContactxRef
-            Validate.IValidateMatterToContactxRef vCannedText = new Validate.ValidateMatterToContactxRef();
-            if (!vCannedText.ValidateMatterToContactxRefSave_Delete(uvm, originalModel, jsr))
+            Validate.IValidateMatterToContactxRef validateMatterToContactxRef = new Validate.ValidateMatterToContactxRef();
+            if (!validateMatterToContactxRef.ValidateMatterToContactxRefSave_Delete(uvm, originalModel, jsr))
             {
                 throw new ArgumentException("MatterToContactxRef failed validation. ");
             }
