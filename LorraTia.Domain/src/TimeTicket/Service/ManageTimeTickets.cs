@@ -372,16 +372,16 @@ namespace LorraTia.Domain.TimeTicket.Service
                 string actionText = "Deleted";
                 string note = "";
                 string ClientMatter = "";
-                // Case 1 reads the after model and case 2 reads the before model. Any other action
+                // Add reads the after model and Update reads the before model. Any other action
                 // code, delete included, falls to the default and reads the before model, so that
                 // model must not be null for such codes.
                 switch (crudAction)
                 {
-                    case 1:
+                    case (int)CrudAction.Add:
                         actionText = "Added";
                         ClientMatter = $"{AfterModel.clientNum}/{AfterModel.matterNum}/{AfterModel.ticketNum}";
                         break;
-                    case 2:
+                    case (int)CrudAction.Update:
                         actionText = "Modified";
                         ClientMatter = $"{BeforeModel.clientNum}/{BeforeModel.matterNum}/{BeforeModel.ticketNum}";
                         break;
