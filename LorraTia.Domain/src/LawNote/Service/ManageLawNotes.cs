@@ -65,7 +65,7 @@ namespace LorraTia.Domain.LawNote.Service
             var q = new RunSQLQuery();
             List<Dictionary<string, string>> dictList = q.GetAll(selectStmt, connectionInfo, selectStmt.paramList);
 
-            List<LawNoteModel> contactList = LawNoteModelMap.mapDBToLawNoteModel(dictList);
+            List<LawNoteModel> lawNotes = LawNoteModelMap.mapDBToLawNoteModel(dictList);
 
 
             // The count is taken only when paging is requested. GetRecordCount rewrites
@@ -77,9 +77,9 @@ namespace LorraTia.Domain.LawNote.Service
                 paging.totalRecordCount = count;
             }
 
-            processCalcFields(uvm, contactList);
+            processCalcFields(uvm, lawNotes);
 
-            return contactList;
+            return lawNotes;
         }
 
         public List<LawNoteModel> GetLawNotesByType(UserViewModel uvm, string type)
@@ -110,11 +110,11 @@ namespace LorraTia.Domain.LawNote.Service
             var q = new RunSQLQuery();
             List<Dictionary<string, string>> dictList = q.GetAll(selectStmt, connectionInfo, whereList);
 
-            List<LawNoteModel> contactList = LawNoteModelMap.mapDBToLawNoteModel(dictList);
+            List<LawNoteModel> lawNotes = LawNoteModelMap.mapDBToLawNoteModel(dictList);
 
-            processCalcFields(uvm, contactList);
+            processCalcFields(uvm, lawNotes);
 
-            return contactList;
+            return lawNotes;
         }
 
         public LawNoteModel GetLawNoteByUid(UserViewModel uvm, string uid)
