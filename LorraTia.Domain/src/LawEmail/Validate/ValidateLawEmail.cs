@@ -224,7 +224,7 @@ namespace LorraTia.Domain.LawEmail.Validate
         public bool ValidateDuration<T>(UserViewModel uvm, decimal? duration, JSResponse<T> jsResponse)
         {
             decimal decimalMax = 99.99m;
-            decimal decimalMin = (decimal)0;
+            decimal decimalMin = 0m;
             string field = "duration";
 
             if (!(duration.HasValue)) // is null
