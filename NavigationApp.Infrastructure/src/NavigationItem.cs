@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace NavigationApp.Infrastructure
 {
     /// <summary>
-    /// A tab whose DefaultNavigationPath is sent as the View when NavitagionTabControl selects it.
+    /// A tab whose DefaultNavigationPath is sent as the View when NavigationTabControl selects it.
     /// </summary>
     public class NavigationItem : TabItem, INavigationItem
     {

@@ -9,13 +9,13 @@ namespace NavigationApp.Infrastructure
     /// A tab control that turns tab selection into navigation of RegionName, and ignores mouse
     /// presses while HasChanges is true.
     /// </summary>
-    public class NavitagionTabControl : TabControl
+    public class NavigationTabControl : TabControl
     {
         public static readonly DependencyProperty RegionNameProperty =
-           DependencyProperty.Register("RegionName", typeof(string), typeof(NavitagionTabControl), null);
+           DependencyProperty.Register("RegionName", typeof(string), typeof(NavigationTabControl), null);
 
         public static readonly DependencyProperty HasChangesProperty =
-        DependencyProperty.Register("HasChanges", typeof(bool), typeof(NavitagionTabControl), null);
+        DependencyProperty.Register("HasChanges", typeof(bool), typeof(NavigationTabControl), null);
 
         [Browsable(true)]
         [Category("bool")]
@@ -37,7 +37,7 @@ namespace NavigationApp.Infrastructure
             set { SetValue(RegionNameProperty, value); }
         }
 
-        public NavitagionTabControl()
+        public NavigationTabControl()
         {
             Loaded += new RoutedEventHandler(OnLoaded);
         }
