@@ -24,7 +24,7 @@ namespace NavigationApp.Main
 			// CEF is set up here, before any window is built, so that browser controls created
 			// later by the modules find it already running.
 			CEF();
-			// Building this object fills ICommandLineArgs, which ConfigureModuleCatalog reads
+			// Building this object fills CommandLineArgs, which ConfigureModuleCatalog reads
 			// later, so it has to stay in the constructor ahead of module loading.
 			CommandLineArgsInit argsInit = new CommandLineArgsInit();
 			// The modules log through log4net, configured in App.config.
@@ -58,11 +58,11 @@ namespace NavigationApp.Main
 		{
 			// The comparison ignores case, so "HotDocs" also loads ModuleA. Any unknown value
 			// falls through to ModuleA as well.
-			if (ICommandLineArgs.argModule.ToLower() == "hotdocs")
+			if (CommandLineArgs.argModule.ToLower() == "hotdocs")
 			{
 				moduleCatalog.AddModule<ModuleAModule>(InitializationMode.WhenAvailable);
 			}
-			else if (ICommandLineArgs.argModule.ToLower() == "provisionrest")
+			else if (CommandLineArgs.argModule.ToLower() == "provisionrest")
 			{
 				moduleCatalog.AddModule<ModuleBModule>(InitializationMode.WhenAvailable);
 			}

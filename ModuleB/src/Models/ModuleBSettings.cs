@@ -21,7 +21,7 @@ namespace ModuleB.Models
         {
             // Only the exact, case-sensitive value "dev" selects the development endpoints; any
             // other value, including null, selects production.
-            string environment = ICommandLineArgs.argEnviro;
+            string environment = CommandLineArgs.argEnviro;
 
             string apiUrlOverrideDev = ConfigurationManager.AppSettings["RestApiUrl_Override_Dev"];
             string tokenUrlOverrideDev = ConfigurationManager.AppSettings["TokenUrl_Override_Dev"];

@@ -119,7 +119,7 @@ namespace ModuleB.ViewModels
 
                 // The module's arguments arrive as JSON on the command line; the log path inside
                 // them is needed before any log line.
-                moduleBArguments = JsonConvert.DeserializeObject<IModuleBArguments>(ICommandLineArgs.argArgumentJson);
+                moduleBArguments = JsonConvert.DeserializeObject<IModuleBArguments>(CommandLineArgs.argArgumentJson);
 
 
                 Log.Initialize(moduleBArguments.logpath, "RemoteAPI_Prov.log");
@@ -127,7 +127,7 @@ namespace ModuleB.ViewModels
                 ConvertToHex.HexToStr(moduleBArguments.prefix);
 
                 log.Write($"Get passed in arguments, put them in args class for module to use. ");
-                log.Write($"Args: " + ICommandLineArgs.argArgumentJson);
+                log.Write($"Args: " + CommandLineArgs.argArgumentJson);
 
                 log.Write($"RemoteAPI Migration Logging Started. ");
                 log.Write($"RemoteAPI Intialization Started. ");

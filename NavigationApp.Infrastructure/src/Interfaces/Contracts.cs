@@ -66,7 +66,7 @@ namespace NavigationApp.Infrastructure.Services
     }
 
     /// <summary>
-    /// The command-line arguments the program was started with (see ICommandLineArgs).
+    /// The command-line arguments the program was started with (see CommandLineArgs).
     /// </summary>
     public interface IArgumentService
     {
@@ -78,9 +78,9 @@ namespace NavigationApp.Infrastructure.Services
 
     public class ArgumentService : IArgumentService
     {
-        public string AppExe => Interfaces.ICommandLineArgs.argAppExe;
-        public string Module => Interfaces.ICommandLineArgs.argModule;
-        public string ArgumentJson => Interfaces.ICommandLineArgs.argArgumentJson;
-        public string Enviro => Interfaces.ICommandLineArgs.argEnviro;
+        public string AppExe => Interfaces.CommandLineArgs.argAppExe;
+        public string Module => Interfaces.CommandLineArgs.argModule;
+        public string ArgumentJson => Interfaces.CommandLineArgs.argArgumentJson;
+        public string Enviro => Interfaces.CommandLineArgs.argEnviro;
     }
 }

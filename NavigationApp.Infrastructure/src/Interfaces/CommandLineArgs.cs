@@ -5,7 +5,7 @@ namespace NavigationApp.Infrastructure.Interfaces
     /// <summary>
     /// These properties stay null until a CommandLineArgsInit is constructed.
     /// </summary>
-    public static class ICommandLineArgs
+    public static class CommandLineArgs
     {
         public static string argAppExe { get; set; }
         public static string argModule { get; set; }
@@ -20,10 +20,10 @@ namespace NavigationApp.Infrastructure.Interfaces
             // Index 0 is the program itself. Missing positions become "". For example, "app.exe
             // Mod" gives argModule "Mod" and argArgumentJson "".
             string[] arguments = Environment.GetCommandLineArgs();
-            ICommandLineArgs.argAppExe = arguments.Length > 0 ? arguments[0] : "";
-            ICommandLineArgs.argModule = arguments.Length > 1 ? arguments[1] : "";
-            ICommandLineArgs.argArgumentJson = arguments.Length > 2 ? arguments[2] : "";
-            ICommandLineArgs.argEnviro = arguments.Length > 3 ? arguments[3] : "";
+            CommandLineArgs.argAppExe = arguments.Length > 0 ? arguments[0] : "";
+            CommandLineArgs.argModule = arguments.Length > 1 ? arguments[1] : "";
+            CommandLineArgs.argArgumentJson = arguments.Length > 2 ? arguments[2] : "";
+            CommandLineArgs.argEnviro = arguments.Length > 3 ? arguments[3] : "";
         }
     }
 }
