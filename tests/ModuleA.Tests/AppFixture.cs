@@ -74,7 +74,7 @@ namespace ModuleA.Tests
             var s = new Settings(p.ClientLandingPage, null, p.ClientUniqueName, p.ServicePrincipalName, p.ServicePrincipalPassword);
             s.Dir_AnswerTemplates = GetALSettings.GetHDWorkspaceDirectory(StdComm);
             s.Dir_TempFiles = GetALSettings.GetALTemporaryDirectory(StdComm);
-            s.Dir_Base = Path.Combine(GetALSettings.GeHDWorkingFileDirectory(StdComm), Guid.NewGuid().ToString("N"));
+            s.Dir_Base = Path.Combine(GetALSettings.GetHDWorkingFileDirectory(StdComm), Guid.NewGuid().ToString("N"));
             return s;
         }
 

@@ -40,7 +40,7 @@ namespace ModuleA.ZalsaLix
             }
             return "";
         }   
-        public static string GeHDWorkingFileDirectory(IStdComm stdComm)
+        public static string GetHDWorkingFileDirectory(IStdComm stdComm)
         {
             if (stdComm.Initialized)
             {

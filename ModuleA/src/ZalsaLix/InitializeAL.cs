@@ -85,7 +85,7 @@ namespace ModuleA.ZalsaLix
             settings.InstallHD_VariableDictionary = (string.IsNullOrWhiteSpace(GetALSettings.GetALTemplateDirectory(stdComm))
                 ? settings.InstallHD_VariableDictionary
                 : GetALSettings.GetALTemplateDirectory(stdComm));
-            settings.Dir_Base = (string.IsNullOrWhiteSpace(GetALSettings.GeHDWorkingFileDirectory(stdComm)) ? settings.Dir_Base : GetALSettings.GeHDWorkingFileDirectory(stdComm));
+            settings.Dir_Base = (string.IsNullOrWhiteSpace(GetALSettings.GetHDWorkingFileDirectory(stdComm)) ? settings.Dir_Base : GetALSettings.GetHDWorkingFileDirectory(stdComm));
 
             log.Write("Base Work: " + settings.Dir_Base);
             log.Write("Template: " + settings.Dir_AnswerTemplates);
