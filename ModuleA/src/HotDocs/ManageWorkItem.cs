@@ -177,10 +177,10 @@ namespace ModuleA.HotDocs
             answerset.AnswerSet = new List<VariableAndAnswer>();
             foreach (var item in retData.AbacusFormGen)
             {
-                VariableAndAnswer VairiableToAdd = new VariableAndAnswer();
-                VairiableToAdd.Name = item.Name;
-                VairiableToAdd.Value = item.Value;
-                answerset.AnswerSet.Add(VairiableToAdd);
+                VariableAndAnswer variableToAdd = new VariableAndAnswer();
+                variableToAdd.Name = item.Name;
+                variableToAdd.Value = item.Value;
+                answerset.AnswerSet.Add(variableToAdd);
             }
             log.Write("Assembly Session. Deserialized Answerset:", answerset);
             string answerFileXml = TemplatePackageVersionService.CreateAnswerFileFromAPI(answerset, variableList);
