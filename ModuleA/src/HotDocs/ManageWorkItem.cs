@@ -292,7 +292,7 @@ namespace ModuleA.HotDocs
         /// Uses a fixed test answer set, assembles immediately and completes the session without
         /// any interview or host data.
         /// </summary>
-        public async Task<WorkItemExecutionItems> RunSession2(ITemplatePackageModel templatePackage, Settings settings)
+        public async Task<WorkItemExecutionItems> RunSessionWithTestData(ITemplatePackageModel templatePackage, Settings settings)
         {
             // This is where the magic happens inspired by the API "Implementing an Automated Assembly Loop" guide
 

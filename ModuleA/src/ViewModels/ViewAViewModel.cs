@@ -954,7 +954,7 @@ namespace ModuleA.ViewModels
         /// This blocks the calling thread until a matter is picked, and any exception from the
         /// picker is swallowed.
         /// </summary>
-        private void ShowMatterList2()
+        private void ShowMatterListBlocking()
         {
             if (this.matterScreenIsActive) { return; }
             // if one is already requested return
