@@ -164,9 +164,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 return null;
             }
 
-            var x = result.FirstOrDefault()?.functionUrl;
-
-            return x;
+            return result.FirstOrDefault()?.functionUrl;
         }
         #endregion
     }

@@ -120,8 +120,7 @@ namespace LorraTia.PM.StdComm
             string result = CallMethodJson(name, dataJson);
             // Without a target type, this returns a JToken, usually a JObject, instead of the sent
             // type.
-            var ret = JsonConvert.DeserializeObject(result);
-            return ret;
+            return JsonConvert.DeserializeObject(result);
         }
 
         public static object CallMethod(string name, ExpandoObject data)
@@ -134,8 +133,7 @@ namespace LorraTia.PM.StdComm
             string dataJson = JsonConvert.SerializeObject(data);
 
             string result = CallMethodJson(name, dataJson);
-            var ret = JsonConvert.DeserializeObject(result);
-            return ret;
+            return JsonConvert.DeserializeObject(result);
         }
 
         public static async Task<string> CallMethodJsonAsync(string name, string data)

@@ -43,14 +43,12 @@ namespace NavigationApp.Infrastructure.Converters
                 if (_expanded == true)
                 {
                     image = "FolderOpen_16x.png";
-                    BitmapImage Pic = new BitmapImage(new Uri($@"pack://application:,,,/Images/{image}"));
-                    return Pic;
+                    return new BitmapImage(new Uri($@"pack://application:,,,/Images/{image}"));
                 }
                 else
                 {
                     image = "Folder_16x.png";
-                    BitmapImage Pic = new BitmapImage(new Uri($@"pack://application:,,,/Images/{image}"));
-                    return Pic;
+                    return new BitmapImage(new Uri($@"pack://application:,,,/Images/{image}"));
                 }
             }
             else
