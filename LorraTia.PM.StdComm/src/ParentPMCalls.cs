@@ -98,7 +98,7 @@ namespace LorraTia.PM.StdComm
                 DNCFileName = result.DNCFileName,
                 method = result.method,
                 time = result.time
-            }; ;
+            };
         }
 
         public static string TestJson()
@@ -109,7 +109,7 @@ namespace LorraTia.PM.StdComm
         {
             // Test, Bye and PickMatter pass an empty string as their input.
             string resultjson = ParentCommStdIO.CallMethodJson("Test", "");
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponse>(resultjson); ;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponse>(resultjson);
         }
 
         public static string ByeJson()
@@ -119,7 +119,7 @@ namespace LorraTia.PM.StdComm
         public static HDIntResponse Bye()
         {
             string resultjson = ParentCommStdIO.CallMethodJson("Bye", "");
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponse>(resultjson); ;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponse>(resultjson);
         }
 
         public static string PickMatterJson()
@@ -129,14 +129,14 @@ namespace LorraTia.PM.StdComm
         public static HDIntResponsePickMatter PickMatter()
         {
             string resultjson = ParentCommStdIO.CallMethodJson("PickMatter", "");
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponsePickMatter>(resultjson); ;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponsePickMatter>(resultjson);
         }
         public static async Task<HDIntResponsePickMatter> PickMatterAsync()
         {
             // ConfigureAwait(true) resumes on the caller's captured context, such as a UI thread,
             // so deserialization runs there.
             string resultjson = await ParentCommStdIO.CallMethodJsonAsync("PickMatter", "").ConfigureAwait(true);
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponsePickMatter>(resultjson); ;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<HDIntResponsePickMatter>(resultjson);
         }
 
         public static string GetAvailableFieldsJson()
@@ -156,7 +156,7 @@ namespace LorraTia.PM.StdComm
                 AbacusFormGen = AbacusFormGen,
                 method = result.method,
                 time = result.time
-            }; ;
+            };
         }
     }
 }
