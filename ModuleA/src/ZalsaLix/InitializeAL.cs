@@ -71,8 +71,8 @@ namespace ModuleA.ZalsaLix
             settings.Dir_AnswerTemplates = (string.IsNullOrWhiteSpace(GetALSettings.GetHDWorkspaceDirectory(stdComm))
                 ? settings.Dir_Base
                 : GetALSettings.GetHDWorkspaceDirectory(stdComm));
-            // Dir_AnswerTemplates and Dir_TempFiles fall back to Dir_Base as it was before line
-            // 415 reassigns it, so the order of these assignments matters.
+            // Dir_AnswerTemplates and Dir_TempFiles fall back to Dir_Base as it was before the
+            // last assignment below reassigns it, so the order of these assignments matters.
             settings.Dir_TempFiles = (string.IsNullOrWhiteSpace(GetALSettings.GetALTemporaryDirectory(stdComm))
                 ? settings.Dir_Base
                 : GetALSettings.GetALTemporaryDirectory(stdComm));
