@@ -1,4 +1,5 @@
 using ModuleB.Views;
+using NavigationApp.Infrastructure;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -39,7 +40,7 @@ namespace ModuleB
         private void ResolveModuleBTab()
         {
             var view = Container.Resolve<ViewBView>();
-            RegionManager.Regions["ContentRegion"].Add(view);
+            RegionManager.Regions[RegionNames.ContentRegion].Add(view);
         }
     }
 }
