@@ -419,7 +419,6 @@ namespace LorveLia
                 catch (System.Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    var ex2 = ex;
                     ProjectData.ClearProjectError();
                 }
 
@@ -430,7 +429,6 @@ namespace LorveLia
                 catch (System.Exception ex3)
                 {
                     ProjectData.SetProjectError(ex3);
-                    var ex4 = ex3;
                     ProjectData.ClearProjectError();
                 }
 
@@ -767,8 +765,7 @@ namespace LorveLia
                 nPos = Strings.InStr((int)(nPos + Strings.Len(WhatToReplace)), FakeItOut, WhatToReplace, CompareMethod.Text);
             }
 
-            string TranCRLF = FakeItOut;
-            return TranCRLF;
+            return FakeItOut;
         }
 
         private void OLInspectors_NewInspector(Microsoft.Office.Interop.Outlook.Inspector Inspector)
