@@ -24,8 +24,7 @@ namespace LorraTia.HotDocsAdvance.Library
             {
                 string authToken = await AuthorizationService.GetTokenIfNotFound(settings, log);
 
-                var model = await WorkgroupRepo.GetAllAsync(authToken, new RepositoryCRUD(), settings, pagingFilter, log);
-                return model;
+                return await WorkgroupRepo.GetAllAsync(authToken, new RepositoryCRUD(), settings, pagingFilter, log);
             }
             catch (Exception ex)
             {
@@ -44,8 +43,7 @@ namespace LorraTia.HotDocsAdvance.Library
             {
                 string authToken = await AuthorizationService.GetTokenIfNotFound(settings, log);
 
-                var model = await WorkgroupRepo.GetAsync(id, authToken, new RepositoryCRUD(), settings, log);
-                return model;
+                return await WorkgroupRepo.GetAsync(id, authToken, new RepositoryCRUD(), settings, log);
             }
             catch (Exception ex)
             {
@@ -74,9 +72,7 @@ namespace LorraTia.HotDocsAdvance.Library
                     entity.Id = Guid.NewGuid();
                 }
                 string authToken = await AuthorizationService.GetTokenIfNotFound(settings, log);
-                string response = await workgroupRepo.AddAsync(entity, authToken, new RepositoryCRUD(), settings, log);
-
-                return response;
+                return await workgroupRepo.AddAsync(entity, authToken, new RepositoryCRUD(), settings, log);
             }
             catch (Exception ex)
             {

@@ -17,9 +17,7 @@ namespace LorraTia.HotDocsAdvance.Library.Util
             List<string> queryParamsPagingFilter = GetQueryParamsPagingFilter(pagingFilter);
             List<string> queryParamsPaging = GetQueryParamsPaging(pagingFilter);
 
-            string urlParams = AssembleUrlParams(queryParamsPagingFilter.Concat(queryParamsPaging).ToList());
-
-            return urlParams;
+            return AssembleUrlParams(queryParamsPagingFilter.Concat(queryParamsPaging).ToList());
         }
 
         internal static string AssemblePage(Paging paging)
