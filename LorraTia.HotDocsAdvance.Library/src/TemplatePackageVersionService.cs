@@ -153,7 +153,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 // these files still pass.
                 File.Delete(Path.Combine(extractDir, "VariableManifest.json"));
                 File.Delete(Path.Combine(extractDir, "[Content_Types].xml"));
-                File.Delete(Path.Combine(extractDir, "manifest.xml"));
+                File.Delete(Path.Combine(extractDir, Settings.manifestFileName));
                 DirectoryInfo di = new DirectoryInfo(extractDir);
                 var files = di.EnumerateFiles("*.js");
                 foreach (var file in files)
@@ -237,7 +237,7 @@ namespace LorraTia.HotDocsAdvance.Library
         {
             try
             {
-                List<String> listOfManifests = GetManifestFileList(templatePackagePathExtracted, "manifest.xml");
+                List<String> listOfManifests = GetManifestFileList(templatePackagePathExtracted, Settings.manifestFileName);
                 List<WorkItemVariable> list = new List<WorkItemVariable>();
 
                 foreach (String manifestName in listOfManifests)

@@ -398,7 +398,7 @@ namespace ModuleA.ViewModels
                 var _outDir = await TemplatePackageVersionService.GetContentFilesAsync(SelectedTemplate.liveTemplatePackageVersionId,
                     new TemplatePackageVersionRepo(), settings, log);
                 log?.Write("RunWordCreateWorkspaceLoadDoc(): downloaded the Template.  " + _outDir);
-                var filename = TemplatePackageVersionService.GetMainFileFromManifest(_outDir, "manifest.xml");
+                var filename = TemplatePackageVersionService.GetMainFileFromManifest(_outDir, Settings.manifestFileName);
                 log?.Write("RunWordCreateWorkspaceLoadDoc(): got filename from manifest.  " + filename);
                 // An empty name means the manifest gave no main file; the first .docx in the
                 // download folder is used instead, and if there is none, filename stays null and
