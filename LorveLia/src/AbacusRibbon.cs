@@ -36,8 +36,8 @@ namespace LorveLia
                 {
                     // Runs only after the environment check passes, before the link call.
                     Globals.LorveLia.WakeUpOutlook();
-                    bool x = false;
-                    Globals.LorveLia.CallAbacusMO("LINK", null, ref x);
+                    bool cancel = false;
+                    Globals.LorveLia.CallAbacusMO("LINK", null, ref cancel);
                 }
             }
 
@@ -70,8 +70,8 @@ namespace LorveLia
                 {
                     Globals.LorveLia.WakeUpOutlook();
 
-                    bool x = false;
-                    Globals.LorveLia.CallAbacusMO("ATTACH", null, ref x);
+                    bool cancel = false;
+                    Globals.LorveLia.CallAbacusMO("ATTACH", null, ref cancel);
                 }
             }
 
