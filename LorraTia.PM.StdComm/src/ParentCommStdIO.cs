@@ -208,7 +208,7 @@ namespace LorraTia.PM.StdComm
 
             // Blocks until the parent writes. Nothing is parsed from the reply; it is collected
             // raw.
-            var cc = reader.Read(buff, 0, buff.Length);
+            var charsRead = reader.Read(buff, 0, buff.Length);
             cts.Cancel();
             try
             {
@@ -221,12 +221,12 @@ namespace LorraTia.PM.StdComm
             }
 
             // A first read of zero returns an empty string.
-            counter = cc > 0 ? 1 : -1;
+            counter = charsRead > 0 ? 1 : -1;
 
             while (counter != -1)
             {
 
-                string output = new string(buff, 0, cc);
+                string output = new string(buff, 0, charsRead);
                 response += output;
                 // The short pause gives the parent time to write more. Reading stops once Peek
                 // finds nothing waiting.
@@ -235,7 +235,7 @@ namespace LorraTia.PM.StdComm
                 if (counter != -1)
                 {
                     buff = new char[100000];
-                    cc = reader.Read(buff, 0, buff.Length);
+                    charsRead = reader.Read(buff, 0, buff.Length);
                 }
             }
             return response;
