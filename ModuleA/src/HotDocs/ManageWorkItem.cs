@@ -53,35 +53,35 @@ namespace ModuleA.HotDocs
                 log);
 
             // download doc
-            var s = list.FirstOrDefault();
+            var firstFile = list.FirstOrDefault();
             
             // Word is started only to stamp two custom properties on the first downloaded file; an
             // empty list would pass null to Open.
             var applicationObject = new Word.Application();
             var docs = applicationObject.Documents;
-            var doc = docs.Open(s);
+            var doc = docs.Open(firstFile);
             var properties = doc.CustomDocumentProperties;
             var infoType = properties.GetType();
             string propName = string.Empty;
             // set property for update
             propName = "SaveAsFileName";
-            string val = s;
+            string val = firstFile;
             // Custom properties are added late-bound through reflection because
             // CustomDocumentProperties is exposed as a plain COM object.
             infoType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, properties, new object[] { propName, false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeString, val });
             propName = "IsHotDocsForm";
-            bool val2 = true;
+            bool isHotDocsForm = true;
             // IsHotDocsForm marks the file as generated so later handling can recognise it.
-            infoType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, properties, new object[] { propName, false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeBoolean, val2 });
+            infoType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, properties, new object[] { propName, false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeBoolean, isHotDocsForm });
             // Now close the document and release the COM objects
             doc.Close(Word.WdSaveOptions.wdSaveChanges);
             // Word must quit before Process.Start opens the file for the user, or the document
             // would still be held by the hidden instance.
             applicationObject.Quit();
             // open the doc for user
-            Process.Start(s);
+            Process.Start(firstFile);
 
-            return "Docs downloaded to " + s;
+            return "Docs downloaded to " + firstFile;
         }
 
         public DocProperties DocPropertyCheck(string filename, string filepath, Settings settings, ILog log)
