@@ -104,20 +104,20 @@ namespace LorraTia.DBMigration.BL
             var PGDbPwd_cryptalcserw = configJson["PGDbPwd_alcserw"];
             var PGDbPwd_cryptalpsrwc = configJson["PGDbPwd_alpsrwc"];
 
-            var _stringExtenx = new StringExtenx_Aes256Crypt();
+            var _aes256Crypt = new StringExtensions_Aes256Crypt();
 
             // Plain Decrypt is used for the ADS secrets, while the PG role passwords go through
             // DecryptAndDecode.
-            ADSDbPwd = _stringExtenx.Decrypt(cryptAds_DbPwd, sKey);
+            ADSDbPwd = _aes256Crypt.Decrypt(cryptAds_DbPwd, sKey);
             ADSDbUser = "AdsSys";
             PGDbUser = "postgres";
             PGDbPwd = "<postgres-password>";
-            HBSalt1 = _stringExtenx.Decrypt(cryptAds_Salt1, sKey);
-            PGDbPwd_alrw = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalrw, sKey);
-            PGDbPwd_alro = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalro, sKey);
-            PGDbPwd_alrwc = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalrwc, sKey);
-            PGDbPwd_alcserw = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalcserw, sKey);
-            PGDbPwd_alpsrwc = _stringExtenx.DecryptAndDecode(PGDbPwd_cryptalpsrwc, sKey);
+            HBSalt1 = _aes256Crypt.Decrypt(cryptAds_Salt1, sKey);
+            PGDbPwd_alrw = _aes256Crypt.DecryptAndDecode(PGDbPwd_cryptalrw, sKey);
+            PGDbPwd_alro = _aes256Crypt.DecryptAndDecode(PGDbPwd_cryptalro, sKey);
+            PGDbPwd_alrwc = _aes256Crypt.DecryptAndDecode(PGDbPwd_cryptalrwc, sKey);
+            PGDbPwd_alcserw = _aes256Crypt.DecryptAndDecode(PGDbPwd_cryptalcserw, sKey);
+            PGDbPwd_alpsrwc = _aes256Crypt.DecryptAndDecode(PGDbPwd_cryptalpsrwc, sKey);
             AbacusCOMDataPath = configJson["AbacusCOM_DataPath"];
             TableSpaceLocation = configJson["PGDb_TableSpaceLocation"] ?? "D:\\Postgres\\ClientData\\";
             int fieldMax;
@@ -353,9 +353,9 @@ namespace LorraTia.DBMigration.BL
 
         internal string Decrypt_NewDatabaseScript(string content)
         {
-            var _stringExtenx = new StringExtenx_Aes256Crypt();
+            var _aes256Crypt = new StringExtensions_Aes256Crypt();
 
-            return _stringExtenx.Decrypt(content, sKey);
+            return _aes256Crypt.Decrypt(content, sKey);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace LorraTia.DBMigration.Example
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             string verb = args.Length > 0 ? args[0] : "";
-            if (verb == "encrypt" && args.Length > 1) { Console.WriteLine(new StringExtenx_Aes256Crypt().Encrypt(args[1], "<encryption-key>")); return 0; }
-            if (verb == "encode-encrypt" && args.Length > 1) { Console.WriteLine(new StringExtenx_Aes256Crypt().EncodeAndEncrypt(args[1], "<encryption-key>")); return 0; }
+            if (verb == "encrypt" && args.Length > 1) { Console.WriteLine(new StringExtensions_Aes256Crypt().Encrypt(args[1], "<encryption-key>")); return 0; }
+            if (verb == "encode-encrypt" && args.Length > 1) { Console.WriteLine(new StringExtensions_Aes256Crypt().EncodeAndEncrypt(args[1], "<encryption-key>")); return 0; }
             if ((verb != "existing" && verb != "new") || args.Length < 2 || (verb == "new" && args.Length < 3))
             {
                 Console.WriteLine("usage: existing <workDir> [pgConnection] [customerId] | new <workDir> <customerId> [pgConnection] | encrypt <text>");

@@ -30,7 +30,7 @@ namespace LorraTia.DBMigration.Example
             {
                 conn.Open();
                 RunScript(conn, File.ReadAllText(Path.Combine(sampleDir, "abacus.sql")).Replace("{CID}", customerId));
-                string salt = new StringExtenx_Aes256Crypt().Decrypt(Config()["ADS_Salt1"], ConfigKey);
+                string salt = new StringExtensions_Aes256Crypt().Decrypt(Config()["ADS_Salt1"], ConfigKey);
                 Execute(conn, "UPDATE lawusers SET webpword = :w WHERE username = 'admin'", new AdsParameter("w", HBCrypt.HB_Crypt("web-pw1", salt, 1252)));
                 string json = "{\"enable\":true,\"login\":\"api\",\"pwd\":" + Newtonsoft.Json.JsonConvert.ToString(HBCrypt.HB_Crypt("api-pw1", salt, 1252)) + ",\"email\":\"api@example.test\"}";
                 Execute(conn, "INSERT INTO lawpersist (Operator, Name, json, note) VALUES ('ADM', 'RestProvSettings', :j, '')", new AdsParameter("j", json));

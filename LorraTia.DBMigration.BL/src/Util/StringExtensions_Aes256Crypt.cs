@@ -11,7 +11,7 @@ namespace LorraTia.DBMigration.BL.Util
     /// Base64-decodes the decrypted text (values stored that way are encoded before encryption).
     /// A missing value (null) decrypts to null.
     /// </summary>
-    public class StringExtenx_Aes256Crypt
+    public class StringExtensions_Aes256Crypt
     {
         public string Encrypt(string plainText, string key)
         {
