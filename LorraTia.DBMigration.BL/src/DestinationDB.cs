@@ -90,8 +90,8 @@ namespace LorraTia.DBMigration.BL
                 parameterValue = settingsMigration.TableSpaceName,
                 parameterDbType = NpgsqlDbType.Varchar
             });
-            List<Tablespace> lawpersists = postgresDML.Query<Tablespace>(sql, parameters);
-            if (lawpersists.Count < 1)
+            List<Tablespace> tablespaces = postgresDML.Query<Tablespace>(sql, parameters);
+            if (tablespaces.Count < 1)
             {
                 return false;
             }
@@ -254,14 +254,14 @@ namespace LorraTia.DBMigration.BL
             });
 
 
-            Dictionary<string, string> guid = postgresDML.Query(sql, parameters).FirstOrDefault();
+            Dictionary<string, string> hashRow = postgresDML.Query(sql, parameters).FirstOrDefault();
             // If the query returns no row, FirstOrDefault gives null and this Count call throws
             // before the empty-string return is reached.
-            if (guid.Count() < 1)
+            if (hashRow.Count() < 1)
             {
                 return "";
             }
-            return guid["hash"];
+            return hashRow["hash"];
 
         }
         public long RecordCount(string tableName)

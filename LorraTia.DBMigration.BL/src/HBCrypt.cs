@@ -189,11 +189,11 @@ namespace LorraTia.DBMigration.BL
 
         private static uint nxs_cyclic_sequence(uint input)
         {
-            uint hi = input & 0xffff;
-            uint lo = input >> 16;
-            var ir = hi * BASE * BASE;
+            uint low = input & 0xffff;
+            uint high = input >> 16;
+            var ir = low * BASE * BASE;
             var ir2 = ir & 0xffff0000;
-            var ir3 = lo * BASE * BASE & 0xffff;
+            var ir3 = high * BASE * BASE & 0xffff;
             var ir4 = ir3 | ir2;
             return ir4;
         }

@@ -1004,8 +1004,8 @@ namespace LorraTia.DBMigration.BL
                     
                     // The pk must convert to a 64-bit integer. A DBNull or non-numeric pk throws
                     // here.
-                    var get = Convert.ToInt64(args[1]);
-                    if (dictOfHash.ContainsKey(get))
+                    var pk = Convert.ToInt64(args[1]);
+                    if (dictOfHash.ContainsKey(pk))
                     {
 
                         // When the id of this row was already converted, its decoded value
@@ -1051,9 +1051,9 @@ namespace LorraTia.DBMigration.BL
                     }
 
                     var webPassword = Convert.ToString(fieldValue).Trim();
-                    var v = settingsMigration.Decrypt_HBDecrypt(webPassword).Trim();
-                    DestinationDB d = new DestinationDB(settingsMigration);
-                    return d.PGCrypto_BCrypt( v);
+                    var decryptedPassword = settingsMigration.Decrypt_HBDecrypt(webPassword).Trim();
+                    DestinationDB destinationDB = new DestinationDB(settingsMigration);
+                    return destinationDB.PGCrypto_BCrypt( decryptedPassword);
 
                 // For the "TAPIDIALER" section, the "data" column receives the hex of the row's
                 // "value" column, not of its own content. The "value" case below empties that
@@ -1205,9 +1205,9 @@ namespace LorraTia.DBMigration.BL
             // the exception.
             foreach (string item in typesOfHashColumns)
             {
-                var typesOfHashColumns1 =
+                var columnValues =
                     datalist.Where(x => x.Key.Trim().ToLower() == item).Select(x => x.Value);
-                if (typesOfHashColumns1 == null || typesOfHashColumns1.Count() == 0)
+                if (columnValues == null || columnValues.Count() == 0)
                 {
                     throw new Exception("Missing field " + item + " for hash creation.");
                 }
@@ -1241,8 +1241,8 @@ namespace LorraTia.DBMigration.BL
             AbacusCOMLib abacusComLib = new AbacusCOMLib("fakePath", "fakeId", log);
             var webPasswordDecode = abacusComLib.RunDecodeFunc(databaseValue, field);
 
-            DestinationDB d = new DestinationDB(settingsMigration);
-            return d.PGCrypto_BCrypt(webPasswordDecode.Trim());
+            DestinationDB destinationDB = new DestinationDB(settingsMigration);
+            return destinationDB.PGCrypto_BCrypt(webPasswordDecode.Trim());
         }
 
         /// <summary>

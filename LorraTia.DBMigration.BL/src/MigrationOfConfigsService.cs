@@ -49,10 +49,10 @@ namespace LorraTia.DBMigration.BL
             {
                 // Points the free-table connection at the source folder before lawsysini is read.
                 settingsMigration.AddSettingConnxString_FreeFile(settingsMigration.SourceDBFilePath);
-                var x = sourceDB.GetFreeFileData<PostgresProvider.LawSysIni>("lawsysini");
+                var lawSysIniRows = sourceDB.GetFreeFileData<PostgresProvider.LawSysIni>("lawsysini");
                 // A lawsysini error is logged and swallowed, so the migration still reports
                 // completion.
-                destinationDB.InsertFreeFile("lawsysini", null, x, log);
+                destinationDB.InsertFreeFile("lawsysini", null, lawSysIniRows, log);
             }
             catch(Exception ex)
             {

@@ -64,16 +64,16 @@ namespace LorraTia.DBMigration.BL
                 var audit_sch = settingsMigration.AuditSchemaName;
                 var alSchema= settingsMigration.ALSchemaName;
                 // Renames the fixed "audit" schema in the scripts to the customer's audit schema.
-                var item2 = item.Value.Replace("CREATE SCHEMA audit;", $"CREATE SCHEMA {audit_sch};");
-                item2 = item2.Replace("REVOKE ALL ON SCHEMA audit FROM public;", $"REVOKE ALL ON SCHEMA {audit_sch} FROM public;");
-                item2 = item2.Replace("COMMENT ON SCHEMA audit", $"COMMENT ON SCHEMA {audit_sch}");
+                var auditScript = item.Value.Replace("CREATE SCHEMA audit;", $"CREATE SCHEMA {audit_sch};");
+                auditScript = auditScript.Replace("REVOKE ALL ON SCHEMA audit FROM public;", $"REVOKE ALL ON SCHEMA {audit_sch} FROM public;");
+                auditScript = auditScript.Replace("COMMENT ON SCHEMA audit", $"COMMENT ON SCHEMA {audit_sch}");
                 // A broad text replace: any "audit." in the script, even inside longer names, is
                 // rewritten too.
-                item2 = item2.Replace("audit.", $"{audit_sch}.");
+                auditScript = auditScript.Replace("audit.", $"{audit_sch}.");
                 // Adds both schemas to search_path so the functions resolve unqualified names.
-                item2 = item2.Replace("SET search_path = pg_catalog, public", $"SET search_path = pg_catalog, public, {audit_sch}, {alSchema}");
+                auditScript = auditScript.Replace("SET search_path = pg_catalog, public", $"SET search_path = pg_catalog, public, {audit_sch}, {alSchema}");
                
-                var success = destinationDB.WriteFunctions(item2, log);
+                var success = destinationDB.WriteFunctions(auditScript, log);
                 if (!success)
                 {
                     progressEventSubscribe.SendUpdateMessage("Error Creating Function. Audit Trail Function " + item.Key + " was not created.  ");

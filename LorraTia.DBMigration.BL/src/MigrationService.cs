@@ -208,12 +208,12 @@ namespace LorraTia.DBMigration.BL
 				// Number of destination tables is the ceiling of field count over the limit.
 				// Example: 3500 fields with a limit of 1600 gives 2 + 1 = 3 tables. A limit of
 				// zero would throw here.
-				int tableCount1 = listOfFields.Count;
-				int _tablecount = tableCount1 / maxFieldsPerTable;
-				int _tablecountPlusMod = tableCount1 % maxFieldsPerTable == 0 ? 0 : 1;
+				int fieldCount = listOfFields.Count;
+				int _tablecount = fieldCount / maxFieldsPerTable;
+				int _tablecountPlusMod = fieldCount % maxFieldsPerTable == 0 ? 0 : 1;
 				int tableCountPartitions = _tablecount + _tablecountPlusMod;
 
-				var logWriter = $"Field count for {tableName_ADS.Trim()} : {tableCount1}. " + (tableCountPartitions == 1 ? "" : $"PG field limit is set to {maxFieldsPerTable}, so we will need {tableCountPartitions} tables. ");
+				var logWriter = $"Field count for {tableName_ADS.Trim()} : {fieldCount}. " + (tableCountPartitions == 1 ? "" : $"PG field limit is set to {maxFieldsPerTable}, so we will need {tableCountPartitions} tables. ");
 				log.Write(logWriter);
 				long destinationTableCount = 0;
 

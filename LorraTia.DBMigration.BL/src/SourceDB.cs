@@ -107,7 +107,7 @@ namespace LorraTia.DBMigration.BL
             }
             return "'" + Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''") + "'";
         }
-        internal void GetTableMetaData(string tableName, out long fieldCount, out long sizeInBytes)
+        internal void GetTableMetaData(string tableName, out long rowCount, out long sizeInBytes)
         {
             var adsQuery = new QueryDB(settingsMigration.ADSConnectionInfo);
             AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
@@ -118,7 +118,7 @@ namespace LorraTia.DBMigration.BL
             var x2 = adsQuery.ExecuteReader<AdvantageProvider.SystemTables>("select Name, Table_Primary_Key, Table_Relative_Path from system.tables where name=:name", parameters);
 
             // Throws a NullReferenceException if either query returns no rows.
-            fieldCount = x1.FirstOrDefault().Field_Count;
+            rowCount = x1.FirstOrDefault().Field_Count;
             var path = x2.FirstOrDefault().Table_Relative_Path;
 
             sizeInBytes = GetFileSize(path);
