@@ -5,13 +5,13 @@ namespace LorraTia.DBMigration.UI
 {
     public class ProgressEventSubscribe : IProgressEventSubscribe
     {
-        public delegate void MyDelegateType(string value);
+        public delegate void MessageHandler(string value);
 
-        public MyDelegateType one;
+        public MessageHandler messageHandler;
 
-        public ProgressEventSubscribe(MyDelegateType del)
+        public ProgressEventSubscribe(MessageHandler del)
         {
-            this.one = del;
+            this.messageHandler = del;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace LorraTia.DBMigration.UI
         /// </summary>
         public void SendUpdateMessage(string msg)
         {
-            one(msg);
+            messageHandler(msg);
          }
     }
 }
