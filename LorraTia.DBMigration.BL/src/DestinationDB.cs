@@ -647,17 +647,15 @@ namespace LorraTia.DBMigration.BL
             }            
         }
         /// <summary>
-        /// Runs the given text as a whole SQL statement; the name FncName refers to the statement
-        /// itself. Returns false after logging on any error.
+        /// Runs the given text as a whole SQL statement. Returns false after logging on any error.
         /// </summary>
-        internal bool WriteFunctions(string FncName, ILog log)
+        internal bool WriteFunctions(string sql, ILog log)
         {
             PostgresDML postgresDML = new PostgresDML(settingsMigration.PGConnectionInfo);
             
             Parameters parameters = new Parameters();
 
 
-            string sql = FncName;
             try
             {
                 postgresDML.NonQuery(sql, parameters);

@@ -194,8 +194,7 @@ namespace LorraTia.DBMigration.BL
             var ir = low * BASE * BASE;
             var ir2 = ir & 0xffff0000;
             var ir3 = high * BASE * BASE & 0xffff;
-            var ir4 = ir3 | ir2;
-            return ir4;
+            return ir3 | ir2;
         }
 
         static void nxs_unscramble(byte[] cipher, int cipherlen, byte[] key, int keylen)

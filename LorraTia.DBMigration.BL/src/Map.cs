@@ -1182,8 +1182,7 @@ namespace LorraTia.DBMigration.BL
                 // ASCII become '?'. This must agree with the BYTEA mapping of the same name in
                 // GetCustomMapping.
                 case "xxthisisonlyaplaceholderxx":
-                    byte[] bytes = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                    return bytes;
+                    return Encoding.ASCII.GetBytes(fieldValue.ToString());
 
                 default:
                     return fieldValue;
@@ -1252,7 +1251,7 @@ namespace LorraTia.DBMigration.BL
         public static Dictionary<string, string>
             GetFunctionsViewsAndSPs_PG()
         {
-            Dictionary<string, string> spBlockMetadata = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
 
                 { "table_lawsysini", Resources.table_lawsysini },
@@ -1303,27 +1302,24 @@ namespace LorraTia.DBMigration.BL
                 { "trg_ew_insert", Resources.trg_ew_insert },
                 { "trg_ew_law3_update", Resources.trg_ew_law3_update }
             };
-            return spBlockMetadata;
         }
 
         public static Dictionary<string, string>
             GetConfigStructures_PG()
         {
-            Dictionary<string, string> spBlockMetadata = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
                 { "table_lawsysini", Resources.table_lawsysini }
             };
-            return spBlockMetadata;
         }
 
         public static Dictionary<string, string>
             GetFunctionsForAuditTrail_PG()
         {
-            Dictionary<string, string> spBlockMetadata = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
                 { "pg_audit_json", Resources.pg_audit_json }
             };
-            return spBlockMetadata;
         }
 
 

@@ -33,17 +33,13 @@ namespace LorraTia.DBMigration.BL
             var adsQuery = new QueryDB(settingsMigration.ADSConnectionInfo);
             AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
             parameters.parameter.Add(new AdvantageProvider.Parameters.Parameter() { parameterName = "parent", parameterValue = tableName });
-            var x = adsQuery.ExecuteReader<AdvantageProvider.SystemColumns>("select * from system.columns where parent=:parent", parameters);
-
-            return x;
+            return adsQuery.ExecuteReader<AdvantageProvider.SystemColumns>("select * from system.columns where parent=:parent", parameters);
         }
         internal List<AdvantageProvider.SystemColumns> GetAllFields()
         {
             var adsQuery = new QueryDB(settingsMigration.ADSConnectionInfo);
             AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
-            var x = adsQuery.ExecuteReader<AdvantageProvider.SystemColumns>("select * from system.columns", parameters);
-
-            return x;
+            return adsQuery.ExecuteReader<AdvantageProvider.SystemColumns>("select * from system.columns", parameters);
         }
 
         internal List<Dictionary<string, object>> GetData(string tableName)
