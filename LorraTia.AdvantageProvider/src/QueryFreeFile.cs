@@ -78,8 +78,6 @@ namespace LorraTia.AdvantageProvider
             try
             {
                 conn.Open();
-                // This list is created but never filled or returned.
-                List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
                 AdsDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
