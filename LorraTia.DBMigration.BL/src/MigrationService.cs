@@ -213,8 +213,8 @@ namespace LorraTia.DBMigration.BL
 				int _tablecountPlusMod = fieldCount % maxFieldsPerTable == 0 ? 0 : 1;
 				int tableCountPartitions = _tablecount + _tablecountPlusMod;
 
-				var logWriter = $"Field count for {tableName_ADS.Trim()} : {fieldCount}. " + (tableCountPartitions == 1 ? "" : $"PG field limit is set to {maxFieldsPerTable}, so we will need {tableCountPartitions} tables. ");
-				log.Write(logWriter);
+				var fieldCountMessage = $"Field count for {tableName_ADS.Trim()} : {fieldCount}. " + (tableCountPartitions == 1 ? "" : $"PG field limit is set to {maxFieldsPerTable}, so we will need {tableCountPartitions} tables. ");
+				log.Write(fieldCountMessage);
 				long destinationTableCount = 0;
 
 
@@ -356,9 +356,9 @@ namespace LorraTia.DBMigration.BL
 
 						try
 						{
-							var logWriter2 = chunkCount > 1 ? $" -- chunk: {chunk} of {chunkCount}" : "";
-							progressEventSubscribe.SendUpdateMessage("Insert data " + tableName_PG.Trim() + ". " + logWriter2);
-							log.Write("Insert data " + tableName_PG.Trim() + ". " + logWriter2);
+							var chunkText = chunkCount > 1 ? $" -- chunk: {chunk} of {chunkCount}" : "";
+							progressEventSubscribe.SendUpdateMessage("Insert data " + tableName_PG.Trim() + ". " + chunkText);
+							log.Write("Insert data " + tableName_PG.Trim() + ". " + chunkText);
 
 
 							destinationDB.UpsertData(tableName_PG, tableAndFieldMaps, data_results, log);
@@ -397,14 +397,14 @@ namespace LorraTia.DBMigration.BL
 
 					//Record Count
 					destinationTableCount = destinationDB.RecordCount(tableName_PG.Trim());
-					var logWriter3 = $"Final Record Count:: ADS: {tableName_ADS.Trim()} {sourceTableCount} >> PG: {tableName_PG.Trim()} {destinationTableCount}";
-					log.Write(logWriter3);
+					var recordCountMessage = $"Final Record Count:: ADS: {tableName_ADS.Trim()} {sourceTableCount} >> PG: {tableName_PG.Trim()} {destinationTableCount}";
+					log.Write(recordCountMessage);
 					// A mismatch is reported but does not stop the migration. For split tables
 					// every part is compared with the full source row count.
 					if (sourceTableCount != destinationTableCount)
 					{
 						log.Write("Error: Record Count mismatch! ********************");
-						progressEventSubscribe.SendUpdateMessage(logWriter3);
+						progressEventSubscribe.SendUpdateMessage(recordCountMessage);
 						progressEventSubscribe.SendUpdateMessage("Error: Record Count mismatch! ********************");
 					}
 				}

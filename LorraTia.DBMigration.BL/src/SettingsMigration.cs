@@ -225,20 +225,20 @@ namespace LorraTia.DBMigration.BL
         /// </summary>
         internal string GetPGDBuser()
         {
-            var col1 = PGConnectionInfo.connectionString;
-            var elemnt1 = "Username";
+            var connectionString = PGConnectionInfo.connectionString;
+            var key = "Username";
             try
             {
-                var tmpStr = col1.Split(';');
+                var tmpStr = connectionString.Split(';');
 
                 for (int i = 0; i < tmpStr.Count(); i++)
                 {
-                    if (tmpStr[i].ToUpper().Replace(" ", "").StartsWith(elemnt1.ToUpper()))
+                    if (tmpStr[i].ToUpper().Replace(" ", "").StartsWith(key.ToUpper()))
                     {
-                        // A part with no '=' makes i2[1] throw; that error is wrapped below.
-                        var i2 = tmpStr[i].Split('=');
-                        PGDbUser = i2[1];
-                        return i2[1];
+                        // A part with no '=' makes keyAndValue[1] throw; that error is wrapped below.
+                        var keyAndValue = tmpStr[i].Split('=');
+                        PGDbUser = keyAndValue[1];
+                        return keyAndValue[1];
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace LorraTia.DBMigration.BL
         /// The database name comes from the customer id; the schema comes from the last path
         /// segment, lowercased, so a trailing separator gives an empty schema name.
         /// </summary>
-        public (string ALSchemaName,string MainSchemaName,string AuditSchemaName) GetDBNameAndSchema()
+        public (string DBName,string MainSchemaName,string AuditSchemaName) GetDBNameAndSchema()
         {
             var tmpSrcDB = new SourceDB(this);
             var customerId = GetCustomerId();
@@ -283,7 +283,7 @@ namespace LorraTia.DBMigration.BL
             return (strDBName, mainSchemaName, auditSchemaName);
 
         }
-        public (string ALSchemaName, string MainSchemaName, string AuditSchemaName) GetDBNameAndSchema(string customerId, string schema)
+        public (string DBName, string MainSchemaName, string AuditSchemaName) GetDBNameAndSchema(string customerId, string schema)
         {
             // A null customerId throws here.
             var newCustomer = customerId.Trim();
@@ -312,12 +312,12 @@ namespace LorraTia.DBMigration.BL
                 return CustomerId;
             }
         }
-        internal string Decrypt_HBDecrypt(string tmpFieldValue2)
+        internal string Decrypt_HBDecrypt(string encryptedValue)
         {
             var salt = HBSalt1;
             // Code page 1252 is used for the byte and text conversion of the decrypted value.
             int defaultWinAnsiCodePage = 1252;
-            return HBCrypt.HB_Decrypt(tmpFieldValue2, salt, defaultWinAnsiCodePage);
+            return HBCrypt.HB_Decrypt(encryptedValue, salt, defaultWinAnsiCodePage);
         }
 
         internal (string alrw, string alro, string alrwc, string alcserw, string alpsrwc) GetALDBPwdsForPG()
