@@ -175,29 +175,25 @@ namespace LorraTia.DBMigration.BL
         {
             var user = ADSDbUser;
             var pwd = ADSDbPwd;
-            string str1 = "data source=" + newDBPath + "; User ID=" + user + "; Password=" + pwd + "; ServerType=remote; TableType=ADT;Pooling=False; LockMode=PROPRIETARY; Shared=TRUE;";
-            ADSConnectionInfo.connectionString = str1;
+            ADSConnectionInfo.connectionString = "data source=" + newDBPath + "; User ID=" + user + "; Password=" + pwd + "; ServerType=remote; TableType=ADT;Pooling=False; LockMode=PROPRIETARY; Shared=TRUE;";
         }
 
         public void UpdatePGConnectionInfo_DatabaseName(string newDBName)
         {
             DestinationDBName = newDBName;
-            var x = ReAssembleConnxString("Database", newDBName, PGConnectionInfo.connectionString);
-            PGConnectionInfo.connectionString = x;
+            PGConnectionInfo.connectionString = ReAssembleConnxString("Database", newDBName, PGConnectionInfo.connectionString);
         }
 
         public void UpdatePGConnectionInfo_ALSchema(string newALSchema)
         {
             ALSchemaName = newALSchema;
-            var x = ReAssembleConnxString("SearchPath", newALSchema, PGConnectionInfo.connectionString);
-            PGConnectionInfo.connectionString = x;
+            PGConnectionInfo.connectionString = ReAssembleConnxString("SearchPath", newALSchema, PGConnectionInfo.connectionString);
         }
 
         public void UpdatePGConnectionInfo_AuditSchema(string newAuditSchema)
         {
             AuditSchemaName = newAuditSchema;
-            var x = ReAssembleConnxString("SearchPath", newAuditSchema, PGConnectionInfo.connectionString);
-            PGConnectionInfo.connectionString = x;
+            PGConnectionInfo.connectionString = ReAssembleConnxString("SearchPath", newAuditSchema, PGConnectionInfo.connectionString);
         }
 
         /// <summary>

@@ -212,9 +212,7 @@ namespace LorraTia.DBMigration.BL
                 AdvantageProvider.RestApiSettingsModel apiSettings = Newtonsoft.Json.JsonConvert.DeserializeObject<AdvantageProvider.RestApiSettingsModel>(row.json);
                 var decryptedPwd = settingsMigration.Decrypt_HBDecrypt(apiSettings.pwd);
                 apiSettings.pwd = decryptedPwd;
-                var x2 = Newtonsoft.Json.JsonConvert.SerializeObject(apiSettings);
-
-                row.json = x2;
+                row.json = Newtonsoft.Json.JsonConvert.SerializeObject(apiSettings);
 
                 return (row, apiSettings);
             }
