@@ -993,9 +993,9 @@ namespace LorraTia.DBMigration.BL
                 parameterDbType = NpgsqlDbType.Varchar
             });
 
-            List<InformationSchemaTables> lscols = postgresDML.Query<InformationSchemaTables>(sql, parameters);
+            List<InformationSchemaTables> tables = postgresDML.Query<InformationSchemaTables>(sql, parameters);
 
-            return (lscols.Select(x => x.table_name).ToList());
+            return (tables.Select(x => x.table_name).ToList());
         }
         public void AddTablesToAuditTrail(string tableName)
         {

@@ -24,8 +24,8 @@ namespace LorraTia.DBMigration.BL
         {
             var adsQuery = new QueryDB(settingsMigration.ADSConnectionInfo);
             AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
-            var x = adsQuery.ExecuteReader<AdvantageProvider.SystemTables>("select * from system.tables", parameters);
-            return x.Select(t => t.Name).ToList();
+            var systemTables = adsQuery.ExecuteReader<AdvantageProvider.SystemTables>("select * from system.tables", parameters);
+            return systemTables.Select(t => t.Name).ToList();
         }
 
         internal List<AdvantageProvider.SystemColumns> GetFields(string tableName)
@@ -108,14 +108,14 @@ namespace LorraTia.DBMigration.BL
             var adsQuery = new QueryDB(settingsMigration.ADSConnectionInfo);
             AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
             // Field_Count is actually the row count of the table, taken from count(*).
-            var x1 = adsQuery.ExecuteReader<AdvantageProvider.SystemTable>("select count(*) as Field_Count from [" + tableName + "]", parameters);
+            var rowCounts = adsQuery.ExecuteReader<AdvantageProvider.SystemTable>("select count(*) as Field_Count from [" + tableName + "]", parameters);
 
             parameters.parameter.Add(new AdvantageProvider.Parameters.Parameter() { parameterName = "name", parameterValue = tableName });
-            var x2 = adsQuery.ExecuteReader<AdvantageProvider.SystemTables>("select Name, Table_Primary_Key, Table_Relative_Path from system.tables where name=:name", parameters);
+            var tableInfo = adsQuery.ExecuteReader<AdvantageProvider.SystemTables>("select Name, Table_Primary_Key, Table_Relative_Path from system.tables where name=:name", parameters);
 
             // Throws a NullReferenceException if either query returns no rows.
-            rowCount = x1.FirstOrDefault().Field_Count;
-            var path = x2.FirstOrDefault().Table_Relative_Path;
+            rowCount = rowCounts.FirstOrDefault().Field_Count;
+            var path = tableInfo.FirstOrDefault().Table_Relative_Path;
 
             sizeInBytes = GetFileSize(path);
         }
@@ -134,10 +134,10 @@ namespace LorraTia.DBMigration.BL
             var currentWorkingDirectory2= Directory.GetCurrentDirectory();
             try
             {
-                var x = new FileInfo(Path.Combine(currentWorkingDirectory2, rel_Path));
-                if(x.Exists)
+                var file = new FileInfo(Path.Combine(currentWorkingDirectory2, rel_Path));
+                if(file.Exists)
                 {
-                    return x.Length;
+                    return file.Length;
                 }
                 else
                 {
@@ -170,25 +170,25 @@ namespace LorraTia.DBMigration.BL
 
         public string GetCustomerID()
         {
-            string x = "";
+            string customerId = "";
 
             var source = new QueryDB(settingsMigration.ADSConnectionInfo);
             try
             {
-                var reader1 = source.ExecuteReader("select value from lawworkstationoptions where upper(application) = 'SYSTEM' and upper(section)='MAIN' and upper(name)='CUSTOMERID'");
+                var rows = source.ExecuteReader("select value from lawworkstationoptions where upper(application) = 'SYSTEM' and upper(section)='MAIN' and upper(name)='CUSTOMERID'");
                 // If there is no row, FirstOrDefault is null; the catch turns that into the same
                 // ApplicationException.
-                x = reader1.FirstOrDefault()["value"] as string;   
+                customerId = rows.FirstOrDefault()["value"] as string;   
             }
             catch
             {
                 throw new ApplicationException("Error retrieving company id from lawworkstationoptions");
             }
-            if (string.IsNullOrWhiteSpace(x))
+            if (string.IsNullOrWhiteSpace(customerId))
             {
                 throw new ApplicationException("Error retrieving company id from lawworkstationoptions.  Customer id field may be empty.");
             }
-            return x;
+            return customerId;
         }
 
         /// <summary>
@@ -201,13 +201,13 @@ namespace LorraTia.DBMigration.BL
             try
             {
                 AdvantageProvider.Parameters parameters = new AdvantageProvider.Parameters();
-                var x = source.ExecuteReader<AdvantageProvider.LawPersistModel>("SELECT * FROM lawpersist where name = 'RestProvSettings'", parameters);
+                var rows = source.ExecuteReader<AdvantageProvider.LawPersistModel>("SELECT * FROM lawpersist where name = 'RestProvSettings'", parameters);
 
-                if (x.Count == 0)
+                if (rows.Count == 0)
                 {
                     return (null, null);
                 }
-                var row = x.FirstOrDefault();
+                var row = rows.FirstOrDefault();
 
                 AdvantageProvider.RestApiSettingsModel apiSettings = Newtonsoft.Json.JsonConvert.DeserializeObject<AdvantageProvider.RestApiSettingsModel>(row.json);
                 var decryptedPwd = settingsMigration.Decrypt_HBDecrypt(apiSettings.pwd);
