@@ -24,23 +24,23 @@ namespace LorraTia.ExternalAPIRepo
         {
             var jsonContent = JsonConvert.SerializeObject(entity);
             // The raw response body; it is logged and then parsed as JSON.
-            var reluctantComment = await HttpPostAsyncJson(requestUri, jsonContent, settings, log);
+            var responseBody = await HttpPostAsyncJson(requestUri, jsonContent, settings, log);
 
-            log?.Write($"POST Result " + reluctantComment);
+            log?.Write($"POST Result " + responseBody);
 
             // some return id
-            return JsonConvert.DeserializeObject<string>(reluctantComment);
+            return JsonConvert.DeserializeObject<string>(responseBody);
         }
 
         public async Task<EntityOut> AddAsync<EntityIn, EntityOut>(EntityIn entity, string requestUri, Settings settings, ILog log = null)
         {
             var jsonContent = JsonConvert.SerializeObject(entity);
-            var reluctantComment = await HttpPostAsyncJson(requestUri, jsonContent, settings, log);
+            var responseBody = await HttpPostAsyncJson(requestUri, jsonContent, settings, log);
 
-            log?.Write($"POST Result " + reluctantComment);
+            log?.Write($"POST Result " + responseBody);
 
             // some return id
-            return JsonConvert.DeserializeObject<EntityOut>(reluctantComment);
+            return JsonConvert.DeserializeObject<EntityOut>(responseBody);
         }
 
         /// <summary>
@@ -52,13 +52,13 @@ namespace LorraTia.ExternalAPIRepo
         public async Task<HttpStatusCode> DeleteAsync(string requestUri, Settings settings, ILog log = null)
         {
             HttpStatusCode statusCode = default(HttpStatusCode);
-            var reluctantComment = await HttpDeleteAsync(requestUri, settings, log, s => statusCode = s);
+            var responseBody = await HttpDeleteAsync(requestUri, settings, log, s => statusCode = s);
 
-            log?.Write($"DEL Result " + reluctantComment);
+            log?.Write($"DEL Result " + responseBody);
 
             // Parses the body only so that a reply which is not a JSON string throws; the value
             // itself is thrown away.
-            JsonConvert.DeserializeObject<string>(reluctantComment);
+            JsonConvert.DeserializeObject<string>(responseBody);
             // Returns the status code of the last response received.
             return statusCode;
         }
@@ -74,22 +74,22 @@ namespace LorraTia.ExternalAPIRepo
         public async Task EditAsync<T>(T entity, string requestUri, Settings settings, ILog log = null)
         {
             var content = JsonConvert.SerializeObject(entity);
-            var reluctantComment = await HttpPutAsyncJson(requestUri, content, settings, log);
+            var responseBody = await HttpPutAsyncJson(requestUri, content, settings, log);
 
-            log?.Write($"PUT Result " + reluctantComment);
+            log?.Write($"PUT Result " + responseBody);
 
             // As with delete, this parse serves only as a check on the reply's shape.
-            JsonConvert.DeserializeObject<string>(reluctantComment);
+            JsonConvert.DeserializeObject<string>(responseBody);
         }
 
         public async Task PatchAsync<T>(T entity, string requestUri, Settings settings, ILog log = null)
         {
             var content = JsonConvert.SerializeObject(entity);
-            var reluctantComment = await HttpPatchAsyncJson(requestUri, content, settings, log);
+            var responseBody = await HttpPatchAsyncJson(requestUri, content, settings, log);
 
-            log?.Write($"PATCH Result " + reluctantComment);
+            log?.Write($"PATCH Result " + responseBody);
 
-            JsonConvert.DeserializeObject<string>(reluctantComment);
+            JsonConvert.DeserializeObject<string>(responseBody);
         }
 
         public async Task<EntityOut> EditAsync<EntityIn, EntityOut>(EntityIn entity, string requestUri, Settings settings, ILog log = null)
@@ -97,11 +97,11 @@ namespace LorraTia.ExternalAPIRepo
             try
             {
                 var content = JsonConvert.SerializeObject(entity);
-                var reluctantComment = await HttpPutAsyncJson(requestUri, content, settings, log);
+                var responseBody = await HttpPutAsyncJson(requestUri, content, settings, log);
 
-                log?.Write($"PUT Result " + reluctantComment);
+                log?.Write($"PUT Result " + responseBody);
 
-                return JsonConvert.DeserializeObject<EntityOut>(reluctantComment);
+                return JsonConvert.DeserializeObject<EntityOut>(responseBody);
             }
             catch (Exception)
             {
