@@ -228,8 +228,8 @@ namespace LorraTia.OAuth
                         {
                             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth following DeploymentMethod.APC code path", username = context.UserName });
                             // Serialize the acrValues, log it
-                            string json1 = JsonConvert.SerializeObject(acrValues);
-                            log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = string.Format("OAuth acr values: {0}", json1), username = context.UserName });
+                            string acrValuesJson = JsonConvert.SerializeObject(acrValues);
+                            log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = string.Format("OAuth acr values: {0}", acrValuesJson), username = context.UserName });
                             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = string.Format("OAuth required acr values: company,companyid,connxto,path,dbname,dbhost,dbport,dbschema,ispostgres"), username = context.UserName });
 
                             // set up webusercompany from acr values
@@ -279,17 +279,17 @@ namespace LorraTia.OAuth
                     {
                         if (context.Password == "<MAILER_USER_PASSWORD>")
                         {
-                            UserViewModel efw = uvm;
-                            efw.user.active = true;
-                            efw.userCompany = webUserCompany;
+                            UserViewModel emailUser = uvm;
+                            emailUser.user.active = true;
+                            emailUser.userCompany = webUserCompany;
 
                             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth Authenticated Email User!", username = context.UserName });
 
                             //  get the claims for this user
-                            List<Claim> eclaims = GetClaimsForUser(efw, acrValues);
+                            List<Claim> emailUserClaims = GetClaimsForUser(emailUser, acrValues);
 
                             //  set the claims into the authenticate result
-                            context.AuthenticateResult = new AuthenticateResult(efw.user.webUserID, efw.user.webUserID, eclaims);
+                            context.AuthenticateResult = new AuthenticateResult(emailUser.user.webUserID, emailUser.user.webUserID, emailUserClaims);
 
                             return Task.FromResult(0);
                         }
@@ -351,9 +351,9 @@ namespace LorraTia.OAuth
                                 return Task.FromResult(0);
                             }
 
-                            bool allowAccess1 = manageUsers.CheckHostName(uvm, out error);
+                            bool hostNameAllowed = manageUsers.CheckHostName(uvm, out error);
 
-                            if (allowAccess1 == false)
+                            if (hostNameAllowed == false)
                             {
                                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = string.Format("OAuth found hostname was invalid. {0}", error), username = context.UserName });
                                 context.AuthenticateResult = new AuthenticateResult(string.Format("Authentication Error. {0}", error));
@@ -658,7 +658,7 @@ namespace LorraTia.OAuth
 
             if (context.Subject.GetSubjectId() != null)
             {
-                string clientId = context.Subject.GetSubjectId();
+                string subjectId = context.Subject.GetSubjectId();
 
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth GetProfileDataAsync", username = "OAUTH System" });
 
@@ -681,7 +681,7 @@ namespace LorraTia.OAuth
             context.IsActive = false;
             if (context.Subject.GetSubjectId() != null)
             {
-                string clientId = context.Subject.GetSubjectId();
+                string subjectId = context.Subject.GetSubjectId();
                 context.IsActive = true;
             }
 
