@@ -500,7 +500,7 @@ namespace LorraTia.OAuth
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, logLevelOfLogger = uvm.logLevel, message = "OAuth Setting Claims", username = "OAUTH System" });
 
             //  set some claims
-            var claims = new List<Claim> {
+            return new List<Claim> {
                                 new Claim("email", Enc(Null2String(uvm.user.email))),
                                 new Claim("given_name", Enc(Null2String(uvm.user.firstname))),
                                 new Claim("family_name", Enc(Null2String(uvm.user.lastname))),
@@ -518,8 +518,6 @@ namespace LorraTia.OAuth
                                 new Claim("ispostgres", Enc(Null2String(acrValues["ispostgres"]))),
                             };
 
-            return claims;
-
         }
 
         private List<Claim> GetClaimsForZalsaLix(Dictionary<string, string> acrValues)
@@ -528,7 +526,7 @@ namespace LorraTia.OAuth
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth Setting Claims", username = "OAUTH System" });
 
             //  set some claims
-            var claims = new List<Claim> {
+            return new List<Claim> {
                                 new Claim("email", Enc(Null2String("support@vendor.example"))),
                                 new Claim("given_name", Enc(Null2String("ZalsaLix"))),
                                 new Claim("family_name", Enc(Null2String("LorraTia"))),
@@ -546,8 +544,6 @@ namespace LorraTia.OAuth
                                 new Claim("ispostgres", Enc(Null2String(acrValues["ispostgres"]))),
                             };
 
-            return claims;
-
         }
 
         private List<Claim> GetClaimsForProServe(Dictionary<string, string> acrValues)
@@ -556,7 +552,7 @@ namespace LorraTia.OAuth
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth Setting Claims", username = "OAUTH System" });
 
             //  set some claims
-            var claims = new List<Claim> {
+            return new List<Claim> {
                                 new Claim("email", Enc(Null2String("support@vendor.example"))),
                                 new Claim("given_name", Enc(Null2String("Professional Services"))),
                                 new Claim("family_name", Enc(Null2String("LorraTia"))),
@@ -574,8 +570,6 @@ namespace LorraTia.OAuth
                                 new Claim("ispostgres", Enc(Null2String(acrValues["ispostgres"]))),
                             };
 
-            return claims;
-
         }
 
         private List<Claim> GetClaimsForSELRATEC(Dictionary<string, string> acrValues)
@@ -584,7 +578,7 @@ namespace LorraTia.OAuth
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth Setting Claims", username = "OAUTH System" });
 
             //  set some claims
-            var claims = new List<Claim> {
+            return new List<Claim> {
                                 new Claim("email", Enc(Null2String("support@vendor.example"))),
                                 new Claim("given_name", Enc(Null2String("Agency Client A"))),
                                 new Claim("family_name", Enc(Null2String("State Client"))),
@@ -602,8 +596,6 @@ namespace LorraTia.OAuth
                                 new Claim("ispostgres", Enc(Null2String(acrValues["ispostgres"]))),
                             };
 
-            return claims;
-
         }
 
         private List<Claim> GetClaimsForJALNOBEX(Dictionary<string, string> acrValues)
@@ -612,7 +604,7 @@ namespace LorraTia.OAuth
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Debug, message = "OAuth Setting Claims", username = "OAUTH System" });
 
             //  set some claims
-            var claims = new List<Claim> {
+            return new List<Claim> {
                                 new Claim("email", Enc(Null2String("support@vendor.example"))),
                                 new Claim("given_name", Enc(Null2String("Agency Client B"))),
                                 new Claim("family_name", Enc(Null2String("JALNOBEX"))),
@@ -629,17 +621,13 @@ namespace LorraTia.OAuth
                                 new Claim("dbschema", Enc(Null2String(acrValues["dbschema"]))),
                                 new Claim("ispostgres", Enc(Null2String(acrValues["ispostgres"]))),
                             };
-
-            return claims;
         }
 
 
         private Dictionary<string, string> GetAcrValues(IEnumerable<string> msg)
         {
             // Split at the first ':' only, so values such as "C:\path" or "host:port" stay whole.
-            Dictionary<string, string> acrValues = msg.ToDictionary(v => v.Split(new[] { ':' }, 2).GetValue(0).ToString(), v => HttpUtility.UrlDecode(v.Split(new[] { ':' }, 2).GetValue(1).ToString()));
-
-            return acrValues;
+            return msg.ToDictionary(v => v.Split(new[] { ':' }, 2).GetValue(0).ToString(), v => HttpUtility.UrlDecode(v.Split(new[] { ':' }, 2).GetValue(1).ToString()));
         }
 
         private string Null2String(string item)

@@ -78,7 +78,7 @@ namespace LorraTia.OAuth
                 log.Log(new LogValue
                 {
                     logLevelOfMsg = LogLevel.Info,
-                    message = "OAUTH Allowed Origins: " + s.ToString(),
+                    message = "OAUTH Allowed Origins: " + s,
                     username = "OAUTH System"
                 });
             }
@@ -91,7 +91,7 @@ namespace LorraTia.OAuth
             // 30 days. Only clients that list "offline_access" can get refresh tokens. The
             // AbsoluteRefreshTokenLifetime on the first client has no effect because that client
             // does not list it.
-            var clients = new[]
+            return new[]
             {
                 new Client
                 {
@@ -274,8 +274,6 @@ namespace LorraTia.OAuth
                 }
 
             };
-
-            return clients;
         }
 
     }
