@@ -28,10 +28,10 @@ namespace LorraTia.DataAccessAPI.Common
 
         public static bool ProcessHeaders(HttpClient client, HttpRequestMessage httpReqMsg)
         {
-            var getHeaderValue = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "APISessionId");
-            if (getHeaderValue != "")
+            var apiSessionId = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "APISessionId");
+            if (apiSessionId != "")
             {
-                client.DefaultRequestHeaders.Add("APISessionId", getHeaderValue);
+                client.DefaultRequestHeaders.Add("APISessionId", apiSessionId);
             }
             string authHeader = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "Authorization");
             if (authHeader != "")
@@ -60,7 +60,7 @@ namespace LorraTia.DataAccessAPI.Common
 
         public static bool ProcessHeaders_Upload(HttpClient client, HttpRequestMessage httpReqMsg)
         {
-            var getHeaderValue = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "APISessionId");
+            var apiSessionId = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "APISessionId");
             // Unlike ProcessHeaders, headers are copied even when absent, giving an empty token
             // and an empty APISessionId.
             string authHeader = HTTPHeaderUtils.getHeaderValue(httpReqMsg.Headers, "Authorization");
@@ -68,7 +68,7 @@ namespace LorraTia.DataAccessAPI.Common
             authHeader = authHeader.Replace("bearer ", "");
             client.DefaultRequestHeaders.Authorization =
                 new AuthenticationHeaderValue("Bearer", authHeader);
-            client.DefaultRequestHeaders.Add("APISessionId", getHeaderValue);
+            client.DefaultRequestHeaders.Add("APISessionId", apiSessionId);
             return true;
         }
 

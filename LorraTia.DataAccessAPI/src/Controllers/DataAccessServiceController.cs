@@ -490,24 +490,24 @@ namespace LorraTia.DataAccessAPI.Controllers
         }
 
         public void IsLocal<jsr>(JSResponse<jsr> jsResponse) {
-            int hashCheck = 0;
+            int failedChecks = 0;
 
             string RemoteIpAddress = Request.GetOwinContext().Request.RemoteIpAddress;
             string LocalIpAddress = Request.GetOwinContext().Request.LocalIpAddress;
 
             if (String.IsNullOrEmpty(RemoteIpAddress))
             {
-                hashCheck++;
+                failedChecks++;
             }
 
             if ((RemoteIpAddress == "127.0.0.1") || (RemoteIpAddress == "::1")) return;   //If local, then do not do the other checks
             
             if (RemoteIpAddress != LocalIpAddress)
             {
-                hashCheck++;
+                failedChecks++;
             }
 
-            if (hashCheck > 0)
+            if (failedChecks > 0)
             {
                 jsResponse.success = false;
 
