@@ -40,7 +40,7 @@ namespace BralaTor {
 
         // ----------------------------------------------------------------------------------------
         internal static String buildPath(String customer, String datadir, String pId) {
-			String packageId, fixedSize = defEncPwd;
+			String packageId, pathKey = defEncPwd;
 			var    docPath = docRoot;
 			String subFolder = "";
 
@@ -60,11 +60,11 @@ namespace BralaTor {
 				}
 				subFolder = baseNumber.ToString("D" + Math.Max(packageId.Length - 3, 3).ToString());
 			}
-			String customerFolder = docPath + HBCrypt.HB_CryptHex(customer, "c" + fixedSize);
+			String customerFolder = docPath + HBCrypt.HB_CryptHex(customer, "c" + pathKey);
 			docPath = customerFolder + 
 			           Path.DirectorySeparatorChar + datadir + 
-						Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(subFolder, "p" + fixedSize) + 
-			           Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(pId, "d" + fixedSize);
+						Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(subFolder, "p" + pathKey) + 
+			           Path.DirectorySeparatorChar + HBCrypt.HB_CryptHex(pId, "d" + pathKey);
 			String customerFull = Path.GetFullPath(customerFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			if (!Path.GetFullPath(docPath).StartsWith(customerFull, StringComparison.OrdinalIgnoreCase)) {
 				throw new ArgumentException("Invalid data folder", "datadir");

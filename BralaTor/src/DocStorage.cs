@@ -30,12 +30,12 @@ namespace BralaTor
 
         private string buildPath()
         {
-            string p = defEncPwd;
+            string pathKey = defEncPwd;
 
-            string bdp = docRoot;
-            bdp = bdp + HBCrypt.HB_CryptHex(this.customer, 'c' + p) + Path.DirectorySeparatorChar + this.dataDirEnc + Path.DirectorySeparatorChar;
+            string basePath = docRoot;
+            basePath = basePath + HBCrypt.HB_CryptHex(this.customer, 'c' + pathKey) + Path.DirectorySeparatorChar + this.dataDirEnc + Path.DirectorySeparatorChar;
 
-            return bdp;
+            return basePath;
         }
 
         public string getDatabaseFlavor()

@@ -11,14 +11,14 @@ namespace BralaTor
 
         public bool Start(HostControl hostControl)
         {
-            string webparts = "http://localhost:8081/";
-            webparts = Properties.Settings.Default.listen;
+            string listenAddress = "http://localhost:8081/";
+            listenAddress = Properties.Settings.Default.listen;
 
             System.Console.WriteLine("API version 3");
-            System.Console.WriteLine("Listening on: " + webparts);
+            System.Console.WriteLine("Listening on: " + listenAddress);
 
             // Start OWIN host 
-            _webapp = WebApp.Start<Startup>(webparts);
+            _webapp = WebApp.Start<Startup>(listenAddress);
 
             return true;
         }
