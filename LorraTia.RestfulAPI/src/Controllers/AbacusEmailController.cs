@@ -39,7 +39,7 @@ namespace LorraTia.RestfulAPI.Controllers
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "AbacusEmailController Get Request Start" });
             try
             {
-                var claimsPrinciple = User as ClaimsPrincipal;
+                var claimsPrincipal = User as ClaimsPrincipal;
 
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "Call to AbacusEmailController Start", username = user.user.webUserID});
 
@@ -84,7 +84,7 @@ namespace LorraTia.RestfulAPI.Controllers
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "AbacusEmailController Get Request Start" });
             try
             {
-                var claimsPrinciple = User as ClaimsPrincipal;
+                var claimsPrincipal = User as ClaimsPrincipal;
 
                 log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "Call to AbacusEmailController Start", username = user.user.webUserID});
 
@@ -132,9 +132,9 @@ namespace LorraTia.RestfulAPI.Controllers
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "AbacusEmailController Get Request Start" });
             try
             {
-                ClaimsPrincipal claimsPrinciple = User as ClaimsPrincipal;
+                ClaimsPrincipal claimsPrincipal = User as ClaimsPrincipal;
 
-                if (!manageDomain.InitializeDomain<AbacusAfterSaveNotificationEmailModel>(ref user, claimsPrinciple, Request, AuthDomain.AbacusEmail, AuthLevel.Insert, new List<string> { Common.Models.App.CP.ClientId, Common.Models.App.AL.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, response))
+                if (!manageDomain.InitializeDomain<AbacusAfterSaveNotificationEmailModel>(ref user, claimsPrincipal, Request, AuthDomain.AbacusEmail, AuthLevel.Insert, new List<string> { Common.Models.App.CP.ClientId, Common.Models.App.AL.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, response))
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<string>() { "Controller failed to Initialize."});
@@ -189,9 +189,9 @@ namespace LorraTia.RestfulAPI.Controllers
             log.Log(new LogValue() { logLevelOfMsg = LogLevel.Info, logLevelOfLogger = user.logLevel, message = "AbacusEmailController Get Request Start" });
             try
             {
-                ClaimsPrincipal claimsPrinciple = User as ClaimsPrincipal;
+                ClaimsPrincipal claimsPrincipal = User as ClaimsPrincipal;
 
-                if (!manageDomain.InitializeDomain<AbacusAfterSaveNotificationEmailModel>(ref user, claimsPrinciple, Request, AuthDomain.AbacusEmail, AuthLevel.Insert, new List<string> { Common.Models.App.CP.ClientId, Common.Models.App.AL.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, response))
+                if (!manageDomain.InitializeDomain<AbacusAfterSaveNotificationEmailModel>(ref user, claimsPrincipal, Request, AuthDomain.AbacusEmail, AuthLevel.Insert, new List<string> { Common.Models.App.CP.ClientId, Common.Models.App.AL.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, response))
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });

@@ -113,16 +113,16 @@ namespace LorraTia.RestfulAPI.Controllers
 
                 // Paging is handed through unchanged. Any null or range handling of it happens
                 // inside the view model.
-                List<Dictionary<string,string>> test1 = manageUserGroupClientPortalViewModel.GetUserGroupClientPortalViewModel(user, paging);
+                List<Dictionary<string,string>> userGroups = manageUserGroupClientPortalViewModel.GetUserGroupClientPortalViewModel(user, paging);
 
                 // Success is set before the empty check so the populated path needs no further
                 // assignment. The failure paths below reset it.
                 response.success = true;
-                response.model = test1;
+                response.model = userGroups;
 
                 // An empty result is reported as a failure with an "Info" entry, not as an empty
                 // success. The model still holds the empty list.
-                if (test1.Count() == 0)
+                if (userGroups.Count() == 0)
                 {
                     response.success = false;
                     response.error.Add("Info", new List<string>() {
@@ -140,7 +140,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
                    
                 
-                if (test1 == null)
+                if (userGroups == null)
                 {
                     response.success = false;
                     response.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
