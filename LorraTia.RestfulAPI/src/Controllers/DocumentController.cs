@@ -39,19 +39,19 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<string> PostUpload()
         {
             JSResponse<string> rtn = new JSResponse<string>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "DocumentController Upload Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "DocumentController Upload Request Start" });
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<string>(ref oAS, principal, this.Request, AuthDomain.Document, AuthLevel.Insert,
+                if (!manageDomain.InitializeDomain<string>(ref uvm, principal, this.Request, AuthDomain.Document, AuthLevel.Insert,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "C", optionId = "W_DOCUMENT" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -62,7 +62,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 rtn.model = PostToDocUpload("upload", new ByteArrayContent(Request.Content.ReadAsByteArrayAsync().Result),
                     "StartPosition", "EndPosition", "MatterUid", "ContactUid");
                 rtn.success = true;
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "DocumentController Upload Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "DocumentController Upload Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "DocumentController Upload Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "DocumentController Upload Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -92,20 +92,20 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<DocumentModel> PostUploadEnd([FromBody] DocumentUpdateEnd documentUpdateEnd)
         {
             JSResponse<DocumentModel> rtn = new JSResponse<DocumentModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageDocuments manageDocuments = new ManageDocuments();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "DocumentController UploadEnd Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "DocumentController UploadEnd Request Start" });
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<DocumentModel>(ref oAS, principal, this.Request, AuthDomain.Document, AuthLevel.Insert,
+                if (!manageDomain.InitializeDomain<DocumentModel>(ref uvm, principal, this.Request, AuthDomain.Document, AuthLevel.Insert,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "C", optionId = "W_DOCUMENT" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -114,7 +114,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 }
 
                 // "\\host\Abacus\Docs\...\,{Abacus}\Docs\...\": the folder and the form stored in the document record
-                string[] docDirectory = manageDocuments.GetDocDirectory(oAS, documentUpdateEnd.contactId, documentUpdateEnd.matterId, true).Split(',');
+                string[] docDirectory = manageDocuments.GetDocDirectory(uvm, documentUpdateEnd.contactId, documentUpdateEnd.matterId, true).Split(',');
                 DocumentInsertUpdateModel document = new DocumentInsertUpdateModel
                 {
                     docName = documentUpdateEnd.fileName,
@@ -127,10 +127,10 @@ namespace LorraTia.RestfulAPI.Controllers
                 documentUpdateEnd.fileName = document.fullPath;
                 PostToDocUpload("uploadend", new StringContent(JsonConvert.SerializeObject(documentUpdateEnd), Encoding.UTF8, "application/json"));
 
-                DocumentModel response = manageDocuments.SaveDocument(oAS, document, rtn);
+                DocumentModel response = manageDocuments.SaveDocument(uvm, document, rtn);
                 rtn.success = true;
                 rtn.model = response;
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "DocumentController UploadEnd Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "DocumentController UploadEnd Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -140,7 +140,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "DocumentController UploadEnd Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "DocumentController UploadEnd Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();

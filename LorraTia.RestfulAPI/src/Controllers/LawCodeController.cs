@@ -45,10 +45,10 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<IQueryable<Dictionary<string, string>>> Get()
         {
             JSResponse<IQueryable<Dictionary<string, string>>> JSResponse = new JSResponse<IQueryable<Dictionary<string, string>>>();
-            UserViewModel tvm = new UserViewModel();
-            // This start message carries no username because tvm is only filled in by
+            UserViewModel uvm = new UserViewModel();
+            // This start message carries no username because uvm is only filled in by
             // InitializeDomain.
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Start" });
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Start" });
             // A default Paging is passed, so the caller cannot choose a page.
             Paging paging = new Paging();
 
@@ -56,25 +56,25 @@ namespace LorraTia.RestfulAPI.Controllers
             {
                 ClaimsPrincipal User = this.User as ClaimsPrincipal;
 
-                // InitializeDomain fills tvm through ref, checks View access on the LawCode domain
+                // InitializeDomain fills uvm through ref, checks View access on the LawCode domain
                 // for the listed client ids, and receives a "Q"/"W_LAWCODE" stat model. It must
-                // run before any call that reads tvm.user.
-                if (!manageDomain.InitializeDomain(ref tvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
+                // run before any call that reads uvm.user.
+                if (!manageDomain.InitializeDomain(ref uvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
                new List<string> { Common.Models.App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWCODE" }, JSResponse))
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("initializationError", new List<string> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Controller failed to Initialize.", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     // This exception is raised inside the try block, so the catch below also
                     // handles it. The client then gets this entry plus an "apiError" entry, and
                     // the status is still 500.
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Call to LawCode Start", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Call to LawCode Start", username = uvm.user.webUserID });
                 // The query is materialised through AsQueryable. Count() below enumerates it, and
                 // the serializer enumerates it again when writing the model.
-                var lawCodes = manageLawCodeClientPortalViewModel.GetLawCodeViewModel(tvm, paging).AsQueryable();
+                var lawCodes = manageLawCodeClientPortalViewModel.GetLawCodeViewModel(uvm, paging).AsQueryable();
 
                 JSResponse.success = true;
                 // The model is set before the empty check. Because the empty case throws, a
@@ -87,7 +87,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("Info", new List<string> { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Query Did Not Return Any Results", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Query Did Not Return Any Results", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
@@ -96,12 +96,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("nullError", new List<string> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Execution Returned A Null", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Success", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -116,7 +116,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 JSResponse.error.Add("apiError", anInfo);
                 // This is logged at FATAL even when the cause was only an empty result or a failed
                 // initialisation, because those throws arrive here too.
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
             }
@@ -133,25 +133,25 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<IQueryable<Dictionary<string, string>>> GetLawCodesByCodeType(string codeType)
         {
             JSResponse<IQueryable<Dictionary<string, string>>> JSResponse = new JSResponse<IQueryable<Dictionary<string, string>>>();
-            UserViewModel tvm = new UserViewModel();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Start" });
+            UserViewModel uvm = new UserViewModel();
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Start" });
 
             try
             {
                 ClaimsPrincipal User = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(ref tvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
+                if (!manageDomain.InitializeDomain(ref uvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
                 new List<string> { Common.Models.App.CP.ClientId, Common.Models.App.M.ClientId, Common.Models.App.CSTS.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWCODE" }, JSResponse))
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("initializationError", new List<string> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Controller failed to Initialize.", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Call to LawCode Start", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Call to LawCode Start", username = uvm.user.webUserID });
                 // codeType is passed through as given in the URL segment, with no checks here.
-                var lawCodes = manageLawCodeClientPortalViewModel.GetLawCodeViewModelByCodeType(tvm, codeType).AsQueryable();
+                var lawCodes = manageLawCodeClientPortalViewModel.GetLawCodeViewModelByCodeType(uvm, codeType).AsQueryable();
 
                 JSResponse.success = true;
                 JSResponse.model = lawCodes;
@@ -162,7 +162,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("Info", new List<string> { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Query Did Not Return Any Results", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Query Did Not Return Any Results", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
@@ -171,12 +171,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("nullError", new List<string> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Execution Returned A Null", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Success", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -187,7 +187,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (ex.InnerException != null)
                     anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
             }
@@ -204,29 +204,29 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<Dictionary<string, string>> GetLawCodeById(string codeType, string code)
         {
             JSResponse<Dictionary<string, String>> JSResponse = new JSResponse<Dictionary<string, string>>();
-            UserViewModel tvm = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             // This local declaration shadows the field of the same name, so this action uses its
             // own instance.
             IManageLawCodeClientPortalViewModel manageLawCodeClientPortalViewModel = new ManageLawCodeClientPortalViewModel();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Start" });
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Start" });
 
             try
             {
                 ClaimsPrincipal User = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(ref tvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
+                if (!manageDomain.InitializeDomain(ref uvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
                 new List<string> { Common.Models.App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWCODE" }, JSResponse))
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("initializationError", new List<string> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Controller failed to Initialize.", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Call to get one LawCode Start", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawCode Start", username = uvm.user.webUserID });
                 // A single item is returned, so there is no empty-list check. Only null marks "not
                 // found".
-                var lawCode = manageLawCodeClientPortalViewModel.GetLawCodeViewModelByCodeTypeAndCode(tvm, codeType, code);
+                var lawCode = manageLawCodeClientPortalViewModel.GetLawCodeViewModelByCodeTypeAndCode(uvm, codeType, code);
 
                 JSResponse.success = true;
                 JSResponse.model = lawCode;
@@ -237,13 +237,13 @@ namespace LorraTia.RestfulAPI.Controllers
                     // The message echoes codeType and code back to the caller and into the log, to
                     // show which lookup failed.
                     JSResponse.error.Add("nullError", new List<string> { $"Execution Returned A Null.  Attempt to find {codeType} '{code}' was unsuccessful.  '{code}' may not exist. " });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = $"Execution Returned A Null.  Attempt to find {codeType} '{code}' was unsuccessful.  '{code}' may not exist. ", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = $"Execution Returned A Null.  Attempt to find {codeType} '{code}' was unsuccessful.  '{code}' may not exist. ", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     // A missing code is reported as 500, not 404.
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Success", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -254,7 +254,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (ex.InnerException != null)
                     anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
             }
@@ -271,30 +271,30 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawCodeModel> GetLawCodeById(string uid)
         {
             JSResponse<LawCodeModel> JSResponse = new JSResponse<LawCodeModel>();
-            UserViewModel tvm = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             // This uses the domain service directly instead of the client-portal view model used
             // by the other actions.
             IManageLawCodes manageLawCodes = new ManageLawCodes();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Start" });
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Start" });
 
             try
             {
                 ClaimsPrincipal User = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(ref tvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
+                if (!manageDomain.InitializeDomain(ref uvm, User, Request, AuthDomain.LawCode, AuthLevel.View,
                 new List<string> { Common.Models.App.CP.ClientId }, new StatModel() { type = "Q", optionId = "W_LAWCODE" }, JSResponse))
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("initializationError", new List<string> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Controller failed to Initialize.", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Call to get one LawCode Start", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawCode Start", username = uvm.user.webUserID });
                 // uid is passed through as a string without format checks here. A malformed value
                 // is left to GetLawCodeByUid, and any exception it throws becomes a 500 with
                 // "apiError".
-                var lawCode = manageLawCodes.GetLawCodeByUid(tvm, uid);
+                var lawCode = manageLawCodes.GetLawCodeByUid(uvm, uid);
 
                 JSResponse.success = true;
                 JSResponse.model = lawCode;
@@ -305,12 +305,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     JSResponse.success = false;
                     JSResponse.error.Add("nullError", new List<string> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "Execution Returned A Null", username = tvm.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null", username = uvm.user.webUserID });
                     JSResponse.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Success", username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -321,9 +321,9 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (ex.InnerException != null)
                     anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
-                // The username comes from tvm.user, which InitializeDomain filled in earlier.
+                // The username comes from uvm.user, which InitializeDomain filled in earlier.
                 // Whatever state that call left it in is what gets logged.
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = tvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = tvm.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", JSResponse } }));
             }

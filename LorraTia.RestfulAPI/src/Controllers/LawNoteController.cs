@@ -92,9 +92,9 @@ namespace LorraTia.RestfulAPI.Controllers
             rtn.paging = new Paging();
             // This is a placeholder user until InitializeDomain fills it through the ref
             // parameter. Log calls made before that point use this placeholder's log level.
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
@@ -104,13 +104,13 @@ namespace LorraTia.RestfulAPI.Controllers
                 // This call checks the principal, the auth level and the client id list, and
                 // records a stat of type "Q" for "W_LAWNOTE". It gets rtn so it can write its own
                 // details into the response. When it returns false, the action stops.
-                if (!manageDomain.InitializeDomain<IQueryable<LawNoteViewModel>>(ref oAS, principal, this.Request, AuthDomain.LawNote,
+                if (!manageDomain.InitializeDomain<IQueryable<LawNoteViewModel>>(ref uvm, principal, this.Request, AuthDomain.LawNote,
                     AuthLevel.View, new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId, App.JALNOBEX.ClientId },
                     new StatModel { type = "Q", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     // The whole JSResponse goes into the HttpError under the key "message", so
@@ -123,10 +123,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to LawNoteViewModel Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to LawNoteViewModel Start", username = uvm.user.webUserID });
                 // GetLawNoteViewModel gets the caller and the paging. AsQueryable wraps the
                 // result, so the Count() below runs over that wrapped result.
-                IQueryable<LawNoteViewModel> response = manageLawNoteViewModels.GetLawNoteViewModel(oAS, paging).AsQueryable();
+                IQueryable<LawNoteViewModel> response = manageLawNoteViewModels.GetLawNoteViewModel(uvm, paging).AsQueryable();
                 // The caller's own Paging object replaces the blank one, so any values the service
                 // changed on it are sent back.
                 if (paging != null) rtn.paging = paging;
@@ -139,7 +139,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("Info", new List<String>() { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Query Did Not Return Any Results", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Query Did Not Return Any Results", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -152,7 +152,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -161,7 +161,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -176,9 +176,9 @@ namespace LorraTia.RestfulAPI.Controllers
                 // Only one level of inner exception is added to the details.
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                // The user name comes from oAS.user, which InitializeDomain sets. The log call
+                // The user name comes from uvm.user, which InitializeDomain sets. The log call
                 // depends on that field being there when this runs.
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -202,22 +202,22 @@ namespace LorraTia.RestfulAPI.Controllers
             // This response never gets a Paging object. The paging = null lines below only keep
             // the reply shape the same as the other actions.
             JSResponse<IEnumerable<LawNoteViewModel>> rtn = new JSResponse<IEnumerable<LawNoteViewModel>>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<IEnumerable<LawNoteViewModel>>(ref oAS, principal, this.Request, AuthDomain.LawNote,
+                if (!manageDomain.InitializeDomain<IEnumerable<LawNoteViewModel>>(ref uvm, principal, this.Request, AuthDomain.LawNote,
                     AuthLevel.View, new List<string> { null },
                     new StatModel { type = "Q", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -227,10 +227,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to LawNoteViewModelByName Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to LawNoteViewModelByName Start", username = uvm.user.webUserID });
                 // The type string goes to the service unchanged. This action checks no type values
                 // itself.
-                List<LawNoteViewModel> response = manageLawNoteViewModels.GetLawNoteViewModelByType(oAS, type);
+                List<LawNoteViewModel> response = manageLawNoteViewModels.GetLawNoteViewModelByType(uvm, type);
                 rtn.success = true;
                 rtn.model = response;
                 // An empty list is sent as a 500 with the "Info" key, the same as the paged list.
@@ -238,7 +238,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("Info", new List<String>() { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Query Did Not Return Any Results", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Query Did Not Return Any Results", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -251,7 +251,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null" });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -260,7 +260,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -270,7 +270,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteController Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -293,25 +293,25 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteViewModel> Get(string uid)
         {
             JSResponse<LawNoteViewModel> rtn = new JSResponse<LawNoteViewModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             // manageLawNotes is created here but this action does not use it. Reads go through
             // manageLawNoteViewModels.
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<LawNoteViewModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.View,
+                if (!manageDomain.InitializeDomain<LawNoteViewModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.View,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "Q", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -327,15 +327,15 @@ namespace LorraTia.RestfulAPI.Controllers
                 // looked up.
                 if (uid != "0")
                 {
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
-                    response = manageLawNoteViewModels.GetLawNoteViewModelByUid(oAS, uid);
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
+                    response = manageLawNoteViewModels.GetLawNoteViewModelByUid(uvm, uid);
                 }
                 else
                 {
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to Create New LawNote with Defaults Start", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to Create New LawNote with Defaults Start", username = uvm.user.webUserID });
                     // Asking for a blank note needs only View level, and the new note is only
                     // built here, not saved.
-                    response = manageLawNoteViewModels.CreateDefaultLawNoteViewModel(oAS);
+                    response = manageLawNoteViewModels.CreateDefaultLawNoteViewModel(uvm);
                 }
                 rtn.success = true;
                 rtn.model = response;
@@ -346,7 +346,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -355,7 +355,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -365,7 +365,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -388,23 +388,23 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteInsertUpdateModel> InsertUpdateTemplate([FromBody]LawNoteModel lawNoteModel)
         {
             JSResponse<LawNoteInsertUpdateModel> rtn = new JSResponse<LawNoteInsertUpdateModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<LawNoteInsertUpdateModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
+                if (!manageDomain.InitializeDomain<LawNoteInsertUpdateModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "C", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -414,10 +414,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
-                // Only oAS goes to the service. The lawNoteModel parameter has no effect on the
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
+                // Only uvm goes to the service. The lawNoteModel parameter has no effect on the
                 // template.
-                LawNoteInsertUpdateModel response = manageLawNotes.GetInsertUpdateTemplate(oAS);
+                LawNoteInsertUpdateModel response = manageLawNotes.GetInsertUpdateTemplate(uvm);
 
                 rtn.success = true;
                 rtn.model = response;
@@ -426,7 +426,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -435,7 +435,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -448,7 +448,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -469,10 +469,10 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteModel> Post([FromBody]LawNoteInsertUpdateModel lawNoteModel)
         {
             JSResponse<LawNoteModel> rtn = new JSResponse<LawNoteModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
@@ -481,13 +481,13 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
                 // Create allows one more client id than the update, patch and single-read actions
                 // allow. Changing these lists changes which client apps may call each action.
-                if (!manageDomain.InitializeDomain<LawNoteModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
+                if (!manageDomain.InitializeDomain<LawNoteModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId, App.JALNOBEX.ClientId },
                     new StatModel { type = "C", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -497,10 +497,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
                 // rtn goes to the service so it can add its own errors or details to the reply.
                 // Those entries stay when success is set to true next.
-                LawNoteModel response = manageLawNotes.SaveLawNote(oAS, lawNoteModel, rtn);
+                LawNoteModel response = manageLawNotes.SaveLawNote(uvm, lawNoteModel, rtn);
 
                 // success is set to true after the service returns, so a service that returns a
                 // model cannot mark the reply as failed through rtn.success.
@@ -511,7 +511,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -520,7 +520,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -530,7 +530,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -551,10 +551,10 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteModel> Put(string uid, [FromBody]LawNoteInsertUpdateModel lawNoteModel)
         {
             JSResponse<LawNoteModel> rtn = new JSResponse<LawNoteModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
@@ -562,13 +562,13 @@ namespace LorraTia.RestfulAPI.Controllers
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
                 // Update needs AuthLevel.Update and records a stat of type "U".
-                if (!manageDomain.InitializeDomain<LawNoteModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Update,
+                if (!manageDomain.InitializeDomain<LawNoteModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Update,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "U", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -578,8 +578,8 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
-                LawNoteModel response = manageLawNotes.SaveLawNote(oAS, uid, lawNoteModel, rtn);
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
+                LawNoteModel response = manageLawNotes.SaveLawNote(uvm, uid, lawNoteModel, rtn);
 
                 rtn.success = true;
                 rtn.model = response;
@@ -588,7 +588,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -597,7 +597,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -607,7 +607,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -627,10 +627,10 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<bool> Delete(string uid)
         {
             JSResponse<bool> rtn = new JSResponse<bool>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerDelete Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerDelete Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
@@ -639,13 +639,13 @@ namespace LorraTia.RestfulAPI.Controllers
                ClaimsPrincipal principal = this.User as ClaimsPrincipal;
                 // The generic argument is bool to match JSResponse<bool>, so InitializeDomain can
                 // write into this reply.
-                if (!manageDomain.InitializeDomain<bool>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Delete,
+                if (!manageDomain.InitializeDomain<bool>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Delete,
                     new List<string> { App.M.ClientId },
                     new StatModel { type = "E", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -655,10 +655,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to LawNoteDelete Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to LawNoteDelete Start", username = uvm.user.webUserID });
                 // false means nothing was deleted. It is reported under "apiError", not
                 // "nullError", because a bool cannot be null.
-                bool response = manageLawNotes.DeleteLawNote(oAS, uid);
+                bool response = manageLawNotes.DeleteLawNote(uvm, uid);
 
                 rtn.success = true;
                 rtn.model = response;
@@ -669,7 +669,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("apiError", new List<string>() { "Execution Returned False. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned False. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned False. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -678,7 +678,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -689,7 +689,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 if (rtn.error.ContainsKey("apiError")) rtn.error["apiError"].AddRange(details);
                 else rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteDelete Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteDelete Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -711,23 +711,23 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteModel> PatchInsert([FromBody]LawNoteInsertUpdateModel lawNoteModel)
         {
             JSResponse<LawNoteModel> rtn = new JSResponse<LawNoteModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<LawNoteModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
+                if (!manageDomain.InitializeDomain<LawNoteModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Insert,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "C", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -737,10 +737,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
                 // This is the PatchLawNote overload without a uid. What it does with the fields in
                 // the body is decided by the service.
-                LawNoteModel response = manageLawNotes.PatchLawNote(oAS, lawNoteModel, rtn);
+                LawNoteModel response = manageLawNotes.PatchLawNote(uvm, lawNoteModel, rtn);
 
                 rtn.success = true;
                 rtn.model = response;
@@ -749,7 +749,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -758,7 +758,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -768,7 +768,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();
@@ -789,23 +789,23 @@ namespace LorraTia.RestfulAPI.Controllers
         public JSResponse<LawNoteModel> PatchUpdate(string uid, [FromBody]LawNoteInsertUpdateModel lawNoteModel)
         {
             JSResponse<LawNoteModel> rtn = new JSResponse<LawNoteModel>();
-            UserViewModel oAS = new UserViewModel();
+            UserViewModel uvm = new UserViewModel();
             IManageLawNotes manageLawNotes = new ManageLawNotes();
 
-            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Start" });
+            log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Start" });
 
             //  Use for Authentication
             //  Ideally, this is intitialized once and automatically
             try
             {
                 ClaimsPrincipal principal = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain<LawNoteModel>(ref oAS, principal, this.Request, AuthDomain.LawNote, AuthLevel.Update,
+                if (!manageDomain.InitializeDomain<LawNoteModel>(ref uvm, principal, this.Request, AuthDomain.LawNote, AuthLevel.Update,
                     new List<string> { App.CP.ClientId, App.M.ClientId, App.CSTS.ClientId },
                     new StatModel { type = "U", optionId = "W_LAWNOTE" }, rtn))
                 {
                     rtn.success = false;
                     rtn.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Controller failed to Initialize.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Controller failed to Initialize.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -815,10 +815,10 @@ namespace LorraTia.RestfulAPI.Controllers
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
 
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Call to get one LawNote Start", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Call to get one LawNote Start", username = uvm.user.webUserID });
                 // The uid from the path and the body both go to the service, which decides how
                 // they relate. Nothing checks them against each other here.
-                LawNoteModel response = manageLawNotes.PatchLawNote(oAS, uid, lawNoteModel, rtn);
+                LawNoteModel response = manageLawNotes.PatchLawNote(uvm, uid, lawNoteModel, rtn);
 
                 rtn.success = true;
                 rtn.model = response;
@@ -827,7 +827,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     rtn.success = false;
                     rtn.error.Add("nullError", new List<string>() { "Execution Returned A Null. There may not be a Note with that ID." });
-                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = oAS.user.webUserID });
+                    log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "Execution Returned A Null. There may not be a Note with that ID.", username = uvm.user.webUserID });
                     rtn.paging = null;
 
                     var message = new HttpError();
@@ -836,7 +836,7 @@ namespace LorraTia.RestfulAPI.Controllers
                     //  This error is now caught by the WebAPI.JwtAuthentication Filter
                     throw new HttpResponseException(Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, message));
                 }
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Success", username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.info, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Success", username = uvm.user.webUserID });
             }
             catch (Exception ex)
             {
@@ -846,7 +846,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 details.Add(ex.Message);
                 if (ex.InnerException != null) details.Add(ex.InnerException.Message);
                 rtn.error.Add("apiError", details);
-                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = oAS.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = oAS.user.webUserID });
+                log.Log(new LogValue() { logLevelOfMsg = LogLevel.error, logLevelOfLogger = uvm.logLevel, message = "LawNoteControllerById Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 rtn.paging = null;
 
                 var message = new HttpError();

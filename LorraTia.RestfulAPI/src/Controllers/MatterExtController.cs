@@ -64,13 +64,13 @@ namespace LorraTia.RestfulAPI.Controllers
             var response = new JSResponse<IQueryable<MatterExtModel>>();
 
             response.paging = new Paging();
-            var nextuser = new UserViewModel();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Start" });
+            var user = new UserViewModel();
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Start" });
             try
             {
                 var claimsUser = this.User as System.Security.Claims.ClaimsPrincipal;
 
-                if (!manageDomain.InitializeDomain(ref nextuser, claimsUser, Request, AuthDomain.MatterExt,
+                if (!manageDomain.InitializeDomain(ref user, claimsUser, Request, AuthDomain.MatterExt,
                     AuthLevel.View, new List<string>
                         {
                             App.CP.ClientId,
@@ -84,14 +84,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<String> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Controller failed to Initialize.", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Controller failed to Initialize.", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Call to GetMattersExt Start", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Call to GetMattersExt Start", username = user.user.webUserID });
 
-                var matterexts = manageMattersExtV3.GetMattersExtV3(nextuser, paging);
+                var matterexts = manageMattersExtV3.GetMattersExtV3(user, paging);
 
                 if (paging != null)
                     response.paging = paging;
@@ -103,7 +103,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("Info", new List<String> { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Query Did Not Return Any Results", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Query Did Not Return Any Results", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
@@ -112,12 +112,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("nullError", new List<String> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Execution Returned A Null", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Execution Returned A Null", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Success", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Success", username = user.user.webUserID });
             }
             catch (Exception e)
             {
@@ -127,7 +127,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 errors.Add(e.Message);
                 if (e.InnerException != null) errors.Add(e.InnerException.Message);
                 response.error.Add("apiError", errors);
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Failure", ex = e, username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Failure", ex = e, username = user.user.webUserID });
                 response.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
             }
@@ -170,13 +170,13 @@ namespace LorraTia.RestfulAPI.Controllers
             var response = new JSResponse<IQueryable<MatterExtModel>>();
 
             response.paging = new Paging();
-            var nextuser = new UserViewModel();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Start" });
+            var user = new UserViewModel();
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Start" });
             try
             {
                 var claimsUser = this.User as System.Security.Claims.ClaimsPrincipal;
 
-                if (!manageDomain.InitializeDomain(ref nextuser, claimsUser, Request, AuthDomain.MatterExt,
+                if (!manageDomain.InitializeDomain(ref user, claimsUser, Request, AuthDomain.MatterExt,
                     AuthLevel.View, new List<string>
                         {
                             App.CP.ClientId,
@@ -190,14 +190,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<String> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Controller failed to Initialize.", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Controller failed to Initialize.", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Call to GetMattersExt Start", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Call to GetMattersExt Start", username = user.user.webUserID });
 
-                var matterexts = manageMattersExt.GetMattersExt(nextuser, paging);
+                var matterexts = manageMattersExt.GetMattersExt(user, paging);
 
                 if (paging != null)
                     response.paging = paging;
@@ -209,7 +209,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("Info", new List<String> { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Query Did Not Return Any Results", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Query Did Not Return Any Results", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
@@ -218,12 +218,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("nullError", new List<String> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Execution Returned A Null", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Execution Returned A Null", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Success", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Success", username = user.user.webUserID });
             }
             catch (Exception e)
             {
@@ -233,7 +233,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 errors.Add(e.Message);
                 if (e.InnerException != null) errors.Add(e.InnerException.Message);
                 response.error.Add("apiError", errors);
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = nextuser.logLevel, message = "MatterExtController Get Request Failure", ex = e, username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = user.logLevel, message = "MatterExtController Get Request Failure", ex = e, username = user.user.webUserID });
                 response.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
             }

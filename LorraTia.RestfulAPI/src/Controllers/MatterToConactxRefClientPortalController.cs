@@ -52,13 +52,13 @@ namespace LorraTia.RestfulAPI.Controllers
             var response = new JSResponse<List<Dictionary<String, String>>>();
 
             response.paging = new Paging();
-            var nextuser = new UserViewModel();
-            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterClientPortalController Get Request Start" });
+            var user = new UserViewModel();
+            log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Start" });
             try
             {
                 var claimsUser = this.User as System.Security.Claims.ClaimsPrincipal;
 
-                if (!manageDomain.InitializeDomain(ref nextuser, claimsUser, Request, AuthDomain.MatterToContactxRef,
+                if (!manageDomain.InitializeDomain(ref user, claimsUser, Request, AuthDomain.MatterToContactxRef,
                     AuthLevel.View, new List<string> { App.PS.ClientId, App.CSTS.ClientId
                         ,App.M.ClientId
                     }, new StatModel
@@ -69,14 +69,14 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("initializationError", new List<String> { "Controller failed to Initialize." });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Controller failed to Initialize.", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Controller failed to Initialize.", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Call to MatterClientPortalController Start", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Call to MatterClientPortalController Start", username = user.user.webUserID });
 
-                var matters = manageMatterToConactxRefClientPortalViewModel.GetMatterToContactxRefClientPortalViewModel(nextuser, paging, response);
+                var matters = manageMatterToConactxRefClientPortalViewModel.GetMatterToContactxRefClientPortalViewModel(user, paging, response);
 
                 if (paging != null)
                     response.paging = paging;
@@ -88,7 +88,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("Info", new List<String> { "Query Did Not Return Any Results", "Try Different Parameters" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Query Did Not Return Any Results", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Query Did Not Return Any Results", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
@@ -97,12 +97,12 @@ namespace LorraTia.RestfulAPI.Controllers
                 {
                     response.success = false;
                     response.error.Add("nullError", new List<String> { "Execution Returned A Null" });
-                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "Execution Returned A Null", username = nextuser.user.webUserID });
+                    log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "Execution Returned A Null", username = user.user.webUserID });
                     response.paging = null;
                     throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
                 }
 
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = nextuser.logLevel, message = "MatterClientPortalController Get Request Success", username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.INFO, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Success", username = user.user.webUserID });
             }
             catch (Exception e)
             {
@@ -112,7 +112,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 errors.Add(e.Message);
                 if (e.InnerException != null) errors.Add(e.InnerException.Message);
                 response.error.Add("apiError", errors);
-                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = nextuser.logLevel, message = "MatterClientPortalController Get Request Failure", ex = e, username = nextuser.user.webUserID });
+                log.Log(new LogValue { logLevelOfMsg = LogLevel.EXCEPTION, logLevelOfLogger = user.logLevel, message = "MatterClientPortalController Get Request Failure", ex = e, username = user.user.webUserID });
                 response.paging = null;
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, new HttpError { { "message", response } }));
             }
