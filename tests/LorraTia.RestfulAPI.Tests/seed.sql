@@ -36,7 +36,7 @@ INSERT INTO lawextra (filedesc, display, filename, filealias, tabtext) VALUES ('
 INSERT INTO lawdict (dbf_alias, field_name, field_type, field_len, field_num) VALUES ('_INTAKE', 'PK', 'N', 10, 1), ('_INTAKE', 'ID', 'C', 20, 2),
     ('_INTAKE', 'U_ID1', 'C', 10, 3), ('_INTAKE', 'CASENUM', 'C', 20, 4), ('_INTAKE', 'U_ID3', 'C', 10, 5), ('_INTAKE', 'OPERATOR', 'C', 10, 6),
     ('_INTAKE', 'ENTRY', 'D', 8, 7), ('_INTAKE', 'USERSCREEN', 'M', 10, 8), ('_INTAKE', 'REFERRAL', 'C', 40, 9);
--- A link's description and a ticket's rate (issue 27): the law code of the link type WITNESS, and an
+-- A link's description and a ticket's rate: the law code of the link type WITNESS, and an
 -- activity code with a level-1 rate (M1's rate level) that a ticket of JD's on M1 is charged at.
 INSERT INTO lawcodes (u_id, code, descript, codetype) VALUES ('AA2701', 'WITNESS', 'Witness', 'ATTACHTYPE');
 INSERT INTO activity_codes (activity_code, description, rate_1, rate_type_1) VALUES ('RES', 'Research', 175, 'H');

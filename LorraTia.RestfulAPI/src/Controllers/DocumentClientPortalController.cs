@@ -237,7 +237,6 @@ namespace LorraTia.RestfulAPI.Controllers
 
 
 
-        /// START NEW CALL P2
         /// <summary>
         /// GenSQL call with Paging Parameters
         /// GET api/documents
@@ -410,11 +409,9 @@ namespace LorraTia.RestfulAPI.Controllers
 
         }
 
-        /// END NEW CALL P2
 
 
 
-        /// START NEW CALL P3
         /// <summary>
         /// GenSQL call with Paging Parameters
         /// GET api/documents
@@ -584,7 +581,6 @@ namespace LorraTia.RestfulAPI.Controllers
 
         }
 
-        /// END NEW CALL P3
 
     }
 }
