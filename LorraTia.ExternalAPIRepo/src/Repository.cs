@@ -70,8 +70,7 @@ namespace LorraTia.ExternalAPIRepo
         /// <returns></returns>
         public async Task<string> GetContentFilesAsync(Guid id, string requestUri, Settings settings, string filePath, ILog log = null)
         {
-            string ret = await GetFileAsync(id, requestUri, settings, filePath, log);
-            return ret;
+            return await GetFileAsync(id, requestUri, settings, filePath, log);
         }
 
         /// <summary>
