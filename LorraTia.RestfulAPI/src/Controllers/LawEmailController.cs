@@ -211,7 +211,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { (string)null }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { null }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
@@ -323,7 +323,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { (string)null }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.View, new List<string> { null }, new StatModel() { type = "Q", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
@@ -843,7 +843,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 ClaimsPrincipal principal = User as ClaimsPrincipal;
 
                 //Initialize
-                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Delete, new List<string> { (string)null }, new StatModel() { type = "E", optionId = "W_LAWEMAIL" }, rv))
+                if (!manageDomain.InitializeDomain(ref uvm, principal, Request, AuthDomain.LawEmail, AuthLevel.Delete, new List<string> { null }, new StatModel() { type = "E", optionId = "W_LAWEMAIL" }, rv))
                 {
                     rv.success = false;
                     rv.error.Add("initializationError", new List<string>() { "Controller failed to Initialize." });
