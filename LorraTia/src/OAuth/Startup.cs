@@ -35,22 +35,22 @@ namespace LorraTia.OAuth
            app.UseWebApi(webApiConfiguration);
 
             var manager = new InMemoryManager();
-            var adminFactory = new IdentityServerServiceFactory();
+            var factory = new IdentityServerServiceFactory();
 
-            adminFactory.UserService = new Registration<IdentityServer3.Core.Services.IUserService, CustomIdentityUserService>();
-            adminFactory
+            factory.UserService = new Registration<IdentityServer3.Core.Services.IUserService, CustomIdentityUserService>();
+            factory
                 .UseInMemoryScopes(manager.GetScopes())
                 .UseInMemoryClients(manager.GetClients());
 
             // Registers the controller with IdentityServer's factory so the factory can resolve
             // it.
             var adminRegistration = new Registration<AdminController>();
-            adminFactory.Register(adminRegistration);
+            factory.Register(adminRegistration);
 
             // The in-memory CORS policy allows any origin listed on any client. Because every
             // client shares the list from the setting, that setting alone decides which origins
             // are allowed.
-            adminFactory.CorsPolicyService = new Registration<IdentityServer3.Core.Services.ICorsPolicyService>(
+            factory.CorsPolicyService = new Registration<IdentityServer3.Core.Services.ICorsPolicyService>(
                 new IdentityServer3.Core.Services.InMemory.InMemoryCorsPolicyService(
                     manager.GetClients()));
 
@@ -91,7 +91,7 @@ namespace LorraTia.OAuth
                     ConfigurationManager.AppSettings["SigningCertificatePassword"]
                 ), 
                 RequireSsl = oauthRequiresSsl,
-                Factory = adminFactory
+                Factory = factory
             };
 
             app.UseIdentityServer(options);
