@@ -146,7 +146,7 @@ namespace LorraTia.DataAccessAPI.Tests
         public void ChangedSql_IsRefusedByTheHashCheck()
         {
             var call = new SqlAndParams { connectionInfo = new ConnectionInfo("tester", "1", "Test Co", RelayFixture.Relayed, 30, RelayFixture.Schema), sql = "SELECT 1" };
-            var sd = new StringExtenx_Dashes();
+            var sd = new StringExtensions_Dashes();
             string key = call.transferSecurity.Key + "lt-relay-test-key";
             call.connectionInfo.connectionString = sd.AddDashes(call.connectionInfo.connectionString, key);
             call.transferSecurity.Hash_connx = call.transferSecurity.HashCreate(JsonConvert.SerializeObject(call.connectionInfo));

@@ -34,7 +34,7 @@ namespace LorraTia.DataAccessLayer.Tests
                     { "hashOk", call.transferSecurity.isHashValid(JsonConvert.SerializeObject(call.sql), call.transferSecurity.Hash_sql).ToString() },
                     { "sql", "not readable with the relay key" },
                 };
-                try { row["sql"] = new StringExtenx_Dashes().RemoveDashes(call.sql, call.transferSecurity.Key + "lt-test-relay-key"); }
+                try { row["sql"] = new StringExtensions_Dashes().RemoveDashes(call.sql, call.transferSecurity.Key + "lt-test-relay-key"); }
                 catch (System.Security.Cryptography.CryptographicException) { }
                 byte[] reply = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new JSResponse<List<Dictionary<string, string>>> { success = true, model = new List<Dictionary<string, string>> { row } }));
                 ctx.Response.OutputStream.Write(reply, 0, reply.Length);

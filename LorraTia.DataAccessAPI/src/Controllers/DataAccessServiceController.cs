@@ -410,9 +410,9 @@ namespace LorraTia.DataAccessAPI.Controllers
             }
 
             //If it gets this far, then the hash values have passed, so let's decrypt all the data
-            IStringExtenx_Dashes sd = new StringExtenx_Dashes();
+            IStringExtensions_Dashes sd = new StringExtensions_Dashes();
 
-            string Key_link = StringExtenx_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
+            string Key_link = StringExtensions_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
 
             string Key_secure = sqlAndParams.transferSecurity.Key + Key_link;
 
@@ -471,9 +471,9 @@ namespace LorraTia.DataAccessAPI.Controllers
             }
 
             //If it gets this far, then the hash values have passed, so let's decrypt all the data
-            IStringExtenx_Dashes sd = new StringExtenx_Dashes();
+            IStringExtensions_Dashes sd = new StringExtensions_Dashes();
 
-            string Key_link = StringExtenx_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
+            string Key_link = StringExtensions_Dashes.RelayKey("KEY_LINK_PLACEHOLDER");
 
             string Key_secure = sqlAndParams.transferSecurity.Key + Key_link;
 

@@ -126,8 +126,8 @@ namespace LorraTia.DataAccessLayer.Common
 
         private void AddSecurity(SqlAndParams sqlAndParams)
         {
-            IStringExtenx_Dashes iseDashes = new StringExtenx_Dashes();
-            var appId = StringExtenx_Dashes.RelayKey("YOUR_APP_SALT");
+            IStringExtensions_Dashes iseDashes = new StringExtensions_Dashes();
+            var appId = StringExtensions_Dashes.RelayKey("YOUR_APP_SALT");
             var saltCombo = sqlAndParams.transferSecurity.Key + appId;
 
             // encrypt the stuff we're sending
@@ -160,8 +160,8 @@ namespace LorraTia.DataAccessLayer.Common
 
         private void AddSecurity(SqlAndParams_Batch sqlAndParams)
         {
-            IStringExtenx_Dashes iseDashes = new StringExtenx_Dashes();
-            var appId = StringExtenx_Dashes.RelayKey("YOUR_APP_SALT");
+            IStringExtensions_Dashes iseDashes = new StringExtensions_Dashes();
+            var appId = StringExtensions_Dashes.RelayKey("YOUR_APP_SALT");
             var saltCombo = sqlAndParams.transferSecurity.Key + appId;
 
             // encrypt the stuff we're sending
@@ -228,7 +228,7 @@ namespace LorraTia.DataAccessLayer.Common
             Key = StringUtils.RandomString(20);
             AppId = "YOUR_APP_ID";
 
-            IStringExtenx_Dashes iseDash = new StringExtenx_Dashes();
+            IStringExtensions_Dashes iseDash = new StringExtensions_Dashes();
             DateTime dt = DateTime.UtcNow;
             dt = dt.AddHours(2);
             var exp = dt.ToString(DateFormat);
@@ -251,7 +251,7 @@ namespace LorraTia.DataAccessLayer.Common
 
         public bool isExpired(string expiry)
         {
-            IStringExtenx_Dashes iseDash = new StringExtenx_Dashes();
+            IStringExtensions_Dashes iseDash = new StringExtensions_Dashes();
             string expNoDash = iseDash.RemoveDashes(expiry, Key);
             DateTime dtRcvd = DateTime.ParseExact(expNoDash, TransferSecurity.DateFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
             DateTime dtNow = DateTime.UtcNow;

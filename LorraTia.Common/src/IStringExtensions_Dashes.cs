@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 
 namespace LorraTia.Common
 {
-  public interface IStringExtenx_Dashes 
+  public interface IStringExtensions_Dashes 
   {
     String RemoveDashes(String ciphertext, String key);
 

@@ -12,7 +12,7 @@ namespace LorraTia.DataAccessLayer.Common
     /// data-access API). AddDashes encrypts and writes the bytes as dash-separated hex;
     /// RemoveDashes reverses it with the same key. Null stays null.
     /// </summary>
-    public class StringExtenx_Dashes : IStringExtenx_Dashes
+    public class StringExtensions_Dashes : IStringExtensions_Dashes
     {
         /// <summary>
         /// The relay key both ends add to the per-call key: setting "DALRelayKey", else the
