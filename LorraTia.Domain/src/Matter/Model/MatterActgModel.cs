@@ -78,9 +78,9 @@ namespace LorraTia.Domain.Matter.Model
         }
 
         // Maps database rows to the model and returns a list as the datasource for the gridview
-        public static List<MatterModel> mapDBToMatterActgModel(List<Dictionary<string, string>> dbFields)
+        public static List<MatterActgModel> mapDBToMatterActgModel(List<Dictionary<string, string>> dbFields)
         {
-            List<MatterModel> matterModelList = new List<MatterModel>();
+            List<MatterActgModel> matterModelList = new List<MatterActgModel>();
             Dictionary<string, string> personModelMapToLorraTia = MatterActgModelMapToLorraTiaDB;
 
             foreach (Dictionary<string, string> dbField in dbFields)
@@ -114,6 +114,7 @@ namespace LorraTia.Domain.Matter.Model
                 matterModel.inActive = Boolean.TryParse(dbField[personModelMapToLorraTia["inActive"]], out m) ? m : (Boolean?)null;
                 matterModel.okToUseCC = Boolean.TryParse(dbField[personModelMapToLorraTia["okToUseCC"]], out m) ? m : (Boolean?)null;
                 matterModel.alwaysChargeCC = Boolean.TryParse(dbField[personModelMapToLorraTia["alwaysChargeCC"]], out m) ? m : (Boolean?)null;
+                matterModelList.Add(matterModel);
             }
             return matterModelList;
         }
