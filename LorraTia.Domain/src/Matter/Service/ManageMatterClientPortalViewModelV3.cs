@@ -248,7 +248,7 @@ namespace LorraTia.Domain.Matter.Service
             MatterModelMapV3.processFiltersOnCalcFields(uvm, paging, selectStmt);
             SelectGenerateWithPagingV3.GeneratePaging(selectStmt, modelMap, paging);
 
-            DomainCommon.CreateRestrictionsAndWhereV3(uvm, modelMap, selectStmt, "pk");
+            DomainCommon.CreateRestrictionsAndWhereV3(uvm, modelMap, selectStmt, false, false, "pk");
 
             var myCommon = new LorraTia.DataAccessLayer.Query.Common(connInfo);
             string sql = selectStmt.GetSQL();
