@@ -36,7 +36,8 @@ namespace LorraTia.Domain.Matter.Service
             JSResponse<Dictionary<string, string>> jsr);
 
         /// <summary>
-        /// Same parameters as the V3 case-number lookup; only the name marks it as unrestricted.
+        /// Same parameters as the V3 case-number lookup, but neither the user's query restrictions
+        /// nor the ethical wall are applied.
         /// </summary>
         Dictionary<string, string> GetMatterClientPortalViewModelByCasenum_NoRestrictionsV3(UserViewModel uvm,
             string casenum,
