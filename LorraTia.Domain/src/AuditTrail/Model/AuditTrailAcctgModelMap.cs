@@ -329,8 +329,8 @@ namespace LorraTia.Domain.AuditTrail.Model
                                 break;
 
                             default:
-                                resultFilter += "UPPER(" + currentTableAlias + ".[" + currentTableFieldAlias + "]) " + complexFilter.operation + " " + paramName;
-                                stmt2.paramList.Add(new SqlParams { paramName = paramName, paramValue = complexFilter.filterValue.ToString().ToUpper() });
+                                resultFilter += currentTableAlias + ".[" + currentTableFieldAlias + "] " + complexFilter.operation + " " + paramName;
+                                stmt2.paramList.Add(new SqlParams { paramName = paramName, paramValue = complexFilter.filterValue });
                                 tobeRemoveComplexFilter.Add(complexFilter);
                                 break;
                         }
