@@ -282,6 +282,7 @@ namespace LorraTia.Domain.AuditTrail.Model
                         {
                             resultFilter += " 'Error' = 'First Filter field could not be converted to a valid date' AND ";
                         }
+                        if (valid) filterValueDateTime = filterValueDateTime.AddMinutes(-converterOffset);
                         if (dataHandlerFlag == "ALTimeStamp")
                         {
                             complexFilter.filterValue = DateUtils.GetTimestampSec(filterValueDateTime);
@@ -301,8 +302,8 @@ namespace LorraTia.Domain.AuditTrail.Model
                                     resultFilter += " 'Error' = 'Second Filter field could not be converted to a valid date' AND ";
                                 }
 
-                                // Only the upper bound is moved by the offset. For example, offset
-                                // 300 turns an upper bound of 15:00 into 10:00.
+                                // The upper bound is moved by the offset like the first value. For
+                                // example, offset 300 turns an upper bound of 15:00 into 10:00.
                                 if (valid2) filterValue2DateTime = filterValue2DateTime.AddMinutes(-converterOffset);
                                 if (dataHandlerFlag == "ALTimeStamp")
                                 {
