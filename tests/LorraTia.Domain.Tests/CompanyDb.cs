@@ -40,6 +40,7 @@ namespace LorraTia.Domain.Tests
                     INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum) VALUES ('AB00901', 'C1', 'Letter.docx', '{Abacus}\Docs\M1\Letter.docx', 'M1');
                     INSERT INTO lawcodes (u_id, code, descript, codetype, time_stamp) VALUES
                       ('AB00701', 'LIT', 'Litigation', 'CASECODE', '20260601120000'), ('AB00702', 'OLD', 'Old code', 'CASECODE', '20190601120000');
+                    INSERT INTO audit_trail (user_id, date, table_affected) VALUES ('TST', '2026-06-01 12:00', 'law1');
                     INSERT INTO lawusers (operator, webuserid, webpword, webenabled, username) VALUES ('ANN', 'ann', @hash, true, 'Ann');", conn)
                     { Parameters = { new NpgsqlParameter("hash", TelbeFenDLL.BCrypt("right-pass", 4)) } }.ExecuteNonQuery();
             }

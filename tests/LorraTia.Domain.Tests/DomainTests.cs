@@ -6,6 +6,7 @@ using LorraTia.Common.Models;
 using LorraTia.Common.Models.UserInfo;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
+using LorraTia.Domain.AuditTrail.Service;
 using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
@@ -147,6 +148,38 @@ namespace LorraTia.Domain.Tests
             var matters = new ManageMatters().GetMatters(uvm, null).Select(m => m.caseNum).OrderBy(c => c);
 
             Assert.Equal(new[] { "M1", "M3" }, matters);
+        }
+
+        [Theory]
+        [InlineData(">", "2026-06-01 16:00", null)]
+        [InlineData("BETWEEN", "2026-06-01 16:00", "2026-06-01 18:00")]
+        public void AccountingAuditTrailTakesAUtcTimeFilter(string operation, string from, string to)
+        {
+            var uvm = CompanyDb.User();
+            uvm.userCompany.TimeZoneOffset_DbToUTC = 300;
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, complexFilters = new List<complexFilter>
+                { new complexFilter { fieldName = "calcTimeStampUTC", operation = operation, filterValue = from, filterValue2 = to } } };
+
+            Assert.Equal("law1", new ManageAuditTrails().GetAuditTrailsAcctg(uvm, paging).Single().tableAffected);
+        }
+
+        [Fact]
+        public void UnrestrictedCaseNumLookupFindsAWalledMatter()
+        {
+            var uvm = CompanyDb.User();
+            uvm.restrictions.ethicalWallMatterRestrictionSQL = " ( POSITION( ' U7 ' IN CONCAT(' ' , MATTERS.EWAXS , ' ') ) > 0 ) ";
+
+            var matter = new ManageMatterClientPortalViewModelV3().GetMatterClientPortalViewModelByCasenum_NoRestrictionsV3(uvm, "M2", new JSResponse<Dictionary<string, string>>());
+
+            Assert.Equal("M2", matter?["caseNum"]);
+        }
+
+        [Fact]
+        public void AccountingMatterRowsAreMapped()
+        {
+            var row = MatterActgModelMap.MatterActgModelMapToLorraTiaDB.Values.ToDictionary(c => c, c => "1");
+
+            Assert.Equal("1", MatterActgModelMap.mapDBToMatterActgModel(new List<Dictionary<string, string>> { row }).Single().matterNumber);
         }
 
         [Fact]
