@@ -108,11 +108,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 JSResponse.success = false;
                 List<string> anInfo = new List<string>();
                 anInfo.Add("Failed to Retrieve Data");
-                // Exception messages, including the inner one when present, are returned to the
-                // client as well as logged.
-                anInfo.Add(ex.Message);
-                if (ex.InnerException != null)
-                    anInfo.Add(ex.InnerException.Message);
+                // The exception is only logged; its messages are not sent to the client.
                 JSResponse.error.Add("apiError", anInfo);
                 // This is logged at FATAL even when the cause was only an empty result or a failed
                 // initialisation, because those throws arrive here too.
@@ -183,9 +179,6 @@ namespace LorraTia.RestfulAPI.Controllers
                 JSResponse.success = false;
                 List<string> anInfo = new List<string>();
                 anInfo.Add("Failed to Retrieve Data");
-                anInfo.Add(ex.Message);
-                if (ex.InnerException != null)
-                    anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
@@ -250,9 +243,6 @@ namespace LorraTia.RestfulAPI.Controllers
                 JSResponse.success = false;
                 List<string> anInfo = new List<string>();
                 anInfo.Add("Failed to Retrieve Data");
-                anInfo.Add(ex.Message);
-                if (ex.InnerException != null)
-                    anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
                 log.Log(new LogValue { logLevelOfMsg = LogLevel.FATAL, logLevelOfLogger = uvm.logLevel, message = "LawCodeController Get Request Failure", ex = ex, username = uvm.user.webUserID });
                 JSResponse.paging = null;
@@ -317,9 +307,6 @@ namespace LorraTia.RestfulAPI.Controllers
                 JSResponse.success = false;
                 List<string> anInfo = new List<string>();
                 anInfo.Add("Failed to Retrieve Data");
-                anInfo.Add(ex.Message);
-                if (ex.InnerException != null)
-                    anInfo.Add(ex.InnerException.Message);
                 JSResponse.error.Add("apiError", anInfo);
                 // The username comes from uvm.user, which InitializeDomain filled in earlier.
                 // Whatever state that call left it in is what gets logged.
