@@ -82,8 +82,8 @@ namespace LorraTia.RestfulAPI.Controllers
             });
             // Any HttpResponseException thrown inside this try, including the ones for
             // initialization failure and empty results, is caught by the catch below. The catch
-            // then adds an "apiError" entry carrying that exception's message and throws a new 500
-            // response. So the client sees both the specific error entry and "apiError".
+            // then adds an "apiError" entry and throws a new 500 response. So the client sees both
+            // the specific error entry and "apiError".
             try
             {
                 //Initialize the Domain using the ClaimsPrincipal and IMyAuthorizationFilter Type (WebApi, MVC, etc)
@@ -206,12 +206,7 @@ namespace LorraTia.RestfulAPI.Controllers
                 jsr.success = false;
                 List<string> error = new List<string>();
                 error.Add("Failed to Retrieve Data");
-                // The exception message and, if present, the inner exception message go to the
-                // client unchanged, so whatever the lower layers put in them becomes part of the
-                // response body.
-                error.Add(ex.Message);
-                if (ex.InnerException != null)
-                    error.Add(ex.InnerException.Message);
+                // The exception is only logged; its messages are not sent to the client.
                 jsr.error.Add("apiError", error);
                 // model may still be the fresh UserViewModel if the failure came before
                 // InitializeDomain assigned it. The username then comes from that default
@@ -383,14 +378,10 @@ namespace LorraTia.RestfulAPI.Controllers
             }
             catch (Exception ex)
             {
-                // Same error shape as Get: "Failed to Retrieve Data", then the exception message,
-                // then the inner message if any.
+                // Same error shape as Get: "Failed to Retrieve Data" only.
                 jsr.success = false;
                 List<string> error = new List<string>();
                 error.Add("Failed to Retrieve Data");
-                error.Add(ex.Message);
-                if (ex.InnerException != null)
-                    error.Add(ex.InnerException.Message);
                 jsr.error.Add("apiError", error);
                 log.Log(new LogValue
                 {
@@ -560,9 +551,6 @@ namespace LorraTia.RestfulAPI.Controllers
                 jsr.success = false;
                 List<string> error = new List<string>();
                 error.Add("Failed to Retrieve Data");
-                error.Add(ex.Message);
-                if (ex.InnerException != null)
-                    error.Add(ex.InnerException.Message);
                 jsr.error.Add("apiError", error);
                 log.Log(new LogValue
                 {
