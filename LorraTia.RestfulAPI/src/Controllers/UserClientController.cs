@@ -477,7 +477,7 @@ namespace LorraTia.RestfulAPI.Controllers
             try
             {
                 var AzureToken = this.User as ClaimsPrincipal;
-                if (!manageDomain.InitializeDomain(ref uvm, AzureToken, this.Request, AuthDomain.UserClient, AuthLevel.View, new List<string>{ null }, new StatModel
+                if (!manageDomain.InitializeDomain(ref uvm, AzureToken, this.Request, AuthDomain.UserClient, AuthLevel.Delete, new List<string>{ null }, new StatModel
                 {
                     type = "E",
                     optionId = "W_USERCLIENT",
