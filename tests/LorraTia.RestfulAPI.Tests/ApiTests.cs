@@ -237,6 +237,18 @@ namespace LorraTia.RestfulAPI.Tests
             Assert.Contains("does not have access to Delete Contact records", (string)body["message"]["error"]["authorizationCheck"][0]);
         }
 
+        /// <summary>A query that fails answers 500 with a bare apiError: the exception's text goes to the log only.</summary>
+        [Theory]
+        [InlineData("/api/lawcode/v1/codetype/STATE/code/2026-12-01")] // the date-like code is bound as a timestamp, which the text column refuses
+        [InlineData("/api/documents/sql/v1")] // its Advantage-dialect SQL, which PostgreSQL refuses
+        public void FailedQuery_SendsNoExceptionText(string path)
+        {
+            var (status, body) = Send(HttpMethod.Get, path);
+
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Equal(new[] { "Failed to Retrieve Data" }, body["message"]["error"]["apiError"].Select(e => (string)e));
+        }
+
         [Fact]
         public void TimeTicket_Added_GetsTheNextTicketNumber()
         {
