@@ -75,6 +75,10 @@ namespace LorraTia.Common {
                     if (timestamp != null && timestamp.Length > 8 && timestamp.Length < 14 && timestamp.All(char.IsDigit))
                         return DateTime.ParseExact(timestamp.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture).AddSeconds(int.Parse(timestamp.Substring(8)));
                     return ConvertTimestampSec(timestamp);
+                case 2:
+                    // GetTimestampMS writes yyyyMMddHHmmssffff.
+                    if (DateTime.TryParseExact(timestamp, "yyyyMMddHHmmssffff", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime ms)) return ms;
+                    return ConvertTimestampSec(timestamp);
                 default:
                     return ConvertTimestampSec(timestamp);
             }
