@@ -48,6 +48,7 @@ namespace LorraTia.Common.Tests
         {
             var when = new DateTime(2026, 12, 13, 9, 30, 5);
             Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampS2M(when)));
+            Assert.Equal(when.AddMilliseconds(123), DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampMS(when.AddMilliseconds(123)), 2));
             Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampSec(when), 3));
             Assert.Equal(when, DateUtils.ConvertCurrentTimestampToDate(DateUtils.GetTimestampSec(when)));
         }
