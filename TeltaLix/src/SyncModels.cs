@@ -465,6 +465,9 @@ namespace TeltaLix
         public string DriversLic { get; set; }
         public string AgeSpouse { get; set; }
         public bool PreNup { get; set; }
+        public string AKey0 { get; set; }
+        public string AKey1 { get; set; }
+        public string AKey2 { get; set; }
 
     }
 }
