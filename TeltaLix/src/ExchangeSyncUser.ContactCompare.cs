@@ -126,16 +126,16 @@ namespace TeltaLix
             return Changed;
 
             // Email is treated as changed only when all of these hold: the field is mapped (its
-            // SVFields entry is above -1), the server address differs from the stored value after
-            // trimming, and no A_Key0..A_Key2 field fails the test below. A key field fails the
-            // test when FieldIsNBlank returns true for it and its first ix characters,
-            // upper-cased, equal "PRIVATE". Its value is read by name from names_rdr, or by
-            // reflection on lawname when there is no reader.
+            // SVFields entry is above -1; Email has none and is always mapped), the server address
+            // differs from the stored value after trimming, and no AKey0..AKey2 field fails the
+            // test below. A key field fails the test when it is not blank and its first ix
+            // characters, upper-cased, equal "PRIVATE". Its value is read by reflection on
+            // lawname; names_rdr here only holds the column names, not the Name's row.
             bool FindAttribChanged(string AttribStr, AbEmailAddressKey EMailKey)
             {
                 // A limit of 0 turns the email check off entirely. A negative limit takes its
                 // prefix length from the flags: FL gives 7, EP gives 6 and PI gives 3, checked in
-                // that order. If no flag is set, ix stays negative.
+                // that order. If no flag is set, ix becomes 0 and no key field is tested.
                 int ix = cfg.nPrivateEmailLimit;
                 if (ix == 0)
                 {
@@ -149,10 +149,12 @@ namespace TeltaLix
                         ix = 6;
                     else if (PI)
                         ix = 3;
+                    else
+                        ix = 0;
                 }
-                // Underscores are removed from the attribute and key names before lookup. For
+                // Underscores are removed from the attribute name before the SVFields lookup. For
                 // example, "Email_Work" is looked up as "EmailWork".
-                return (((int)SVFields[AttribStr.Replace("_", "")] > -1) && ContactItem.EmailAddresses[EMailKey].Address.Trim() != (names_rdr==null?lawname.GetType().GetProperty(AttribStr, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase).GetValue(lawname).ToString().Trim():names_rdr.FieldGet<string>(AttribStr).Trim()) && (ix == 0 || ((!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key0.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key1.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE") && (!names_rdr.FieldIsNBlank(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")) || names_rdr.FieldGet<string>(PostgresAttributes.Attributes.DBFields.A_Key2.ToString().Replace("_", "")).Substring(0, ix).ToUpper() != "PRIVATE"))));
+                return (((int)(SVFields[AttribStr.Replace("_", "")] ?? 0) > -1) && (ContactItem.EmailAddresses[EMailKey]?.Address ?? "").Trim() != lawname.GetType().GetProperty(AttribStr, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase).GetValue(lawname).ToString().Trim() && (ix == 0 || ((string.IsNullOrWhiteSpace(lawname.AKey0) || lawname.AKey0.PadRight(ix).Substring(0, ix).ToUpper() != "PRIVATE") && (string.IsNullOrWhiteSpace(lawname.AKey1) || lawname.AKey1.PadRight(ix).Substring(0, ix).ToUpper() != "PRIVATE") && (string.IsNullOrWhiteSpace(lawname.AKey2) || lawname.AKey2.PadRight(ix).Substring(0, ix).ToUpper() != "PRIVATE"))));
             }
         }
 
