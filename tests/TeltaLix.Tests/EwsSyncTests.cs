@@ -206,5 +206,31 @@ namespace TeltaLix.Tests
                 Assert.Equal("(555) 123-4567", w.Scalar("select dayphone from law1 where last = 'Jones'"));
             }
         }
+
+        [Theory]
+        [InlineData(7)]
+        [InlineData(-1)]
+        public void EmailChangedInMailboxReachesDatabaseUnlessKeyedPrivate(int limit)
+        {
+            using (var w = new SyncWorld())
+            {
+                w.UseEws(adjust: cfg => cfg.nPrivateEmailLimit = limit);
+                w.Register();
+                // Without these columns a negative limit has no flag and so tests no key field.
+                if (limit < 0) w.Sql("alter table law1 drop column prenup, drop column agespouse, drop column driverslic");
+                w.Sql("insert into law1(u_id, id, last, first, email, akey0, time_stamp) values ('AA00001', 'SMITH', 'Smith', 'Anna', 'anna@x.test', 'VIP', '20260101000000'),"
+                    + " ('AA00002', 'BROWN', 'Brown', 'Carl', 'carl@x.test', 'Private', '20260101000000'), ('AA00003', 'ADAMS', 'Adams', 'Ann', '', '', '20260102000000')");
+                Pass(w);
+                foreach (var c in w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().Where(c => c.Surname != "Adams"))
+                {
+                    c.EmailAddresses[EmailAddressKey.EmailAddress1] = c.GivenName.ToLower() + "@y.test";
+                    c.Update(ConflictResolutionMode.AlwaysOverwrite);
+                }
+                Pass(w);
+                Assert.DoesNotContain("Error synchronizing", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
+                Assert.Equal("anna@y.test", w.Scalar("select email from law1 where u_id = 'AA00001'"));
+                Assert.Equal(limit < 0 ? "carl@y.test" : "carl@x.test", w.Scalar("select email from law1 where u_id = 'AA00002'"));
+            }
+        }
     }
 }
