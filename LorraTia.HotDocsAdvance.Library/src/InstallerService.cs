@@ -17,8 +17,7 @@ namespace LorraTia.HotDocsAdvance.Library
     public static class InstallerService
     {
         /// <summary>
-        /// log has a default of null but is written to straight away, so callers must pass one here
-        /// or the first write throws.
+        /// log has a default of null; without one nothing is logged.
         /// </summary>
         public static async Task<InstallerResult> InstallHotDocsAuthor(Settings settings, IEnc enc, ILog log = null, string HDLicenseKey = null)
         {
@@ -26,7 +25,7 @@ namespace LorraTia.HotDocsAdvance.Library
             returnValue.success = true;
             returnValue.message = new List<string>();
 
-            log.Write("Author Installation begun ");
+            log?.Write("Author Installation begun ");
             try
             {
                 // If the tool is already installed the method returns success at once, so the
@@ -36,7 +35,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 {
                     returnValue.success = true;
                     returnValue.message.Add("Author is installed ");
-                    log.Write("Author is installed ");
+                    log?.Write("Author is installed ");
                     return returnValue;
                 }
 
@@ -46,7 +45,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 {
                     returnValue.success = false;
                     returnValue.message.Add("Please close Word and try again.  Word must be closed for the installation to proceed. ");
-                    log.Write("Word is open.  Installation must cease. ");
+                    log?.Write("Word is open.  Installation must cease. ");
                     return returnValue;
                 }
 
@@ -55,7 +54,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 //*********************************
                 // *** we want to determine if a license key has been passed in ***
                 bool LicenseKeyPassedIn = (String.IsNullOrWhiteSpace(HDLicenseKey) == false);
-                log.Write($"Check is Author License Passed In. Result: {LicenseKeyPassedIn}");
+                log?.Write($"Check is Author License Passed In. Result: {LicenseKeyPassedIn}");
                 if (LicenseKeyPassedIn == true)
                 {
                     // *** If a license key has been passed in, we want to save it in config for future use ***
@@ -64,7 +63,7 @@ namespace LorraTia.HotDocsAdvance.Library
                     {
                         returnValue.success = false;
                         returnValue.message.Add(errorMessage);
-                        log.Write($"Save License to config. Result: {SaveLicenseToConfig} {errorMessage}");
+                        log?.Write($"Save License to config. Result: {SaveLicenseToConfig} {errorMessage}");
                         return returnValue;
                     }
                 }
@@ -76,7 +75,7 @@ namespace LorraTia.HotDocsAdvance.Library
                 {
                     returnValue.success = false;
                     returnValue.message.Add("License Key Required ");
-                    log.Write("License Key Required.");
+                    log?.Write("License Key Required.");
                     return returnValue;
                 }
 
@@ -93,41 +92,41 @@ namespace LorraTia.HotDocsAdvance.Library
                 // Setup files already at the configured path are reused; the download below runs
                 // only when none are found for this word size.
                 bool FilesDownloaded = InstallerUtil.CheckForSetupFiles(settings, Is64BitOperatingSystem, out pathToInstallationFile);
-                log.Write($"Install files present. Result: {FilesDownloaded}");
+                log?.Write($"Install files present. Result: {FilesDownloaded}");
 
                 // - IF not, there are no installation files in the config, we want to download them
                 if (FilesDownloaded == false)
                 {
                     pathToInstallationFile = await InstallerUtil.DownloadSetupFiles(settings, Is64BitOperatingSystem, log);
-                    log.Write("Download Files. Result: " + pathToInstallationFile);
+                    log?.Write("Download Files. Result: " + pathToInstallationFile);
                 }
 
                 // *** run installation setup ***
                 bool InstallationResult = InstallerUtil.RunSilentInstall(settings, HDLicenseKey, pathToInstallationFile, log, out string installationErrorMessage);
-                log.Write($"Run silent install has completed. Result: {InstallationResult}");
+                log?.Write($"Run silent install has completed. Result: {InstallationResult}");
                 if (InstallationResult == false)
                 {
                     returnValue.success = false;
                     returnValue.message.Add(installationErrorMessage);
-                    log.Write("Run silent install Failed. Result: " + installationErrorMessage);
+                    log?.Write("Run silent install Failed. Result: " + installationErrorMessage);
                     return returnValue;
                 }
 
-                log.Write("Checking if Author is installed");
+                log?.Write("Checking if Author is installed");
                 // A setup that reports success is still checked by looking for the installed
                 // application again, and the run counts as failed if it is not found.
                 IsInstalled = InstallerUtil.IsApplicationInstalled("HotDocs Author");
-                log.Write($"Result of Checking if Author is installed: {IsInstalled}");
+                log?.Write($"Result of Checking if Author is installed: {IsInstalled}");
                 if (IsInstalled == false)
                 {
                     returnValue.success = false;
                     returnValue.message.Add("Check Registry for Author entries has failed, so Author Installation process has failed.  Please check the Event Logs (Application) for more information. ");
-                    log.Write("Author is installed ");
+                    log?.Write("Author is installed ");
                     return returnValue;
                 }
 
                 // *** copy variable dictionary ***
-                log.Write("Processing variable dictionary.");
+                log?.Write("Processing variable dictionary.");
                 // The variable dictionary is copied only after the install is confirmed, and a
                 // failed copy stops the run before the config download.
                 bool CopyResult = InstallerUtil.CopyVariableDictionary(settings, log, out string messageFromCopy);
@@ -135,27 +134,27 @@ namespace LorraTia.HotDocsAdvance.Library
                 {
                     returnValue.success = false;
                     returnValue.message.Add("Copy Variable Dictionary Failed. Result: " + messageFromCopy);
-                    log.Write("Copy Variable Dictionary Failed. Result: " + messageFromCopy);
+                    log?.Write("Copy Variable Dictionary Failed. Result: " + messageFromCopy);
                     return returnValue;
                 }
 
                 // *** download config file ***
-                log.Write("Processing config file.");
+                log?.Write("Processing config file.");
                 // An empty or blank path from the download is taken as failure, and the workspace
                 // is not touched.
                 string downloadLocation = await DownloadHDAdvanceConfigFile(settings, log);
                 bool ConfigResult = !String.IsNullOrWhiteSpace(downloadLocation);
-                log.Write("HDAuthor config file location: " + downloadLocation);
+                log?.Write("HDAuthor config file location: " + downloadLocation);
                 if (ConfigResult == false)
                 {
                     returnValue.success = false;
                     returnValue.message.Add("Download Config file failed. Location was empty. ");
-                    log.Write("Download Config file failed. Location was empty. ");
+                    log?.Write("Download Config file failed. Location was empty. ");
                     return returnValue;
                 }
 
                 // *** update workspace with config file ***
-                log.Write("Updating config file.");
+                log?.Write("Updating config file.");
                 // The workspace file is expected to be AuthorWorkspace.hdw in the answer templates
                 // folder; an exception while updating it is caught below and rethrown.
                 UpdateWorkSpaceWithConfig(Path.Combine(settings.Dir_AnswerTemplates, "AuthorWorkspace.hdw"), downloadLocation, log);
@@ -165,7 +164,7 @@ namespace LorraTia.HotDocsAdvance.Library
             {
                 // Joins the outer and inner exception messages so the log shows both.
                 var address = ex.Message + ((ex.InnerException?.Message != null) ? "  " + ex.InnerException?.Message : "");
-                log.Write($"Installer Service: Install Error: {address}");
+                log?.Write($"Installer Service: Install Error: {address}");
                 returnValue.success = false;
                 returnValue.message.Add("Exception: " + address + " ");
                 // returnValue is filled in above but never reaches the caller, since the exception
