@@ -223,7 +223,7 @@ namespace LorraTia.HotDocsAdvance.Library.Util
         {
             msg = "";
             bool isUncDir = FileUtil.IsUnc(settings.InstallHD_Dir);
-            log.Write(string.Format("Is the install dir a UNC Path? {0}  {1}", isUncDir, settings.InstallHD_Dir));
+            log?.Write(string.Format("Is the install dir a UNC Path? {0}  {1}", isUncDir, settings.InstallHD_Dir));
             // "setup.exe" and "setup64.exe" is provided by HD Author
             string varDictionary = System.IO.Path.Combine(settings.InstallHD_VariableDictionary, @"HotDocsAdv.hdv");
 
@@ -252,8 +252,8 @@ namespace LorraTia.HotDocsAdvance.Library.Util
 
             processInfo.Arguments = compiledArguments;
 
-            log.Write("Silent Installer Command File." + processInfo.FileName);
-            log.Write("Silent Installer Command Args." + (string.IsNullOrEmpty(safeLicenseKey) ? compiledArguments : compiledArguments.Replace(safeLicenseKey, "********")));
+            log?.Write("Silent Installer Command File." + processInfo.FileName);
+            log?.Write("Silent Installer Command Args." + (string.IsNullOrEmpty(safeLicenseKey) ? compiledArguments : compiledArguments.Replace(safeLicenseKey, "********")));
 
             try
             {
@@ -262,7 +262,7 @@ namespace LorraTia.HotDocsAdvance.Library.Util
                 using (Process exeProcess = Process.Start(processInfo))
                 {
                     exeProcess.WaitForExit();
-                    log.Write(string.Format("InstallShield Process Exit Code: {0}", exeProcess.ExitCode));
+                    log?.Write(string.Format("InstallShield Process Exit Code: {0}", exeProcess.ExitCode));
 
                     return true;
                 }
@@ -270,7 +270,7 @@ namespace LorraTia.HotDocsAdvance.Library.Util
             catch (Exception ex)
             {
                 msg = "Silent Installer failed." + ex.Message;
-                log.Write("Silent Installer failed." + ex.Message);
+                log?.Write("Silent Installer failed." + ex.Message);
                 return false;
             }
         }
@@ -295,19 +295,19 @@ namespace LorraTia.HotDocsAdvance.Library.Util
                 if (!File.Exists(varDictionarySource))
                 {
                     msg = $"Variable Dictonary file not found. Expected it here: {varDictionarySource}";
-                    log.Write($"Variable Dictonary file not found. Expected it here: {varDictionarySource}");
+                    log?.Write($"Variable Dictonary file not found. Expected it here: {varDictionarySource}");
                     return false;
                 }
 
                 MSWordUtil mSWordUtil = new MSWordUtil();
                 string message;
                 bool isOpen = mSWordUtil.IsFileOpen(varDictTarget, out message);
-                log.Write($"IsFileOpen check returned: {isOpen}. File: {varDictTarget}. {message}");
+                log?.Write($"IsFileOpen check returned: {isOpen}. File: {varDictTarget}. {message}");
 
                 if (isOpen)
                 {
                     msg = $"Copying Variable Dictionary failed.  File may be in use.  Author installed, but custom dictionary fields will not be available. ";
-                    log.Write($"Copying Variable Dictionary failed. File may be in use.  Author installed, but custom dictionary fields will not be available. ");
+                    log?.Write($"Copying Variable Dictionary failed. File may be in use.  Author installed, but custom dictionary fields will not be available. ");
                     return false;
                 }
                 else
@@ -326,7 +326,7 @@ namespace LorraTia.HotDocsAdvance.Library.Util
             catch (Exception ex)
             {
                 msg = $"Copying Variable Dictionary failed. Author installed, but custom dictionary fields will not be available. {ex.Message}";
-                log.Write($"Copying Variable Dictionary failed. Author installed, but custom dictionary fields will not be available. {ex.Message}");
+                log?.Write($"Copying Variable Dictionary failed. Author installed, but custom dictionary fields will not be available. {ex.Message}");
                 return false;
             }
 
