@@ -165,6 +165,8 @@ namespace LorraTia.HotDocsAdvance.Library.Tests
             var result = await InstallerService.InstallHotDocsAuthor(s, new EncAES(), new Log());
             Assert.False(result.success);
             Assert.Contains("License Key Required ", result.message);
+            // The same without a log.
+            Assert.Contains("License Key Required ", (await InstallerService.InstallHotDocsAuthor(s, new EncAES())).message);
         }
 
         [Fact]
