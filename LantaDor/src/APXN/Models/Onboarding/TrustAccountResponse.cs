@@ -1,15 +1,14 @@
 namespace LantaDor.APXN.Models.Onboarding
 {
     /// <summary>
-    /// Routing and account numbers are ints, so values beyond int range or with leading zeros
-    /// cannot be held as given.
+    /// Routing and account numbers are strings, so long numbers and leading zeros are kept as given.
     /// </summary>
     public class TrustAccountResponse
     {
         public string Token { get; set; }
 
-        public int RoutingNumber { get; set; }
+        public string RoutingNumber { get; set; }
 
-        public int AccountNumber { get; set; }
+        public string AccountNumber { get; set; }
     }
 }
