@@ -14,9 +14,9 @@ namespace LantaDor.APXN.Objects.Onboarding
     {
         public TrustAccountResponse TrustAccountObj { get; set; }
         /// <summary>
-        /// int holds only up to 2147483647, so longer account or routing numbers cannot be passed.
+        /// Routing and account are strings, so long numbers and leading zeros pass as given.
         /// </summary>
-        public void TrustAccount(String token, int routing, int account)
+        public void TrustAccount(String token, String routing, String account)
         {
             TrustAccountObj = new TrustAccountResponse() {
                 Token = token,
