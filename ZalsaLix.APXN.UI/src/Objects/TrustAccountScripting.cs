@@ -17,10 +17,10 @@ namespace ZalsaLix.APXN.UI.Objects
         public Action RequestClose { get; set; }
 
         /// <summary>
-        /// Routing and account arrive as int, so any leading zeros are lost. Calling this again
+        /// Routing and account arrive as strings, so leading zeros are kept. Calling this again
         /// replaces the earlier result before the close is requested.
         /// </summary>
-        public void TrustAccount(string token, int routing, int account)
+        public void TrustAccount(string token, string routing, string account)
         {
             TrustAccountObj = new TrustAccountResponse() { Token = token, RoutingNumber = routing, AccountNumber = account };
 
