@@ -973,12 +973,12 @@ namespace PaymentGateway
                 {
                     if (!post)
                         return Html("Add a trust account", Form(req.Prefix + "/TrustAccount", Hidden(req.Query) + Field("RoutingNumber", "Routing number") + Field("AccountNumber", "Account number"), "Save"));
-                    int routing, account;
-                    if (!int.TryParse(req.F("RoutingNumber"), out routing) || !int.TryParse(req.F("AccountNumber"), out account)) throw new GatewayException(400, "Routing and account numbers must be numbers.");
+                    string routing = req.F("RoutingNumber"), account = req.F("AccountNumber");
+                    if (routing.Length == 0 || account.Length == 0 || !(routing + account).All(char.IsDigit)) throw new GatewayException(400, "Routing and account numbers must be numbers.");
                     var token = "TA" + NextId();
                     _trustAccounts[req.F("merchantId")] = new JObject { ["token"] = token, ["routing"] = routing, ["account"] = account };
                     return Result("Trust account saved", new JObject { ["Token"] = token, ["RoutingNumber"] = routing, ["AccountNumber"] = account },
-                        "chrome.webview.hostObjects.trustAccount.TrustAccount(" + Js(token) + "," + routing + "," + account + ");");
+                        "chrome.webview.hostObjects.trustAccount.TrustAccount(" + Js(token) + "," + Js(routing) + "," + Js(account) + ");");
                 }
                 case "boarding":
                 {
