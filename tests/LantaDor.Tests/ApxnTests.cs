@@ -155,8 +155,8 @@ namespace LantaDor.Tests
             {
                 // Page script: the form posts, then calls chrome.webview.hostObjects.trustAccount.TrustAccount(...).
                 var view = (WebView2)sender;
-                var saved = Gateway.Submit(view.Source.ToString(), new Dictionary<string, string> { { "RoutingNumber", "21000021" }, { "AccountNumber", "12345678" } });
-                view.BeginInvoke((Action)(() => view.CoreWebView2.InvokeHostObject("trustAccount", "TrustAccount", (string)saved["Token"], (int)saved["RoutingNumber"], (int)saved["AccountNumber"])));
+                var saved = Gateway.Submit(view.Source.ToString(), new Dictionary<string, string> { { "RoutingNumber", "021000021" }, { "AccountNumber", "123456789012" } });
+                view.BeginInvoke((Action)(() => view.CoreWebView2.InvokeHostObject("trustAccount", "TrustAccount", (string)saved["Token"], (string)saved["RoutingNumber"], (string)saved["AccountNumber"])));
             };
             WebView2.Navigated += answer;
             string json = "";
@@ -169,7 +169,9 @@ namespace LantaDor.Tests
                 WebView2.Navigated -= answer;
             }
             var account = JsonConvert.DeserializeObject<TrustAccountResponse>(json);
-            Assert.Equal(21000021, account.RoutingNumber);
+            // A routing number with a leading zero and a 12-digit account number come back as given.
+            Assert.Equal("021000021", account.RoutingNumber);
+            Assert.Equal("123456789012", account.AccountNumber);
             Assert.StartsWith("TA", account.Token);
         }
     }

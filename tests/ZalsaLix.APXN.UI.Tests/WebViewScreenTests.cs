@@ -62,10 +62,12 @@ namespace ZalsaLix.APXN.UI.Tests
             string json = "";
             Assert.True(WithPage(view =>
             {
-                var t = Submit(view, new Dictionary<string, string> { { "RoutingNumber", "21000021" }, { "AccountNumber", "987654" } });
-                view.CoreWebView2.InvokeHostObject("trustAccount", "TrustAccount", (string)t["Token"], (int)t["RoutingNumber"], (int)t["AccountNumber"]);
+                var t = Submit(view, new Dictionary<string, string> { { "RoutingNumber", "021000021" }, { "AccountNumber", "987654321012" } });
+                view.CoreWebView2.InvokeHostObject("trustAccount", "TrustAccount", (string)t["Token"], (string)t["RoutingNumber"], (string)t["AccountNumber"]);
             }, () => new Onboarding().AddTrustAccount(Url, token, "M-26", ref json)), json);
-            Assert.Equal(987654, JsonConvert.DeserializeObject<TrustAccountResponse>(json).AccountNumber);
+            var account = JsonConvert.DeserializeObject<TrustAccountResponse>(json);
+            Assert.Equal("021000021", account.RoutingNumber);
+            Assert.Equal("987654321012", account.AccountNumber);
         }
 
         [Fact]
