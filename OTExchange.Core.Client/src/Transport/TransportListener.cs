@@ -298,7 +298,7 @@ namespace OTExchange.Core.Client.Transport
                 if (message == null || !conn.Acknowledged && message.MessageLabel != "Transport.Ack")
                 {
                     if (logger.IsDebugEnabled) logger.Debug("Transport-Listener: Received Erroneous Transport Message - " + (message?.MessageLabel ?? "(nil)"));
-                    transportConnections.Remove(conn);
+                    lock (sync) transportConnections.Remove(conn);
                     conn.Close();
 
                     return;
@@ -315,12 +315,15 @@ namespace OTExchange.Core.Client.Transport
                     return;
                 }
                 
-                ListTransportClients(conn);
-                conn.Acknowledgement = (message as TransportMessage<TransportAck>).Message;
-                transportConnections.Where(acknowledged => acknowledged != conn && acknowledged.Connected && acknowledged.Acknowledged).ToList().ForEach(acknowledged =>
+                lock (sync)
                 {
-                    NotifyClientConnected(conn, acknowledged);
-                });
+                    ListTransportClients(conn);
+                    conn.Acknowledgement = (message as TransportMessage<TransportAck>).Message;
+                    transportConnections.Where(acknowledged => acknowledged != conn && acknowledged.Connected && acknowledged.Acknowledged).ToList().ForEach(acknowledged =>
+                    {
+                        NotifyClientConnected(conn, acknowledged);
+                    });
+                }
             }
         }
 
