@@ -437,8 +437,9 @@ namespace LorraTia.DataAccessLayer.Commands
 
             var otherTables = ListUpdateStmt_wSisterTables.Where(x => x.IsMain == false);
 
-            // "None" means the table has no key to return. Otherwise the updated row's key is
-            // returned, and a scalar of 0 or null counts as no row updated.
+            // "None" means the table has no key to return, so the row count stands in for it.
+            // Otherwise the updated row's key is returned, and a scalar of 0 or null counts as no
+            // row updated.
             if (updateStmt_wSisterTable.PkName != "None")
             {
                 sql = sql + " returning " + updateStmt_wSisterTable.PkName + " ";
@@ -472,7 +473,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
                 myCommand.CommandTimeout = connInfo.connectionTimeOut;
 
-                var returnedPK = Convert.ToInt64(myCommand.ExecuteScalar());
+                var returnedPK = updateStmt_wSisterTable.PkName != "None" ? Convert.ToInt64(myCommand.ExecuteScalar()) : myCommand.ExecuteNonQuery();
                 // Returning false here skips the sister tables and never commits. The transaction
                 // is dropped when the connection closes in finally.
                 if (returnedPK == 0)
