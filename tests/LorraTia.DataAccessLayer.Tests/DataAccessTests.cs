@@ -115,6 +115,8 @@ namespace LorraTia.DataAccessLayer.Tests
 
             Assert.True(new Commands.Common(ci).UpdateAbacusDBwParams_Sis(list));
             Assert.Equal("Kings", CompanyDb.Scalar("SELECT court FROM lawx_ab2 WHERE fk_ab2 = 1"));
+            list[0].PkName = "None"; // no returning clause: the row count decides
+            Assert.True(new Commands.Common(ci).UpdateAbacusDBwParams_Sis(list));
         }
 
         [Fact]
