@@ -1087,8 +1087,8 @@ namespace LorraTia.DataAccessLayer.Commands
 
             var otherTables = ListDeleteStmt_wSisterTables.Where(x => x.IsMain == false);
 
-            // The key returned by DELETE ... RETURNING decides success. If no main row was
-            // deleted, the scalar is null, Convert gives 0, and sister tables are skipped.
+            // The key returned by DELETE ... RETURNING decides success ("None": the row count). If
+            // no main row was deleted, the scalar is null, Convert gives 0, and sister tables are skipped.
             if (deleteStmt_wSisterTable.PkName != "None")
             {
                 sql = sql + " returning " + deleteStmt_wSisterTable.PkName + " ";
@@ -1122,7 +1122,7 @@ namespace LorraTia.DataAccessLayer.Commands
 
                 myCommand.CommandTimeout = connInfo.connectionTimeOut;
 
-                var returnedPK = Convert.ToInt64(myCommand.ExecuteScalar());
+                var returnedPK = deleteStmt_wSisterTable.PkName != "None" ? Convert.ToInt64(myCommand.ExecuteScalar()) : myCommand.ExecuteNonQuery();
                 if (returnedPK == 0)
                 {
                     //failed to update
