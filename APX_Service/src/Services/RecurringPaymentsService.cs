@@ -20,6 +20,7 @@ namespace APX_Service.Services
             // The implementation is chosen by a name built from the configured ApxVersion, so a
             // version with no matching registration fails here at construction.
             _recurringPayments = _container.Resolve<IProcessRecurringPayments>($"RecurringPayments{systemInfo.ApxVersion}");
+            _authenticate = _container.Resolve<IAuthenticate>($"Authenticate{systemInfo.ApxVersion}");
         }
 
         public void Initialize()
