@@ -50,14 +50,20 @@ namespace APX_Service.Utils
 
         void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // When abort returns true this tick is skipped, but the timer keeps running.
-            if (_abort != null && _abort.Invoke())
+            try
             {
-                return;
-            }
+                // When abort returns true this tick is skipped, but the timer keeps running.
+                if (_abort != null && _abort.Invoke())
+                {
+                    return;
+                }
 
-            _action.Invoke();    
-            ResetTimer();
+                _action.Invoke();
+            }
+            finally
+            {
+                ResetTimer();
+            }
         }
 
         private void ResetTimer()
