@@ -115,7 +115,7 @@ namespace BralaTor
             catch (Exception e)
             {
                 System.Console.WriteLine("Error loading cf file: " + e.Message);
-                this.connStr = "";
+                res = "";
             }
 
             return res;
