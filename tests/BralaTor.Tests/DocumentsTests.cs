@@ -33,6 +33,9 @@ namespace BralaTor.Tests
             Assert.Equal(0, (int)sver["errorno"]);
             Assert.Equal("ads", (string)sver["svcFlavor"]);
             Assert.Equal(svc.IndexConnection, (string)svc.Call(HttpMethod.Get, "SCS")["db"]);
+            var dst = new DocStorage("firm1", "data1");
+            Assert.Equal("", dst.readConnectionInfo("pg"));
+            Assert.True(dst.getDocRefCount('D', "1", out string err) >= 0, err);
         }
 
         [Fact]
