@@ -357,7 +357,7 @@ namespace TeltaLix
         }
         /// <summary>
         /// Writes through SetValue, bypassing the indexer's trimming, capping and 5071 handling,
-        /// then returns the value read back from the field.
+        /// then returns the value read back from the field; a failed write throws.
         /// </summary>
         public t FieldPut<t>(int fieldpos, t newvalue)
         {
@@ -369,8 +369,8 @@ namespace TeltaLix
             }
             if (er != null  && fieldpos > -1)
             {
+                er.SetValue(fieldpos, newvalue);
                 try {
-                    er.SetValue(fieldpos, newvalue);
                     // The read-back shows what the field actually stored, which may differ from
                     // newvalue after provider conversion.
                     r = (t)er.GetValue(fieldpos);
