@@ -269,13 +269,13 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         }
         private async Task<bool> RenewOAuth2TokenAsync()
         {
-            string url = isGCC ? "https://login.microsoftonline.com/common/oauth2/v2.0/token" : Properties.Settings.Default.LoginUrl;
+            string url = isGCC ? "https://login.microsoftonline.us/common/oauth2/v2.0/token" : Properties.Settings.Default.LoginUrl;
 
             bool isRenewed = false;
             var dict = new Dictionary<string, string>
                 {
                     {"client_id", appId},
-                    {"scope", "https://outlook.office.com/EWS.AccessAsUser.All"},
+                    {"scope", isGCC ? "https://outlook.office365.us/EWS.AccessAsUser.All" : "https://outlook.office.com/EWS.AccessAsUser.All"},
                     {"refresh_token", (string) OAuth2.refresh_token.Value},
                     {"grant_type", "refresh_token"},
                 };
