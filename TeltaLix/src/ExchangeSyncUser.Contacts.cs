@@ -413,6 +413,7 @@ namespace TeltaLix
                         {
                             string sErr = ads.AdsErrorMsg(ex, "ExchangeSyncUser.SyncUserNames()");
                             LogError(sErr);
+                            syncStatus.IgnoreFurtherLastContactProcessed = true;
                             syncStatus.SetLastSyncError(sErr);
                             ads.SaveSyncStatus(pm.mOperator, syncStatus);
                         }
@@ -420,6 +421,7 @@ namespace TeltaLix
                         {
                             string sErr = "ExchangeSyncUser.SyncUserNames() error\r\n" + pm.ErrorMsg(ex);
                             LogError(sErr);
+                            syncStatus.IgnoreFurtherLastContactProcessed = true;
                             string nickname = cLast ?? " " + cFirst;
                             if (!String.IsNullOrWhiteSpace(nickname))
                             {
