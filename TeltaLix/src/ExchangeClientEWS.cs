@@ -1201,8 +1201,8 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
         internal override AbTask TaskSaveOrUpdate(AbTask t
             , AbConflictResolutionMode mode, bool IsNew, bool ReloadProperties, out bool PropertyError)
         {
-            return new AbTaskEWS((Task) ItemSaveOrUpdate(((AbTaskEWS) t).task, (ConflictResolutionMode)mode, IsNew, ReloadProperties,
-                out PropertyError));
+            return ItemSaveOrUpdate(((AbTaskEWS) t).task, (ConflictResolutionMode)mode, IsNew, ReloadProperties,
+                out PropertyError) is Task saved ? new AbTaskEWS(saved) : null;
         }
         internal override AbContact ContactSaveOrUpdate(AbContact c
             , AbConflictResolutionMode mode, bool IsNew, bool ReloadProperties, out bool PropertyError)
@@ -1222,15 +1222,15 @@ new System.Net.Security.RemoteCertificateValidationCallback(CertificateValidatio
                     }
                 }
             }
-            return new AbContactEWS((Contact) ItemSaveOrUpdate(((AbContactEWS) c).contact, (ConflictResolutionMode)mode, IsNew,
-                ReloadProperties, out PropertyError));
+            return ItemSaveOrUpdate(((AbContactEWS) c).contact, (ConflictResolutionMode)mode, IsNew,
+                ReloadProperties, out PropertyError) is Contact saved ? new AbContactEWS(saved) : null;
         }
         internal override AbAppointment AppointmentSaveOrUpdate(AbAppointment a
             , AbConflictResolutionMode mode, bool IsNew, bool ReloadProperties, 
             out bool PropertyError)
         {
-            return new AbAppointmentEWS((Appointment) ItemSaveOrUpdate(((AbAppointmentEWS) a).appointment, (ConflictResolutionMode)mode, IsNew,
-                ReloadProperties,out PropertyError));
+            return ItemSaveOrUpdate(((AbAppointmentEWS) a).appointment, (ConflictResolutionMode)mode, IsNew,
+                ReloadProperties,out PropertyError) is Appointment saved ? new AbAppointmentEWS(saved) : null;
         }
         private Item ItemLoadExtendedProperties(Item item)
         {
