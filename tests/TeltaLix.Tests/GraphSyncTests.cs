@@ -45,6 +45,10 @@ namespace TeltaLix.Tests
                 Assert.Equal(5L, w.Scalar("select count(*) from law2"));
                 Assert.Equal(stamps, w.Scalar("select string_agg(time_stamp, ',' order by pk) from law2 where u_id <> 'AA00006'"));
                 Assert.DoesNotContain("Error synchronizing", (string)w.Scalar("select json from lawpersist where name = 'SyncExch365Status'"));
+                // The contact's mapping is found and removed under the name it was saved with.
+                var ads = new TeltaLixAds("Host=127.0.0.1;Username=postgres;Password=x;Database=lt_teltalix_tests;SearchPath=" + w.Schema);
+                Assert.Equal((string)w.Graph("GET", "/me/contacts")["value"].Single()["id"], ads.GetExchIDByUID("JDOE", w.Mailbox, "contact", "AA00001", out _));
+                Assert.Equal(1, ads.RemoveFromLawGraph("contact", "JDOE", w.Mailbox, new[] { "AA00001" }));
             }
         }
             [Fact]
