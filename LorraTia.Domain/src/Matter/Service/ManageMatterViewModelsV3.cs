@@ -126,7 +126,9 @@ namespace LorraTia.Domain.Matter.Service
         public List<MatterViewModel> GetMatterViewModelByNameV3(UserViewModel uvm, string name, Paging paging)
         {
             // Matters are fetched without the accounting extension, whatever access the firm has.
-            var matters = manageMattersV3.GetMattersV3(uvm, paging);
+            // They are read with the caller's sort and filters but unpaged, because the page is
+            // taken after the name filter below.
+            var matters = manageMattersV3.GetMattersV3(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
 
             //query the MatterContactxRef Contacts
             var xrefs = manageMatterToContactxRefs.GetMatterToContactxRefs(uvm);
@@ -152,10 +154,14 @@ namespace LorraTia.Domain.Matter.Service
                 vms.Add(vm);
             }
 
-            // Filtering runs after paging, so a page can come back with fewer matches than its
-            // size, or with none. A match that falls on another page is only found when that page
-            // is requested.
+            // The page is taken from the matching matters, and the total counts only those.
             var viewModelsFiltered = vms.Where(vm => vm.matterContacts.Any(ct => ct.contact.firstname.ToLower().Contains(name.ToLower()) || ct.contact.lastname.ToLower().Contains(name.ToLower()))).ToList();
+            if (paging != null)
+            {
+                paging.totalRecordCount = viewModelsFiltered.Count;
+                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
+                    viewModelsFiltered = viewModelsFiltered.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
+            }
 
             return viewModelsFiltered;
         }
@@ -197,7 +203,8 @@ namespace LorraTia.Domain.Matter.Service
 
         public List<MatterViewModel> GetMatterViewModelByContactUIDV3(UserViewModel uvm, string contactUID, Paging paging)
         {
-            var matters = manageMattersV3.GetMattersV3(uvm, paging);
+            // Read unpaged, as in the name search: the page is taken after the contact filter.
+            var matters = manageMattersV3.GetMattersV3(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
 
             //query the MatterContactxRef Contacts
             //filtered by our matters
@@ -223,10 +230,15 @@ namespace LorraTia.Domain.Matter.Service
                 vms.Add(vm);
             }
 
-            // The contact id must match exactly, including case. As with the name search, this
-            // filter runs after paging, so a matter linked to the contact on another page is left
-            // out.
+            // The contact id must match exactly, including case. As with the name search, the
+            // page is taken from the matching matters.
             var viewModelsFiltered = vms.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
+            if (paging != null)
+            {
+                paging.totalRecordCount = viewModelsFiltered.Count;
+                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
+                    viewModelsFiltered = viewModelsFiltered.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
+            }
 
             return viewModelsFiltered;
         }
