@@ -140,8 +140,9 @@ namespace LorraTia.Domain.Matter.Service
         public List<MatterViewModel> GetMatterViewModelByName(UserViewModel uvm, string name, Paging paging)
         {
 
-            // search on MatterContact
-            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, paging);
+            // search on MatterContact. The matters are read with the caller's sort and filters but
+            // unpaged, because the page is taken after the name filter below.
+            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
             List<MatterToContactxRefModel> xrefs = manageMatterToContactxRefs.GetMatterToContactxRefs(uvm);
             List<ContactModel> contacts = manageContacts.GetContacts(uvm, null);
 
@@ -168,8 +169,16 @@ namespace LorraTia.Domain.Matter.Service
 
             // Comparison is case-insensitive substring matching on first or last name, with a null
             // name part treated as empty. An empty search name matches every matter that has at
-            // least one linked contact, while matters with no contacts are always dropped.
-            return returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
+            // least one linked contact, while matters with no contacts are always dropped. The page
+            // is taken from the matching matters, and the total counts only those.
+            returnvm = returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
+            if (paging != null)
+            {
+                paging.totalRecordCount = returnvm.Count;
+                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
+                    returnvm = returnvm.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
+            }
+            return returnvm;
         }
 
         public List<MatterViewModel> GetMatterViewModelByNameAndCaseNum(UserViewModel uvm, string name, string caseNum)
@@ -206,9 +215,8 @@ namespace LorraTia.Domain.Matter.Service
 
         public List<MatterViewModel> GetMatterViewModelByContactUID(UserViewModel uvm, string contactUID, Paging paging)
         {
-            // The contact filter is applied after paging, so results are limited to the matters on
-            // this page.
-            List<MatterModel> matters = manageMatters.GetMatters(uvm, paging);
+            // Read unpaged, as in the name search: the page is taken after the contact filter.
+            List<MatterModel> matters = manageMatters.GetMatters(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
             List<MatterToContactxRefModel> xrefs = manageMatterToContactxRefs.GetMatterToContactxRefsByMatterUIDs(uvm, matters);
             List<ContactModel> contacts = manageContacts.GetContacts(uvm, null);
 
@@ -234,7 +242,14 @@ namespace LorraTia.Domain.Matter.Service
             }
 
             // Only exact, case-sensitive matches on the contact uid count.
-            return returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
+            returnvm = returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
+            if (paging != null)
+            {
+                paging.totalRecordCount = returnvm.Count;
+                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
+                    returnvm = returnvm.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
+            }
+            return returnvm;
         }
     }
 }
