@@ -9,6 +9,7 @@ using LorraTia.DataAccessLayer.Common;
 using LorraTia.DataAccessLayer.Commands;
 using LorraTia.DataAccessLayer.Models;
 using LorraTia.Domain.User.Model;
+using LorraTia.Domain.Contact.Model;
 
 namespace LorraTia.Domain.LawNote.Model
 {
@@ -328,6 +329,8 @@ namespace LorraTia.Domain.LawNote.Model
             var result = new SelectStmt();
             string where = "";            
             string tableAlias = currentTable.DBTableAlias;
+            string nameAlias = ContactModelMap.currentTable.DBTableAlias;
+            var nameMap = ContactModelMap.ContactModelMapToLorraTiaDB;
             var filterToRemove = new List<LorraTia.Common.Models.complexFilter>();
             #region Build out additional SQL Where statement from complex filters
             foreach (var filter in paging.complexFilters)
@@ -339,7 +342,8 @@ namespace LorraTia.Domain.LawNote.Model
                     var sqlOperator = filter.operation.ToUpper() == "LIKE" ? "%" + filter.filterValue.ToString() + "%" : filter.filterValue.ToString();
                     var paramName = ":filter_" + filter.fieldName;
 
-                    where += "UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["firstname"] + "]) + ' ' + UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["lastname"] + "])  " + filter.operation + " " + paramName;
+                    // The names are the contact's, read from the contact table the note views join.
+                    where += "concat(UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "]) , ' ' , UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]))  " + filter.operation + " " + paramName;
                     result.paramList.Add(new SqlParams() { paramName = paramName, paramValue = sqlOperator.ToUpper() });
                     filterToRemove.Add(filter);
                 }
@@ -353,8 +357,8 @@ namespace LorraTia.Domain.LawNote.Model
                     // This joins onto an earlier name clause with OR.
                     if (!string.IsNullOrEmpty(where))
                         where += " OR ";
-                    where += "UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["lastname"] + "]) + ', ' + UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["firstname"] + "]) " + filter.operation + " " + paramName + " OR ";
-                    where += "UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["lastname"] + "]) + ',' + UPPER(" + tableAlias + ".[" + lawNoteModelMapToLorraTiaDB["firstname"] + "]) " + filter.operation + " " + paramName + " ";
+                    where += "concat(UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]) , ', ' , UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "])) " + filter.operation + " " + paramName + " OR ";
+                    where += "concat(UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]) , ',' , UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "])) " + filter.operation + " " + paramName + " ";
 
                     result.paramList.Add(new SqlParams() { paramName = paramName, paramValue = sqlOperator.ToUpper() });
                     filterToRemove.Add(filter);
