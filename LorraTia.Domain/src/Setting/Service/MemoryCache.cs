@@ -75,9 +75,11 @@ namespace LorraTia.Domain.Setting.Service
             foreach (KeyValuePair<string, SavedItem<UserViewModel>> pair in userViewModelByWebUserId)
             {
                 Dictionary<string, UserViewModel> tmp = new Dictionary<string, UserViewModel>();
-                // Masks the password on the cached model object itself, not on a copy.
-                pair.Value.model.user.webPassword = "*****";
-                tmp.Add(pair.Key, pair.Value.model);
+                // Masks the password on a copy of the user, so the cached model keeps its own.
+                var model = pair.Value.model;
+                var user = JToken.FromObject(model.user).ToObject<WebUser>();
+                user.webPassword = "*****";
+                tmp.Add(pair.Key, new UserViewModel { user = user, restrictions = model.restrictions, userCompany = model.userCompany, userAuthorization = model.userAuthorization, application = model.application, logLevel = model.logLevel });
 
                 retVal.Add(tmp);
             }
