@@ -7,6 +7,7 @@ using AMFunctions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -39,9 +40,10 @@ namespace LorraTia.Domain.Setting.Service
 
         /// <summary>
         /// Keys look like "UserViewModelByWebUserId|u1|c1|OnPremise": user id, company id, then
-        /// host name.
+        /// host name. Concurrent web requests read, load and remove entries at the same time, so
+        /// the dictionary is a concurrent one.
         /// </summary>
-        private Dictionary<string, SavedItem<UserViewModel>> userViewModelByWebUserId = new Dictionary<string, SavedItem<UserViewModel>>();
+        private ConcurrentDictionary<string, SavedItem<UserViewModel>> userViewModelByWebUserId = new ConcurrentDictionary<string, SavedItem<UserViewModel>>();
 
         /// <summary>
         /// Static readonly initialisation gives exactly one instance per application domain.
@@ -94,12 +96,11 @@ namespace LorraTia.Domain.Setting.Service
                 // The trailing "|" stops at the host segment, so every host entry for this user
                 // and company matches. Contains rather than StartsWith is used to test the key.
                 var searchKey = $"UserViewModelByWebUserId|{webUserID}|{companyId}|";
-                // Matches are copied into an array first, because removing from a dictionary while
-                // enumerating it throws.
+                // Matches are copied into an array first and removed after the search.
                 var itemsToRemove = userViewModelByWebUserId.Where(f => f.Key.Contains(searchKey)).ToArray();
 
                 foreach (var item in itemsToRemove)
-                    userViewModelByWebUserId.Remove(item.Key);
+                    userViewModelByWebUserId.TryRemove(item.Key, out _);
 
                 return true;
             }
@@ -213,7 +214,7 @@ namespace LorraTia.Domain.Setting.Service
                 // the same instant.
                 var itemsToRemove = userViewModelByWebUserId.Where(f => DateTime.Compare(rightNow, f.Value.expiry) > 0).ToArray();
                 foreach (var item in itemsToRemove)
-                    userViewModelByWebUserId.Remove(item.Key);
+                    userViewModelByWebUserId.TryRemove(item.Key, out _);
 
                 log.Log(new LogValue
                 {
