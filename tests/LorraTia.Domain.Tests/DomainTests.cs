@@ -194,6 +194,19 @@ namespace LorraTia.Domain.Tests
         }
 
         [Fact]
+        public void MatterSearchByContactFindsMattersBeyondTheFirstPage()
+        {
+            Func<Paging> page1 = () => new Paging { pageNum = 1, recordsPerPage = 1, sortField = "caseNum", sortFieldAsc = "ASC" };
+            var paging = page1();
+
+            Assert.Equal("M3", new ManageMatterViewModelsV3().GetMatterViewModelByNameV3(CompanyDb.User(), "davis", paging).Single().matter.caseNum);
+            Assert.Equal(1, paging.totalRecordCount);
+            Assert.Equal("M3", new ManageMatterViewModelsV3().GetMatterViewModelByContactUIDV3(CompanyDb.User(), "AB00104", page1()).Single().matter.caseNum);
+            Assert.Equal("M3", new ManageMatterViewModels().GetMatterViewModelByName(CompanyDb.User(), "davis", page1()).Single().matter.caseNum);
+            Assert.Equal("M3", new ManageMatterViewModels().GetMatterViewModelByContactUID(CompanyDb.User(), "AB00104", page1()).Single().matter.caseNum);
+        }
+
+        [Fact]
         public void TakenCaseNumberBecomesTheNextFreeOneWithoutTheIncrementSetting()
         {
             var matter = new MatterModel { caseNum = "M1" };
