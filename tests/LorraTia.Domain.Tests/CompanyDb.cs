@@ -39,6 +39,7 @@ namespace LorraTia.Domain.Tests
                     INSERT INTO lawsysini (section, key, data) VALUES ('FormsLib', 'Config', '{""CDOCSROOTDIRUNC"":""\\\\docs.example\\Abacus\\Docs\\""}');
                     INSERT INTO lawdocs (u_id, id, doc_name, full_path, casenum) VALUES ('AB00901', 'C1', 'Letter.docx', '{Abacus}\Docs\M1\Letter.docx', 'M1');
                     INSERT INTO law9 (u_id, u_id1, u_id3) VALUES ('AB00951', 'AB00104', 'AB00303');
+                    INSERT INTO lawnotes (u_id, id, note, time_stamp) VALUES ('AB00801', 'C1', 'Call Ann', '20260601120000'), ('AB00802', 'C2', 'Call Bob', '20260601120000');
                     INSERT INTO lawcodes (u_id, code, descript, codetype, time_stamp) VALUES
                       ('AB00701', 'LIT', 'Litigation', 'CASECODE', '20260601120000'), ('AB00702', 'OLD', 'Old code', 'CASECODE', '20190601120000');
                     INSERT INTO audit_trail (user_id, date, table_affected) VALUES ('TST', '2026-06-01 12:00', 'law1');

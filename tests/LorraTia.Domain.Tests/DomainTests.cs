@@ -12,6 +12,7 @@ using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Contact.Validate;
 using LorraTia.Domain.Document.Service;
+using LorraTia.Domain.LawNote.Service;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
@@ -204,6 +205,16 @@ namespace LorraTia.Domain.Tests
             Assert.Equal("M3", new ManageMatterViewModelsV3().GetMatterViewModelByContactUIDV3(CompanyDb.User(), "AB00104", page1()).Single().matter.caseNum);
             Assert.Equal("M3", new ManageMatterViewModels().GetMatterViewModelByName(CompanyDb.User(), "davis", page1()).Single().matter.caseNum);
             Assert.Equal("M3", new ManageMatterViewModels().GetMatterViewModelByContactUID(CompanyDb.User(), "AB00104", page1()).Single().matter.caseNum);
+        }
+
+        [Fact]
+        public void NotesTakeAFilterOnTheContactsName()
+        {
+            var uvm = CompanyDb.User();
+            uvm.userCompany.TimeZone = "UTC";
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, complexFilters = new List<complexFilter> { new complexFilter { fieldName = "calcFirstNameLastName", operation = "LIKE", filterValue = "ann" } } };
+
+            Assert.Equal("Call Ann", new ManageLawNoteClientPortalViewModel().GetLawNoteClientPortalViewModelwMultiTablePaging(uvm, paging).Single()["note"]);
         }
 
         [Fact]
