@@ -332,6 +332,9 @@ namespace LorraTia.Domain.LawNote.Model
             string nameAlias = ContactModelMap.currentTable.DBTableAlias;
             var nameMap = ContactModelMap.ContactModelMapToLorraTiaDB;
             var filterToRemove = new List<LorraTia.Common.Models.complexFilter>();
+            // Joins a clause onto an earlier one that did not end with its own connector: a name
+            // clause with OR, a date clause with AND.
+            Func<string, string> joinTo = connector => string.IsNullOrWhiteSpace(where) || where.TrimEnd().EndsWith(" AND") || where.TrimEnd().EndsWith(" OR") ? "" : " " + connector + " ";
             #region Build out additional SQL Where statement from complex filters
             foreach (var filter in paging.complexFilters)
             {
@@ -343,6 +346,7 @@ namespace LorraTia.Domain.LawNote.Model
                     var paramName = ":filter_" + filter.fieldName;
 
                     // The names are the contact's, read from the contact table the note views join.
+                    where += joinTo("OR");
                     where += "concat(UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "]) , ' ' , UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]))  " + filter.operation + " " + paramName;
                     result.paramList.Add(new SqlParams() { paramName = paramName, paramValue = sqlOperator.ToUpper() });
                     filterToRemove.Add(filter);
@@ -355,8 +359,7 @@ namespace LorraTia.Domain.LawNote.Model
                     var paramName = ":filter_" + filter.fieldName;
 
                     // This joins onto an earlier name clause with OR.
-                    if (!string.IsNullOrEmpty(where))
-                        where += " OR ";
+                    where += joinTo("OR");
                     where += "concat(UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]) , ', ' , UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "])) " + filter.operation + " " + paramName + " OR ";
                     where += "concat(UPPER(" + nameAlias + ".[" + nameMap["lastname"] + "]) , ',' , UPPER(" + nameAlias + ".[" + nameMap["firstname"] + "])) " + filter.operation + " " + paramName + " ";
 
@@ -367,6 +370,7 @@ namespace LorraTia.Domain.LawNote.Model
                 {
                     if (pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                     {
+                        where += joinTo("AND");
                         var user = uvm;
                         var timeZoneOffset = user.userCompany.TimeZoneOffset_DbToUTC;
                         string fieldName;
@@ -437,6 +441,7 @@ namespace LorraTia.Domain.LawNote.Model
                 {
                     if (pagingHelperUtils.ValidComplexFilterOperations(filter.operation))
                     {
+                        where += joinTo("AND");
                         var user = uvm;
                         var timeZoneOffset = user.userCompany.TimeZoneOffset_DbToUTC;
                         string fieldName;
