@@ -212,7 +212,8 @@ namespace LorraTia.Domain.Tests
         {
             var uvm = CompanyDb.User();
             uvm.userCompany.TimeZone = "UTC";
-            var paging = new Paging { pageNum = 1, recordsPerPage = 5, complexFilters = new List<complexFilter> { new complexFilter { fieldName = "calcFirstNameLastName", operation = "LIKE", filterValue = "ann" } } };
+            var paging = new Paging { pageNum = 1, recordsPerPage = 5, complexFilters = new List<complexFilter> { new complexFilter { fieldName = "calcFirstNameLastName", operation = "LIKE", filterValue = "ann", connector = "AND" },
+                new complexFilter { fieldName = "calcTimeStampUTC", operation = "<", filterValue = "2100-01-01", connector = "AND" } } };
 
             Assert.Equal("Call Ann", new ManageLawNoteClientPortalViewModel().GetLawNoteClientPortalViewModelwMultiTablePaging(uvm, paging).Single()["note"]);
         }
