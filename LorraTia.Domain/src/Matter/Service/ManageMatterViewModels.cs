@@ -142,7 +142,7 @@ namespace LorraTia.Domain.Matter.Service
 
             // search on MatterContact. The matters are read with the caller's sort and filters but
             // unpaged, because the page is taken after the name filter below.
-            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
+            List<MatterModel> matterModels = manageMatters.GetMatters(uvm, Unpaged(paging));
             List<MatterToContactxRefModel> xrefs = manageMatterToContactxRefs.GetMatterToContactxRefs(uvm);
             List<ContactModel> contacts = manageContacts.GetContacts(uvm, null);
 
@@ -171,14 +171,7 @@ namespace LorraTia.Domain.Matter.Service
             // name part treated as empty. An empty search name matches every matter that has at
             // least one linked contact, while matters with no contacts are always dropped. The page
             // is taken from the matching matters, and the total counts only those.
-            returnvm = returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList();
-            if (paging != null)
-            {
-                paging.totalRecordCount = returnvm.Count;
-                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
-                    returnvm = returnvm.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
-            }
-            return returnvm;
+            return TakePage(returnvm.Where(vm => vm.matterContacts.Any(ct => (ct.contact.firstname ?? "").ToLower().Contains(name.ToLower()) || (ct.contact.lastname ?? "").ToLower().Contains(name.ToLower()))).ToList(), paging);
         }
 
         public List<MatterViewModel> GetMatterViewModelByNameAndCaseNum(UserViewModel uvm, string name, string caseNum)
@@ -216,7 +209,7 @@ namespace LorraTia.Domain.Matter.Service
         public List<MatterViewModel> GetMatterViewModelByContactUID(UserViewModel uvm, string contactUID, Paging paging)
         {
             // Read unpaged, as in the name search: the page is taken after the contact filter.
-            List<MatterModel> matters = manageMatters.GetMatters(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
+            List<MatterModel> matters = manageMatters.GetMatters(uvm, Unpaged(paging));
             List<MatterToContactxRefModel> xrefs = manageMatterToContactxRefs.GetMatterToContactxRefsByMatterUIDs(uvm, matters);
             List<ContactModel> contacts = manageContacts.GetContacts(uvm, null);
 
@@ -242,14 +235,29 @@ namespace LorraTia.Domain.Matter.Service
             }
 
             // Only exact, case-sensitive matches on the contact uid count.
-            returnvm = returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
-            if (paging != null)
-            {
-                paging.totalRecordCount = returnvm.Count;
-                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
-                    returnvm = returnvm.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
-            }
-            return returnvm;
+            return TakePage(returnvm.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList(), paging);
+        }
+
+        /// <summary>
+        /// The caller's sort, filters and picked fields without the page, for the searches that
+        /// filter the matters here and then take the page with TakePage.
+        /// </summary>
+        internal static Paging Unpaged(Paging paging)
+        {
+            return paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect };
+        }
+
+        /// <summary>
+        /// Counts the matches into paging and returns the page of them that paging asks for.
+        /// </summary>
+        internal static List<MatterViewModel> TakePage(List<MatterViewModel> matches, Paging paging)
+        {
+            if (paging == null)
+                return matches;
+            paging.totalRecordCount = matches.Count;
+            if (paging.recordsPerPage == 0 || paging.pageNum == 0)
+                return matches;
+            return matches.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
         }
     }
 }

@@ -128,7 +128,7 @@ namespace LorraTia.Domain.Matter.Service
             // Matters are fetched without the accounting extension, whatever access the firm has.
             // They are read with the caller's sort and filters but unpaged, because the page is
             // taken after the name filter below.
-            var matters = manageMattersV3.GetMattersV3(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
+            var matters = manageMattersV3.GetMattersV3(uvm, ManageMatterViewModels.Unpaged(paging));
 
             //query the MatterContactxRef Contacts
             var xrefs = manageMatterToContactxRefs.GetMatterToContactxRefs(uvm);
@@ -156,14 +156,8 @@ namespace LorraTia.Domain.Matter.Service
 
             // The page is taken from the matching matters, and the total counts only those.
             var viewModelsFiltered = vms.Where(vm => vm.matterContacts.Any(ct => ct.contact.firstname.ToLower().Contains(name.ToLower()) || ct.contact.lastname.ToLower().Contains(name.ToLower()))).ToList();
-            if (paging != null)
-            {
-                paging.totalRecordCount = viewModelsFiltered.Count;
-                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
-                    viewModelsFiltered = viewModelsFiltered.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
-            }
 
-            return viewModelsFiltered;
+            return ManageMatterViewModels.TakePage(viewModelsFiltered, paging);
         }
 
         public List<MatterViewModel> GetMatterViewModelByNameAndCaseNumV3(UserViewModel uvm, string name, string caseNum)
@@ -204,7 +198,7 @@ namespace LorraTia.Domain.Matter.Service
         public List<MatterViewModel> GetMatterViewModelByContactUIDV3(UserViewModel uvm, string contactUID, Paging paging)
         {
             // Read unpaged, as in the name search: the page is taken after the contact filter.
-            var matters = manageMattersV3.GetMattersV3(uvm, paging == null ? null : new Paging { sortField = paging.sortField, sortFieldAsc = paging.sortFieldAsc, filterSimple = paging.filterSimple, complexFilters = paging.complexFilters, fieldsToSelect = paging.fieldsToSelect });
+            var matters = manageMattersV3.GetMattersV3(uvm, ManageMatterViewModels.Unpaged(paging));
 
             //query the MatterContactxRef Contacts
             //filtered by our matters
@@ -233,14 +227,8 @@ namespace LorraTia.Domain.Matter.Service
             // The contact id must match exactly, including case. As with the name search, the
             // page is taken from the matching matters.
             var viewModelsFiltered = vms.Where(vm => vm.matterContacts.Any(ct => ct.contact.uid == contactUID)).ToList();
-            if (paging != null)
-            {
-                paging.totalRecordCount = viewModelsFiltered.Count;
-                if (paging.recordsPerPage != 0 && paging.pageNum != 0)
-                    viewModelsFiltered = viewModelsFiltered.Skip(paging.recordsPerPage * (paging.pageNum - 1)).Take(paging.recordsPerPage).ToList();
-            }
 
-            return viewModelsFiltered;
+            return ManageMatterViewModels.TakePage(viewModelsFiltered, paging);
         }
     }
 
