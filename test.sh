@@ -29,7 +29,7 @@ start_pg || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 wrap=(); command -v xvfb-run >/dev/null && wrap=(xvfb-run -a)
 passed=0; failed=0
-mkdir -p .tmp
+mkdir -p .tmp; : > .tmp/failed.txt
 for dll in tests/*.Tests/bin/Debug/net48/*.Tests.dll; do
   [ -f "$dll" ] || continue
   name=$(basename "$dll" .dll)
@@ -39,10 +39,13 @@ for dll in tests/*.Tests/bin/Debug/net48/*.Tests.dll; do
     p=$(grep -o '<assembly [^>]*' ".tmp/$name.xml" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*' | awk '{s+=$1} END {print s+0}')
     f=$(grep -o '<assembly [^>]*' ".tmp/$name.xml" | grep -oE ' (failed|errors)="[0-9]*"' | grep -o '[0-9]*' | awk '{s+=$1} END {print s+0}')
     passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
+    awk '/ result="Fail"/ { split($0, a, "\""); print "failed: " a[2]; m = 1 } m { print } /<\/message>/ { m = 0 }' \
+      ".tmp/$name.xml" | grep -v '<test ' >> .tmp/failed.txt
     rm -f ".tmp/$name.xml"
   else
-    echo "$name: no result"; failed=$((failed + 1))
+    echo "$name: no result" | tee -a .tmp/failed.txt; failed=$((failed + 1))
   fi
 done
+cat .tmp/failed.txt
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
