@@ -1,5 +1,6 @@
 using LorraTia.Common;
 using LorraTia.Common.Models;
+using LorraTia.DataAccessLayer.Common;
 using LorraTia.Domain.User.Model;
 using LorraTia.Domain.User.Service;
 using LorraTia.Domain.User.Validate;
@@ -79,7 +80,7 @@ namespace LorraTia.Domain.Setting.Service
                 Dictionary<string, UserViewModel> tmp = new Dictionary<string, UserViewModel>();
                 // Masks the password on a copy of the user, so the cached model keeps its own.
                 var model = pair.Value.model;
-                var user = JToken.FromObject(model.user).ToObject<WebUser>();
+                var user = ObjectUtils.DeepCopy(model.user);
                 user.webPassword = "*****";
                 tmp.Add(pair.Key, new UserViewModel { user = user, restrictions = model.restrictions, userCompany = model.userCompany, userAuthorization = model.userAuthorization, application = model.application, logLevel = model.logLevel });
 
