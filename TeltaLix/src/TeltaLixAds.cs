@@ -382,6 +382,12 @@ namespace TeltaLix
             return true;
         }
 
+        /// <summary>The lawgraph table that SaveExchID stores a mapping under: contact in law1, event and todo in law2.</summary>
+        private static String LawGraphTable(String table)
+        {
+            switch (table) { case "contact": return "law1"; case "event": case "todo": return "law2"; default: return table; }
+        }
+
         public String GetExchIDByUID(AbacusPM pm, String table, String uid, out String timestamp)
         {
             timestamp = "";
@@ -391,7 +397,7 @@ namespace TeltaLix
         public String GetExchIDByUID(String user, String emailaddr, String table, String uid, out String timestamp)
         {
             timestamp = string.Empty;
-            switch (table) { case "contact": table = "law1"; break; case "event": case "todo": table = "law2"; break; }
+            table = LawGraphTable(table);
             String query = "select * from lawgraph where \"table\" = :table and u_id = :uid and operator = :operator and emailaddr = :emailaddr";
             NpgsqlParameter operparam = new NpgsqlParameter("operator", user.ToUpper().Trim());
             NpgsqlParameter emailAddrparam = new NpgsqlParameter("emailaddr", emailaddr.ToLower().Trim());
@@ -436,7 +442,7 @@ namespace TeltaLix
         public String GetUIDByExchID(String user, String emailaddr, String table, String exid, out String timestamp)
         {
             timestamp = string.Empty;
-            switch (table) { case "contact": table = "law1"; break; case "event": case "todo": table = "law2"; break; }
+            table = LawGraphTable(table);
             String query = "select * from lawgraph where \"table\" = :table and exid = :exid and operator = :operator and emailaddr = :emailaddr";
             NpgsqlParameter operparam = new NpgsqlParameter("operator", user.ToUpper().Trim());
             NpgsqlParameter emailAddrparam = new NpgsqlParameter("emailaddr", emailaddr.ToLower().Trim());
@@ -474,7 +480,7 @@ namespace TeltaLix
         public int RemoveFromLawGraph(String table, String user, String emailaddr, String[] uidList)
         {
             int result = -1;
-            switch (table) { case "contact": table = "law1"; break; case "event": case "todo": table = "law2"; break; }
+            table = LawGraphTable(table);
             // The whole array is passed as one parameter and matched with ANY, so one round trip
             // deletes every listed u_id. An empty array deletes nothing and returns 0.
             String query = "delete from lawgraph where \"table\" = :table and operator = :operator and emailaddr = :emailaddr and u_id = ANY(:uidlist)";
