@@ -355,7 +355,7 @@ namespace TeltaLix
             if (AddrLine3 == "\u001E") AddrLine3 = "";
 
             // The company comes from the first unused label, checking Label2 before Label1. Its
-            // position is stored only when COMPANY_POS is 0 at that point.
+            // position is stored only when no company column was given (COMPANY_POS still -1).
             if (CompanyPos==0 || string.IsNullOrWhiteSpace(Company))
             {
                 for (ix = 1; ix >= 0; ix--)
@@ -366,12 +366,12 @@ namespace TeltaLix
                     {
                         Company = Value;
                         processed[ix] = true;
-                        if (rv.COMPANY_POS == 0)
+                        if (rv.COMPANY_POS == -1)
                             rv.COMPANY_POS = names_rdr.FieldPos(PropertyName);
                         break;
                     }
                 }
-                if (rv.COMPANY_POS==0 && !processed[1])
+                if (rv.COMPANY_POS==-1 && !processed[1])
                 {
                     Company = lawname.Label2.Trim();
                     processed[1] = true;
