@@ -588,12 +588,12 @@ namespace TeltaLix
                     {
                         Company = Value;
                         processed[ix] = true;
-                        if (rv.COMPANY_POS == 0)
+                        if (rv.COMPANY_POS == -1)
                             rv.COMPANY_POS = names_rdr.FieldPos(PropertyName);
                         break;
                     }
                 }
-                if (rv.COMPANY_POS == 0 && !processed[1])
+                if (rv.COMPANY_POS == -1 && !processed[1])
                 {
                     Company = names_rdr.FieldGet<string>("LABEL2").Trim();
                     processed[1] = true;
