@@ -207,6 +207,25 @@ namespace TeltaLix.Tests
             }
         }
 
+        [Fact]
+        public void CompanyChangedInMailboxReachesItsLabelWithNoCompanyColumn()
+        {
+            using (var w = NewWorld())
+            {
+                // Without a company column the company is kept in the first free label (here Label2).
+                w.Sql("alter table law1 drop column company;"
+                    + "insert into law1(u_id, id, last, first, label1, label2, time_stamp) values ('AA00001', 'SMITH', 'Smith', 'Anna', 'Anna Smith', 'Acme Corp', '20260101000000'),"
+                    + " ('AA00003', 'ADAMS', 'Adams', 'Ann', 'Ann Adams', '', '20260102000000')");
+                Pass(w);
+                var c = w.Items(WellKnownFolderName.Contacts).Items.Cast<Contact>().Single(i => i.Surname == "Smith");
+                Assert.Equal("Acme Corp", c.CompanyName);
+                c.CompanyName = "Beta Inc";
+                c.Update(ConflictResolutionMode.AlwaysOverwrite);
+                Pass(w);
+                Assert.Equal("Beta Inc", w.Scalar("select label2 from law1 where u_id = 'AA00001'"));
+            }
+        }
+
         [Theory]
         [InlineData(7)]
         [InlineData(-1)]
