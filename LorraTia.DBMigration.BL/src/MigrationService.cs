@@ -247,7 +247,7 @@ namespace LorraTia.DBMigration.BL
 							//This table does not have the PK field so add it
 
 							//Add PK and FK to pull data in consistently from the ADS table prespective
-							var newPKField = pkField;
+							var newPKField = new LorraTia.AdvantageProvider.SystemColumns { Field_Type = pkField.Field_Type, Field_Length = pkField.Field_Length, Field_Decimal = pkField.Field_Decimal, Field_Can_Be_Null = pkField.Field_Can_Be_Null, Field_Default_Value = pkField.Field_Default_Value, Parent = pkField.Parent };
 							newPKField.Name = $"pk_ab{tableCount-1}";
 
 							var newFKField = new LorraTia.AdvantageProvider.SystemColumns();
