@@ -28,6 +28,13 @@ namespace LorraTia.DBMigration.BL.Tests
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             // Existing database, with a wide table (law1: 25 fields over a limit of 16) and a chunked copy.
             string source = SampleAdvantageDatabase.Create(Path.Combine(Root, "existing", "data01"), "dbmigtests_e");
+            using (var conn = new AdsConnection("Data Source=" + source + ";"))
+            {
+                // A wide table whose key comes after the first 16 fields.
+                conn.Open();
+                SampleAdvantageDatabase.Execute(conn, "CREATE TABLE lawwide (" + string.Join(", ", Enumerable.Range(1, 16).Select(i => $"f{i:00} CHAR(10)")) + ", pk autoinc, f17 CHAR(10))");
+                SampleAdvantageDatabase.Execute(conn, "INSERT INTO lawwide (pk, f01, f17) VALUES (5, 'a5', 'q5'), (9, 'a9', 'q9')");
+            }
             Program.DropEarlierRun(Pg, "dbmigtests_e");
             Existing = Settings(source, false, "");
             Existing.PGDb_FieldMaxPerTable = 16;
@@ -108,6 +115,14 @@ namespace LorraTia.DBMigration.BL.Tests
             Assert.Equal(new[] { "a3", "p3", "z3" }, new[] { rows[2]["f01"], rows[2]["f16"], rows[2]["f24"] });
             var columns = MigrationFixture.Query(Db, "SELECT column_name FROM information_schema.columns WHERE table_schema = 'data01' AND table_name = 'law1_ab1'");
             Assert.Equal(11, columns.Count); // pk_ab1, fk_ab1 and f16..f24
+        }
+
+        [Fact]
+        public void WideTable_keeps_a_key_that_comes_after_the_first_part()
+        {
+            var rows = MigrationFixture.Query(Db, "SELECT b.pk, trim(b.f17) AS f17 FROM data01.lawwide a JOIN data01.lawwide_ab1 b ON b.pk = a.fk_ab0 ORDER BY b.pk");
+            Assert.Equal(new[] { "5", "9" }, rows.Select(r => r["pk"]));
+            Assert.Equal("q9", rows[1]["f17"]);
         }
 
         [Fact]
