@@ -386,6 +386,11 @@ namespace LorraTia.DataAccessLayer.Common
                         if (SQL.paramList.Any(p => p.paramName == _paramName2)) _paramName2 = string.Format(":filter{0}_{1}2", paramCounter, x.fieldName);
                         var firstParen = x.openParen ? "(" : "";
                         var secondParen = x.closeParen ? ")" : "";
+                        // As in processFilter, an empty or missing value means "blank": a COALESCE test.
+                        if (x.filterValue == null || string.IsNullOrWhiteSpace(x.filterValue.ToString()))
+                        {
+                            x.operation = x.operation == "<>" ? "NOT ISNULL" : "ISNULL";
+                        }
                         switch (x.operation.ToUpper())
                         {
                             case "BETWEEN":
@@ -417,6 +422,12 @@ namespace LorraTia.DataAccessLayer.Common
                             case "NOTLIKE":
                                 mod += firstParen + "UPPER(" + leftTable + "." + keyVal + ") NOT LIKE " + _paramName + secondParen;
                                 SQL.paramList.Add(new SqlParams { paramName = _paramName, paramValue = "%" + x.filterValue.ToString().ToUpper() + "%" });
+                                break;
+                            case "ISNULL":
+                                mod += firstParen + "COALESCE (" + leftTable + "." + keyVal + ", '') = '' " + secondParen;
+                                break;
+                            case "NOT ISNULL":
+                                mod += firstParen + "COALESCE(" + leftTable + "." + keyVal + ", '') <> '' " + secondParen;
                                 break;
                             default:
                                 mod += firstParen + "UPPER(" + leftTable + "." + keyVal + ") " + x.operation + " " + _paramName +
