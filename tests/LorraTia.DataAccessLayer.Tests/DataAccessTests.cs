@@ -74,6 +74,20 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void ProcessPagingTakesAFilterWithNoValueAsABlankTest()
+        {
+            Func<string, Paging> blankFirstName = op => new Paging
+            {
+                sortField = "lastname",
+                complexFilters = new List<complexFilter> {
+                    new complexFilter { fieldName = "contactClass", operation = "=", filterValue = "cli" },
+                    new complexFilter { fieldName = "firstname", operation = op, filterValue = null, connector = "AND" } }
+            };
+            Assert.Equal(new[] { "Adams", "Brown", "Davis" }, LastNamesProcessPaged(blankFirstName("<>")));
+            Assert.Empty(LastNamesProcessPaged(blankFirstName("=")));
+        }
+
+        [Fact]
         public void UnknownFilterFieldIsRefused()
         {
             var paging = new Paging { complexFilters = new List<complexFilter> { new complexFilter { fieldName = "nosuch", operation = "=", filterValue = "x" } } };
