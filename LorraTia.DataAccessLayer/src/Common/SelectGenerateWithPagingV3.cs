@@ -338,7 +338,7 @@ namespace LorraTia.DataAccessLayer.Common
                         string fullField = tableAlias + ".[" + DBFieldName + "]";
 
                         //'IsNull' filtering 
-                        if (string.IsNullOrWhiteSpace(cf.filterValue.ToString()))
+                        if (cf.filterValue == null || string.IsNullOrWhiteSpace(cf.filterValue.ToString()))
                         {
                             //To account for 'Does not equal SOMETHING'
                             if (cf.operation == "<>")
