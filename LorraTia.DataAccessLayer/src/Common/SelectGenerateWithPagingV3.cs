@@ -402,7 +402,7 @@ namespace LorraTia.DataAccessLayer.Common
                                 break;
                             case "ISNULL":
                                 complex_filter +=
-                                openP + cf.operation + " (" + fullField + ", '') = '' " + closeP;
+                                openP + "COALESCE(" + fullField + ", '') = '' " + closeP;
                                 break;
                             case "NOT ISNULL":
                                 complex_filter +=
