@@ -88,6 +88,24 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void ViewPagingTakesAFilterWithNoValueAsABlankTest()
+        {
+            CompanyDb.Scalar("INSERT INTO law1 (u_id, id, last, class) VALUES ('AB00105', 'C5', 'Evans', 'VEN')");
+            Func<object, IEnumerable<string>> blankFirstName = value =>
+            {
+                var view = new ViewSql { Tables = new List<ViewSql.Table> { new ViewSql.Table { isMainTable = true, CurrentTable = TableMap.GetTableMap("Contact"),
+                    Fields = new List<ViewSql.Table.Field> { new ViewSql.Table.Field { FieldName = "lastname", DBFieldName = "last" }, new ViewSql.Table.Field { FieldName = "firstname", DBFieldName = "first" } } } } };
+                var sql = new SelectStmtV3();
+                SelectGenerateWithPagingV3.GenerateSelect(sql, view, true);
+                SelectGenerateWithPagingV3.GenerateFrom(sql, view);
+                SelectGenerateWithPagingV3.GeneratePaging(sql, view, new Paging { complexFilters = new List<complexFilter> { new complexFilter { fieldName = "firstname", operation = "=", filterValue = value } } });
+                return new Query.Common(ci).QueryAbacusDB(sql.GetSQL(), sql.paramList).Select(r => r["lastname"]);
+            };
+            Assert.Equal("Evans", blankFirstName(null).Single());
+            Assert.Equal("Evans", blankFirstName("").Single());
+        }
+
+        [Fact]
         public void UnknownFilterFieldIsRefused()
         {
             var paging = new Paging { complexFilters = new List<complexFilter> { new complexFilter { fieldName = "nosuch", operation = "=", filterValue = "x" } } };
