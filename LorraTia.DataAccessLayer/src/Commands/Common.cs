@@ -147,8 +147,8 @@ namespace LorraTia.DataAccessLayer.Commands
                 {
                     args += ":" + par.paramName + ", ";
                 }
-                args += "'result'";
             }
+            args += "'result'";
             return args;
         }
 
