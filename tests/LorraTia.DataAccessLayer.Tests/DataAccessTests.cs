@@ -169,6 +169,13 @@ namespace LorraTia.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void ProcedureWithoutParametersReturnsItsRows()
+        {
+            CompanyDb.Scalar("CREATE PROCEDURE sp_test_lawsys(INOUT result refcursor) LANGUAGE plpgsql AS $$ BEGIN OPEN result FOR SELECT myudn FROM lawsys; END $$");
+            Assert.Equal("AB", new Commands.Common(ci).QueryAbacusSP("sp_test_lawsys", new List<SqlParams>()).Single()["myudn"]);
+        }
+
+        [Fact]
         public void UpdateCutsTextToColumnLength()
         {
             var orig = new Contact { uid = "AB00102", lastname = "Brown", firstname = "Bob" };
