@@ -145,7 +145,7 @@ namespace LorraTia.AMFunctions
 	        {
                 DataAccessLayer dataAccessLayer = new DataAccessLayer(connStr, connSchema);
 	            string qryStr =
-	                $"SELECT * FROM vendor_detail WHERE invoice_number = 'TRUST' AND LEFT(UPPER(description),31) = 'TRUST MONEY APLIED TO INVOICE:' AND control_number = :ControlNumber";
+	                $"SELECT * FROM vendor_detail WHERE invoice_number = 'TRUST' AND LEFT(UPPER(description),30) = 'TRUST MONEY APLIED TO INVOICE:' AND control_number = :ControlNumber";
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("ControlNumber", ControlNumber);
                 List<DataAccessLayer.Row> dataRows = dataAccessLayer.GetRecords(qryStr, parameters, out msg);
