@@ -194,8 +194,8 @@ namespace LorraTia.AMFunctions
                 {
                     foreach (DataAccessLayer.Row r in dataRows)
                     {
-                        RecCount += Convert.ToInt32(r.fields["Recs"]);
-                        TotalPaidAmt += Convert.ToDecimal(r.fields["TotalAmt"].Val);
+                        RecCount += Convert.ToInt32(r.fields["RECS"].Val);
+                        TotalPaidAmt += Convert.ToDecimal(r.fields["TOTALAMT"].Val);
                     }
                     // Exactly one posted payment counts as single-matter, even though TotalPaidAmt
                     // is still filled in.
@@ -217,7 +217,7 @@ namespace LorraTia.AMFunctions
                     {
                         foreach (DataAccessLayer.Row r in dataRows)
                         {
-                            RecCount += Convert.ToInt32(r.fields["Recs"]);
+                            RecCount += Convert.ToInt32(r.fields["RECS"].Val);
                         }
                         if (RecCount > 1)
                         {
