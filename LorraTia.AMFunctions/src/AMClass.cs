@@ -656,10 +656,10 @@ namespace LorraTia.AMFunctions
 
 	            end = connStr.LastIndexOf('\\');
 	            // Substring takes a length here. The length is the index of the last backslash
-	            // minus 12, which equals the folder path only when "Data Source=" starts the
-	            // string. For example, "Data Source=C:\db\x.fdb" has its last backslash at index
-	            // 17, giving a length of 5 and the folder "C:\db".
-	            end -= 12;
+	            // minus the start of the path, wherever "Data Source=" stands in the string. For
+	            // example, "Data Source=C:\db\x.fdb" has its last backslash at index 17, giving a
+	            // length of 5 and the folder "C:\db".
+	            end -= start;
 
 	            boLinkFileName = connStr.Substring(start, end) + "\\Accounting\\bolink.ini";
 	        }
