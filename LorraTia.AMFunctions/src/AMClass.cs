@@ -1051,7 +1051,7 @@ namespace LorraTia.AMFunctions
 	        string qryStr = "";
             int CardId = 0;
             string CardType = "";
-	        int CardNumber = 0;
+	        string CardNumber = "";
 	        int ChargeOrder = 1;
             List<CreditCard> CCOnFile = new List<CreditCard>();
 	        try
@@ -1063,7 +1063,7 @@ namespace LorraTia.AMFunctions
 	            foreach (DataAccessLayer.Row r in dataRows)
 	            {
 	                CardId = Convert.ToInt32(r.fields["UNIQUE_IDENTIFIER"].Val);
-	                CardNumber = Convert.ToInt32(r.fields["ACCOUNT_NUMBER"].Val);
+	                CardNumber = r.fields["ACCOUNT_NUMBER"].Val.Trim();
 	                switch (r.fields["ACCOUNT_TYPE"].Val.ToString())
 	                {
 	                    case "A":
@@ -2081,7 +2081,7 @@ namespace LorraTia.AMFunctions
                 List<CreditCard> CCOnFile = GetCCOnfile(cc.ClientNumber, out msg);
                 foreach (CreditCard ccard in CCOnFile)
                 {
-                    if (ccard.CardType.Substring(0, 1) == cc.AccountType && ccard.CardNumber.ToString() == cc.AccountNumber)
+                    if (ccard.CardType.Substring(0, 1) == cc.AccountType && ccard.CardNumber == cc.AccountNumber)
                     {
                         foundCardId = ccard.CardId;
                         cc.CardId = foundCardId;

@@ -4,7 +4,7 @@ namespace LorraTia.AMFunctions
     {
         private int cardId;
         private string cardType;
-        private int cardNumber;
+        private string cardNumber;
         private int sortOrder;
 
         public int CardId
@@ -15,7 +15,7 @@ namespace LorraTia.AMFunctions
             }
         }
 
-        public CreditCard(int CCId, string CardType, int CardNumber, int SortOrder)
+        public CreditCard(int CCId, string CardType, string CardNumber, int SortOrder)
         {
             cardId = CCId;
             cardType = CardType;
@@ -31,7 +31,7 @@ namespace LorraTia.AMFunctions
             }
         }
 
-        public int CardNumber
+        public string CardNumber
         {
             get
             {
