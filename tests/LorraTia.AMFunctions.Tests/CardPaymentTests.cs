@@ -85,5 +85,17 @@ namespace LorraTia.AMFunctions.Tests
             var row = AccountingDb.Rows("SELECT charge_amount, invoice_number, response_code FROM ccdetail WHERE apx_transaction_id = @id", txn)[0];
             Assert.Equal(new object[] { 103m, "101", 1 }, row);
         }
+
+        [Fact]
+        public void CardWhoseNumberHasALeadingZeroIsUpdatedNotAddedTwice()
+        {
+            AccountingDb.Rows("SELECT setval(pg_get_serial_sequence('ccinfo', 'unique_identifier'), 2); INSERT INTO ccinfo (unique_identifier, client_number, account_number, account_type, ccprocessor) VALUES (2, 'C2', '0123', 'V', 6)");
+            var cc = new CCInfo { ClientNumber = "C2", AccountType = "V", AccountNumber = "0123", CardHolderName = "Bea Brown", ApxAccountNumber = "TOK2", ApxPayerId = "PAY2", CCProcessor = 6 };
+            string msg;
+
+            Assert.True(am.AddCreditCard(cc, out msg), msg);
+            Assert.Equal(2, cc.CardId);
+            Assert.Single(AccountingDb.Rows("SELECT apx_account_number FROM ccinfo WHERE client_number = 'C2'"));
+        }
     }
 }
