@@ -112,5 +112,19 @@ namespace LorraTia.AMFunctions.Tests
             Assert.Equal(new object[] { 201, 100m, 100m }, rows[0]);
             Assert.Equal(new object[] { 202, 100m, 100m }, rows[1]);
         }
+
+        [Fact]
+        public void AutomaticTrustCheckForTwoMattersIsNotVoidedWhilePartlyPosted()
+        {
+            AccountingDb.Rows(@"CREATE TABLE IF NOT EXISTS vendor_detail (invoice_number varchar(20), description varchar(60), control_number integer);
+                INSERT INTO vendor_detail VALUES ('TRUST', 'Trust money aplied to invoice: 101', 77);
+                INSERT INTO post_client_payments (client_number, matter_number, trust_control_number, fees_paid) VALUES ('C9', 'T1', 77, 200), ('C9', 'T2', 77, 120);");
+            var am = new AMClass(null) { connStr = AccountingDb.ConnString, connSchema = "firm1" };
+            string msg;
+
+            Assert.False(am.CanVoidTrustCheck(77, 500, out msg));
+            Assert.StartsWith("Cannot void", msg);
+        }
+
     }
 }
