@@ -126,5 +126,12 @@ namespace LorraTia.AMFunctions.Tests
             Assert.StartsWith("Cannot void", msg);
         }
 
+        [Fact]
+        public void BOLinkFileIsInTheDataSourceFolderWhenDataSourceIsNotFirst()
+        {
+            var am = new AMClass(null) { connStr = @"User ID=sa;Data Source=C:\firm\db\abacus.fdb" };
+            string msg;
+            Assert.Equal(@"C:\firm\db\Accounting\bolink.ini", am.GetBOLinkFile(out msg));
+        }
     }
 }
