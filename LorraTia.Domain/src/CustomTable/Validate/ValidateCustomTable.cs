@@ -53,10 +53,9 @@ namespace LorraTia.Domain.CustomTable.Validate
             bool isValidated = true;
             Dictionary<string, string> properties = new Dictionary<string, string>();
 
-            // Unlike the update path, keys keep their case here, so only exact "ID" and "CASENUM"
-            // are found.
+            // Keys are upper-cased as in the update path, so "id" and "casenum" are found too.
             foreach (var prop in model)
-                properties.Add(prop.Key, (prop.Value == null) ? null : prop.Value.ToString());
+                properties[prop.Key.ToUpper()] = (prop.Value == null) ? null : prop.Value.ToString();
 
 
             if (tableName.Trim().Substring(0, 1) == "_")
