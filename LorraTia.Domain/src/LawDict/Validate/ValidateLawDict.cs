@@ -344,16 +344,15 @@ namespace LorraTia.Domain.LawDict.Validate
             // listbox could be listbox('code1','code2','code3') or listbox('code1(lookup description 1 text)', 'code2(lookup description 2 text)', 'code3(lookup description3 text')
             if (fValid.ToUpper().Contains("LISTBOX"))
             {
-                IValidateLawCode validateLawCode = new ValidateLawCode();
-                // The ListBox wrapper, quotes, commas, parentheses, ".T."/".F." flags and double
-                // quotes are removed, which leaves the code-table key. For example,
-                // "ListBox('PG')" becomes "PG". The whole value is checked as a single code.
-                string finalCodes = fValid.ReplaceCaseInsensitive("ListBox", "").Replace("'", "").Replace(",", "").Replace("(","").Replace(")","").Replace(".T.", "").Replace(".F.", "").Replace(".t.", "").Replace(".f.", "").Replace("\"","");
-                if (!validateLawCode.LawCodeExists(uvm, finalCodes.Trim(), fValue, jsResponse, ""))
+                // The ListBox wrapper, quotes and ".T."/".F." flags are removed and the rest split
+                // at the commas into the listed codes, each without its lookup description. For
+                // example, "ListBox('A(Alpha)','B')" gives A and B, and the value must be one of them.
+                string[] finalCodes = fValid.ReplaceCaseInsensitive("ListBox", "").Replace("'", "").Replace(".T.", "").Replace(".F.", "").Replace(".t.", "").Replace(".f.", "").Replace("\"","").Trim().TrimStart('(').Split(',').Select(c => c.Split('(')[0].TrimEnd(')').Trim()).Where(c => c != "").ToArray();
+                if (!finalCodes.Any(c => c.ToUpper() == fValue.Trim().ToUpper()))
                 {
                     blnSuccess = false;
                     jsResponse.success = false;
-                    message = $"Law Dictionary Validation Error. The value for custom field {fld} is not a valid law code.  Field accepts any valid {finalCodes.Trim()}, but received {fValue.Trim()}.  ";
+                    message = $"Law Dictionary Validation Error. The value for custom field {fld} is not a valid law code.  Field accepts any of {string.Join(", ", finalCodes)}, but received {fValue.Trim()}.  ";
                     if (!jsResponse.error.ContainsKey("userDefinedFieldCheck"))
                         jsResponse.error.Add("userDefinedFieldCheck", new List<string>());
                     jsResponse.error["userDefinedFieldCheck"].Add(message);
