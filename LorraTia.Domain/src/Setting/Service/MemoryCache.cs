@@ -140,8 +140,10 @@ namespace LorraTia.Domain.Setting.Service
                 // the next day.
                 DateTime expireTime = DateTime.Now.AddDays(1);
 
-                // Stores whatever the loader returned, including null, and the final lookup then
-                // returns that.
+                // A null from the loader is returned without being cached, so the listing and
+                // the log-level change never meet a null model and the next call loads again.
+                if (uvm == null)
+                    return null;
                 userViewModelByWebUserId[$"UserViewModelByWebUserId|{webUserID}|{companyId}|{companyHostName}"] = new SavedItem<UserViewModel> { model = uvm, expiry = expireTime };
             }
 
