@@ -29,7 +29,7 @@ namespace LorraTia.Domain.Tests
                 new NpgsqlCommand("CREATE SCHEMA firm1; SET search_path TO firm1;", conn).ExecuteNonQuery();
                 foreach (string f in new[] { "tables.sql", "functions.sql" })
                     new NpgsqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", f)), conn).ExecuteNonQuery();
-                new NpgsqlCommand(@"INSERT INTO lawsys (myudn) VALUES ('AB');
+                new NpgsqlCommand(@"INSERT INTO lawsys (myudn, timezone) VALUES ('AB', 'UTC');
                     INSERT INTO law1 (u_id, id, last, first, class) VALUES
                       ('AB00101', 'C1', 'Adams', 'Ann', 'CLI'), ('AB00102', 'C2', 'Brown', 'Bob', 'CLI'),
                       ('AB00103', 'C3', 'Clark', 'Cy', 'VEN'), ('AB00104', 'C4', 'Davis', 'Di', 'CLI');

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using LorraTia.Common;
 using LorraTia.Common.Models;
 using LorraTia.Common.Models.UserInfo;
 using LorraTia.Domain.User.Model;
@@ -16,6 +17,7 @@ using LorraTia.Domain.LawNote.Service;
 using LorraTia.Domain.LawCode.Service;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
+using LorraTia.Domain.Setting.Service;
 using LorraTia.Domain.Zip.Model;
 using LorraTia.Domain.Zip.Service;
 using LorraTia.Domain.Zip.Validate;
@@ -229,6 +231,20 @@ namespace LorraTia.Domain.Tests
             Assert.Equal("M1.1", matter.caseNum);
         }
     
+
+        [Fact]
+        public void CachedUsersAreListedAfterAnOnPremiseSignInWithoutItsSettings()
+        {
+            var company = CompanyDb.User().userCompany;
+            company.loginClientId = App.LOPI.Name;
+            company.connectionString = null;
+            company.dbhost = "127.0.0.1";
+            company.dbname = "lt_domain_tests";
+            AppSettingsStore.Instance.AddSetting("thyme4", "postgres");
+
+            Assert.Null(MemoryCache.Instance.getUserViewModelByWebUserId("onprem", "1", false, company));
+            Assert.DoesNotContain(MemoryCache.Instance.AllUVMs(), entry => entry.ContainsKey("UserViewModelByWebUserId|onprem|1|test.example"));
+        }
 
         [Fact]
         public void SignInTakesTheRightPasswordAndRefusesAWrongOne()
