@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using LorraTia.Common;
@@ -12,6 +13,7 @@ using LorraTia.Domain.Contact.Model;
 using LorraTia.Domain.Contact.Service;
 using LorraTia.Domain.Matter.Model;
 using LorraTia.Domain.Contact.Validate;
+using LorraTia.Domain.CustomTable.Validate;
 using LorraTia.Domain.Document.Service;
 using LorraTia.Domain.LawNote.Service;
 using LorraTia.Domain.LawCode.Service;
@@ -244,6 +246,15 @@ namespace LorraTia.Domain.Tests
 
             Assert.Null(MemoryCache.Instance.getUserViewModelByWebUserId("onprem", "1", false, company));
             Assert.DoesNotContain(MemoryCache.Instance.AllUVMs(), entry => entry.ContainsKey("UserViewModelByWebUserId|onprem|1|test.example"));
+        }
+
+        [Fact]
+        public void CustomTableInsertFindsTheContactIdUnderALowerCaseKey()
+        {
+            IDictionary<string, object> row = new ExpandoObject();
+            row["id"] = "C1";
+
+            Assert.True(new ValidateCustomTable().ValidateCustomTableSaveInsert(CompanyDb.User(), row, "_cases", new JSResponse<string>()));
         }
 
         [Fact]
