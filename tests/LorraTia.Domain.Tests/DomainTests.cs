@@ -17,6 +17,7 @@ using LorraTia.Domain.CustomTable.Validate;
 using LorraTia.Domain.Document.Service;
 using LorraTia.Domain.LawNote.Service;
 using LorraTia.Domain.LawCode.Service;
+using LorraTia.Domain.LawDict.Validate;
 using LorraTia.Domain.Matter.Service;
 using LorraTia.Domain.Matter.Validate;
 using LorraTia.Domain.Setting.Service;
@@ -255,6 +256,15 @@ namespace LorraTia.Domain.Tests
             row["id"] = "C1";
 
             Assert.True(new ValidateCustomTable().ValidateCustomTableSaveInsert(CompanyDb.User(), row, "_cases", new JSResponse<string>()));
+        }
+
+        [Fact]
+        public void ListBoxRuleTakesOneOfItsListedCodesOnly()
+        {
+            const string rule = "ListBox('A(Alpha)','B(Beta)')";
+
+            Assert.True(new ValidateLawDict().IsValidated(CompanyDb.User(), "U_KIND", rule, "", "", "B", new Dictionary<string, string>(), new JSResponse<string>()));
+            Assert.False(new ValidateLawDict().IsValidated(CompanyDb.User(), "U_KIND", rule, "", "", "C", new Dictionary<string, string>(), new JSResponse<string>()));
         }
 
         [Fact]
