@@ -96,6 +96,11 @@ namespace OTExchange.Core.Client.Relay {
                         {
                             logger.Debug("Unexpected Exception", ex);
                         }
+
+                        // A failure before the host exists (e.g. a refused sign-in) raises no
+                        // Closed event in the cleanup below, so it restarts here as a lost
+                        // connection does.
+                        if (host == null) OnClosedFaultedOrOffline();
                     }
                     finally
                     {
