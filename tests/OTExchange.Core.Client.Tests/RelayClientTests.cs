@@ -21,6 +21,7 @@ using OTExchange.Core.Client.Azure;
 using OTExchange.Core.Client.Http;
 using OTExchange.Core.Client.Kernel;
 using OTExchange.Core.Client.Queue;
+using OTExchange.Core.Client.Relay;
 using OTExchange.Core.Client.Tcp;
 using OTExchange.Core.Client.Transport;
 using Xunit;
@@ -124,6 +125,29 @@ namespace OTExchange.Core.Client.Tests
             auth.Initialize(Licence("NOT-LICENSED"));
             var ex = Assert.Throws<AuthenticationFailedException>(() => auth.AuthenticateAsync().GetAwaiter().GetResult());
             Assert.Contains("Unauthorized", ex.Message);
+        }
+
+        [Fact]
+        public void RelayListenerStartsAgainAfterARefusedSignIn()
+        {
+            var auth = Locator.Locate<IAuthClient>();
+            auth.Initialize(Licence("NOT-LICENSED"));
+            var resources = Locator.Locate<IAzureResources>();
+            resources.Initialize(auth);
+            var listener = Locator.Locate<IHttpRelayListener>();
+            listener.Initialize(resources);
+
+            listener.Listen();
+            try
+            {
+                // The sign-in is refused at once; the next start then waits out the 30 s gap.
+                Thread.Sleep(3000);
+                Assert.True(listener.IsRunning);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         private class RecordingHandler : IBrokeredMessageHandler
